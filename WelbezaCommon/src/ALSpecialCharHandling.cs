@@ -1,0 +1,29 @@
+using System;
+using System.Text;
+
+namespace Welbeza
+{
+    /// <summary>Escaping of text put into XML and JavaScript.</summary>
+    public class ALSpecialCharHandling
+    {
+        /// <summary>XML-escapes &amp; &lt; &gt; &quot; and &apos; in a value, keeping its white space.</summary>
+        public static string EncodeSpecialCharactersWOTrim(string str_Value)
+        {
+            if (string.IsNullOrEmpty(str_Value)) return str_Value;
+            StringBuilder obj_Sb = new StringBuilder(str_Value.Length);
+            foreach (char chr_Value in str_Value)
+            {
+                switch (chr_Value)
+                {
+                    case '&': obj_Sb.Append("&amp;"); break;
+                    case '<': obj_Sb.Append("&lt;"); break;
+                    case '>': obj_Sb.Append("&gt;"); break;
+                    case '"': obj_Sb.Append("&quot;"); break;
+                    case '\'': obj_Sb.Append("&apos;"); break;
+                    default: obj_Sb.Append(chr_Value); break;
+                }
+            }
+            return obj_Sb.ToString();
+        }
+    }
+}
