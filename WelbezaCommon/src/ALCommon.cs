@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Xsl;
 using Microsoft.Win32;
 
 namespace Welbeza
@@ -66,6 +68,42 @@ namespace Welbeza
         public static string GetConfigurationXMLPath()
         {
             return GetInstallationDir() + "Configuration\\XML\\";
+        }
+        #endregion
+
+        #region Strings and XML
+        /// <summary>Trims a value and XML-escapes it for element text or an attribute.</summary>
+        public static string TrimAndReplaceSpecialChars(string str_Value)
+        {
+            return str_Value == null ? null : ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(str_Value.Trim());
+        }
+
+        /// <summary>The text between the first start tag and the next end tag after it; empty where either is absent.</summary>
+        public static string GetInnerValue(ref string str_Xml, string str_StartTag, string str_EndTag)
+        {
+            int int_Start = str_Xml == null ? -1 : str_Xml.IndexOf(str_StartTag, StringComparison.Ordinal);
+            if (int_Start < 0) return string.Empty;
+            int_Start += str_StartTag.Length;
+            int int_End = str_Xml.IndexOf(str_EndTag, int_Start, StringComparison.Ordinal);
+            return int_End < 0 ? string.Empty : str_Xml.Substring(int_Start, int_End - int_Start);
+        }
+
+        private static readonly Dictionary<string, XslCompiledTransform> dic_XslCache = new Dictionary<string, XslCompiledTransform>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>A compiled XSLT for a file, loaded once and kept for later calls.</summary>
+        public static XslCompiledTransform GetXslCompiledTransformObject(string str_XsltPath)
+        {
+            lock (dic_XslCache)
+            {
+                XslCompiledTransform obj_Xslt;
+                if (!dic_XslCache.TryGetValue(str_XsltPath, out obj_Xslt))
+                {
+                    obj_Xslt = new XslCompiledTransform();
+                    obj_Xslt.Load(str_XsltPath, new XsltSettings(true, true), new System.Xml.XmlUrlResolver());
+                    dic_XslCache[str_XsltPath] = obj_Xslt;
+                }
+                return obj_Xslt;
+            }
         }
         #endregion
 
