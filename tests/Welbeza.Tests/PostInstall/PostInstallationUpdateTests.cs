@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Security;
+using System.Text;
+using System.Xml;
+using Xunit;
+
+namespace Welbeza.Tests.PostInstall
+{
+    /// <summary>
+    /// Runs PostInstallationUpdate.exe as the installer starts it: under mono with MONO_IOMAP=all,
+    /// on a temp copy of install/, with a registry folder of its own (MONO_REGISTRY_PATH).
+    /// </summary>
+    public class PostInstallationUpdateTests : IDisposable
+    {
+        private readonly string str_Root;
+        private readonly string str_Install;
+
+        public PostInstallationUpdateTests()
+        {
+            str_Root = Path.Combine(Path.GetTempPath(), "postinstall_" + Guid.NewGuid().ToString("N"));
+            str_Install = Path.Combine(str_Root, "welbeza") + "/";
+            CopyTree(Path.Combine(FindRepoRoot(), "install"), str_Install);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(str_Root, true);
+        }
+
+        [Fact]
+        public void BaseRelease_OnSolutionsMachine_FillsAddressesAndRestoresBackupValuesAndTenants()
+        {
+            Dictionary<string, string> dic_Registry = Registry("6", "0_R14", "0", "SolutionsInstalled");
+            dic_Registry["CatalogerMachineIP"] = "127.0.0.13";
+
+            Assert.Equal(0, Run(dic_Registry));
+
+            string str_Client = Read(@"ClientTemplate/Web.Config");
+            Assert.Contains("value=\"FormatName:DIRECT=TCP:127.0.0.11\\Private$\\BusinessEventQ\"", str_Client);
+            Assert.Contains("tcpip=127.0.0.1:42424", str_Client);
+            Assert.Contains("key=\"INTERNETADDRESS\" value=\"welbeza.example\"", str_Client);
+            Assert.Contains("key=\"WEBSERVICEURL\" value=\"http://127.0.0.12/ALServices/\"", Read("Binaries/DAMJobCopy.exe.Config"));
+            Assert.Contains("key=\"INSTALLDIR\" value=\"" + str_Install + "\"", Read("Binaries/ReplicationAgent.exe.Config"));
+            Assert.Equal("FormatName:DIRECT=TCP:127.0.0.11\\Private$\\UndeliveredQ", Select("Configuration/XML/MediaRequestRouter.xml", "MEDIAPROCESSORS/UNDELIVEREDQPATH").InnerText);
+            Assert.DoesNotContain("$", Read("Configuration/XML/MediaRequestRouter.xml").Replace("Private$", ""));
+            Assert.Contains("EmailAddress=\"admin@welbeza.example\"", Read("Configuration/XML/Welbeza Queue Manager Config.xml"));
+            // From the backup of the previous install.
+            Assert.Equal("/srv/welbeza-share/", Select("Binaries/AL_MSMQManagerService.exe.config", "configuration/appSettings/add[@key='SHAREDDRIVEROOT']/@value").Value);
+            XmlNodeList obj_Tenants = Load("Configuration/XML/Welbeza.xml").SelectNodes("Welbeza/TenantList/Tenant/@Name");
+            Assert.Equal(new[] { "Acme", "Globex" }, new[] { obj_Tenants[0].Value, obj_Tenants[1].Value });
+            Assert.Equal(2, obj_Tenants.Count);
+            // Registry values for external access.
+            string str_Values = File.ReadAllText(RegistryFile());
+            Assert.Contains("name=\"CatalogerMachineIP_For_ExternalAccess\"\ntype=\"string\">127.0.0.13<", str_Values.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void Update_OnCatalogerMachine_FillsEachFileAndTakesSameNetworkFlagsFromBackup()
+        {
+            Assert.Equal(0, Run(Registry("6", "0_R13", "7", "CatalogerInstalled", "IsPrimaryCataloger")));
+
+            string str_Cataloger = Read("Binaries/Cataloger.exe.Config");
+            Assert.Contains("FormatName:DIRECT=TCP:127.0.0.13\\Private$\\CatalogerQ", str_Cataloger);
+            Assert.Contains("key=\"WEBSERVICEURL\" value=\"http://127.0.0.12/ALServices/\"", str_Cataloger);
+            // The same-network flags come from the backup's Cataloger.exe.Config.
+            Assert.Contains("key=\"ISMEDIAPROCESSORONSAMENETWORK\" value=\"FALSE\"", str_Cataloger);
+            Assert.Contains("key=\"MSOFFICEPROCESSOR_ISONSAMENETWORK\" value=\"TRUE\"", str_Cataloger);
+            Assert.DoesNotContain("$AL$", Read("Binaries/AL_MSMQManagerService.exe.config"));
+            // Backup flags pick the queue protocol: image processor not on the same network (HTTP), MS Office on it (TCP).
+            string str_Router = Read("Configuration/XML/MediaRequestRouter.xml");
+            Assert.Contains("DIRECT=HTTP://127.0.0.15/msmq/Private$/ImageQ", str_Router);
+            Assert.Contains("DIRECT=TCP:127.0.0.16\\Private$\\OfficeQ", str_Router);
+            Assert.Contains("DIRECT=TCP:127.0.0.13\\Private$\\UndeliveredQ", str_Router);
+            string str_Services = Read("ALServices/Web.Config");
+            Assert.Contains("key=\"DEFAULTPATH\" value=\"C:\\Temp\"", str_Services);
+            Assert.Contains("key=\"INSTALLATIONPATH\" value=\"" + str_Install + "\"", str_Services);
+            Assert.DoesNotContain("$AL$", str_Services);
+            Assert.Contains("Files were not copied to Shared Drive as installation is not load balanced", Read("Logs/1_PostInstallationUpdateLog.log"));
+        }
+
+        [Fact]
+        public void MissingInstalledComponentValue_AbortsWithNonZeroExitAndLogEntry()
+        {
+            Dictionary<string, string> dic_Registry = Registry("6", "0_R14", "0", "SolutionsInstalled");
+            dic_Registry.Remove("BusinessEventsServer Installed");
+
+            Assert.NotEqual(0, Run(dic_Registry));
+
+            Assert.Contains("Installer aborted.", Read("Logs/1_PostInstallationUpdateLog.log"));
+            Assert.Contains("$SHAREDRIVEROOT$", Read("Binaries/DAMJobCopy.exe.Config"));
+        }
+
+        [Fact]
+        public void Update_LeavesAWebConfigThatEqualsItsBackupCopy()
+        {
+            Directory.CreateDirectory(str_Install + "Backup/ALServices");
+            File.Copy(str_Install + "ALServices/Web.Config", str_Install + "Backup/ALServices/Web.Config");
+
+            Assert.Equal(0, Run(Registry("6", "0_R13", "7", "CatalogerInstalled", "IsPrimaryCataloger")));
+
+            Assert.Contains("$AL$DEFAULTPATH$AL$", Read("ALServices/Web.Config"));
+        }
+
+        #region Helpers
+        /// <summary>The registry of a machine with the given version and the named flags set to "1", the other components "0".</summary>
+        private Dictionary<string, string> Registry(string str_Major, string str_Minor, string str_Update, params string[] arr_Set)
+        {
+            Dictionary<string, string> dic_Values = new Dictionary<string, string>();
+            dic_Values["InstallationDir"] = str_Install;
+            dic_Values["MajorNumber"] = str_Major;
+            dic_Values["MinorNumber"] = str_Minor;
+            dic_Values["UpdateNumber"] = str_Update;
+            foreach (string str_Name in new[] { "SolutionsInstalled", "WebServicesInstalled", "CatalogerInstalled", "BusinessEventsServer Installed", "ImageProcessor MediaProcessor Installed", "MSOfficeProcessor MediaProcessor Installed", "FLVGenerator MediaProcessor Installed", "InDesign MediaProcessor Installed", "MediaServer Installed" })
+            {
+                dic_Values[str_Name] = "0";
+            }
+            foreach (string str_Name in arr_Set)
+            {
+                dic_Values[str_Name] = "1";
+            }
+            return dic_Values;
+        }
+
+        private string RegistryFile()
+        {
+            return Path.Combine(str_Root, "registry/LocalMachine/software/welbeza/values.xml");
+        }
+
+        private int Run(Dictionary<string, string> dic_Registry)
+        {
+            StringBuilder sb_Values = new StringBuilder("<values>\n");
+            foreach (KeyValuePair<string, string> obj_Pair in dic_Registry)
+            {
+                sb_Values.Append("<value name=\"" + SecurityElement.Escape(obj_Pair.Key) + "\" type=\"string\">" + SecurityElement.Escape(obj_Pair.Value) + "</value>\n");
+            }
+            sb_Values.Append("</values>\n");
+            Directory.CreateDirectory(Path.GetDirectoryName(RegistryFile()));
+            File.WriteAllText(RegistryFile(), sb_Values.ToString());
+
+            ProcessStartInfo obj_Start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PostInstallationUpdate.exe") + "\"");
+            obj_Start.UseShellExecute = false;
+            obj_Start.RedirectStandardOutput = true;
+            obj_Start.WorkingDirectory = str_Root;
+            obj_Start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            obj_Start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(str_Root, "registry");
+            using (Process obj_Process = Process.Start(obj_Start))
+            {
+                obj_Process.StandardOutput.ReadToEnd();
+                Assert.True(obj_Process.WaitForExit(120000));
+                return obj_Process.ExitCode;
+            }
+        }
+
+        private string Read(string str_RelativePath)
+        {
+            return File.ReadAllText(str_Install + str_RelativePath);
+        }
+
+        private XmlDocument Load(string str_RelativePath)
+        {
+            XmlDocument xml_Doc = new XmlDocument();
+            xml_Doc.Load(str_Install + str_RelativePath);
+            return xml_Doc;
+        }
+
+        private XmlNode Select(string str_RelativePath, string str_XPath)
+        {
+            return Load(str_RelativePath).SelectSingleNode(str_XPath);
+        }
+
+        private static string FindRepoRoot()
+        {
+            DirectoryInfo obj_Dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(obj_Dir.FullName, "Welbeza.sln")))
+            {
+                obj_Dir = obj_Dir.Parent;
+            }
+            return obj_Dir.FullName;
+        }
+
+        private static void CopyTree(string str_Source, string str_Target)
+        {
+            Directory.CreateDirectory(str_Target);
+            foreach (string str_File in Directory.GetFiles(str_Source))
+            {
+                File.Copy(str_File, Path.Combine(str_Target, Path.GetFileName(str_File)));
+            }
+            foreach (string str_Dir in Directory.GetDirectories(str_Source))
+            {
+                CopyTree(str_Dir, Path.Combine(str_Target, Path.GetFileName(str_Dir)));
+            }
+        }
+        #endregion
+    }
+}
