@@ -1,4 +1,3 @@
-using ALCommon.Diagnostic;
 
 namespace MOMDiagnosticUtilityRptGenerator
 {

@@ -145,13 +145,13 @@ namespace MOMDiagnosticUtilityRptGenerator
                     // the next tenant.
                     CleanupLocalData();
 
-                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "Finished processing tenant : " + strTenantName, str_LogFileName);
+                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "Finished processing tenant : " + strTenantName, str_LogFileName);
                 }
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GenerateReport() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GenerateReport() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 // Any unhandled error ends the whole process with exit code 0, and the remaining
                 // tenants are not processed.
                 Environment.Exit(0);
@@ -160,7 +160,7 @@ namespace MOMDiagnosticUtilityRptGenerator
 
         private static bool InitializeSetup(string strTenantName)
         {
-            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "Started processing tenant : " + strTenantName, str_LogFileName);
+            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "Started processing tenant : " + strTenantName, str_LogFileName);
 
             str_MOMDiagnosticUtilitySettingsXMLPath = str_InstallPath + "\\Binaries\\MOMDiagnosticUtilitySettings.xml";
 
@@ -190,7 +190,7 @@ namespace MOMDiagnosticUtilityRptGenerator
 
             xmlMOMDiagnosticUtilitySettings.Save(str_MOMDiagnosticUtilitySettingsXMLPath);
 
-            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "InitializeSetup() started.", str_LogFileName);
+            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "InitializeSetup() started.", str_LogFileName);
 
             str_TenantFolder = ALCommon.GetTenantPath(str_Tenant);
 
@@ -202,8 +202,8 @@ namespace MOMDiagnosticUtilityRptGenerator
             XmlNode node_ConnectionString = xmlDoc.SelectSingleNode("CONFIGURATION/DATABASE/CONNECTIONSTRING");
             if (node_ConnectionString == null)
             {                
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Can't retrieve Connection string from tenant XML.", str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);                
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Can't retrieve Connection string from tenant XML.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);                
                 // Returning false skips all scanning and reporting for this tenant. GenerateReport
                 // still cleans up and moves on to the next tenant.
                 return false;
@@ -215,13 +215,13 @@ namespace MOMDiagnosticUtilityRptGenerator
             XmlNode node_MountPoint = xmlDoc.SelectSingleNode("CONFIGURATION/FILESYSTEM/MOUNTPOINT");
             if (node_MountPoint == null)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Can't retrieve file mountpoint from tenant XML.", str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Can't retrieve file mountpoint from tenant XML.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 return false;
             }
             str_MountPointPath = node_MountPoint.InnerText;
 
-            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "InitializeSetup() finished.", str_LogFileName);
+            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "InitializeSetup() finished.", str_LogFileName);
 
             return true;
         }
@@ -230,7 +230,7 @@ namespace MOMDiagnosticUtilityRptGenerator
         {
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetAppServerFilesFrom_DB() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetAppServerFilesFrom_DB() started.", str_LogFileName);
 
                 using (SqlConnection con = new SqlConnection(str_ConnectionString))
                 {
@@ -240,12 +240,12 @@ namespace MOMDiagnosticUtilityRptGenerator
                     sqlDA.Fill(ds_DBFilesApp);
                 }
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetAppServerFilesFrom_DB() finished.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetAppServerFilesFrom_DB() finished.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GetAppServerFilesFrom_DB() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GetAppServerFilesFrom_DB() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -254,7 +254,7 @@ namespace MOMDiagnosticUtilityRptGenerator
         {
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetMediaServerFilesFrom_DB() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetMediaServerFilesFrom_DB() started.", str_LogFileName);
 
                 using (SqlConnection con = new SqlConnection(str_ConnectionString))
                 {
@@ -263,12 +263,12 @@ namespace MOMDiagnosticUtilityRptGenerator
                     sqlDA.Fill(ds_DBFilesMedia);
                 }
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetMediaServerFilesFrom_DB() finished.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetMediaServerFilesFrom_DB() finished.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GetMediaServerFilesFrom_DB() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GetMediaServerFilesFrom_DB() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -277,7 +277,7 @@ namespace MOMDiagnosticUtilityRptGenerator
         {
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetAppServerFilesFrom_NTFS() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetAppServerFilesFrom_NTFS() started.", str_LogFileName);
 
                 DataSet ds_ALFS_FOLDER = new DataSet();
                 using (SqlConnection con = new SqlConnection(str_ConnectionString))
@@ -320,7 +320,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                         }
                         else
                         {
-                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "The directory path '" + ds_ALFS_FOLDER.Tables[0].Rows[i]["PATH"].ToString() + "' found in ALFS_FOLDER table does not exists on NTFS.", str_LogFileName);
+                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "The directory path '" + ds_ALFS_FOLDER.Tables[0].Rows[i]["PATH"].ToString() + "' found in ALFS_FOLDER table does not exists on NTFS.", str_LogFileName);
                         }
                     }
                 }
@@ -329,12 +329,12 @@ namespace MOMDiagnosticUtilityRptGenerator
                 ds_NTFSFilesApp.Tables.Add(tb_ALFS_NTFS_FILES);
                 ds_NTFSFilesApp.AcceptChanges();
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetAppServerFilesFrom_NTFS() finished.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetAppServerFilesFrom_NTFS() finished.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GetAppServerFilesFrom_NTFS() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GetAppServerFilesFrom_NTFS() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -343,7 +343,7 @@ namespace MOMDiagnosticUtilityRptGenerator
         {
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetMediaServerFilesFrom_NTFS() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetMediaServerFilesFrom_NTFS() started.", str_LogFileName);
 
                 DataSet ds_ALFS_FOLDER = new DataSet();
                 using (SqlConnection con = new SqlConnection(str_ConnectionString))
@@ -373,6 +373,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                     for (int i = 0; i < ds_ALFS_FOLDER.Tables[0].Rows.Count; i++)
                     {
                         str_Path[0] = ds_ALFS_FOLDER.Tables[0].Rows[i]["PATH"].ToString();
+                        str_ErrRetrieve = null; str_ResultXML = String.Empty;
 
                         // The timeout is one hour (3,600,000 ms), because listing a large folder
                         // through the service can be slow.
@@ -385,7 +386,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                         }
                         else
                         {
-                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "The directory path '" + str_Path[0] + "' found in ALFS_FOLDER table does not exists on NTFS.", str_LogFileName);
+                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "The directory path '" + str_Path[0] + "' found in ALFS_FOLDER table does not exists on NTFS.", str_LogFileName);
                         }
 
                         // An empty error string from RetrieveAllFilesEx means success. The result
@@ -413,7 +414,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                         }
                         else
                         {
-                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Error Returned by ALMediaOperation.RetrieveAllFilesEx() for path " + str_Path[0] + ": " + str_ErrRetrieve, str_LogFileName);
+                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Error Returned by ALMediaOperation.RetrieveAllFilesEx() for path " + str_Path[0] + ": " + str_ErrRetrieve, str_LogFileName);
                         }
                     }
 
@@ -421,12 +422,12 @@ namespace MOMDiagnosticUtilityRptGenerator
                     ds_NTFSFilesMedia.AcceptChanges();                    
                 }
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GetMediaServerFilesFrom_NTFS() finished.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetMediaServerFilesFrom_NTFS() finished.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GetMediaServerFilesFrom_NTFS() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GetMediaServerFilesFrom_NTFS() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -435,7 +436,7 @@ namespace MOMDiagnosticUtilityRptGenerator
         {
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GenerateReportXML() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GenerateReportXML() started.", str_LogFileName);
 
                 System.Text.StringBuilder MultipleFileList = new System.Text.StringBuilder(50);
                 System.Text.StringBuilder sbFileList = new System.Text.StringBuilder(20);
@@ -554,7 +555,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                 // SPACE_CONSUMED summary. It is written only if listing content is still pending.
                 if (MultipleFileList.Length > 0)
                 {
-                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                     byte[] data = null;
                     FileStream stream = null;
@@ -565,7 +566,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                     stream.Write(data, 0, data.Length);
                     stream.Close();
 
-                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                    MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                     sbFileList.AppendFormat("<REPORT ORDER='{0}'>{1}</REPORT>", PrevFileNo, str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml");
                 }
@@ -576,12 +577,12 @@ namespace MOMDiagnosticUtilityRptGenerator
 
                 xmlMOMDiagnosticUtilitySettings.Save(str_MOMDiagnosticUtilitySettingsXMLPath);
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "GenerateReportXML() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GenerateReportXML() started.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in GenerateReportXML() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in GenerateReportXML() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -615,7 +616,7 @@ namespace MOMDiagnosticUtilityRptGenerator
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in AddFileSizeToDirectory() for each drive :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in AddFileSizeToDirectory() for each drive :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
             }
         }
 
@@ -653,7 +654,7 @@ namespace MOMDiagnosticUtilityRptGenerator
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in AddFileSizeToDirectory() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in AddFileSizeToDirectory() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
             }
         }
 
@@ -715,7 +716,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                         // reopened server and section elements.
                         MultipleFileList.Append(strFileData);
 
-                        MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                        MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                         byte[] data = null;
                         FileStream stream = null;
@@ -727,7 +728,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                         stream.Write(data, 0, data.Length);
                         stream.Close();
 
-                        MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                        MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                         // Each written part is recorded here. GenerateReportXML later stores this
                         // list in the tenant's CLEANUP_REPORT node.
@@ -851,7 +852,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                             }
                             MultipleFileList.Append(strFileData);
 
-                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "Start writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                             byte[] data = null;
                             FileStream stream = null;
@@ -860,7 +861,7 @@ namespace MOMDiagnosticUtilityRptGenerator
                             stream.Write(data, 0, data.Length);
                             stream.Close();
 
-                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
+                            MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End writing Report File: " + str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml", str_LogFileName);
 
                             sbFileList.AppendFormat("<REPORT ORDER='{0}'>{1}</REPORT>", PrevFileNo, str_ReportFileName + "_" + (PrevFileNo).ToString() + ".xml");
 
@@ -943,8 +944,8 @@ namespace MOMDiagnosticUtilityRptGenerator
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in ParsingLogic_NeedOptimization() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "End()", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in ParsingLogic_NeedOptimization() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "End()", str_LogFileName);
                 Environment.Exit(0);
             }
         }
@@ -965,7 +966,7 @@ namespace MOMDiagnosticUtilityRptGenerator
             SqlCommand sqlComm = null;
             try
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "UpdateFileSizeData() started.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "UpdateFileSizeData() started.", str_LogFileName);
 
                 // Only records whose database size is null or zero are candidates for update.
                 // Their size is taken from the disk listing by FILEID.
@@ -1015,11 +1016,11 @@ namespace MOMDiagnosticUtilityRptGenerator
                     }
                 }
 
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.INFORMATION, "UpdateFileSizeData() ended.", str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "UpdateFileSizeData() ended.", str_LogFileName);
             }
             catch (Exception ae)
             {
-                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.ERROR, "Exception occured in UpdateFileSizeData() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
+                MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Error, "Exception occured in UpdateFileSizeData() :" + ae.StackTrace.ToString() + "  " + ae.Message.ToString() + "  " + ae.Source, str_LogFileName);
             }
             finally
             {
