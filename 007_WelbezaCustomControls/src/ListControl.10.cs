@@ -437,7 +437,7 @@ namespace Welbeza.CustomControls
                         ViewState["SourceChange"] = true;
                         ViewState["OldInputType"] = InputType;
                         ViewState["OldSource"] = (string)ViewState["Source"];
-                        if (InputType == SourceType.FILE)
+                        if (InputType == SourceType.XMLPath)
                         {
                             // The tenant placeholder is replaced only when enclosed in
                             // backslashes, matching the path form used by the timestamp check
@@ -452,12 +452,12 @@ namespace Welbeza.CustomControls
                         ViewState["SourceChange"] = true;
                         ViewState["OldInputType"] = InputType;
                         ViewState["OldSource"] = (string)ViewState["Source"];
-                        if (InputType == SourceType.FILE)
+                        if (InputType == SourceType.XMLPath)
                         {
                             ViewState["XMLLastWriteTime"] = File.GetLastWriteTime(((string)ViewState["Source"]).Replace(@"\$ALTENANTNAME$\", @"\" + TenantName + @"\"));
                         }
                     }
-                    else if (InputType == SourceType.FILE)
+                    else if (InputType == SourceType.XMLPath)
                     {
                         // This cast assumes a timestamp was stored when the file source was first
                         // recorded; if not, the catch marks a change.

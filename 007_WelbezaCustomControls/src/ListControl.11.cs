@@ -137,7 +137,7 @@ namespace Welbeza.CustomControls
                 object val = null;
 
 
-                if ((int)InputType == (int)SourceType.FILE)
+                if ((int)InputType == (int)SourceType.XMLPath)
                 {
                     // For file sources, the $ALTENANTNAME$ path segment is replaced by the current
                     // tenant so each tenant reads its own file; the same replacement is applied on
@@ -557,7 +557,7 @@ namespace Welbeza.CustomControls
                     }
                 }
 
-                if ((int)InputType == (int)SourceType.FILE)
+                if ((int)InputType == (int)SourceType.XMLPath)
                 {
                     objXmlDoc.Save(((String)ViewState["Source"]).Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"));
                 }
@@ -677,7 +677,7 @@ namespace Welbeza.CustomControls
             XmlDocument objXmlDoc = new XmlDocument();
 
 
-            if ((int)InputType == (int)SourceType.FILE)
+            if ((int)InputType == (int)SourceType.XMLPath)
             {
                 objXmlDoc.Load(((String)ViewState["Source"]).Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"));
             }
@@ -854,7 +854,7 @@ namespace Welbeza.CustomControls
                 SelectedRecordIDs = SelectedData.Replace("$", ",");
             }
 
-            if ((int)InputType == (int)SourceType.FILE)
+            if ((int)InputType == (int)SourceType.XMLPath)
             {
                 objXmlDoc.Save(((String)ViewState["Source"]).Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"));
             }

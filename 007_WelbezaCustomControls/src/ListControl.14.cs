@@ -25,9 +25,11 @@ namespace Welbeza.CustomControls
     /// <para>The following are a few features of list control.</para>
     /// <para><ul>Features: <il> 1. Flexible and customizable UI design </il><il> 2. Header Logo support (image implemented at row level or column level) </il><il>3. Rich data type support (link, Integer, DateTime, Currency, Float) </il><il>4. Inbuilt sorting controls</il><il>5. Cross page multiple selection </il> <il> 6. Two or more paginations (one default and other optional)</il><il>7. Filtering Actions (implicit support through Filtering action bar) </il><il> 8. One Hoop programing model for add, delete, list item selection and sorting</il> <il> 9. Click of Add button, invokes ADD event. </il> <il>10. Click of Delete button, invokes Delete event.</il><il> 11. Click of Copy button, invokes Copy event.</il></ul></para>
     /// </summary>
+#if false // repeat: the class attributes are built from ListControl.cs
     [ToolboxData("<{0}:ListControl runat=server></{0}:ListControl>")]
     [DefaultProperty("Source")]
-    public class ListControl : SquareBlankSection
+#endif
+    public partial class ListControl : SquareBlankSection
     {
         #region Constructor
         /// <summary>
@@ -159,6 +161,7 @@ namespace Welbeza.CustomControls
         public delegate void UpdateAssetEventHandler(object sender, string PrimaryKey, string RelationShipName, string AssetXml);
         #endregion Event declaration
 
+#if false // repeat: these properties are built from ListControl.cs and ListControl.2.cs (ViewState-backed)
         /// <summary>
         /// When true, rows selected on one page stay selected after paging. This flag is written
         /// into the selection script.
@@ -195,6 +198,7 @@ namespace Welbeza.CustomControls
         /// stores the row count in ViewState instead.
         /// </summary>
         public ulong NumberOfRows { get; }
+#endif
      
         public string GetCompulsarySelectionJavascript(string ControlID, string ConfirmMsg)
         {

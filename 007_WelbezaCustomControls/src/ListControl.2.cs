@@ -19,11 +19,13 @@ namespace Welbeza.CustomControls
 {
     public partial class ListControl : SquareBlankSection
     {
+#if false // repeat: SourceType is built from ListControl.14.cs
         public enum SourceType
         {
             XMLPath,
             XMLString
         }
+#endif
 
         [Bindable (true), Category ("Appearance"), DefaultValue (""), Localizable (true)]
         public string XSLTPath
@@ -127,7 +129,7 @@ namespace Welbeza.CustomControls
             }
             set
             {
-                if ((value < SourceType.XMLPath) || (value > SourceType.XMLString))
+                if ((value < SourceType.XMLPath) || (value > SourceType.InnerXML))
                 {
                     throw new ArgumentOutOfRangeException("value");
                 }
@@ -358,6 +360,7 @@ namespace Welbeza.CustomControls
 
         #region Event Handler Signatures
 
+#if false // repeat: the event delegates are built from ListControl.14.cs
         public delegate void AddRowsEventHandler(object sender);
 
         public delegate void CopyRowsEventHandler(object sender, string sSelectedRecordsID);
@@ -370,6 +373,7 @@ namespace Welbeza.CustomControls
 
         public delegate void SortColumnEventHandler(object sender, string p_columnName, string p_dataType,
                                                           string p_sortOrder);
+#endif
 
         #endregion
 
@@ -747,7 +751,7 @@ namespace Welbeza.CustomControls
                     if (IsDynamicList)
                     {
 
-                        if (header [index].ColumnValue == ((HyperlinkControl) sender).Text)
+                        if (header [index].ColumnName == ((HyperlinkControl) sender).CommandName)
                         {
                             strColumnKey = header [index].ColumnName;
                             columnDataType = header [index].SortDataType;
@@ -781,7 +785,7 @@ namespace Welbeza.CustomControls
                     }
                     else
                     {
-                        if (header [index].ColumnValue == ((HyperlinkControl) sender).Text)
+                        if (header [index].ColumnName == ((HyperlinkControl) sender).CommandName)
                         {
                             strColumnKey = header [index].ColumnName;
                             columnDataType = header[index].SortDataType;

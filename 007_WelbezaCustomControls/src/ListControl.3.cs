@@ -140,7 +140,7 @@ namespace Welbeza.CustomControls
                 //set a flag in the xml to indicate that export was clicked without selecting any records
                 string XMLSource = (string)ViewState["Source"];
                 XmlDocument SourceDoc = new XmlDocument();
-                if (InputType == SourceType.FilePath)
+                if (InputType == SourceType.XMLPath)
                 {
                     SourceDoc.Load(XMLSource.Replace("\\$ALTENANTNAME$\\", "\\" + base.TenantName + "\\"));
                 }
@@ -157,7 +157,7 @@ namespace Welbeza.CustomControls
                 {
                     ((XmlElement)ListNode).SetAttribute("SelectedRowsForExport", "");
                 }
-                if (InputType == SourceType.FilePath)
+                if (InputType == SourceType.XMLPath)
                 {
                     SourceDoc.Save(((string)ViewState["Source"]).Replace("\\$ALTENANTNAME$\\", "\\" + base.TenantName + "\\"));
                 }

@@ -59,7 +59,7 @@ namespace Welbeza.CustomControls
         XPathDocument xPathDoc;
         if ((string)ViewState["Source"] != string.Empty)
         {
-          if (InputType == SourceType.FilePath)
+          if (InputType == SourceType.XMLPath)
           {
             // The path may hold the $ALTENANTNAME$ folder token, which is swapped for the current
             // tenant so each tenant reads its own copy of the definition. The token is matched
@@ -1802,7 +1802,7 @@ namespace Welbeza.CustomControls
         {
           XPathDocument actionBarDoc = null; 
 
-          if (this.ActionBarXMLType == SourceType.FilePath)
+          if (this.ActionBarXMLType == SourceType.XMLPath)
           {
             using (XmlReader xmlReader = XmlReader.Create(((string)ViewState["ActionBarXML"]).Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"), new XmlReaderSettings { XmlResolver = null, DtdProcessing = DtdProcessing.Parse }))
             {

@@ -2119,7 +2119,7 @@ namespace Welbeza.CustomControls
                                                 }
                                                 else
                                                 {
-                                                    strJCActual = HeaderInfo[RowCol].Day + " " + arrMonth[monthValue] + " " + HeaderInfo[RowCol].Year;
+                                                    strJCActual = HeaderInfo[RowCol].Day + " " + arrMonth[monthValue - 1] + " " + HeaderInfo[RowCol].Year;
                                                 }
                                             }
                                             catch

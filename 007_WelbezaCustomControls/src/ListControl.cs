@@ -175,12 +175,14 @@ namespace Welbeza.CustomControls
 		
 		#region Events
 
+#if false // repeat: the event delegates are built from ListControl.14.cs
 			delegate void AddRowsEventHandler(string param);
 			delegate void CopyRowsEventHandler(string param);
 			delegate void DeleteRowsEventHandler();
 			delegate void UpdateSourceDocEventHandler(string param); 			
 			delegate void UpdateAssetEventHandler(string param);
 			delegate void SortColumnEventHandler();
+#endif
 
 			/// <summary>
 			/// Each action is raised through one of these single delegates. SortEventHandler reuses
@@ -198,10 +200,12 @@ namespace Welbeza.CustomControls
 		
 		#region Properties
 
+#if false // repeat: SourceType is built from ListControl.14.cs
 		/// <summary>
 		/// This tells whether Source and ActionBarXML hold a file path or the XML text itself.
 		/// </summary>
 		public enum SourceType {XMLPath,InnerXML};
+#endif
 
 		public bool AcrossPageSelection
 		{
@@ -640,7 +644,9 @@ namespace Welbeza.CustomControls
 			get{return (ViewState["UseAllColumnsForImportExport"] == null)? true : (bool)ViewState["UseAllColumnsForImportExport"];}
 			set{ViewState["UseAllColumnsForImportExport"] = value;}
 		}
+#if false // repeat: InBuiltActionMode is built from ListControl.14.cs
 		public	enum InBuiltActionMode{ None, ReadOnly, Editable, Popup}
+#endif
 		public InBuiltActionMode InBuiltActions
 		{
 			get{return (ViewState["InBuiltActions"] == null)? InBuiltActionMode.None : (InBuiltActionMode)ViewState["InBuiltActions"];}

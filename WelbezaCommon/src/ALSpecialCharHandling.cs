@@ -4,7 +4,7 @@ using System.Text;
 namespace Welbeza
 {
     /// <summary>Escaping of text put into XML and JavaScript.</summary>
-    public class ALSpecialCharHandling
+    public partial class ALSpecialCharHandling
     {
         /// <summary>XML-escapes &amp; &lt; &gt; &quot; and &apos; in a value, keeping its white space.</summary>
         public static string EncodeSpecialCharactersWOTrim(string str_Value)
