@@ -728,8 +728,8 @@ namespace Welbeza.CustomControls
             {
                 if (!HeaderInfo[count].IsReadOnly)
                 {
-                    // UIType is matched case-sensitively against upper-case names only.
-                    switch (HeaderInfo[count].UIType)
+                    Elementscolandtype_Col = IsMandatoryFunction = FunctionsForColumn = null;
+                    switch (HeaderInfo[count].UIType.ToUpper())
                     {
                         case "EDITBOX":
                             EdboxCount++;

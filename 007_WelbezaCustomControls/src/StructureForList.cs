@@ -695,7 +695,7 @@ namespace Welbeza.CustomControls
 
             // Unlike DataType, an unrecognised Type is not caught and throws ArgumentException.
             this.Type = (ValidationTypes)Enum.Parse(typeof(ValidationTypes),Type,true);
-            this.UIType=UIType;
+            this.UIType=UIType.ToUpper();
             this.IsMandatory=bool.Parse(IsMandatory);
             this.MaxLegth = Convert.ToInt64(MaxLegth);
             this.MinValue = Convert.ToInt64(MinValue);
@@ -815,8 +815,7 @@ namespace Welbeza.CustomControls
             // placed inside single quotes as the value that counts as "nothing chosen".
             if (this.IsMandatory == true)
             {
-                // UIType is compared case-sensitively, so only these exact upper-case names get a
-                // mandatory check, and any other control type is left without one.
+                // Only these control types (UIType, upper-cased when read) get a mandatory check.
                 if (this.UIType == "EDITBOX")
                 {
                     IsMandatoryFunction = "List_Validate_Mandatory(this, '', 'EDITBOX', '" + this.NotRequiredValue + "'); ";

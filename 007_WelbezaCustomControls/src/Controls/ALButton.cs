@@ -5,7 +5,8 @@ using System.Web.UI.WebControls;
 namespace Welbeza.CustomControls
 {
     /// <summary>
-    /// The library's button: a LinkButton that posts back, styled by its UIType.
+    /// The library's button: a LinkButton that posts back, styled by its UIType. An href put in
+    /// Attributes (a script or a URL) replaces the postback link.
     /// </summary>
     public class ALButton : LinkButton
     {
@@ -56,6 +57,27 @@ namespace Welbeza.CustomControls
                 CssClass = !string.IsNullOrEmpty(SmallButtonBackgroundCss) ? SmallButtonBackgroundCss : "AL" + UIType.ToString();
             }
             base.AddAttributesToRender(writer);
+        }
+
+        /// <summary>Writes a plain link when Attributes holds an href.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (Attributes["href"] == null)
+            {
+                base.Render(writer);
+                return;
+            }
+            if (string.IsNullOrEmpty(CssClass))
+            {
+                CssClass = !string.IsNullOrEmpty(SmallButtonBackgroundCss) ? SmallButtonBackgroundCss : "AL" + UIType.ToString();
+            }
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, CssClass);
+            writer.AddAttribute(HtmlTextWriterAttribute.Href, Attributes["href"]);
+            if (!string.IsNullOrEmpty(ToolTip)) writer.AddAttribute(HtmlTextWriterAttribute.Title, ToolTip);
+            writer.RenderBeginTag(HtmlTextWriterTag.A);
+            writer.WriteEncodedText(Text);
+            writer.RenderEndTag();
         }
     }
 }

@@ -28,24 +28,10 @@ namespace Welbeza.CustomControls
         {
             /// <summary>The Name of the ActionControl.</summary>
             public string ActionName { get; set; }
-            /// <summary>A link given by AddAttributes("href"); when set the button follows it instead of posting back.</summary>
-            public string Href { get; set; }
-
             /// <summary>The action name.</summary>
             public override string ToString()
             {
                 return ActionName;
-            }
-
-            /// <summary>Writes a plain link when Href is set.</summary>
-            protected override void Render(HtmlTextWriter writer)
-            {
-                if (string.IsNullOrEmpty(Href))
-                {
-                    base.Render(writer);
-                    return;
-                }
-                writer.Write("<a id=\"" + ClientID + "\" class=\"ALSmallButton\" href=\"" + HttpUtility.HtmlAttributeEncode(Href) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(ToolTip) + "\">" + HttpUtility.HtmlEncode(Text) + "</a>");
             }
         }
 
@@ -129,6 +115,7 @@ namespace Welbeza.CustomControls
                         ActionButton obj_Button = new ActionButton();
                         obj_Button.ID = str_Name;
                         obj_Button.ActionName = str_Name;
+                        obj_Button.CssClass = "ALSmallButton";
                         obj_Button.TenantName = TenantName;
                         obj_Button.Text = GetText(xe_Action, "DisplayTextID", "DisplayText");
                         obj_Button.ToolTip = GetText(xe_Action, "TooltipID", "Tooltip");
@@ -144,7 +131,7 @@ namespace Welbeza.CustomControls
             Controls.Add(new LiteralControl("</tr></table>"));
         }
 
-        /// <summary>Puts the attributes given by AddAttributes on the controls.</summary>
+        /// <summary>Puts the attributes given by AddAttributes on the controls; $CONTROLID$ in a value becomes the control's UniqueID.</summary>
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
@@ -153,12 +140,10 @@ namespace Welbeza.CustomControls
             {
                 WebControl obj_Control = FindControl(obj_Pair.Key) as WebControl;
                 if (obj_Control == null) continue;
-                foreach (KeyValuePair<string, string> obj_Attr in obj_Pair.Value)
+                foreach (KeyValuePair<string, string> obj_Pair2 in obj_Pair.Value)
                 {
-                    if (obj_Control is ActionButton && string.Compare(obj_Attr.Key, "href", true) == 0)
-                        ((ActionButton)obj_Control).Href = obj_Attr.Value;
-                    else
-                        obj_Control.Attributes[obj_Attr.Key] = obj_Attr.Value;
+                    KeyValuePair<string, string> obj_Attr = new KeyValuePair<string, string>(obj_Pair2.Key, (obj_Pair2.Value ?? "").Replace("$CONTROLID$", obj_Control.UniqueID));
+                    obj_Control.Attributes[obj_Attr.Key] = obj_Attr.Value;
                 }
             }
         }

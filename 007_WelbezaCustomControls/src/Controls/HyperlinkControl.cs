@@ -5,7 +5,8 @@ using System.Web.UI.WebControls;
 namespace Welbeza.CustomControls
 {
     /// <summary>
-    /// A text link. With DoEventHandling it posts back and raises Click with itself as sender;
+    /// A text link. With DoEventHandling it posts back and raises Click with itself as sender (an
+    /// href put in Attributes, e.g. a script that adds the selection, replaces the plain postback);
     /// without it the text is written as plain text.
     /// </summary>
     public class HyperlinkControl : LinkButton
@@ -20,7 +21,16 @@ namespace Welbeza.CustomControls
         /// <summary>Writes the link, or only its text when DoEventHandling is off.</summary>
         protected override void Render(HtmlTextWriter writer)
         {
-            if (DoEventHandling)
+            if (DoEventHandling && Attributes["href"] != null)
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, CssClass);
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, Attributes["href"]);
+                writer.RenderBeginTag(HtmlTextWriterTag.A);
+                writer.WriteEncodedText(Text);
+                writer.RenderEndTag();
+            }
+            else if (DoEventHandling)
             {
                 base.Render(writer);
             }
