@@ -165,7 +165,7 @@ namespace Welbeza.CustomControls
             // This is the container for the mouse-over preview, keyed by this.ID. The HidePreview
             // script is given the same ID so it can find the container.
             strbuild.Append("<div id='Div_ViewPreviewMouseOver_" + this.ID + "' style='display: none; z-index:1' onmouseout='HidePreview(\"" + this.ID + "\")'>");
-            strbuild.Append("<div id='Div_ViewPreviewInnerBox_" + this.ID + "' class='PopupBodyBK')'>");
+            strbuild.Append("<div id='Div_ViewPreviewInnerBox_" + this.ID + "' class='PopupBodyBK'>");
             strbuild.Append("</div></div>");
 
             this.Controls.Add(new LiteralControl(strbuild.ToString()));

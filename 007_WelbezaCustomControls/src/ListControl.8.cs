@@ -2684,7 +2684,6 @@ namespace Welbeza.CustomControls
                                                 Ftype = "DISABLED";
                                         }
 
-                                        Ftype = "EDIT";
                                         if (!string.IsNullOrEmpty(column.GetAttribute("IsReadOnly", "")))
                                         {
                                             bool isFUreadonly = false;

@@ -34,7 +34,7 @@ namespace Welbeza.CustomControls
                 // attribute, cast to ChangeManagementJSParam, so every changed column needs an
                 // entry of that type under that key. The row's primary key is passed last so the
                 // script can fetch the previous changes for this record's field.
-                return "<img src=\"/" + TenantName + "/App_Themes/" + this.ThemeName + "/images/" + ChangeImageName + "\"\" width=\"15px\" height=\"12px\" alt=\"\" style=\"border:0;padding-top:6px;cursor:pointer;cursor:hand;\" title=\"" +
+                return "<img src=\"/" + TenantName + "/App_Themes/" + this.ThemeName + "/images/" + ChangeImageName + "\" width=\"15px\" height=\"12px\" alt=\"\" style=\"border:0;padding-top:6px;cursor:pointer;cursor:hand;\" title=\"" +
                         Localization.GetString("ALResource", TenantName, "ChangeManagement_PreviousChange") + "\" onclick=\"javascript:GetChangeFieldDetails(event,'" +
                             ((ChangeManagementJSParam)JSParamObject[xpnavColumn.GetAttribute("Name", "")]).FieldNameInSchema + "','" +
                             ((ChangeManagementJSParam)JSParamObject[xpnavColumn.GetAttribute("Name", "")]).ObjectType + "','" +

@@ -139,6 +139,9 @@ namespace Welbeza.Stubs.Xsp
         public override string GetHttpVersion() { return obj_Data.Protocol; }
         public override string GetRawUrl() { return obj_Data.RawUrl; }
         public override string GetUriPath() { return obj_Data.Path; }
+        public override string GetFilePath() { return obj_Data.Path; }
+        public override string GetPathInfo() { return string.Empty; }
+        public override string GetFilePathTranslated() { return Path.Combine(GetAppPathTranslated(), obj_Data.Path.TrimStart('/').Replace('/', Path.DirectorySeparatorChar)); }
         public override string GetQueryString() { return obj_Data.Query; }
         public override string GetRemoteAddress() { return obj_Data.RemoteAddress; }
         public override int GetRemotePort() { return obj_Data.RemotePort; }
