@@ -187,7 +187,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // call and is never checked on its own.
                 EncMeKey = Welbeza.ALCommon.Encrypt("SYSTEM_CONNECT_KEY_1_PLACEHOLDER");
                 EncEsKey = Welbeza.ALCommon.Encrypt("SYSTEM_CONNECT_KEY_2_PLACEHOLDER");
-                ErrorXML = ALInfrastructureObj.SystemConnect(EncMeKey, EncEsKey, out SessionID);
+                ErrorXML = ALInfrastructureObj.SystemConnect(EncMeKey, EncEsKey, ref SessionID);
                 XmlNodeCatalogJobCollection = XmlDocWithRootNodeObj.CreateElement("CATALOGJOBCOLLECTION");
                 TenantCollection = CommonFunctions.GetAllTenants();
                 for (int tenantcount = 0; tenantcount < TenantCollection.Count; tenantcount++)
@@ -201,7 +201,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // The local UserID receives the impersonated session's user, while this.UserID
                     // is set from the returned user XML; SignOut below takes the local value, so
                     // both must stay separate.
-                    ErrorXML = ALInfrastructureObj.ImpersonateUser("Admin", this.TenantName, SessionID, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), out UserID, out UserDataForImpersonateUser);
+                    ErrorXML = ALInfrastructureObj.ImpersonateUser("Admin", this.TenantName, SessionID, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), ref UserID, ref UserDataForImpersonateUser);
                     // A failure for one tenant abandons the whole gather, and jobs already
                     // collected from earlier tenants are dropped along with it.
                     if ((ErrorXML== null) && (UserDataForImpersonateUser != null))
@@ -353,13 +353,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ALInfrastructureObj = new InfrastructureEngineClass(0, 0, null, null);
                 EncMeKey = Welbeza.ALCommon.Encrypt("SYSTEM_CONNECT_KEY_1_PLACEHOLDER");
                 EncEsKey = Welbeza.ALCommon.Encrypt("SYSTEM_CONNECT_KEY_2_PLACEHOLDER");
-                ErrorXML = ALInfrastructureObj.SystemConnect(EncMeKey, EncEsKey, out SessionID);
+                ErrorXML = ALInfrastructureObj.SystemConnect(EncMeKey, EncEsKey, ref SessionID);
                 XmlNodeFileFormatCollection = XmlDocWithRootNodeObj.CreateElement("TENANTCOLLECTION");
                 TenantCollection = CommonFunctions.GetAllTenants();
                 for (int tenantcount = 0; tenantcount < TenantCollection.Count; tenantcount++)
                 {
                     this.TenantName = TenantCollection[tenantcount];
-                    ErrorXML = ALInfrastructureObj.ImpersonateUser("Admin", this.TenantName, SessionID, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), out UserID, out UserDataForImpersonateUser);
+                    ErrorXML = ALInfrastructureObj.ImpersonateUser("Admin", this.TenantName, SessionID, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), ref UserID, ref UserDataForImpersonateUser);
                     if ((ErrorXML == null) && (UserDataForImpersonateUser != null))
                     {
                         XmlDocTempUserData.LoadXml(UserDataForImpersonateUser);

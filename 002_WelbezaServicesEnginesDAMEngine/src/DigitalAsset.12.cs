@@ -331,7 +331,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 										// used both for the vault space check and for the FILESIZE
 										// value.
 										strReturn = DirOpsObj.GetFileSize(strFilePath,
-											out dFileSize);
+											ref dFileSize);
 										if (strReturn != null)
 										{
 											ALEngineErrorObj.AppendError
@@ -422,7 +422,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 											OperObj.AddParameter("INPUTXML", NameNode.OuterXml);
 											//Update vault disk space
 											param = CommonFunctionsObj.GetTotalUsedDiskSpaceXml(VaultNode.SelectSingleNode("VAULTID").InnerText,
-													dFileSize, "ADD", out scalarOutput);
+													dFileSize, "ADD", ref scalarOutput);
 											if (string.IsNullOrEmpty(param) && (!string.IsNullOrEmpty(scalarOutput)))
 											{
 
@@ -524,7 +524,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 							SearchObj.AddFilter("FORUMTITLE", "EQUALTO", "DAM_FORUM", false, "FORUM");
 							SearchObj.AddFields("FORUMID", null, "FORUM");
 							s_SearchResult = null;
-							strRetVal = SearchObj.DoSearch(out s_SearchResult);
+							strRetVal = SearchObj.DoSearch(ref s_SearchResult);
 							if (strRetVal != null)
 							{
 								DAMError.AppendError("DAMENGINE_DIGITALASSET_FORUMEADFAILED",
@@ -660,7 +660,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				SearchObj.AddFields("DIGITALASSETID", "CONTENTREVISION.CONTENTREVISION_CHILDASSET");
 
 				strRetVal = null;
-				ErrorXML = SearchObj.DoSearch(out strRetVal);
+				ErrorXML = SearchObj.DoSearch(ref strRetVal);
 				if (ErrorXML != null)
 				{
 					ALEngineErrorObj.AppendError("DAMENGINE_DIGITALASSET_CONTENTREVISIONREADFAILED",

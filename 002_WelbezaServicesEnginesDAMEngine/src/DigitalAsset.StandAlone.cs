@@ -254,7 +254,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 {
                                     //Check whether the user has editsi access @ section and proceed with the next operation.
                                     if (!SectionObj.IsAccessAllowed(userCollectionWithPolicyXMLNav, sectionId, UserIDNav.Value, "DW_EDITSI_PERMISSION",
-                                            POLNameNav.Value, ref sc_userIDList, ref sc_adminList, ref sc_POLIDList, ref sc_superAdminList))
+                                            POLNameNav.Value, sc_userIDList, sc_adminList, sc_POLIDList, sc_superAdminList))
                                     {
                                         sbPOLExtraInformation.Remove(0, sbPOLExtraInformation.Length);
                                         sbPOLExtraInformation.AppendFormat("User does not have edit access on Section: {0} Path: {1}",

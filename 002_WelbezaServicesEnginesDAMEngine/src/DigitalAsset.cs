@@ -613,7 +613,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             CommonFunctionsObj.ReadAsset_FacetTypeHierarchy(out XPathDocument FacetHierarchyXMLDOC);
                             XPathNodeIterator FacetHierarchyXMLDOCTypeNavi = FacetHierarchyXMLDOC.CreateNavigator().Select("*/RELATEDFACETTYPECOLLECTION/TYPE");
 
-                            CommonFunctionsObj.SetPrimaryKeyandTrackChangesForAllFacetRelationshipNodes(FacetHierarchyXMLDOCTypeNavi, DigitalAssetXMLDoc);
+                            CommonFunctionsObj.SetPrimaryKeyandTrackChangesForAllFacetRelationshipNodes(FacetHierarchyXMLDOCTypeNavi, DigitalAssetXMLDoc, null);
                         }
                     }
                     else
@@ -622,7 +622,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         CommonFunctionsObj.ReadAsset_FacetTypeHierarchy(out XPathDocument FacetHierarchyXMLDOC);
                         XPathNodeIterator FacetHierarchyXMLDOCTypeNavi = FacetHierarchyXMLDOC.CreateNavigator().Select("*/RELATEDFACETTYPECOLLECTION/TYPE");
 
-                        CommonFunctionsObj.SetPrimaryKeyandTrackChangesForAllFacetRelationshipNodes(FacetHierarchyXMLDOCTypeNavi, DigitalAssetXMLDoc);
+                        CommonFunctionsObj.SetPrimaryKeyandTrackChangesForAllFacetRelationshipNodes(FacetHierarchyXMLDOCTypeNavi, DigitalAssetXMLDoc, null);
                     }
                 }
 

@@ -107,7 +107,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					{
 						LogMessageString.Remove(0, LogMessageString.Length);
 						LogMessageString.Append("Failed to retrieve Associated Facet Type Hierarchy.");
-						CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_RELATIONSHIPREADFAILED", debugMessage.ToString(), LogMessageString.ToString(), ErrorXML, null);
+						CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_RELATIONSHIPREADFAILED", debugMessage.ToString(), LogMessageString.ToString(), ErrorXML, null, ErrorType.Error);
 						objALError.AppendError("DAMENGINE_SECTION_ASSOCIATEDFACETTYPESREADFAILED", this.GetType().ToString(), "CopyCollections", null, ErrorXML);
 						strRetVal = objALError.ErrorCollectionXML;
 						return strRetVal;
@@ -137,7 +137,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					{
 						LogMessageString.Remove(0, LogMessageString.Length);
 						LogMessageString.Append("Failed to retrieve the Collection(s).");
-						CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SECTION_COLLECTIONREADFAILED", debugMessage.ToString(), LogMessageString.ToString());
+						CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SECTION_COLLECTIONREADFAILED", debugMessage.ToString(), LogMessageString.ToString(), null, null, ErrorType.Error);
 						objALError.AppendError("DAMENGINE_SECTION_COLLECTIONREADFAILED", this.GetType().ToString(), "CopyCollections", null, ErrorXML);
 						strRetVal = objALError.ErrorCollectionXML;
 						return strRetVal;
@@ -252,7 +252,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								strdict_AdditionalInfo.Add("COLLECTIONNAME", CollectionNode.SelectSingleNode("NAME").InnerText);
 								LogMessageString.Remove(0, LogMessageString.Length);
 								LogMessageString.AppendFormat("Source Section: {0} Target Section: {1}.", SectionPath, TargetSectionPath);
-								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SECTION_COPYCOLLECTIONSFAILED", JobDetailsId, LogMessageString.ToString(), ErrorXML, strdict_AdditionalInfo);
+								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SECTION_COPYCOLLECTIONSFAILED", JobDetailsId, LogMessageString.ToString(), ErrorXML, strdict_AdditionalInfo, ErrorType.Error);
 								CommonFunctionsObj.FormExtraInformationNode(RootCollectionId, CollectionNode.SelectSingleNode("NAME").InnerText, LogMessageString.ToString());
 								objALError.AppendError("DAMENGINE_SECTION_COPYCOLLECTIONSFAILED", this.GetType().ToString(), "CopyCollections", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, ErrorXML);
 							}

@@ -171,7 +171,7 @@ namespace Welbeza.Services.Engines.DAMEngine
               {
                   searchCounter++;
                   strRelations = null;
-                  GetRelationsForType(relationShipType, out strRelations);
+                  GetRelationsForType(relationShipType, ref strRelations);
 
                   strAdditionalInfo += strRelations;
 
@@ -340,7 +340,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
               // Linked assets are read from the source node before its IDs are stripped. The
               // navigator is only built when there are links.
-              ErrorXML = LinkDigitalAssetObj.GetLinkedAssets(DigitalAssetNode.OuterXml, "DIGITALASSET/DIGITALASSETID", out linkedassetsXml);
+              ErrorXML = LinkDigitalAssetObj.GetLinkedAssets(DigitalAssetNode.OuterXml, "DIGITALASSET/DIGITALASSETID", ref linkedassetsXml);
 
               if (ErrorXML != null)
               {
@@ -503,7 +503,7 @@ namespace Welbeza.Services.Engines.DAMEngine
               SearchObj.AddFields("ENTITY", "ACTUALFILE", "CONTENTREVISION.CONTENTREVISION_RENDITION");
               SearchObj.AddFields("ENTITY", "DIGITALASSETID", "CONTENTREVISION.CONTENTREVISION_CHILDASSET");
               searchOutXML = null;
-              ErrorXML = SearchObj.DoSearch(out searchOutXML);
+              ErrorXML = SearchObj.DoSearch(ref searchOutXML);
 
               if (ErrorXML != null)
               {

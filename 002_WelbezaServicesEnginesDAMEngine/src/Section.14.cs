@@ -126,7 +126,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     // GetHierarchialData returns null on success and an error string otherwise.
                     // The sections themselves arrive in strSearchResult.
-                    strResponse = OMIObj.GetHierarchialData(strbldrSearchRequest.ToString(), out strSearchResult);
+                    strResponse = OMIObj.GetHierarchialData(strbldrSearchRequest.ToString(), ref strSearchResult);
 
                     if (null != strResponse)
                     {
@@ -176,7 +176,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // two caches.
                                             if (false == IsAccessAllowed(xmlnodeSectionOwnerTemp.InnerText,
                                                 xmlnodeSecurityPolicyTemp.SelectSingleNode("POLICYDETAILS").InnerXml,
-                                                "DW_DELETE_PERMISSION", out bIsAccessAllowed))
+                                                "DW_DELETE_PERMISSION", ref bIsAccessAllowed))
                                             {
                                                 // The builder is reused for every message, so it is
                                                 // emptied before each one.
@@ -224,7 +224,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                         // owner's ID, not the current user's.
                                         if (false == IsAccessAllowed(xmlnodeSectionOwnerTemp.InnerText,
                                             xmlnodeSecurityPolicyTemp.SelectSingleNode("POLICYDETAILS").InnerXml,
-                                            "DW_DELETE_PERMISSION", out bIsAccessAllowed))
+                                            "DW_DELETE_PERMISSION", ref bIsAccessAllowed))
                                         {
                                             strbldrTemp.Remove(0, strbldrTemp.Length);
                                             strbldrTemp.AppendFormat("User does not have delete access on Section : {0} Path : {1}",

@@ -278,13 +278,13 @@ namespace Welbeza.Services.Engines.DAMEngine
 						{
 							strBuild_Error.AppendFormat("Unable to copy DigitalAsset: {0}. User does not have \"View Original\" access on Source Section: {1}.", xpNex_NoAccessSectionNode.SelectSingleNode("NAME").Value, xpNav_NoAccessSection.SelectSingleNode("PATH").Value );
 							ALEngineErrorObj.AppendError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, null );
-							CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo);
+							CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 						}
 						else if (TypeOfJob == JobType.MOVE)
 						{
 							strBuild_Error.AppendFormat("Unable to move DigitalAsset: {0}. User does not have \"Delete\" access on Source Section: {1}.", xpNex_NoAccessSectionNode.SelectSingleNode("NAME").Value, xpNav_NoAccessSection.SelectSingleNode("PATH").Value );
 							ALEngineErrorObj.AppendError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null,  null );
-							CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo );
+							CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 						}
 
 						// Removal comes after logging, because the values logged are read from the
@@ -314,13 +314,13 @@ namespace Welbeza.Services.Engines.DAMEngine
 						{
 							strBuild_Error.AppendFormat("Unable to copy Collection: {0}. User does not have \"View Original\" access on Source Section: {1}.", xpNex_NoAccessSectionNode.SelectSingleNode("NAME").Value, xpNav_NoAccessSection.SelectSingleNode("PATH").Value );
 							ALEngineErrorObj.AppendError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, null );
-							CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo );
+							CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 						}
 						else if (TypeOfJob == JobType.MOVE)
 						{
 							strBuild_Error.AppendFormat("Unable to move Collection: {0}. User does not have \"Delete\" access on Source Section: {1}.", xpNex_NoAccessSectionNode.SelectSingleNode("NAME").Value, xpNav_NoAccessSection.SelectSingleNode("PATH").Value );
 							ALEngineErrorObj.AppendError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, null );
-							CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo );
+							CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 						}
 
 						xNd_CollectionCollection.RemoveChild(xNd_Collection.ParentNode);
@@ -366,7 +366,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								strBuild_Error.AppendFormat("Unable to copy Section: {0}. User does not have \"View Original\" access on Section: {1}.", xpNav_NoAccessSection.SelectSingleNode("NAME").Value, xpNav_SubSection.SelectSingleNode("PATH").Value );
 						}
 						ALEngineErrorObj.AppendError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, null );
-						CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo );
+						CommonFunctionsObj.LogError("DAMENGINE_COPY_SOURCESECTIONVIEWORIGINALEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 					}
 					else if (TypeOfJob == JobType.MOVE)
 					{
@@ -379,7 +379,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 						}
 						
 						ALEngineErrorObj.AppendError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", this.GetType().ToString(), "CopyMoveContents", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, null );
-						CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo );
+						CommonFunctionsObj.LogError("DAMENGINE_MOVE_SOURCESECTIONDELETEACCESSDENIED", CatalogJobID, strBuild_Error.ToString(), null, strdict_AdditionalInfo, ErrorType.Error);
 					}
 
 					// The section node is removed whichever of the two cases applied.

@@ -10,7 +10,7 @@ namespace Welbeza.Services.Engines.DAMEngine
     /// <summary>
     /// This class defines the services offered by the DAM Engine that deals with Section object
     /// </summary>
-    public partial class Section : Welbeza.Services.ALBaseEngine
+    public partial class Section : Welbeza.ALBaseEngine
     {
 
         /// <summary>

@@ -279,7 +279,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					SearchObj.AddFields("ONMEDIASERVER", "SECTION.SECTION_VAULT");
 					SearchObj.AddFields("USERID", "SECTION.SECTION_OWNER");
 					ReturnXML = null;
-					ErrorXML = SearchObj.DoSearch(out ReturnXML);
+					ErrorXML = SearchObj.DoSearch(ref ReturnXML);
 
 					if (ErrorXML != null)
 					{
@@ -452,7 +452,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					{
 						// A fresh ID is taken per section. After the loop, SectionID holds the
 						// deepest section's ID.
-						Welbeza.UniqueID.Read(out SectionID);
+						Welbeza.UniqueID.Read(ref SectionID);
 
 						SectionIDObj.InnerText = SectionID.ToString();
 						SectionRelationSectionIDObj.InnerText = ParentIDObj.InnerText;
@@ -531,7 +531,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			string CartContent = null;
 			string XML = null;
 			string ReturnXML = null;
-			Cart CartObj = null;
+			Engines.Cart CartObj = null;
 			XmlDocument DOM = null;
 			XmlNode RootElement = null;
 			XmlNode DigitalAssetListObj = null;
@@ -576,7 +576,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				SearchObj.AddFields("USERID", "SECTION.SECTION_OWNER");
 
 				CartSearchXML = null;
-				XML = SearchObj.DoSearch(out CartSearchXML);
+				XML = SearchObj.DoSearch(ref CartSearchXML);
 				if (XML != null)
 				{
 					ALEngineErrorObj.AppendError("DAMENGINE_SECTION_TARGETSECTIONREADFAILED", base.GetType().ToString(), "PasteFromCart", null, XML);
@@ -663,8 +663,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 				CartContent = sourceDoc.InnerXml;
 
-				CartObj = new Cart(base.UserID, base.Language, base.TenantName);
-				XML = CartObj.PasteFromCart(CartContent, out ReturnXML);
+				CartObj = new Engines.Cart(base.UserID, base.Language, base.TenantName);
+				XML = CartObj.PasteFromCart(CartContent, ref ReturnXML);
 				if (XML == null)
 				{
 					if (ReturnXML != null)

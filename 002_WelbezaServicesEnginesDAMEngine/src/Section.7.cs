@@ -531,7 +531,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             PartialCopyMovePossible = true;
                                             // A denied folder removes only its own matching
                                             // entries from the cart, and the other folders go on.
-                                            RemoveDeniedAccessNodesFromCopyJobXML(section, cartDocument, catalogJobId.ToString(), TypeOfJob);
+                                            RemoveDeniedAccessNodesFromCopyJobXML(section, cartDocument, catalogJobId.ToString(), TypeOfJob, false, null, null);
                                         }
                                     }
                                     else
@@ -670,7 +670,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 strbld_Request.Append("</INPUT>");
                 // If the request to the media processor fails, the job record stays and, for a
                 // MOVE, the cart has already been cleared.
-                errorXml = mediaRequestRouter.SendRequestToMediaProcessor(strbld_Request.ToString(), "COPY_MOVE", "1");
+                errorXml = mediaRequestRouter.SendRequestToMediaProcessor(strbld_Request.ToString(), "COPY_MOVE", "1", null);
                 if (!string.IsNullOrEmpty(errorXml))
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_DIGITALASSET_STAMPING_MSMQREQUEST_FAILED", GetType().ToString(), "Stamp_Copy_Move_CatalogJob", (Exception)null, errorXml);

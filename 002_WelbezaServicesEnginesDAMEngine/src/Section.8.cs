@@ -296,7 +296,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                              RelationPath);
                 // A non-empty Result is the error XML from the search, and OutputXML is only read
                 // when Result is empty.
-                Result = this.OMIObj.GetHierarchialData(responseXml.ToString(), out OutputXML);
+                Result = this.OMIObj.GetHierarchialData(responseXml.ToString(), ref OutputXML);
                 if (!(string.IsNullOrEmpty(Result)))
                 {
                     this.ALEngineErrorObj.AppendError("DAMENGINE_SECTION_TARGETSECTIONREADFAILED", base.GetType().ToString(), "Copy", null, Result);
@@ -326,7 +326,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // If the target has an owner but no policy, SPID is still null here and
                         // SPID.ToString() throws. The exception lands in the catch block and the
                         // SECURITYPOLICYNOTFOUND branch below is not reached.
-                        Result = this.obj_DAMSearch.GetSecurityPolicyDetails(SPID.ToString(), out OutputXML);
+                        Result = this.obj_DAMSearch.GetSecurityPolicyDetails(SPID.ToString(), ref OutputXML);
                         if (Result != null)
                         {
                             this.ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONSECURITYPOLICYREADFAILED", base.GetType().ToString(), "SetAccessRights", null, Result);
@@ -788,7 +788,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             
             string PasteFromCartInputXML = null;
             string XMLPrimarySecToMove = null;
-            Cart CartInst = null;
+            Engines.Cart CartInst = null;
             XmlNodeList CollectionNodeList = null, SectionNodeList = null, DigitalAssetNodeList = null;
             StringBuilder sbCollectionlist = null, sbSectionlist = null, sbDigitalAssetList = null;
             XmlNode currentXmlNode = null;
@@ -799,7 +799,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             {
                 // The target's access rights are checked first, and this also supplies the primary
                 // section and the job name that the move uses.
-                Result = checkTargetSectionAccessRights(TargetSectionID, out PrimarySectionID, out MoveJobName);
+                Result = checkTargetSectionAccessRights(TargetSectionID, ref PrimarySectionID, ref MoveJobName);
                 if (Result != null) return Result;
 
                 // Generating a Paste From Cart input xml.
@@ -854,10 +854,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 PasteFromCartInputXML = CartContentInstXMLDoc.InnerXml;
                 
                 // Read the cart contents
-                CartInst = new Cart(base.UserID, base.Language, base.TenantName);
+                CartInst = new Engines.Cart(base.UserID, base.Language, base.TenantName);
                 // A null Result together with a null XMLPrimarySecToMove is treated as an empty
                 // cart, and null is returned.
-                Result = CartInst.PasteFromCart(PasteFromCartInputXML, out XMLPrimarySecToMove);
+                Result = CartInst.PasteFromCart(PasteFromCartInputXML, ref XMLPrimarySecToMove);
                 if (Result == null)
                 {
                     if (XMLPrimarySecToMove != null)

@@ -48,7 +48,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             ALEngineErrorObj = new ALEngineError();
             CommonFunctionsObj = new CommonFunctions(UserID, Language, TenantName);
             ObjUserGroup = new UserGroup(UserID, Language, TenantName);
-            ObjUserGroup.IsUserAdmin(UserID, out IsUserAdministrator);
+            ObjUserGroup.IsUserAdmin(UserID, ref IsUserAdministrator);
         }
         public Section(ulong SessionID, ulong UserID, string Language, string TenantName) :
             base(SessionID, UserID, Language, TenantName)
@@ -56,7 +56,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             ALEngineErrorObj = new ALEngineError();
             CommonFunctionsObj = new CommonFunctions(UserID, Language, TenantName);
             ObjUserGroup = new UserGroup(UserID, Language, TenantName);
-            ObjUserGroup.IsUserAdmin(UserID, out IsUserAdministrator);
+            ObjUserGroup.IsUserAdmin(UserID, ref IsUserAdministrator);
         }
         #endregion Constructors
 
@@ -111,7 +111,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     SearchObj.AddFields("ENTITY", null, "SECTION.SECTION_SECURITYPOLICY");
                     SearchObj.AddFields("VAULTTYPE", "SECTION.SECTION_VAULT");
                     string strSearchResultXML = null;
-                    ErrorXML = SearchObj.DoSearch(out strSearchResultXML);
+                    ErrorXML = SearchObj.DoSearch(ref strSearchResultXML);
                     if (ErrorXML != null)
                     {
                         ALEngineErrorObj.AppendError("DAMENGINE_SECTION_PARENTSECTIONREADFAILED", this.GetType().ToString(), "CreateSection", null, ErrorXML);
@@ -325,7 +325,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchObj.AddFields("ENTITY", null, "SECTION");
                 SearchObj.AddFields("VAULTID", "SECTION.SECTION_VAULT");
                 SearchResultXML = null;
-                strErrorXML = SearchObj.DoSearch(out SearchResultXML);
+                strErrorXML = SearchObj.DoSearch(ref SearchResultXML);
                 if (strErrorXML != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONREADFAILED", this.GetType().ToString(), "DeleteSection", null, strErrorXML);
@@ -430,7 +430,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchObj.AddFields("USERID", "SECTION.SECTION_OWNER");
                 SearchObj.AddFields("ENTITY", null, "SECTION.SECTION_SECURITYPOLICY");
                 strSearchOutputXML = null;
-                strErrorXML = SearchObj.DoSearch(out strSearchOutputXML);
+                strErrorXML = SearchObj.DoSearch(ref strSearchOutputXML);
                 if (strErrorXML != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONREADFAILED", this.GetType().ToString(), "UpdateSection", null, strErrorXML);
@@ -490,7 +490,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 objOperationQueue.AddOperation(objOperation);
                 strOperationXML = objOperationQueue.Xml;
 
-                if (!CommonFunctionsObj.ImpersonateUser("Admin", out u64UserID, out u64ServiceAccountID))
+                if (!CommonFunctionsObj.ImpersonateUser("Admin", ref u64UserID, ref u64ServiceAccountID))
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_IMPERSONATINGUSERFAILED", this.GetType().ToString(), "UpdateSection", null, null);
                     strErrorDetailsXML = ALEngineErrorObj.ErrorCollectionXML;
@@ -553,7 +553,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     SearchObj.AddFields("NAME", "SECTION");
                     SearchObj.AddFields("PATH", "SECTION");
                     string strSearchOutputXML = null;
-                    ErrorXML = SearchObj.DoSearch(out strSearchOutputXML);
+                    ErrorXML = SearchObj.DoSearch(ref strSearchOutputXML);
                     if (ErrorXML != null)
                     {
 
@@ -583,7 +583,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         SearchObj.AddFields("SECTIONID", "SECTION");
                         SearchObj.AddFields("PATH", "SECTION");
                         strSubSectionSearchResultXML = null;
-                        ErrorXML = SearchObj.DoSearch(out strSubSectionSearchResultXML);
+                        ErrorXML = SearchObj.DoSearch(ref strSubSectionSearchResultXML);
                         if (ErrorXML != null)
                         {
                             ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SUBSECTIONREADFAILED", this.GetType().ToString(), "FormOperationNodesForUpdatingPath", null, ErrorXML);
