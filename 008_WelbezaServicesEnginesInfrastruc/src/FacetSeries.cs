@@ -122,7 +122,7 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
         strValue = "<EXCELCOMPLETEFILEPATH>" + ExcelFileFullPath + "</EXCELCOMPLETEFILEPATH>";
         InputXML = Welbeza.ALCommon.InsertBefore(ref InputXML, "</FACETSERIESCONFIGFOREXCEL>", ref strValue);
 
-        InfrastructureEngine.InfrastructureEngineClass _InfrastructureEngineClass = new InfrastructureEngineClass(SessionID, UserID, Language, TenantName);
+        InfrastructureEngineClass _InfrastructureEngineClass = new InfrastructureEngineClass(SessionID, UserID, Language, TenantName);
 
         FacetSeriesListDataXML = Welbeza.ALCommon.GetInnerValue(ref InputXML, "<FACETSERIESLISTDATAXML>", "</FACETSERIESLISTDATAXML>");
 

@@ -5,8 +5,6 @@ using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Framework.Search;
 using Welbeza.Diagnostic;
-using Welbeza.ALCommon;
-using Welbeza.ALCommon.ALQueryObject;
 
 namespace Welbeza.Services.Engines.InfrastructureEngine
 {

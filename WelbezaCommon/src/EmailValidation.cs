@@ -7,7 +7,7 @@ namespace Welbeza
     {
         private static readonly Regex obj_EmailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
-        public static bool IsValidEmail(string str_Email)
+        public bool IsValidEmail(string str_Email)
         {
             return !string.IsNullOrEmpty(str_Email) && obj_EmailRegex.IsMatch(str_Email.Trim());
         }

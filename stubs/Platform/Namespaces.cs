@@ -1,0 +1,21 @@
+// Stand-in: namespaces of the platform that the repo's files import with a using but take no type from (each holds an internal marker, so that the namespace stands in the assembly).
+namespace Welbeza.Services.Common.ALCommonExtension { internal class NamespaceMarker { } }
+namespace Welbeza.Services.Common.ObjectManagerInterface { internal class NamespaceMarker { } }
+namespace Welbeza.Services.Common.SessionManagerInterface { internal class NamespaceMarker { } }
+namespace Welbeza.Services.Engines.EngineCommon { internal class NamespaceMarker { } }
+namespace Welbeza.Services.Caching { internal class NamespaceMarker { } }
+namespace Welbeza.Common { internal class NamespaceMarker { } }
+namespace Welbeza.Framework.Datastate { internal class NamespaceMarker { } }
+namespace Welbeza.Framework.Search { internal class NamespaceMarker { } }
+namespace Welbeza.Service { internal class NamespaceMarker { } }
+namespace Welbeza.LibraryObjects { internal class NamespaceMarker { } }
+namespace Welbeza.Implementors { internal class NamespaceMarker { } }
+namespace Welbeza.Security { internal class NamespaceMarker { } }
+namespace Welbeza.TMSEngine { internal class NamespaceMarker { } }
+namespace Welbeza.ObjectManager { internal class NamespaceMarker { } }
+namespace Welbeza.ObjectManagerInterface { internal class NamespaceMarker { } }
+namespace Welbeza.CommonObjects { internal class NamespaceMarker { } }
+namespace Welbeza.ALServiceExceptionProcessorInterface { internal class NamespaceMarker { } }
+namespace Welbeza.MediaRequestRouterInterface { internal class NamespaceMarker { } }
+namespace Welbeza.WebServices.WelbezaSearchWS { internal class NamespaceMarker { } }
+namespace Welbeza.Services.Common.ALCommon { internal class NamespaceMarker { } }
