@@ -29,9 +29,14 @@ namespace Welbeza
             obj_Doc.Load(ALCommon.GetConfigurationXMLPath() + "MediaRequestRouter.xml");
             XmlElement xe_Area = (XmlElement)obj_Doc.SelectSingleNode("MEDIAREQUESTROUTER/AREA[@Name='" + AreaName + "']");
             if (xe_Area == null) return ALEngineError.PrepareErrorXML("The media request router has no area " + AreaName + ".");
-            LocalPath = xe_Area.GetAttribute("LocalPath");
-            NetworkPath = xe_Area.GetAttribute("NetworkPath");
+            LocalPath = Rooted(xe_Area.GetAttribute("LocalPath"));
+            NetworkPath = Rooted(xe_Area.GetAttribute("NetworkPath"));
             return null;
+        }
+
+        private static string Rooted(string str_Path)
+        {
+            return System.IO.Path.IsPathRooted(str_Path) || str_Path.StartsWith("\\\\") ? str_Path : ALCommon.GetInstallationDir() + str_Path;
         }
     }
 }
