@@ -9,7 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper;
-using Welbeza.Controls.FormManager.FormHelper;
+//using Welbeza.Controls.FormManager.FormHelper;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

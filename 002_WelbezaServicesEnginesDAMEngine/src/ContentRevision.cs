@@ -2,8 +2,8 @@ using System;
 using System.Xml;
 using System.Text;
 using Welbeza.Framework;
-using Welbeza.ALCommonExtension;
-using Welbeza.Services.DirectoryEngine;
+//using Welbeza.ALCommonExtension;
+//using Welbeza.Services.DirectoryEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Diagnostic;
 

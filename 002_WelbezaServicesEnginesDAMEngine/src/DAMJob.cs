@@ -1182,7 +1182,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				// The lock only serializes writes made through this instance.
 				lock(this)
 				{
-					string Path = GetInstallationDir ();
+					string Path = ALCommon.GetInstallationDir ();
 					int LastIndex_Forward = PageName.LastIndexOf ('/');
 					int LastIndex_DOT = PageName.LastIndexOf ('.');
 					// This trims a page path to its base name and replaces spaces with

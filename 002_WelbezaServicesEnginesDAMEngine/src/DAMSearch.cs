@@ -10,7 +10,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using Welbeza.Framework;
-using Welbeza.Services.Architecture;
+//using Welbeza.Services.Architecture;
 using Welbeza.Services.Engines.AuditsEngine;
 
 namespace Welbeza.Services.Engines.DAMEngine

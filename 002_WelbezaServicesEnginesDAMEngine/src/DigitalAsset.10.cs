@@ -9,30 +9,30 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Collections.Specialized;
-using ALMediaProcessorProxy;
-using ALBinHexProxy;
-using Microsoft.Interop.WSWrapper;
+//using ALMediaProcessorProxy;
+//using ALBinHexProxy;
+//using Microsoft.Interop.WSWrapper;
 
 //Welbeza Custom Namespaces
-using Welbeza.Contracts.Engines.TMSEngine;
-using Welbeza.AccessControlToken;
+//using Welbeza.Contracts.Engines.TMSEngine;
+//using Welbeza.AccessControlToken;
 using Welbeza.Framework;
-using Welbeza.Framework.OMInterface.M.DS;
-using Welbeza.Framework.OMInterface;
-using Welbeza.ObjectManager.DataManager;
-using Welbeza.ObjectManager.M.DS;
+//using Welbeza.Framework.OMInterface.M.DS;
+//using Welbeza.Framework.OMInterface;
+//using Welbeza.ObjectManager.DataManager;
+//using Welbeza.ObjectManager.M.DS;
 using Welbeza.Services.Common.ALCommon;
 using Welbeza.Services.Engines.AuditsEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Services.Engines.INFRAEngine;
-using Welbeza.Services.Engines.ShoppingCartEngine;
+//using Welbeza.Services.Engines.INFRAEngine;
+//using Welbeza.Services.Engines.ShoppingCartEngine;
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.Engines.UWLEngine;
-using Welbeza.Services.Engines.WrapperEngine;
+//using Welbeza.Services.Engines.UWLEngine;
+//using Welbeza.Services.Engines.WrapperEngine;
 using Welbeza.Services.Engines.SubscriptionEngine;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
-using Welbeza.Services.Engines.ALCommonExtension.MDS;
+//using Welbeza.Services.Engines.ALCommonExtension.MDS;
 using Welbeza.Services.Engines.NotificationEngine;
 
 #endregion

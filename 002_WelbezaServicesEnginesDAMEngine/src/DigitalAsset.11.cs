@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.Text;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Services.Engines.DigitalCatalogEngine;
+//using Welbeza.Services.Engines.DigitalCatalogEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.AuditsEngine;

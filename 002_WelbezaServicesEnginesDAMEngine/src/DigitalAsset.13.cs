@@ -7,9 +7,9 @@ using System.Xml.XPath;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
-using Welbeza.AuditsEngine.SysAuditsManager;
-using Welbeza.AuditsEngine.SysExceptionHandler;
-using Welbeza.Notification;
+//using Welbeza.AuditsEngine.SysAuditsManager;
+//using Welbeza.AuditsEngine.SysExceptionHandler;
+//using Welbeza.Notification;
 using Welbeza.Services.Engines.TMSEngine;
 
 #endregion

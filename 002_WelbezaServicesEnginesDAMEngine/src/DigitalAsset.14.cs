@@ -9,8 +9,8 @@ using System.Data;
 using System.Security.Cryptography;
 using System.Text;
 
-using ALEngine.ALException;
-using Welbeza.UMS;
+//using ALEngine.ALException;
+//using Welbeza.UMS;
 using Welbeza;
 
 namespace Welbeza.Services.Engines.DAMEngine

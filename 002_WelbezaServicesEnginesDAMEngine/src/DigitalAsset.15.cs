@@ -10,7 +10,7 @@ using Welbeza.Services.Engines.AuditsEngine;
 using Welbeza.Services.Engines.SubscriptionEngine;
 
 
-using Welbeza.Services.RenderingEngines.ManagedMediaProcessorWrapper;
+//using Welbeza.Services.RenderingEngines.ManagedMediaProcessorWrapper;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
 

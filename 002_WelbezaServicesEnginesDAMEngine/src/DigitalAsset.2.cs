@@ -9,7 +9,7 @@ using System.Xml.XPath;
 using System.Linq;
 using System.Text;
 using System.IO;
-using Welbeza.ALConfiguration.ConfigurationManagement;
+//using Welbeza.ALConfiguration.ConfigurationManagement;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using Welbeza.Security;
@@ -19,7 +19,7 @@ using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.AuditsEngine;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.SubscriptionEngine;
-using Welbeza.Auditing;
+//using Welbeza.Auditing;
 namespace Welbeza.Services.Engines.DAMEngine
 {
     public partial class DigitalAsset : ALBaseEngine

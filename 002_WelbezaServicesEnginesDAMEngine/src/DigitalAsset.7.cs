@@ -2,29 +2,29 @@
 
 using System;
 using System.Xml;
-using MessageBoardEngine.Util;
-using Welbeza.OM.SchemaGeneratorService;
-using Welbeza.OM.SchemaGeneratorService.Proxy;
+//using MessageBoardEngine.Util;
+//using Welbeza.OM.SchemaGeneratorService;
+//using Welbeza.OM.SchemaGeneratorService.Proxy;
 
 using Welbeza;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
-using Welbeza.DirectoryEngine.Proxy;
-using Welbeza.SubscriptionEngine.Proxy;
-using Welbeza.InfrastructureEngine.Proxy;
-using Welbeza.UGMEngine.Proxy;
-using Welbeza.TMSEngine.Proxy;
-using Welbeza.DAMEngine.Proxy;
-using Welbeza.ALCommon;
-using Welbeza.Services.Plugin;
-using Welbeza.AuditsEngine.Proxy;
+//using Welbeza.DirectoryEngine.Proxy;
+//using Welbeza.SubscriptionEngine.Proxy;
+//using Welbeza.InfrastructureEngine.Proxy;
+//using Welbeza.UGMEngine.Proxy;
+//using Welbeza.TMSEngine.Proxy;
+//using Welbeza.DAMEngine.Proxy;
+//using Welbeza.ALCommon;
+//using Welbeza.Services.Plugin;
+//using Welbeza.AuditsEngine.Proxy;
 using Welbeza.Services.Engines.MessageBoardEngine;
 using System.Configuration.Provider;
-using Interop.MEDIAPROCESSORWRAPPERLib;
-using Welbeza.InfrastructureEngine.XMLRenderer;
+//using Interop.MEDIAPROCESSORWRAPPERLib;
+//using Welbeza.InfrastructureEngine.XMLRenderer;
 using System.Linq;
-using Welbeza.ALCommonExtension;
-using Welbeza.NotificationEngine.Proxy;
+//using Welbeza.ALCommonExtension;
+//using Welbeza.NotificationEngine.Proxy;
 
 #endregion
 namespace Welbeza.Services.Engines.DAMEngine

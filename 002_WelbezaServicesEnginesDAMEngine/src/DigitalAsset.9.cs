@@ -8,7 +8,7 @@ using System.IO;
 using System.Collections.Specialized;
 using Welbeza.Services.Engines.SubscriptionEngine;
 using MEDIAPROCESSORWRAPPERLib;
-using ManagedMediaProcessorWrapper;
+//using ManagedMediaProcessorWrapper;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -6,9 +6,9 @@ using System.Collections.Specialized;
 using Welbeza;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.MPSecurity;
-using Welbeza.SRSecurity;
-using Welbeza.EngineCommon;
+//using Welbeza.MPSecurity;
+//using Welbeza.SRSecurity;
+//using Welbeza.EngineCommon;
 using Welbeza.ObjectManager;
 
 using System.Text;
@@ -17,7 +17,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 
-using Welbeza.ManagedMediaProcessorWrapper;
+//using Welbeza.ManagedMediaProcessorWrapper;
 using BINHEXTRACTLib;
 using System.Xml.Linq;
 

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 using Welbeza;
 using Welbeza.Framework;
 
-using EngineCommon;
+//using EngineCommon;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.AuditsEngine;
 
@@ -29,7 +29,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         private WelbezaSearch obj_WelbezaSearch;
         private System.Collections.Specialized.StringDictionary strdict_AdditionalInfo;
         private bool IsUserAdmin;
-        private UserGroup UserGroupObj;
+        private UGMEngine.UserGroup UserGroupObj;
         private bool IsAssetExpiryEnabled;
         private string str_IsAssetExpiryEnabled;
         private Welbeza.ALCommon ALCommonObj;
@@ -63,7 +63,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             ALCommonObj = new Welbeza.ALCommon(TenantName, UserID.ToString(), SessionID.ToString(), Language);
 
             SectionObj = new Section(UserID, Language, TenantName);
-            UserGroupObj = new UserGroup(UserID, Language, TenantName);
+            UserGroupObj = new UGMEngine.UserGroup(UserID, Language, TenantName);
             UserGroupObj.IsUserAdmin(UserID, ref IsUserAdmin);
             ALCommonObj.GetTenantSetting(TenantName, "ENABLEASSETEXPIRY", out str_IsAssetExpiryEnabled);
             if (String.Compare(str_IsAssetExpiryEnabled, "true", true) == 0)

@@ -6,7 +6,7 @@ using System.Collections.Specialized;
 using Welbeza;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
-using Welbeza.ALCommonExtension;
+//using Welbeza.ALCommonExtension;
 using Welbeza.ObjectManagerInterface;
 using Welbeza.Services.Engines.AuditsEngine;
 

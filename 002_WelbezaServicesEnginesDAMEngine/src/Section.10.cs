@@ -8,15 +8,15 @@ using System.Text;
 using System.Collections.Generic;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.UGMEngine;
-using Interop.BINHEXTRACTLib;
-using SubscriptionEngine;
+//using Interop.BINHEXTRACTLib;
+//using SubscriptionEngine;
 using System.Collections;
 using Welbeza.Services.Engines.AuditsEngine;
 using System.Globalization;
 using Welbeza.Services.Engines.MessageBoardEngine;
 
-using ALCommon;
-using ALCommonExtension;
+//using ALCommon;
+//using ALCommonExtension;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using Welbeza.Framework;
-using Welbeza.Services.ApplicationBlocks.Data;
+//using Welbeza.Services.ApplicationBlocks.Data;
 using Welbeza.Services.Engines.AuditsEngine;
 
 namespace Welbeza.Services.Engines.DAMEngine
@@ -38,7 +38,7 @@ namespace Welbeza.Services.Engines.DAMEngine
           string rootXml = null;
           #region "Variable[s] decleration"
           string copydigitalassetsXml;
-          string linkedassetsXml;
+          string linkedassetsXml = null;
           XmlNode tempChildNode;
           Cataloger CatalogerObj = null;
           XmlNode DigitalAssetIDNode;

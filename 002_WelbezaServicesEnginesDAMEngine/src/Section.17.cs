@@ -4,17 +4,17 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Xml;
 
-using Welbeza.ObjectInterfaces.OceanCore;
-using Welbeza.ObjectInterfaces.OceanCore.Messaging;
-using Welbeza.Services.Engines.Security;
+//using Welbeza.ObjectInterfaces.OceanCore;
+//using Welbeza.ObjectInterfaces.OceanCore.Messaging;
+//using Welbeza.Services.Engines.Security;
 using Welbeza.Services.Engines.TMSEngine;
-using ALCommon;
-using Welbeza.BulkOperationProvider;
-using FileHelper = Welbeza.FileManager.FileHelper;
-using Welbeza.FileOperations;
-using Welbeza.Monitoring;
-using PluginManager;
-using Queries = Welbeza.ObjectInterfaces.OceanCore.Queries;
+//using ALCommon;
+//using Welbeza.BulkOperationProvider;
+//using FileHelper = Welbeza.FileManager.FileHelper;
+//using Welbeza.FileOperations;
+//using Welbeza.Monitoring;
+//using PluginManager;
+//using Queries = Welbeza.ObjectInterfaces.OceanCore.Queries;
 
 
 namespace Welbeza.Services.Engines.DAMEngine

@@ -7,9 +7,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 	using System.Xml.XPath;
 	using System.Xml.Linq;
 	using System.Xml.Serialization; 
-	using Welbeza.Services.Base;
-	using Welbeza.Services.Interface;
-	using Welbeza.Services.ObjectManager;	
+//	using Welbeza.Services.Base;
+//	using Welbeza.Services.Interface;
+//	using Welbeza.Services.ObjectManager;	
 	using Welbeza;
 
 	public partial class Section : ALBaseEngine

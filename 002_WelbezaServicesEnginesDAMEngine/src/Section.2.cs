@@ -7,7 +7,7 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Data;
 using System.Xml;
-using Welbeza.OM;
+//using Welbeza.OM;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 

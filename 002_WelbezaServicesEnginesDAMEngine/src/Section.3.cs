@@ -1,8 +1,8 @@
 using System;
 using System.Xml;
 
-using WelbeZa.EngineConsumer;
-using Welbeza.Services.Engines.Directory;
+//using WelbeZa.EngineConsumer;
+//using Welbeza.Services.Engines.Directory;
 
 
 namespace Welbeza.Services.Engines.DAMEngine

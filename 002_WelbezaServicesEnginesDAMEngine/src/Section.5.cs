@@ -7,18 +7,18 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Utils;
-using Welbeza.Utils.Common;
-using Welbeza.Utils.Logging;
-using Welbeza.Framework.Error.ErrorStores;
-using Welbeza.Framework.Constants;
-using Welbeza.Framework.Constants.CommonConstants;
-using Welbeza.Common.Data;
-using Welbeza.Common.Data.DataAccess;
-using Welbeza.Services.Engines.Common;
-using Welbeza.Services.Engines.Common.Constants;
-using Welbeza.Services.Engines.DAMEngine.Common;
-using Welbeza.Common.Plugins;
+//using Welbeza.Utils;
+//using Welbeza.Utils.Common;
+//using Welbeza.Utils.Logging;
+//using Welbeza.Framework.Error.ErrorStores;
+//using Welbeza.Framework.Constants;
+//using Welbeza.Framework.Constants.CommonConstants;
+//using Welbeza.Common.Data;
+//using Welbeza.Common.Data.DataAccess;
+//using Welbeza.Services.Engines.Common;
+//using Welbeza.Services.Engines.Common.Constants;
+//using Welbeza.Services.Engines.DAMEngine.Common;
+//using Welbeza.Common.Plugins;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -5,7 +5,7 @@ using System.Collections.Specialized;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.Plugins.PluginManager;
+//using Welbeza.Services.Plugins.PluginManager;
 using Welbeza.Services.Engines.NotificationEngine;
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -412,7 +412,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                         // The asset type's facet relationships are fetched once and used to tell
                         // which child elements of an asset are facet relations.
-                        Result = TMEngineInst.GetAssociatedObjectTypes("ENTITY", "DIGITALASSET", out TypeInfo);
+                        Result = TMEngineInst.GetAssociatedObjectTypes("ENTITY", "DIGITALASSET", ref TypeInfo);
                         if (!(string.IsNullOrEmpty(Result)))
                         {
                             this.ALEngineErrorObj.AppendError("ENGINECOMMON_DIGITALASSET_ASSOCIATEDOBJECTTYPESREADFAILED", base.GetType().ToString(), "Copy", null, Result);
@@ -510,7 +510,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // The primary key field of the facet type is looked up
                                             // once and cached per type name. A type with no
                                             // primary key field is never added to the hashtables.
-                                            Result = TMEngineInst.GetTypeInfobyName("FACET", tmpStr1, out FacetTypeInfo);
+                                            Result = TMEngineInst.GetTypeInfobyName("FACET", tmpStr1, ref FacetTypeInfo);
                                             // Result is ignored here. An empty FacetTypeInfo is
                                             // the only sign of failure, and in that case the type
                                             // stays uncached.

@@ -285,7 +285,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string JobNotificationStatus = "Success";
             string JobNotificationRequestingUserName = null;
             string JobNotificationRequestorUserName = null;
-            UserGroup objUG = null;
+            UGMEngine.UserGroup objUG = null;
             XPathDocument xPathUser = null;
             XPathNavigator xPathNavUser = null;
             string strOutput_Searched = null;
@@ -544,7 +544,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     else
                     {
                         xPathUser = new XPathDocument(new StringReader(ReceiverUserName));
-                        objUG = new UserGroup(_UserID, Language, tenantName);
+                        objUG = new UGMEngine.UserGroup(_UserID, Language, tenantName);
                         // Create xPathNavigator over which we search for userid.
                         xPathNavUser = xPathUser.CreateNavigator();
                         xPathNavUser = xPathNavUser.SelectSingleNode("USERCOLLECTION/USER");

@@ -36,7 +36,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         private WelbezaSearch obj_WelbezaSearch = null;
         private bool IsUserAdministrator = false;
         private DAMSearch obj_DAMSearch = null;
-        private UserGroup ObjUserGroup = null;
+        private UGMEngine.UserGroup ObjUserGroup = null;
 
         #endregion Private Members
 
@@ -47,7 +47,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         {
             ALEngineErrorObj = new ALEngineError();
             CommonFunctionsObj = new CommonFunctions(UserID, Language, TenantName);
-            ObjUserGroup = new UserGroup(UserID, Language, TenantName);
+            ObjUserGroup = new UGMEngine.UserGroup(UserID, Language, TenantName);
             ObjUserGroup.IsUserAdmin(UserID, ref IsUserAdministrator);
         }
         public Section(ulong SessionID, ulong UserID, string Language, string TenantName) :
@@ -55,7 +55,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         {
             ALEngineErrorObj = new ALEngineError();
             CommonFunctionsObj = new CommonFunctions(UserID, Language, TenantName);
-            ObjUserGroup = new UserGroup(UserID, Language, TenantName);
+            ObjUserGroup = new UGMEngine.UserGroup(UserID, Language, TenantName);
             ObjUserGroup.IsUserAdmin(UserID, ref IsUserAdministrator);
         }
         #endregion Constructors

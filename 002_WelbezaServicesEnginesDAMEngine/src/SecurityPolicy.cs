@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using System.Security;
-using Welbeza.Objects;
+//using Welbeza.Objects;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using System.Collections.Specialized;
@@ -148,7 +148,7 @@ public class SecurityPolicy : ALBaseEngine
         XPathNavigator xpathDocsearchNavg = null;
         XPathNodeIterator oItrSectionNode = null;
         string sSectionID = null;
-        UserGroup objUserGroup = null;
+        UGMEngine.UserGroup objUserGroup = null;
         bool bIsAdmin = false;
         string sCompleteAccess=null;
         try
@@ -512,7 +512,7 @@ public class SecurityPolicy : ALBaseEngine
                                 SecAttrBldr.Append("</ACCESSCONTROLENTRY>");
 
                                 /* For Admin user assign complete access */
-                                objUserGroup = new UserGroup(UserID, Language, TenantName);
+                                objUserGroup = new UGMEngine.UserGroup(UserID, Language, TenantName);
                                 iOwnerUserID = 0;
                                 // If the owner ID does not parse, 0 is passed to IsUserAdmin.
                                 UInt64.TryParse(oSectionNode.Value, out iOwnerUserID);

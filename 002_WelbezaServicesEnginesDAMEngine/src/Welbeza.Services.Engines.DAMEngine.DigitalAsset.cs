@@ -6,7 +6,7 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.Search.Engines;
+//using Welbeza.Search.Engines;
 
 
 namespace Welbeza.Services.Engines.DAMEngine

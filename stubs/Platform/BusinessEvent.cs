@@ -6,7 +6,7 @@ using Welbeza.Framework;
 namespace Welbeza
 {
     /// <summary>Records the changes of tracked entities.</summary>
-    public class BusinessEvent
+    public partial class BusinessEvent
     {
         /// <summary>Records a change (its XML, solution, user and time); returns null or error XML.</summary>
         public static string AppendChangeByRelationship(string SessionID, string UserID, string TenantName, string Language, string SolutionName,

@@ -5,7 +5,7 @@ using Welbeza.Framework;
 namespace Welbeza
 {
     /// <summary>The search engine; the tenant comes from the constructor or from the search's SESSIONINFO.</summary>
-    public class WelbezaSearch
+    public partial class WelbezaSearch
     {
         private OMInterface obj_OM;
 

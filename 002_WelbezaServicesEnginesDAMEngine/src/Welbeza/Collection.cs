@@ -22,64 +22,64 @@ using System.Collections.Generic;
 using System.Configuration;
 
 
-using
+//using
 
-EngineCommon
+//EngineCommon
 
-;
+//;
 
 using Microsoft.Win32;
 
-using ManagedMediaProcessorWrapper;
+//using ManagedMediaProcessorWrapper;
 
 using Welbeza;
 
 using Welbeza.Common;
 
-using Welbeza.ALCommon;
+//using Welbeza.ALCommon;
 
 using Welbeza.Diagnostic;
 
 using Welbeza.Framework;
 
-using Welbeza.Outputs;
+//using Welbeza.Outputs;
 
-using Welbeza.Utilities;
+//using Welbeza.Utilities;
 
 using System.Collections.Specialized;
 
-using Welbeza.Services.Engines.Audit;
+//using Welbeza.Services.Engines.Audit;
 
-using Welbeza.Services.Engines.AuditX;
+//using Welbeza.Services.Engines.AuditX;
 
-using Welbeza.Services.Engines.Catalog;
+//using Welbeza.Services.Engines.Catalog;
 
-using Welbeza.Services.Engines.DirectoryManager;
+//using Welbeza.Services.Engines.DirectoryManager;
 
-using Welbeza.Services.Engines.Messaging;
+//using Welbeza.Services.Engines.Messaging;
 
-using Welbeza.Services.Engines.Navigation;
+//using Welbeza.Services.Engines.Navigation;
 
-using Welbeza.Services.Engines.Reporting;
+//using Welbeza.Services.Engines.Reporting;
 
-using Welbeza.Services.Engines.ScheduledTask;
+//using Welbeza.Services.Engines.ScheduledTask;
 
-using Welbeza.Services.Engines.Subscription;
+//using Welbeza.Services.Engines.Subscription;
 
-using Welbeza.Services.Engines.Translation;
+//using Welbeza.Services.Engines.Translation;
 
-using Welbeza.Services.Engines.TMS;
+//using Welbeza.Services.Engines.TMS;
 
-using Welbeza.Services.Engines.UGM;
+//using Welbeza.Services.Engines.UGM;
 
-using Welbeza.Services.Engines.Vault;
+//using Welbeza.Services.Engines.Vault;
 
-using Welbeza.Services.Engines.Workflow;
+//using Welbeza.Services.Engines.Workflow;
 
 
-using Welbeza.Services.Engines.Notification;
+//using Welbeza.Services.Engines.Notification;
 
-using Welbeza.Services.Engines.Infrastructure;
+//using Welbeza.Services.Engines.Infrastructure;
 
 
 
@@ -2608,7 +2608,7 @@ short MarkedAsDeleted = 0;
 
 bool IsAdminOrInAdminGroup = false;
 
-UserGroup UserGroupObj = null;
+UGMEngine.UserGroup UserGroupObj = null;
 
 bool IsAdmin = false;
 
@@ -2626,7 +2626,7 @@ MessageBuilder = new StringBuilder();
 
 strdict_AdditionalInfo = new System.Collections.Specialized.StringDictionary();
 
-UserGroupObj = new UserGroup(base.UserID, base.Language, base.TenantName);
+UserGroupObj = new UGMEngine.UserGroup(base.UserID, base.Language, base.TenantName);
 
 UserGroupObj.IsUserAdmin(base.UserID, ref IsAdmin);
 
@@ -3065,7 +3065,7 @@ XmlNode AssemblyIDNode = null;
 
 ulong AssemblyID = 0;
 
-UserGroup UserGroupObj = null;
+UGMEngine.UserGroup UserGroupObj = null;
 
 bool IsAdmin = false;
 
@@ -3073,7 +3073,7 @@ try
 
 {
 
-UserGroupObj = new UserGroup(base.UserID, base.Language, base.TenantName);
+UserGroupObj = new UGMEngine.UserGroup(base.UserID, base.Language, base.TenantName);
 
 UserGroupObj.IsUserAdmin(base.UserID, ref IsAdmin);
 
