@@ -5,12 +5,6 @@ namespace Welbeza
     /// <summary>The escaping helpers the custom controls use.</summary>
     public partial class ALSpecialCharHandling
     {
-        /// <summary>Trims a value and XML-escapes it.</summary>
-        public static string TrimAndReplaceSpecialChars(string str_Value)
-        {
-            return str_Value == null ? null : EncodeSpecialCharactersWOTrim(str_Value.Trim());
-        }
-
         /// <summary>Escapes a value for a single- or double-quoted JavaScript string.</summary>
         public static string EncodeSpecialCharactersForJS(string str_Value)
         {
