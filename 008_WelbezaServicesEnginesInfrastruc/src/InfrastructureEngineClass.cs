@@ -796,6 +796,7 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                     objXPathNodeIterator_NextIDObjects = objXPathNavigatorInputXML_ROOT.Select("NEXTIDCOLLECTION/NEXTID");
                     foreach (XPathNavigator objXPathNavigatorInputXML_ObjectIDNode_CURRENT in objXPathNodeIterator_NextIDObjects)
                     {
+                        str_ObjectIDSeriesName = null; str_NextIDPK = null; str_NextIDPKFromDB = null;
                         objXPathNavigatorInputXML_SeriesNameNode = objXPathNavigatorInputXML_ObjectIDNode_CURRENT.SelectSingleNode("OBJECTIDSERIESNAME");
                         if (objXPathNavigatorInputXML_SeriesNameNode != null)
                         {
