@@ -8,8 +8,8 @@ namespace Welbeza.Examples
     /// <summary>
     /// Does the web-service host's part for an engine: creates an engine class of a part for a user, language and tenant,
     /// calls one public method with the arguments given (@file reads a file's text; out parameters take none), and prints what
-    /// comes back.
-    /// Usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS METHOD [ARG...]
+    /// comes back. With no METHOD it only creates the engine class and prints "CREATED: " and its type.
+    /// Usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS [METHOD [ARG...]]
     /// </summary>
     public class Program
     {
@@ -28,13 +28,18 @@ namespace Welbeza.Examples
                     case "--tenant": str_Tenant = args[int_Arg + 1]; break;
                 }
             }
-            if (args.Length - int_Arg < 3)
+            if (args.Length - int_Arg < 2)
             {
-                Console.Error.WriteLine("usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS METHOD [ARG...]");
+                Console.Error.WriteLine("usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS [METHOD [ARG...]]");
                 return 2;
             }
             Assembly obj_Assembly = Assembly.Load(args[int_Arg]);
             Type obj_Type = obj_Assembly.GetTypes().First(t => t.Name == args[int_Arg + 1] || t.FullName == args[int_Arg + 1]);
+            if (args.Length - int_Arg == 2)
+            {
+                Console.WriteLine("CREATED: " + CreateEngine(obj_Type, ulng_Session, ulng_User, str_Language, str_Tenant).GetType().FullName);
+                return 0;
+            }
             string[] arr_Values = args.Skip(int_Arg + 3).Select(a => a.StartsWith("@") ? File.ReadAllText(a.Substring(1)) : a).ToArray();
             MethodInfo obj_Method = obj_Type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .First(m => m.Name == args[int_Arg + 2] && m.GetParameters().Count(p => !p.IsOut) == arr_Values.Length);
