@@ -169,7 +169,8 @@ namespace Welbeza.WebServices.ALMSOfficeProcessorWS
             }
         }
 
-        /// <summary>Writes the import template of an entity: one sheet per type of the schema (the entity, then its facets), each with its fields.</summary>
+        /// <summary>Writes the import template of an entity: one sheet per type of the schema (the entity, then each
+        /// related type under its relationship's name), each with its fields.</summary>
         public string GenerateImportExcelTemplateForEntity(string ConfigFilePath, ref string FileCollectionXML)
         {
             try
@@ -184,7 +185,8 @@ namespace Welbeza.WebServices.ALMSOfficeProcessorWS
                         List<string> lst_Names = new List<string>();
                         lst_Names.Add(Text(xe_Type, "PRIMARYKEY"));
                         foreach (XmlNode xn_Field in xe_Type.SelectNodes("FIELDCOLLECTION/FIELD/FIELDNAME")) lst_Names.Add(xn_Field.InnerText);
-                        AddSheet(obj_Book, obj_Sheets, Text(xe_Type, "TYPENAME"), lst_Names, new List<List<string>>());
+                        AddSheet(obj_Book, obj_Sheets, xe_Type.HasAttribute("RelationshipName") ? xe_Type.GetAttribute("RelationshipName") : Text(xe_Type, "TYPENAME"),
+                            lst_Names, new List<List<string>>());
                     }
                 }
                 FileCollectionXML = FileCollection(str_Path, Path.GetFileName(str_Path.Replace('\\', '/')));

@@ -42,7 +42,7 @@ namespace Welbeza.Services.Engines.TMSEngine
 
     public partial class TMEngine
     {
-        /// <summary>A type's schema from the relationship list: TYPE{TYPENAME, OBJECTTYPE, PRIMARYKEY, FIELDCOLLECTION/FIELD{FIELDNAME, DATATYPE, NAMEDHIERARCHYID}}.</summary>
+        /// <summary>A type's schema from the relationship list: TYPE{TYPENAME, OBJECTTYPE, PRIMARYKEY, FIELDCOLLECTION/FIELD{FIELDNAME, DATATYPE, [NAMEDHIERARCHYID]}}.</summary>
         public string GetTypeInfobyName(string ObjectType, string TypeName, ref string OutputXml)
         {
             OutputXml = TypeInfo(TypeName.ToUpper(), "");
@@ -68,8 +68,8 @@ namespace Welbeza.Services.Engines.TMSEngine
                 str_Attributes, str_Type, Relationships.IsFacetType(str_Type) ? "FACET" : "ENTITY", Relationships.PrimaryKey(str_Type));
             foreach (XmlElement xe_Field in Relationships.Fields(str_Type))
             {
-                sb_Out.AppendFormat("<FIELD><FIELDNAME>{0}</FIELDNAME><DATATYPE>{1}</DATATYPE><NAMEDHIERARCHYID>{2}</NAMEDHIERARCHYID></FIELD>",
-                    xe_Field.GetAttribute("Name"), xe_Field.GetAttribute("DataType"), xe_Field.GetAttribute("NamedHierarchyID"));
+                sb_Out.AppendFormat("<FIELD><FIELDNAME>{0}</FIELDNAME><DATATYPE>{1}</DATATYPE>{2}</FIELD>", xe_Field.GetAttribute("Name"), xe_Field.GetAttribute("DataType"),
+                    xe_Field.HasAttribute("NamedHierarchyID") ? "<NAMEDHIERARCHYID>" + xe_Field.GetAttribute("NamedHierarchyID") + "</NAMEDHIERARCHYID>" : "");
             }
             return sb_Out.Append("</FIELDCOLLECTION></TYPE>").ToString();
         }
