@@ -25,5 +25,18 @@ namespace Welbeza
             }
             return obj_Sb.ToString();
         }
+
+        /// <summary>Trims a value and XML-escapes it.</summary>
+        public static string TrimAndReplaceSpecialChars(string str_Value)
+        {
+            return str_Value == null ? null : EncodeSpecialCharactersWOTrim(str_Value.Trim());
+        }
+
+        /// <summary>Turns the five XML escapes back into their characters.</summary>
+        public static string DecodeSpecialCharacters(string str_Value)
+        {
+            if (string.IsNullOrEmpty(str_Value)) return str_Value;
+            return str_Value.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
+        }
     }
 }
