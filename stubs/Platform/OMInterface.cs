@@ -38,6 +38,7 @@ namespace Welbeza.Framework
                 {
                     XmlDocument obj_Queue = new XmlDocument();
                     obj_Queue.LoadXml(OperationQueueXml);
+                    lst_PendingLinks.Clear();
                     foreach (XmlElement xe_Operation in obj_Queue.SelectNodes("INPUTXML/OPERATION"))
                     {
                         string str_Error = RunOperation(obj_Store, xe_Operation);
@@ -46,6 +47,12 @@ namespace Welbeza.Framework
                             obj_Store.Reload();
                             return ALEngineError.PrepareErrorXML(str_Error);
                         }
+                    }
+                    string str_Pending = LinkPending(obj_Store);
+                    if (str_Pending != null)
+                    {
+                        obj_Store.Reload();
+                        return ALEngineError.PrepareErrorXML(str_Pending);
                     }
                     obj_Store.Save();
                     OperationQueueXml = obj_Queue.OuterXml;
@@ -68,6 +75,7 @@ namespace Welbeza.Framework
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
+            if (str_Object == "RELATION" || str_Object == "AUTHORIZATION") return RunLinkOperation(obj_Store, str_Object, str_Method, xe_Operation, xe_Input);
             switch (str_Method)
             {
                 case "CREATEDATA":
@@ -289,6 +297,11 @@ namespace Welbeza.Framework
                 XmlDocument obj_Queue = new XmlDocument();
                 obj_Queue.LoadXml(OperationQueueXml);
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
+                if (Text(xe_Operation, "METHOD").ToUpper() == "READRELATIONSHIPBYNAME")
+                {
+                    OutputXml = RelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"));
+                    return OutputXml == null ? ALEngineError.PrepareErrorXML("The relationship " + Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']") + " is not in the relationship list.") : null;
+                }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
                     return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");
