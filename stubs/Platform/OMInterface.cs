@@ -149,7 +149,7 @@ namespace Welbeza.Framework
                 {
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
                     string str_Target = xe_Child.InnerText.Trim();
-                    if (str_Target.Length == 0) continue;
+                    if (str_Target.Length == 0 || xe_Child.SelectSingleNode("*") != null) continue;
                     if (IsParentSide(obj_Rel, xe_Stored, xe_Child))
                     {
                         string str_Error = LinkFromParent(obj_Store, obj_Rel, xe_Stored, xe_Input, xe_Child, str_Target);
