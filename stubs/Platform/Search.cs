@@ -13,7 +13,7 @@ namespace Welbeza.Framework
     /// and every facet with SEARCHALLFACETS TRUE. Filters (EQUALTO, NOTEQUALTO, IN, LIKE, STARTSWITH) are all to hold;
     /// a filter with RELATIONSHIPNAME holds where a related entity matches it.
     /// </summary>
-    internal static class OMSearch
+    internal static partial class OMSearch
     {
         internal static string Run(EntityStore obj_Store, string str_SearchXml)
         {
@@ -25,9 +25,14 @@ namespace Welbeza.Framework
             XmlElement xe_Target = (XmlElement)xe_Search.SelectSingleNode("TARGETENTITY");
             StringBuilder sb_Out = new StringBuilder();
             sb_Out.Append("<" + str_Type + "COLLECTION>");
+            List<XmlElement> lst_Found = new List<XmlElement>();
             foreach (XmlElement xe_Instance in obj_Store.Instances(str_Type))
             {
                 if (!Matches(obj_Store, str_Type, xe_Instance, xe_Target == null ? null : xe_Target.SelectNodes("FILTERLIST/FILTER"))) continue;
+                lst_Found.Add(xe_Instance);
+            }
+            foreach (XmlElement xe_Instance in SortAndLimit(xe_Search, lst_Found))
+            {
                 sb_Out.Append(Project(obj_Store, str_Type, xe_Instance, xe_Target, bln_AllFacets));
             }
             sb_Out.Append("</" + str_Type + "COLLECTION>");
@@ -85,9 +90,9 @@ namespace Welbeza.Framework
                     string str_Other;
                     List<XmlElement> lst_Related = Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other);
                     sb_Out.Append("<" + obj_Rel.Name + ">");
-                    foreach (XmlElement xe_Related in lst_Related)
+                    lst_Related = lst_Related.FindAll(delegate(XmlElement xe_Related) { return Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER")); });
+                    foreach (XmlElement xe_Related in SortAndLimit(xe_Relationship, lst_Related))
                     {
-                        if (!Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER"))) continue;
                         sb_Out.Append(Project(obj_Store, str_Other, xe_Related, xe_Relationship, false));
                     }
                     sb_Out.Append("</" + obj_Rel.Name + ">");
