@@ -1023,7 +1023,7 @@ CartDoc = new XmlDocument();
 
 CartDoc.LoadXml(TmpReturnXML);
 
-DigitalAssetIDNodeList = CartDoc.SelectNodes("CARTCOLLECTION/CART_DIGITALASSET/DIGITALASSET");
+DigitalAssetIDNodeList = CartDoc.SelectNodes("CARTCOLLECTION/CART/CART_DIGITALASSET/DIGITALASSET");
 
 DigtalAssetbuilder = new StringBuilder();
 
