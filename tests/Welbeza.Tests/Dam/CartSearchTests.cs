@@ -1,0 +1,55 @@
+using Welbeza.Tests.Infra;
+using Xunit;
+
+namespace Welbeza.Tests.Dam
+{
+    /// <summary>The cart and the DAM searches, run for Acme through the engine example.</summary>
+    public class CartSearchTests
+    {
+        private const string ASSETSEARCH = "<SEARCH><SESSIONINFO TenantName='Acme' Language='English' UserID='102'/><TARGETOBJECT>DIGITALASSET</TARGETOBJECT>" +
+            "<TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><SORTLIST><SORTEXPRESSION><FIELDNAME>NAME</FIELDNAME><SORTORDER>ASC</SORTORDER></SORTEXPRESSION></SORTLIST>" +
+            "<TARGETENTITY>{0}<SELECTLIST><EXPRESSION><FIELDNAME>NAME</FIELDNAME></EXPRESSION></SELECTLIST>" +
+            "<RELATIONSHIP NAME='SECTION_DIGITALASSET'><SELECTLIST><EXPRESSION><FIELDNAME>SECTIONID</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP>{1}</TARGETENTITY></SEARCH>";
+
+        [Fact]
+        public void CartContentsAreListedSortedCountedAndCleared()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                string str_Contents = InfraInstall.Value(obj_Dam.Dam("DAMSearch", "GetCartContents",
+                    "<DAMCARTCONTENT><DIGITALASSET><SORTCOLUMN>NAME</SORTCOLUMN><SORTORDER>ASC</SORTORDER></DIGITALASSET></DAMCARTCONTENT>", ""), "CartContents");
+                Assert.True(str_Contents.IndexOf("Harbour.jpg") > 0 && str_Contents.IndexOf("Harbour.jpg") < str_Contents.IndexOf("Sunrise.jpg"), str_Contents);
+                Assert.Equal("2", InfraInstall.Value(obj_Dam.Dam("DAMSearch", "GetCartContentCount"), "CartContentCount"));
+
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Cart", "ClearFromCart",
+                    "<CARTCONTENT><CART_DIGITALASSET><DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID></DIGITALASSET></CART_DIGITALASSET></CARTCONTENT>"), "RETURN"));
+                Assert.Equal("1", InfraInstall.Value(obj_Dam.Dam("DAMSearch", "GetCartContentCount"), "CartContentCount"));
+            }
+        }
+
+        [Fact]
+        public void ExecuteSearchGivesSectionAssetsInOrder()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                string str_Out = obj_Dam.Dam("DAMSearch", "ExecuteSearch", string.Format(ASSETSEARCH, "", ""),
+                    "<SEARCHCONFIGURATION><REMOVEDUPLICATENODES>TRUE</REMOVEDUPLICATENODES></SEARCHCONFIGURATION>", "");
+                Assert.Contains("str_SearchOutputXML: <SEARCHOUTPUTXML><DIGITALASSETCOLLECTION>", str_Out);
+                Assert.True(str_Out.IndexOf("Harbour.jpg") < str_Out.IndexOf("Sunrise.jpg"), str_Out);
+            }
+        }
+
+        [Fact]
+        public void GetLinkedAssetsGivesTheAssetsLinkedToAnAsset()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                string str_Filter = "<FILTERLIST><FILTER><EXPRESSION>DIGITALASSETID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>2002</EXPRESSIONVALUE></FILTER></FILTERLIST>";
+                string str_Linked = "<RELATIONSHIP NAME='DIGITALASSET_LINKASSET'><SELECTLIST><EXPRESSION><FIELDNAME>NAME</FIELDNAME></EXPRESSION></SELECTLIST>" +
+                    "<RELATIONSHIP NAME='SECTION_DIGITALASSET'><SELECTLIST><EXPRESSION><FIELDNAME>SECTIONID</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP></RELATIONSHIP>";
+                string str_Out = InfraInstall.Value(obj_Dam.Dam("DAMSearch", "GetLinkedAssets", string.Format(ASSETSEARCH, str_Filter, str_Linked), ""), "str_SearchOutputXML");
+                Assert.Contains("<DIGITALASSET_LINKASSET><DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME></DIGITALASSET></DIGITALASSET_LINKASSET>", str_Out);
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Welbeza.Tests.Infra;
+
+namespace Welbeza.Tests.Dam
+{
+    /// <summary>
+    /// A temporary install (InfraInstall) whose tenant Acme holds a DefaultSP policy, a root section of vault Main with two
+    /// assets (one linked to the other) and a collection, a second section, the administrator's cart with both assets and
+    /// a user who is no administrator; runs part 002's engine classes through the engine example.
+    /// </summary>
+    public sealed class CollInstall : IDisposable
+    {
+        public const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
+        public const string NONADMIN = "2006";
+        public readonly InfraInstall Install = new InfraInstall();
+
+        private const string FIXTURE =
+            "<SECURITYPOLICY><SECURITYPOLICYID>2000</SECURITYPOLICYID><POLICYNAME>DefaultSP</POLICYNAME><POLICYDETAILS><SECURITYPOLICY>" +
+            "<OWNER_PERMISSION OMAccessRightValue='DW_COMPLETE_ACCESS'/><EVERYONE_PERMISSION OMAccessRightValue='DW_READ_PERMISSION'/>" +
+            "<DW_COMPLETE_ACCESS OMAccessRightValue='DW_COMPLETE_ACCESS'/></SECURITYPOLICY></POLICYDETAILS></SECURITYPOLICY>" +
+            "<SECTION><SECTIONID>2001</SECTIONID><NAME>Main</NAME><PATH>Main</PATH><ISROOTSECTION>1</ISROOTSECTION><MARKEDASDELETED>0</MARKEDASDELETED>" +
+            "<ISSYSTEMVAULT>0</ISSYSTEMVAULT><SECTION_VAULT TYPE='RELATION'>2</SECTION_VAULT><SECTION_OWNER TYPE='RELATION'>102</SECTION_OWNER>" +
+            "<SECTION_SECURITYPOLICY TYPE='RELATION'>2000</SECTION_SECURITYPOLICY><SECTION_DIGITALASSET TYPE='RELATION'>2002</SECTION_DIGITALASSET>" +
+            "<SECTION_DIGITALASSET TYPE='RELATION'>2003</SECTION_DIGITALASSET><SECTION_COLLECTION TYPE='RELATION'>2004</SECTION_COLLECTION></SECTION>" +
+            "<DIGITALASSET><DIGITALASSETID>2002</DIGITALASSETID><NAME>Sunrise.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED>" +
+            "<DIGITALASSET_LINKASSET TYPE='RELATION'>2003</DIGITALASSET_LINKASSET></DIGITALASSET>" +
+            "<DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED></DIGITALASSET>" +
+            "<COLLECTION><COLLECTIONID>2004</COLLECTIONID><NAME>Seaside</NAME><MARKEDASDELETED>0</MARKEDASDELETED><COLLECTION_OWNER TYPE='RELATION'>102</COLLECTION_OWNER></COLLECTION>" +
+            "<CART><CARTID>2005</CARTID><CART_DIGITALASSET TYPE='RELATION'>2002</CART_DIGITALASSET><CART_DIGITALASSET TYPE='RELATION'>2003</CART_DIGITALASSET></CART>" +
+            "<USER><USERID>2006</USERID><LOGINNAME>jdoe</LOGINNAME><STATUS>Active</STATUS></USER>" +
+            "<SECTION><SECTIONID>2007</SECTIONID><NAME>Archive</NAME><PATH>Main\\Archive</PATH><MARKEDASDELETED>0</MARKEDASDELETED><ISSYSTEMVAULT>0</ISSYSTEMVAULT>" +
+            "<SECTION_VAULT TYPE='RELATION'>2</SECTION_VAULT><SECTION_OWNER TYPE='RELATION'>102</SECTION_OWNER><SECTION_SECURITYPOLICY TYPE='RELATION'>2000</SECTION_SECURITYPOLICY></SECTION>";
+
+        public CollInstall()
+        {
+            string str_Path = Install.InstallDir + "Acme/Data/EntityStore.xml";
+            string str_Store = File.ReadAllText(str_Path);
+            str_Store = str_Store.Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE='RELATION'>2005</USER_CART>").Replace("</STORE>", FIXTURE + "</STORE>");
+            File.WriteAllText(str_Path, str_Store);
+        }
+
+        /// <summary>Runs a method of a DAM engine class as the administrator (102) and gives the example's output.</summary>
+        public string Dam(string str_Class, string str_Method, params string[] args)
+        {
+            return RunAs(null, str_Class, str_Method, args);
+        }
+
+        /// <summary>Runs a method of a DAM engine class as a user (null: the administrator).</summary>
+        public string RunAs(string str_User, string str_Class, string str_Method, params string[] args)
+        {
+            int int_First = str_User == null ? 0 : 2;
+            string[] arr_All = new string[args.Length + 3 + int_First];
+            if (str_User != null) { arr_All[0] = "--user"; arr_All[1] = str_User; }
+            arr_All[int_First] = ASSEMBLY; arr_All[int_First + 1] = str_Class; arr_All[int_First + 2] = str_Method;
+            args.CopyTo(arr_All, int_First + 3);
+            return Install.Run(arr_All);
+        }
+
+        public string Store { get { return Install.Store; } }
+
+        public void Dispose()
+        {
+            Install.Dispose();
+        }
+    }
+}
