@@ -173,7 +173,7 @@ namespace Welbeza.Framework
                 {
                     XmlNode xn_Field = xe_Stored.SelectSingleNode(str_Name);
                     if (xn_Field == null) xn_Field = xe_Stored.AppendChild(obj_Store.Doc.CreateElement(str_Name));
-                    xn_Field.InnerXml = xe_Child.InnerXml;
+                    xn_Field.InnerXml = FieldValue(xn_Field, xe_Child);
                 }
             }
             return null;
