@@ -5,9 +5,10 @@ using Welbeza.Tests.Infra;
 namespace Welbeza.Tests.Dam
 {
     /// <summary>
-    /// A temporary install (InfraInstall) whose tenant Acme holds a DefaultSP policy, a root section of vault Main with two
-    /// assets (one linked to the other) and a collection, a second section, the administrator's cart with both assets and
-    /// a user who is no administrator; runs part 002's engine classes through the engine example.
+    /// A temporary install (InfraInstall) whose tenant Acme holds a DefaultSP policy, a root section of vault Main (mounted in
+    /// the temporary folder) with two assets (one linked to the other, one with a revision and its original rendition) and a
+    /// collection, a second section, the administrator's cart with both assets and a user who is no administrator; runs
+    /// part 002's engine classes through the engine example.
     /// </summary>
     public sealed class CollInstall : IDisposable
     {
@@ -23,8 +24,14 @@ namespace Welbeza.Tests.Dam
             "<ISSYSTEMVAULT>0</ISSYSTEMVAULT><SECTION_VAULT TYPE='RELATION'>2</SECTION_VAULT><SECTION_OWNER TYPE='RELATION'>102</SECTION_OWNER>" +
             "<SECTION_SECURITYPOLICY TYPE='RELATION'>2000</SECTION_SECURITYPOLICY><SECTION_DIGITALASSET TYPE='RELATION'>2002</SECTION_DIGITALASSET>" +
             "<SECTION_DIGITALASSET TYPE='RELATION'>2003</SECTION_DIGITALASSET><SECTION_COLLECTION TYPE='RELATION'>2004</SECTION_COLLECTION></SECTION>" +
-            "<DIGITALASSET><DIGITALASSETID>2002</DIGITALASSETID><NAME>Sunrise.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED>" +
-            "<DIGITALASSET_LINKASSET TYPE='RELATION'>2003</DIGITALASSET_LINKASSET></DIGITALASSET>" +
+            "<DIGITALASSET><DIGITALASSETID>2002</DIGITALASSETID><NAME>Sunrise.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED><ASSETEXPIRED>0</ASSETEXPIRED>" +
+            "<HASCHILDS>0</HASCHILDS><NEXTVERSIONNUMBER>2</NEXTVERSIONNUMBER><DATECATALOGED/><DIGITALASSET_LINKASSET TYPE='RELATION'>2003</DIGITALASSET_LINKASSET>" +
+            "<DIGITALASSET_CONTENTREVISION TYPE='RELATION'>2010</DIGITALASSET_CONTENTREVISION><DIGITALASSET_CURRENTREVISION TYPE='RELATION'>2010</DIGITALASSET_CURRENTREVISION>" +
+            "<DIGITALASSET_CURRENTORIGINALRENDITION TYPE='RELATION'>2011</DIGITALASSET_CURRENTORIGINALRENDITION></DIGITALASSET>" +
+            "<CONTENTREVISION><CONTENTREVISIONID>2010</CONTENTREVISIONID><VERSIONNUMBER>1</VERSIONNUMBER><COMMENTS>first</COMMENTS>" +
+            "<CONTENTREVISION_RENDITION TYPE='RELATION'>2011</CONTENTREVISION_RENDITION></CONTENTREVISION>" +
+            "<ASSETRENDITION><ASSETRENDITIONID>2011</ASSETRENDITIONID><NAME>Sunrise.jpg</NAME><RENDITIONTYPE>ORIGINAL</RENDITIONTYPE><FILESIZE>5</FILESIZE>" +
+            "<FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><PATH>Sunrise.jpg</PATH><NAME>Sunrise.jpg</NAME></FILE></FILESYSTEM></ASSETRENDITION>" +
             "<DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED></DIGITALASSET>" +
             "<COLLECTION><COLLECTIONID>2004</COLLECTIONID><NAME>Seaside</NAME><MARKEDASDELETED>0</MARKEDASDELETED><COLLECTION_OWNER TYPE='RELATION'>102</COLLECTION_OWNER></COLLECTION>" +
             "<CART><CARTID>2005</CARTID><CART_DIGITALASSET TYPE='RELATION'>2002</CART_DIGITALASSET><CART_DIGITALASSET TYPE='RELATION'>2003</CART_DIGITALASSET></CART>" +
@@ -36,7 +43,8 @@ namespace Welbeza.Tests.Dam
         {
             string str_Path = Install.InstallDir + "Acme/Data/EntityStore.xml";
             string str_Store = File.ReadAllText(str_Path);
-            str_Store = str_Store.Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE='RELATION'>2005</USER_CART>").Replace("</STORE>", FIXTURE + "</STORE>");
+            str_Store = str_Store.Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE='RELATION'>2005</USER_CART>").Replace("</STORE>", FIXTURE + "</STORE>")
+                .Replace("<MOUNTPOINT>Vaults/Main</MOUNTPOINT>", "<MOUNTPOINT>" + Install.Root + "/vaults/Main</MOUNTPOINT><TOTALUSEDSPACE>100</TOTALUSEDSPACE>");
             File.WriteAllText(str_Path, str_Store);
         }
 
