@@ -147,6 +147,7 @@ namespace Welbeza
             if (!IsXmlFragment(str_Xml)) return str_Xml;
             XmlDocument obj_Doc = new XmlDocument();
             obj_Doc.LoadXml("<R>" + str_Xml + "</R>");
+            if (obj_Doc.DocumentElement.SelectSingleNode("*") == null) return obj_Doc.DocumentElement.InnerText;
             XmlNode xn_Message = obj_Doc.SelectSingleNode("//ERROR/MESSAGE");
             return xn_Message == null ? null : xn_Message.InnerText;
         }
