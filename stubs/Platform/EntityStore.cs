@@ -1,5 +1,6 @@
 // Stand-in for the platform's database behind the object manager: one entity store per tenant, kept in one XML file
-// (<install><tenant>\Data\EntityStore.xml), loaded on first use and saved after each successful write.
+// (<install><tenant>\Data\EntityStore.xml), loaded on first use (again when another process
+// changed the file) and saved after each successful write.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ namespace Welbeza.Framework
 
         internal XmlDocument Doc;
         private string str_Path;
+        private DateTime dt_Loaded;
 
         /// <summary>The store of a tenant, loaded on first use; an empty store where the file is absent.</summary>
         internal static EntityStore Get(string str_Tenant)
@@ -31,9 +33,12 @@ namespace Welbeza.Framework
                     obj_Store = new EntityStore();
                     obj_Store.str_Path = str_Path;
                     obj_Store.Doc = new XmlDocument();
-                    if (File.Exists(str_Path)) obj_Store.Doc.Load(str_Path);
-                    else obj_Store.Doc.LoadXml("<STORE/>");
+                    obj_Store.Reload();
                     dic_Stores[str_Path] = obj_Store;
+                }
+                else if (File.Exists(str_Path) && File.GetLastWriteTimeUtc(str_Path) != obj_Store.dt_Loaded)
+                {
+                    obj_Store.Reload();
                 }
                 return obj_Store;
             }
@@ -44,13 +49,16 @@ namespace Welbeza.Framework
         {
             Directory.CreateDirectory(Path.GetDirectoryName(str_Path.Replace('\\', Path.DirectorySeparatorChar)));
             Doc.Save(str_Path);
+            dt_Loaded = File.GetLastWriteTimeUtc(str_Path);
         }
 
         /// <summary>Reloads the store from its file, dropping the writes of a failed batch.</summary>
         internal void Reload()
         {
+            Doc = new XmlDocument();
             if (File.Exists(str_Path)) Doc.Load(str_Path);
             else Doc.LoadXml("<STORE/>");
+            dt_Loaded = File.Exists(str_Path) ? File.GetLastWriteTimeUtc(str_Path) : DateTime.MinValue;
         }
 
         internal IEnumerable<XmlElement> Instances(string str_Type)
