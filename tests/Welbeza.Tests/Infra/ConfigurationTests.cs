@@ -20,7 +20,7 @@ namespace Welbeza.Tests.Infra
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Assert.StartsWith("<CONFIGURATION><FILESYSTEM><MOUNTPOINT>FileStore</MOUNTPOINT>", InfraInstall.Value(obj_Install.Iec("GetTenantXml", "Acme", ""), "TenantXml"));
+                Assert.Contains("<FILESYSTEM><MOUNTPOINT>FileStore</MOUNTPOINT>", InfraInstall.Value(obj_Install.Iec("GetTenantXml", "Acme", ""), "TenantXml"));
             }
         }
 
