@@ -139,6 +139,12 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                             else if (iAutoUnlockHours == 0 && string.Compare(sUserSendEmailFlag, "True", true) == 0)
                             {
                                 sRecipientId = objXmlDocument_UserDetailsCollection.SelectSingleNode("USERCOLLECTION/USER/USERID").InnerText;
+                                GetUserXml("ADMIN", out str_BusinessEvent);
+                                if (!string.IsNullOrEmpty(str_BusinessEvent))
+                                {
+                                    objXmlDocument_UserDetailsCollection.LoadXml(str_BusinessEvent);
+                                    sAdminEmailAddress = objXmlDocument_UserDetailsCollection.SelectSingleNode("USERCOLLECTION/USER/EMAILID").InnerText;
+                                }
                                 sendMail(sRecipientId, sAdminEmailAddress, LoginName, sFirstName, sLastName, sAutoUnlockHours, sLoginFailureCount, true, false);
                             }
                         }

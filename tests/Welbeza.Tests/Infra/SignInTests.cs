@@ -48,6 +48,24 @@ namespace Welbeza.Tests.Infra
         }
 
         [Fact]
+        public void ALockoutWithoutAutoUnlockTellsTheUserTheAdministratorsAddress()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Tenant = obj_Install.InstallDir + "Acme/Configuration/XML/Acme.xml";
+                System.IO.File.WriteAllText(str_Tenant, System.IO.File.ReadAllText(str_Tenant).Replace("<AUTOUNLOCKHOURS>1<", "<AUTOUNLOCKHOURS>0<"));
+                obj_Install.Iec("CreateEntityInstance", "<USER><USERID>200</USERID><LOGINNAME>jdoe</LOGINNAME><PASSWORD>" + ADMIN_PASSWORD + "</PASSWORD>"
+                    + "<FIRSTNAME>John</FIRSTNAME><LASTNAME>Doe</LASTNAME><EMAILID>jdoe@acme.example</EMAILID><STATUS>Active</STATUS></USER>");
+                for (int i = 0; i < 3; i++) Connect(obj_Install, "jdoe", "wrong");
+                Assert.Contains("ACCOUNT_LOCKED", Connect(obj_Install, "jdoe", "wrong"));
+                System.Xml.XmlDocument obj_Store = new System.Xml.XmlDocument();
+                obj_Store.LoadXml(obj_Install.Store);
+                System.Xml.XmlNode xn_Mail = obj_Store.SelectSingleNode("STORE/NOTIFICATION/NOTIFICATIONXML/NOTIFICATION[@TypeID='7451'][CHANNELCOLLECTION//USERID='200']");
+                Assert.Equal("admin@acme.example", xn_Mail.SelectSingleNode("MESSAGE/ADMINEMAIL").InnerText);
+            }
+        }
+
+        [Fact]
         public void SystemConnectTokenLetsImpersonateUser()
         {
             using (InfraInstall obj_Install = new InfraInstall())
