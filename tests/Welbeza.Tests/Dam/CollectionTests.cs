@@ -96,6 +96,16 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void MoveCollectionNeedsCreateRightOnTheTargetSection()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Collection", "MoveCollection", "2007", LIST), "RETURN"));
+                Assert.Contains("DAMENGINE_COLLECTION_ACCESSDENIED", obj_Dam.RunAs(CollInstall.NONADMIN, "Collection", "MoveCollection", "2007", LIST));
+            }
+        }
+
+        [Fact]
         public void CollectionChangesOwnerAndIsDeleted()
         {
             using (CollInstall obj_Dam = new CollInstall())

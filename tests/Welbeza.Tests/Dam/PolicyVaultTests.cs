@@ -50,6 +50,17 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void UpdatedPolicyGrantsItsNewGroupOnTheSectionsThatUseIt()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("SecurityPolicy", "UpdateSecurityPolicy",
+                    string.Format(POLICY, "<SECURITYPOLICYID>2000</SECURITYPOLICYID>", "DefaultSP", "DW_READ_PERMISSION")), "RETURN"));
+                Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(obj_Dam.Store, "<ACCESSORTYPE>GROUP</ACCESSORTYPE>\\s*<ACCESSORID>8</ACCESSORID>").Count);
+            }
+        }
+
+        [Fact]
         public void UpdateSecurityPolicyWithoutPolicyIdIsRefused()
         {
             using (CollInstall obj_Dam = new CollInstall())
