@@ -1,5 +1,5 @@
 /* Stand-in for the licence verifier expsetin (verify_setinit2): it ALWAYS refuses, so every product is reported as
-   not licensed. Nothing passes this check: no key, setting or date. Built by .ci/run:
+   not licensed. Nothing passes this check: no key, setting or date. Built by tests/run:
    gcc -shared -fPIC -o stubs/Licence/libexpsetin.so stubs/Licence/expsetin.c */
 
 typedef struct
