@@ -64,6 +64,7 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            if (str_Object == "RELATION" || str_Object == "AUTHORIZATION") return RunRelationOperation(obj_Store, str_Object, str_Method, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
@@ -142,6 +143,13 @@ namespace Welbeza.Framework
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
                     string str_Target = xe_Child.InnerText.Trim();
                     if (str_Target.Length == 0) continue;
+                    if (LinkOnOther(obj_Rel, xe_Stored, xe_Child))
+                    {
+                        string str_Error = Link(obj_Store, obj_Rel, str_Target, KeyOf(xe_Stored, xe_Input),
+                            xe_Child.GetAttribute("DISASSOCIATE").ToUpper() != "TRUE");
+                        if (str_Error != null) return str_Error;
+                        continue;
+                    }
                     XmlNode xn_Existing = xe_Stored.SelectSingleNode(str_Name + "[normalize-space(.)='" + str_Target + "']");
                     if (xe_Child.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE")
                     {
@@ -283,6 +291,10 @@ namespace Welbeza.Framework
                 XmlDocument obj_Queue = new XmlDocument();
                 obj_Queue.LoadXml(OperationQueueXml);
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
+                if (Text(xe_Operation, "METHOD").ToUpper() == "READRELATIONSHIPBYNAME")
+                {
+                    return ReadRelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"), ref OutputXml);
+                }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
                     return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");

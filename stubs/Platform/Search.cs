@@ -13,7 +13,7 @@ namespace Welbeza.Framework
     /// and every facet with SEARCHALLFACETS TRUE. Filters (EQUALTO, NOTEQUALTO, IN, LIKE, STARTSWITH) are all to hold;
     /// a filter with RELATIONSHIPNAME holds where a related entity matches it.
     /// </summary>
-    internal static class OMSearch
+    internal static partial class OMSearch
     {
         internal static string Run(EntityStore obj_Store, string str_SearchXml)
         {
@@ -25,9 +25,8 @@ namespace Welbeza.Framework
             XmlElement xe_Target = (XmlElement)xe_Search.SelectSingleNode("TARGETENTITY");
             StringBuilder sb_Out = new StringBuilder();
             sb_Out.Append("<" + str_Type + "COLLECTION>");
-            foreach (XmlElement xe_Instance in obj_Store.Instances(str_Type))
+            foreach (XmlElement xe_Instance in Selected(obj_Store, str_Type, xe_Search, xe_Target))
             {
-                if (!Matches(obj_Store, str_Type, xe_Instance, xe_Target == null ? null : xe_Target.SelectNodes("FILTERLIST/FILTER"))) continue;
                 sb_Out.Append(Project(obj_Store, str_Type, xe_Instance, xe_Target, bln_AllFacets));
             }
             sb_Out.Append("</" + str_Type + "COLLECTION>");
@@ -83,7 +82,7 @@ namespace Welbeza.Framework
                         continue;
                     }
                     string str_Other;
-                    List<XmlElement> lst_Related = Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other);
+                    List<XmlElement> lst_Related = Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other, IsBottomUp(xe_Relationship));
                     sb_Out.Append("<" + obj_Rel.Name + ">");
                     foreach (XmlElement xe_Related in lst_Related)
                     {
@@ -92,16 +91,17 @@ namespace Welbeza.Framework
                     }
                     sb_Out.Append("</" + obj_Rel.Name + ">");
                 }
+                if (xe_Target.LocalName == "RELATIONSHIP") sb_Out.Append(SubHierarchy(obj_Store, str_Type, xe_Instance, xe_Target));
             }
             sb_Out.Append("</" + str_Type + ">");
             return sb_Out.ToString();
         }
 
         /// <summary>The entities related to an instance through a relationship, from either end.</summary>
-        private static List<XmlElement> Related(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, RelationshipType obj_Rel, out string str_Other)
+        private static List<XmlElement> Related(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, RelationshipType obj_Rel, out string str_Other, bool bln_BottomUp = false)
         {
             List<XmlElement> lst_Related = new List<XmlElement>();
-            if (obj_Rel.Container == str_Type)
+            if (obj_Rel.Container == str_Type && !(bln_BottomUp && obj_Rel.Contains == str_Type))
             {
                 str_Other = obj_Rel.Contains;
                 foreach (XmlNode xn_Link in xe_Instance.SelectNodes(obj_Rel.Name))
@@ -124,14 +124,18 @@ namespace Welbeza.Framework
 
         internal static bool Matches(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlNodeList xnl_Filters)
         {
-            if (xnl_Filters == null) return true;
-            foreach (XmlElement xe_Filter in xnl_Filters)
+            if (xnl_Filters == null || xnl_Filters.Count == 0) return true;
+            return Combine(obj_Store, str_Type, xe_Instance, xnl_Filters);
+        }
+
+        /// <summary>Whether one filter holds for an instance (through its related entities where the filter names a relationship).</summary>
+        private static bool FilterHolds(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlElement xe_Filter)
+        {
             {
                 string str_Rel = OMInterface.Text(xe_Filter, "RELATIONSHIPNAME").ToUpper();
                 if (str_Rel.Length == 0)
                 {
-                    if (!Holds(xe_Instance, xe_Filter)) return false;
-                    continue;
+                    return Holds(xe_Instance, xe_Filter);
                 }
                 RelationshipType obj_Rel = Relationships.Get(str_Rel);
                 if (obj_Rel == null) throw new ArgumentException("The relationship " + str_Rel + " is not in the relationship list.");
@@ -141,9 +145,8 @@ namespace Welbeza.Framework
                 {
                     if (Holds(xe_Related, xe_Filter)) { bln_Any = true; break; }
                 }
-                if (!bln_Any) return false;
+                return bln_Any;
             }
-            return true;
         }
 
         private static bool Holds(XmlElement xe_Instance, XmlElement xe_Filter)
