@@ -72,6 +72,7 @@ namespace Welbeza.Examples
         {
             if (str_Value == "null") return null;
             if (obj_Type == typeof(string)) return str_Value;
+            if (obj_Type.IsEnum) return Enum.Parse(obj_Type, str_Value);
             return System.Convert.ChangeType(str_Value, obj_Type);
         }
     }
