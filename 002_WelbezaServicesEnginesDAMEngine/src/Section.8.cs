@@ -250,7 +250,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                         <FILTERID>1</FILTERID>
                                         <EXPRESSION>PATH</EXPRESSION>
                                         <OPERATOR>STARTSWITH</OPERATOR>
-                                        <EXPRESSIONVALUE>" + System.Security.SecurityElement.Escape(SectionPath) + @"\\</EXPRESSIONVALUE>
+                                        <EXPRESSIONVALUE>" + System.Security.SecurityElement.Escape(SectionPath) + @"\</EXPRESSIONVALUE>
                                         <ISCASESENSITIVE>False</ISCASESENSITIVE>
                                     </FILTER>";
                 }

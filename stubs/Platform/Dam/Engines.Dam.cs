@@ -41,7 +41,9 @@ namespace Welbeza
             string str_Queue = obj_Queue.Xml;
             ulong ulng_UserID;
             ulong.TryParse(str_UserID, out ulng_UserID);
-            return new OMInterface(ulng_UserID, str_Language, str_TenantName).Execute(ref str_Queue);
+            string str_Error = new OMInterface(ulng_UserID, str_Language, str_TenantName).Execute(ref str_Queue);
+            if (str_Error == null && string.Compare(Mode, "COPY_MOVE", true) == 0) str_Error = HandBackCopyMoveJob(RequestXml);
+            return str_Error;
         }
     }
 }
