@@ -83,8 +83,12 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// The filters of a FILTERLIST combined: by its FILTERCOMBINATION ("((1) OR (2)) AND (3)", numbers are FILTERIDs) where
-        /// given; else filters on the same field (and relationship) OR-ed, NOTEQUALTO ones AND-ed, and the groups AND-ed.
+        /// given; else EQUALTO/STARTSWITH/LIKE/IN filters on the same field (and relationship) OR-ed, and the groups and every
+        /// other filter AND-ed.
         /// </summary>
+        /// <summary>The operators whose filters on one field are alternatives (OR-ed); filters with any other operator must each hold.</summary>
+        private static readonly string[] arr_OrOperators = { "EQUALTO", "STARTSWITH", "LIKE", "IN" };
+
         private static bool Combine(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlNodeList xnl_Filters)
         {
             XmlNode xn_Combination = xnl_Filters[0].ParentNode.SelectSingleNode("FILTERCOMBINATION");
@@ -102,7 +106,7 @@ namespace Welbeza.Framework
             foreach (XmlElement xe_Filter in xnl_Filters)
             {
                 bool bln_Holds = FilterHolds(obj_Store, str_Type, xe_Instance, xe_Filter);
-                if (OMInterface.Text(xe_Filter, "OPERATOR").ToUpper() == "NOTEQUALTO")
+                if (Array.IndexOf(arr_OrOperators, OMInterface.Text(xe_Filter, "OPERATOR").ToUpper()) < 0)
                 {
                     if (!bln_Holds) return false;
                     continue;
