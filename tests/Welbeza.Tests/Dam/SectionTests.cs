@@ -210,6 +210,21 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void CopyFromASourcePathMatchesTheFoldersBelowIt()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Tree(obj_Install);
+                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSectionsOnPath", "My Files\\Archive"), "RETURN"));
+                string str_Archive = Find(obj_Install, "My Files\\Archive").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "Copy", str_Archive, "My Files\\Design",
+                    "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Logos + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>"), "RETURN"));
+                Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Logos"));
+            }
+        }
+
+        [Fact]
         public void PasteFromCartCopiesAndMoveFromCartMoves()
         {
             using (InfraInstall obj_Install = new InfraInstall())
