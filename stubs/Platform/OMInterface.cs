@@ -71,11 +71,11 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            if (str_Object == "RELATION" || str_Object == "AUTHORIZATION") return RunRelationOperation(obj_Store, str_Object, str_Method, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
-            if (str_Object == "RELATION" || str_Object == "AUTHORIZATION") return RunLinkOperation(obj_Store, str_Object, str_Method, xe_Operation, xe_Input);
             switch (str_Method)
             {
                 case "CREATEDATA":
@@ -150,9 +150,11 @@ namespace Welbeza.Framework
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
                     string str_Target = xe_Child.InnerText.Trim();
                     if (str_Target.Length == 0 || xe_Child.SelectSingleNode("*") != null) continue;
-                    if (IsParentSide(obj_Rel, xe_Stored, xe_Child))
+                    if (LinkOnOther(obj_Rel, xe_Stored, xe_Child))
                     {
-                        string str_Error = LinkFromParent(obj_Store, obj_Rel, xe_Stored, xe_Input, xe_Child, str_Target);
+                        if (WaitsForContainer(obj_Store, obj_Rel, str_Target, KeyOf(xe_Stored, xe_Input), xe_Child)) continue;
+                        string str_Error = Link(obj_Store, obj_Rel, str_Target, KeyOf(xe_Stored, xe_Input),
+                            xe_Child.GetAttribute("DISASSOCIATE").ToUpper() != "TRUE");
                         if (str_Error != null) return str_Error;
                         continue;
                     }
@@ -300,8 +302,7 @@ namespace Welbeza.Framework
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
                 if (Text(xe_Operation, "METHOD").ToUpper() == "READRELATIONSHIPBYNAME")
                 {
-                    OutputXml = RelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"));
-                    return OutputXml == null ? ALEngineError.PrepareErrorXML("The relationship " + Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']") + " is not in the relationship list.") : null;
+                    return ReadRelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"), ref OutputXml);
                 }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {

@@ -1,6 +1,5 @@
-// Stand-in for the platform's search (OMSearch): a SORTLIST (SORTEXPRESSION FIELDNAME or COLUMNNAME, SORTORDER ASC|DESC)
-// of the search, its TARGETENTITY or a RELATIONSHIP orders those rows, numbers as numbers; MAXRESULTSIZE caps how many
-// are returned.
+// Stand-in for the platform's search (OMSearch): a RELATIONSHIP's own SORTLIST (SORTEXPRESSION FIELDNAME or COLUMNNAME,
+// SORTORDER ASC|DESC) orders its related rows, numbers as numbers, and its MAXRESULTSIZE caps how many are returned.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,12 +9,12 @@ namespace Welbeza.Framework
 {
     internal static partial class OMSearch
     {
-        /// <summary>The rows found, in the sort order of the search (or relationship) and no more than its MAXRESULTSIZE.</summary>
+        /// <summary>The related rows found, in the relationship's sort order and no more than its MAXRESULTSIZE.</summary>
         private static List<XmlElement> SortAndLimit(XmlElement xe_Search, List<XmlElement> lst_Found)
         {
             IEnumerable<XmlElement> enm_Rows = lst_Found;
             IOrderedEnumerable<XmlElement> enm_Ordered = null;
-            foreach (XmlElement xe_Sort in xe_Search.SelectNodes("SORTLIST/SORTEXPRESSION|TARGETENTITY/SORTLIST/SORTEXPRESSION"))
+            foreach (XmlElement xe_Sort in xe_Search.SelectNodes("SORTLIST/SORTEXPRESSION"))
             {
                 string str_Field = (OMInterface.Text(xe_Sort, "FIELDNAME") + OMInterface.Text(xe_Sort, "COLUMNNAME")).ToUpper();
                 bool bln_Desc = OMInterface.Text(xe_Sort, "SORTORDER").ToUpper().StartsWith("DESC");

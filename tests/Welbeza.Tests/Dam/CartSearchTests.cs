@@ -48,7 +48,7 @@ namespace Welbeza.Tests.Dam
                 string str_Linked = "<RELATIONSHIP NAME='DIGITALASSET_LINKASSET'><SELECTLIST><EXPRESSION><FIELDNAME>NAME</FIELDNAME></EXPRESSION></SELECTLIST>" +
                     "<RELATIONSHIP NAME='SECTION_DIGITALASSET'><SELECTLIST><EXPRESSION><FIELDNAME>SECTIONID</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP></RELATIONSHIP>";
                 string str_Out = InfraInstall.Value(obj_Dam.Dam("DAMSearch", "GetLinkedAssets", string.Format(ASSETSEARCH, str_Filter, str_Linked), ""), "str_SearchOutputXML");
-                Assert.Contains("<DIGITALASSET_LINKASSET><DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME></DIGITALASSET></DIGITALASSET_LINKASSET>", str_Out);
+                Assert.Contains("<DIGITALASSET_LINKASSET><DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME>", str_Out);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace Welbeza.Tests.Dam
                 Assert.Contains("<TOTALUSEDSPACE>10</TOTALUSEDSPACE>", obj_Dam.Dam("Vault", "PrepareTotalUsedDiskSpaceXml", str_ID, "VAULT", ""));
 
                 Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Vault", "UpdateVault", "<VAULT><VAULTID>" + str_ID + "</VAULTID><NAME>Pictures</NAME></VAULT>"), "RETURN"));
-                Assert.Contains("<NAME>Pictures</NAME>", obj_Dam.Store);
+                Assert.Contains("<NAME>Pictures</NAME>\n    <PATH>Pictures</PATH>", obj_Dam.Store.Replace("\r", ""));
 
                 Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Vault", "DeleteVault", str_ID), "RETURN"));
                 Assert.DoesNotContain("<VAULTID>" + str_ID + "</VAULTID>", obj_Dam.Store);
