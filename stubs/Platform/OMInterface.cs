@@ -38,6 +38,7 @@ namespace Welbeza.Framework
                 {
                     XmlDocument obj_Queue = new XmlDocument();
                     obj_Queue.LoadXml(OperationQueueXml);
+                    lst_ParentLinks.Clear();
                     foreach (XmlElement xe_Operation in obj_Queue.SelectNodes("INPUTXML/OPERATION"))
                     {
                         string str_Error = RunOperation(obj_Store, xe_Operation);
@@ -46,6 +47,12 @@ namespace Welbeza.Framework
                             obj_Store.Reload();
                             return ALEngineError.PrepareErrorXML(str_Error);
                         }
+                    }
+                    string str_LinkError = StoreParentLinks(obj_Store);
+                    if (str_LinkError != null)
+                    {
+                        obj_Store.Reload();
+                        return ALEngineError.PrepareErrorXML(str_LinkError);
                     }
                     obj_Store.Save();
                     OperationQueueXml = obj_Queue.OuterXml;
@@ -68,6 +75,7 @@ namespace Welbeza.Framework
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
+            if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
             switch (str_Method)
             {
                 case "CREATEDATA":
@@ -112,6 +120,7 @@ namespace Welbeza.Framework
             XmlElement xe_New = obj_Store.Doc.CreateElement(str_Type);
             string str_Error = Apply(obj_Store, xe_New, xe_Input);
             if (str_Error != null) return str_Error;
+            ApplyDefaults(xe_New);
             obj_Store.Doc.DocumentElement.AppendChild(xe_New);
             return null;
         }
@@ -142,6 +151,7 @@ namespace Welbeza.Framework
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
                     string str_Target = xe_Child.InnerText.Trim();
                     if (str_Target.Length == 0) continue;
+                    if (NoteParentLink(xe_Stored, xe_Child, obj_Rel, str_Target)) continue;
                     XmlNode xn_Existing = xe_Stored.SelectSingleNode(str_Name + "[normalize-space(.)='" + str_Target + "']");
                     if (xe_Child.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE")
                     {
@@ -155,11 +165,16 @@ namespace Welbeza.Framework
                         xe_Stored.AppendChild(xe_Link);
                     }
                 }
-                else if (str_Name != "FILESYSTEM")
+                else if (str_Name == "FILESYSTEM")
+                {
+                    string str_Error = StoreFiles(obj_Store, xe_Stored, xe_Child);
+                    if (str_Error != null) return str_Error;
+                }
+                else
                 {
                     XmlNode xn_Field = xe_Stored.SelectSingleNode(str_Name);
                     if (xn_Field == null) xn_Field = xe_Stored.AppendChild(obj_Store.Doc.CreateElement(str_Name));
-                    xn_Field.InnerXml = xe_Child.InnerXml;
+                    xn_Field.InnerXml = FieldValue(xn_Field, xe_Child);
                 }
             }
             return null;
@@ -285,7 +300,7 @@ namespace Welbeza.Framework
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
-                    return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");
+                    return RelationTypeData(xe_Operation, ref OutputXml);
                 }
                 OutputXml = TypeHierarchy(Text(xe_Operation, "PARAM[@Name='TYPENAME']").ToUpper(), "");
                 return null;
