@@ -563,7 +563,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             // Only assets whose ISCHILD is 1 trigger the parent lookup. Parent IDs
                             // gathered there are marked with HASCHILDS=0 at the end.
                             if (digitalAssetNode.SelectSingleNode("ISCHILD[text()=1]") != null)
-                                GetParentIncaseLastChild(markedroundNode.InnerText, childSectionCollection, ref parentSectionIDCollection);
+                                GetParentIncaseLastChild(digitalAssetNode.SelectSingleNode("DIGITALASSETID").InnerText, childSectionCollection, ref parentSectionIDCollection);
                         }
                              
                         if (parentSectionIDCollection.Count > 0)

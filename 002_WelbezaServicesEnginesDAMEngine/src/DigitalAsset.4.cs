@@ -398,7 +398,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                             // If the related asset is a child, then the parent asset count has to be updated, irrespective of whether the parent matches the filter or not                                           
                             if (XmlNode_CurrentDigitalAsset.SelectSingleNode("ISCHILD[text()=1]") != null)
-                                GetParentOnlyIfHasChildSetToFalse(XmlNode_Parent.InnerText, ref stringcol_ParentOtherThanSearch);
+                                GetParentOnlyIfHasChildSetToFalse(XmlNode_CurrentDigitalAsset.SelectSingleNode("DIGITALASSETID").InnerText, ref stringcol_ParentOtherThanSearch);
                         }
 
                         // Parent ids are appended to a separate list used for the HASCHILDS
