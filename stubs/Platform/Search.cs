@@ -97,11 +97,16 @@ namespace Welbeza.Framework
             return sb_Out.ToString();
         }
 
-        /// <summary>The entities related to an instance through a relationship, from either end.</summary>
+        /// <summary>The entities related to an instance through a relationship, from either end (a facet relationship: the instance's rows).</summary>
         private static List<XmlElement> Related(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, RelationshipType obj_Rel, out string str_Other)
         {
             List<XmlElement> lst_Related = new List<XmlElement>();
-            if (obj_Rel.Container == str_Type)
+            if (obj_Rel.IsFacet && obj_Rel.Container == str_Type)
+            {
+                str_Other = obj_Rel.Contains;
+                foreach (XmlNode xn_Row in xe_Instance.SelectNodes(obj_Rel.Name + "/*")) lst_Related.Add((XmlElement)xn_Row);
+            }
+            else if (obj_Rel.Container == str_Type)
             {
                 str_Other = obj_Rel.Contains;
                 foreach (XmlNode xn_Link in xe_Instance.SelectNodes(obj_Rel.Name))
