@@ -144,7 +144,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 if( IsUpdated )
                 {
                     //Get All File Collection Nodes From One Input Node.
-                    AllInputFileNodes = tmpInputNodeList[ 0 ].SelectNodes( "FILESYSTEM/FILE" );
+                    AllInputFileNodes = InputNode.SelectNodes( "FILESYSTEM/FILE" );
 
                     foreach( XmlNode FileNode in AllInputFileNodes )
                     {
@@ -192,7 +192,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             tmpNode_ObjectID.InnerText = CurrentNode.InnerText;
                     }
 
-                    AllInputBinderNodes = tmpInputNodeList[ 0 ].SelectNodes( "FILESYSTEM/BINDER" );
+                    AllInputBinderNodes = InputNode.SelectNodes( "FILESYSTEM/BINDER" );
 
                     foreach( XmlNode BinderNode in AllInputBinderNodes )
                     {
