@@ -741,7 +741,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 StringBuilder logEventInputXML = new StringBuilder();
                 String logEventOutputXML = null;
                 logEventInputXML.AppendFormat("<INPUTXML><SECTIONID>{0}</SECTIONID>", SectionID);
-                logEventInputXML.AppendFormat("<DIGITALASSETID>{0}</DIGITALASSETID>", DigitalAssetID.ToString());
+                logEventInputXML.AppendFormat("<DIGITALASSETID>{0}</DIGITALASSETID>", DigitalAssetIDNode.SelectSingleNode("DIGITALASSETID").InnerText);
 
                 logEventInputXML.Append("</INPUTXML>");
 

@@ -172,6 +172,18 @@ namespace Welbeza.Framework
         #endregion
 
         #region Field values and files
+        /// <summary>A relation element that holds related entities (as a search gives them back): each one stored is updated.</summary>
+        private string UpdateNested(EntityStore obj_Store, XmlElement xe_Relation)
+        {
+            foreach (XmlElement xe_Related in Children(xe_Relation))
+            {
+                if (obj_Store.Find(xe_Related.LocalName, Text(xe_Related, Relationships.PrimaryKey(xe_Related.LocalName))) == null) continue;
+                string str_Error = Update(obj_Store, xe_Related);
+                if (str_Error != null) return str_Error;
+            }
+            return null;
+        }
+
         /// <summary>Gives a new entity the fields its type lists with a Default value where the input has none.</summary>
         private static void ApplyDefaults(XmlElement xe_New)
         {

@@ -149,6 +149,12 @@ namespace Welbeza.Framework
                 else if (obj_Rel != null || xe_Child.GetAttribute("TYPE").ToUpper() == "RELATION")
                 {
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
+                    if (xe_Child.SelectSingleNode("*") != null)
+                    {
+                        string str_Error = UpdateNested(obj_Store, xe_Child);
+                        if (str_Error != null) return str_Error;
+                        continue;
+                    }
                     string str_Target = xe_Child.InnerText.Trim();
                     if (str_Target.Length == 0) continue;
                     if (NoteParentLink(xe_Stored, xe_Child, obj_Rel, str_Target)) continue;

@@ -9,7 +9,7 @@ namespace Welbeza.Framework
 {
     /// <summary>
     /// Answers a search from the stored entities: &lt;TARGETCOLLECTION&gt;&lt;TARGET&gt; with the primary key and the selected fields
-    /// (all fields with no SELECTLIST), each RELATIONSHIP asked for as &lt;REL&gt;&lt;TYPE&gt;...&lt;/TYPE&gt;&lt;/REL&gt; (either direction),
+    /// (all fields with no SELECTLIST; a selected file field as FILESYSTEM/FILE), each RELATIONSHIP asked for as &lt;REL&gt;&lt;TYPE&gt;...&lt;/TYPE&gt;&lt;/REL&gt; (either direction),
     /// and every facet with SEARCHALLFACETS TRUE. Filters (EQUALTO, NOTEQUALTO, IN, LIKE, STARTSWITH) are all to hold;
     /// a filter with RELATIONSHIPNAME holds where a related entity matches it.
     /// </summary>
@@ -43,14 +43,18 @@ namespace Welbeza.Framework
             XmlNodeList xnl_Select = xe_Target == null ? null : xe_Target.SelectNodes("SELECTLIST/EXPRESSION");
             if (xnl_Select != null && xnl_Select.Count > 0)
             {
+                StringBuilder sb_Files = new StringBuilder();
                 foreach (XmlElement xe_Expression in xnl_Select)
                 {
                     string str_Field = OMInterface.Text(xe_Expression, "FIELDNAME").ToUpper();
                     string str_Alias = OMInterface.Text(xe_Expression, "ALIAS");
                     if (str_Alias.Length == 0) str_Alias = str_Field;
                     if (str_Alias == str_Pk) continue;
-                    sb_Out.AppendFormat("<{0}>{1}</{0}>", str_Alias, Value(xe_Instance, str_Field));
+                    XmlNode xn_File = xe_Instance.SelectSingleNode("FILESYSTEM/*[FIELDNAME='" + str_Field + "']");
+                    if (xn_File != null) sb_Files.Append(xn_File.OuterXml);
+                    else sb_Out.AppendFormat("<{0}>{1}</{0}>", str_Alias, Value(xe_Instance, str_Field));
                 }
+                if (sb_Files.Length > 0) sb_Out.Append("<FILESYSTEM>").Append(sb_Files.ToString()).Append("</FILESYSTEM>");
             }
             else
             {

@@ -36,6 +36,13 @@ namespace Welbeza.Tests.Dam
             File.WriteAllText(Install.InstallDir + "Data/UniqueID.txt", "30");
         }
 
+        /// <summary>Adds entities to Acme's store as the stand-in stores them.</summary>
+        public void Seed(string str_Entities)
+        {
+            string str_Store = Install.InstallDir + "Acme/Data/EntityStore.xml";
+            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("</STORE>", str_Entities + "</STORE>"));
+        }
+
         /// <summary>Runs a DigitalAsset method through the engine example (as user 102, or --user first) and gives RETURN.</summary>
         public string Da(params string[] args)
         {
