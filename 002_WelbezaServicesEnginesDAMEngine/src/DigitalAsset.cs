@@ -218,6 +218,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         SearchObj.AddFields("PATH", "SECTION");
                         SearchObj.AddFields("DIGITALASSETID", "SECTION.SECTION_DIGITALASSET", true, true);
                         SearchObj.AddFields("ISFROZEN", "SECTION.SECTION_DIGITALASSET", true, true);
+                        SearchObj.AddFields("ENTITY", null, "SECTION.SECTION_VAULT");
 
                         VaultPath = null;
                         ErrorString = SearchObj.DoSearch(ref VaultPath);
@@ -233,6 +234,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                         SectionOutputXMLDoc = new XmlDocument();
                         SectionOutputXMLDoc.LoadXml(VaultPath);
+                        VaultNode = SectionOutputXMLDoc.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTION_VAULT/VAULT");
 
                         if (SectionOutputXMLDoc.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSETID") != null)
                         {

@@ -24,15 +24,17 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
-        public void CreatingAnAssetOfTheSameNameAddsAVersionAndAFrozenAssetRefusesIt()
+        public void CreatingAnAssetOfTheSameNameAddsAVersionWithItsChildrenAndAFrozenAssetRefusesIt()
         {
             using (AssetInstall obj = new AssetInstall())
             {
                 string str_ID = obj.Create(obj.AssetXml("photo.txt"));
-                Assert.Equal(str_ID, obj.Create(obj.AssetXml("photo.txt")));
+                string str_Child = obj.AssetXml("kid.txt").Replace("<DIGITALASSET>", "<PARENT_CHILDASSET><DIGITALASSET>") + "</PARENT_CHILDASSET>";
+                Assert.Equal(str_ID, obj.Create(obj.AssetXml("photo.txt").Replace("</DIGITALASSET_CONTENTREVISION>", "</DIGITALASSET_CONTENTREVISION>" + str_Child)));
                 string str_Found = obj.Asset(str_ID, "DIGITALASSET_CONTENTREVISION");
                 Assert.Contains("<VERSIONNUMBER>2</VERSIONNUMBER>", str_Found);
                 Assert.Contains("<NEXTVERSIONNUMBER>3</NEXTVERSIONNUMBER>", str_Found);
+                Assert.Contains("<HASCHILDS>1</HASCHILDS>", str_Found);
 
                 Assert.Equal("(null)", obj.Da("Freeze", AssetInstall.Ids(COLLECTION, str_ID)));
                 Assert.Contains("DAMENGINE_DIGITALASSET_DIGITALASSETISFROZEN_CREATEVERSIONFAILED", obj.Da("CreateDigitalAsset", "true", obj.AssetXml("photo.txt")));
