@@ -1,73 +1,88 @@
-// Stand-in for the platform's object manager (Welbeza.Framework.OMInterface), its relation and authorization part:
-// RELATION ASSOCIATEINSTANCE / REMOVEASSOCIATIONS / DISASSOCIATEINSTANCE(EX), READRELATIONSHIPBYNAME, and AUTHORIZATION
-// CREATE / REVOKE (access lists kept as AUTHORIZATION records of the tenant's entity store).
+// Stand-in for the platform's object manager (Welbeza.Framework.OMInterface), continued: RELATION operations
+// (ASSOCIATEINSTANCE, REMOVEASSOCIATIONS, DISASSOCIATEINSTANCEEX, DISASSOCIATEALLINSTANCESEX), the relationship reads of
+// GetTypeData (READRELATIONSHIPBYNAME, READASSOCIATEDENTITYTYPEEX), relations given from the contained end (PARENTID),
+// field values given as "FIELD+n"/"FIELD-n", and FILESYSTEM file fields (a FILE with a MountPoint is moved under it).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace Welbeza.Framework
 {
     public partial class OMInterface
     {
-        #region Relations
-        /// <summary>
-        /// RELATION: ASSOCIATEINSTANCE (&lt;ASSEMBLY&gt; CONTAINERID, CONTAINSID, RELATIONSHIPTYPEID or RELATIONSHIPNAME),
-        /// REMOVEASSOCIATIONS and DISASSOCIATEINSTANCE[EX] (CONTAINERID, CONTAINSID, RELATIONSHIPNAME; no CONTAINSID: every link
-        /// of the container). AUTHORIZATION: CREATE (&lt;AUTHORIZATION&gt;&lt;OBJECTINSTANCE&gt;...) and REVOKE (&lt;REVOKELIST&gt;&lt;OBJECT&gt;&lt;ID&gt;).
-        /// </summary>
-        private string RunRelationOperation(EntityStore obj_Store, string str_Object, string str_Method, XmlElement xe_Operation)
+        /// <summary>A relation written on the contained entity, stored on its container once the queue has run.</summary>
+        private class ParentLink
         {
-            XmlNode xn_Input = xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
-            if (str_Object == "AUTHORIZATION")
-            {
-                if (str_Method == "CREATE") return CreateAuthorization(obj_Store, xn_Input);
-                if (str_Method == "REVOKE")
-                {
-                    foreach (XmlNode xn_ID in xn_Input.SelectNodes(".//OBJECT/ID"))
-                    {
-                        foreach (XmlElement xe_Acl in AclsOf(obj_Store, xn_ID.InnerText.Trim())) xe_Acl.ParentNode.RemoveChild(xe_Acl);
-                    }
-                    return null;
-                }
-            }
-            else if (str_Method == "ASSOCIATEINSTANCE")
-            {
-                foreach (XmlElement xe_Assembly in xn_Input.SelectNodes(".//ASSEMBLY"))
-                {
-                    string str_Rel = Text(xe_Assembly, "RELATIONSHIPNAME");
-                    if (str_Rel.Length == 0) str_Rel = Text(xe_Assembly, "RELATIONSHIPTYPEID");
-                    RelationshipType obj_Rel = Relationships.Get(str_Rel);
-                    if (obj_Rel == null) return "The relationship " + str_Rel + " is not in the relationship list.";
-                    string str_Error = Link(obj_Store, obj_Rel, Text(xe_Assembly, "CONTAINERID"), Text(xe_Assembly, "CONTAINSID"), true);
-                    if (str_Error != null) return str_Error;
-                }
-                return null;
-            }
-            else if (str_Method == "REMOVEASSOCIATIONS" || str_Method.StartsWith("DISASSOCIATEINSTANCE"))
-            {
-                string str_Rel = Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']");
-                RelationshipType obj_Rel = Relationships.Get(str_Rel);
-                if (obj_Rel == null) return "The relationship " + str_Rel + " is not in the relationship list.";
-                return Link(obj_Store, obj_Rel, Text(xe_Operation, "PARAM[@Name='CONTAINERID']"), Text(xe_Operation, "PARAM[@Name='CONTAINSID']"), false);
-            }
-            return "The object manager does not run " + str_Object + " " + str_Method + ".";
+            internal XmlElement Child;
+            internal RelationshipType Rel;
+            internal string ContainerID;
+            internal bool Disassociate;
         }
 
-        /// <summary>Adds (or removes) the link of a relationship, kept on the container; removing with no contained id drops all.</summary>
-        private string Link(EntityStore obj_Store, RelationshipType obj_Rel, string str_ContainerID, string str_ContainsID, bool bln_Add)
+        private List<ParentLink> lst_ParentLinks = new List<ParentLink>();
+
+        #region Relations
+        /// <summary>Runs one RELATION operation; null or the error text.</summary>
+        private string RunRelation(EntityStore obj_Store, XmlElement xe_Operation)
         {
+            string str_Method = Text(xe_Operation, "METHOD").ToUpper();
+            switch (str_Method)
+            {
+                case "ASSOCIATEINSTANCE":
+                    XmlDocument xDoc_Assembly = new XmlDocument();
+                    xDoc_Assembly.LoadXml("<ROOT>" + xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']").InnerXml + "</ROOT>");
+                    foreach (XmlElement xe_Assembly in xDoc_Assembly.SelectNodes("//ASSEMBLY"))
+                    {
+                        string str_Error = Link(obj_Store, Text(xe_Assembly, "RELATIONSHIPTYPEID"), Text(xe_Assembly, "CONTAINERID"), Text(xe_Assembly, "CONTAINSID"), false);
+                        if (str_Error != null) return str_Error;
+                    }
+                    return null;
+                case "REMOVEASSOCIATIONS":
+                case "DISASSOCIATEINSTANCEEX":
+                    foreach (string str_ContainsID in Text(xe_Operation, "PARAM[@Name='CONTAINSID']").Split(','))
+                    {
+                        string str_Error = Link(obj_Store, Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"), Text(xe_Operation, "PARAM[@Name='CONTAINERID']"), str_ContainsID.Trim(), true);
+                        if (str_Error != null) return str_Error;
+                    }
+                    return null;
+                case "DISASSOCIATEALLINSTANCESEX":
+                    RelationshipType obj_Rel = Relationships.Get(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"));
+                    if (obj_Rel == null) return "The relationship " + Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']") + " is not in the relationship list.";
+                    string str_ObjectID = Text(xe_Operation, "PARAM[@Name='OBJECTID']");
+                    List<XmlNode> lst_Links = new List<XmlNode>();
+                    if (Text(xe_Operation, "PARAM[@Name='ISCONTAINER']").ToUpper() == "TRUE")
+                    {
+                        XmlElement xe_Container = obj_Store.Find(obj_Rel.Container, str_ObjectID);
+                        if (xe_Container != null) foreach (XmlNode xn_Link in xe_Container.SelectNodes(obj_Rel.Name)) lst_Links.Add(xn_Link);
+                    }
+                    if (Text(xe_Operation, "PARAM[@Name='ISCONTAINS']").ToUpper() == "TRUE")
+                    {
+                        foreach (XmlNode xn_Link in obj_Store.Doc.DocumentElement.SelectNodes(obj_Rel.Container + "/" + obj_Rel.Name + "[normalize-space(.)='" + str_ObjectID + "']")) lst_Links.Add(xn_Link);
+                    }
+                    foreach (XmlNode xn_Link in lst_Links) xn_Link.ParentNode.RemoveChild(xn_Link);
+                    return null;
+            }
+            return "The object manager does not run RELATION " + str_Method + ".";
+        }
+
+        /// <summary>Adds (or drops) the relation of a container to a contained entity; both must be stored.</summary>
+        private static string Link(EntityStore obj_Store, string str_RelName, string str_ContainerID, string str_ContainsID, bool bln_Remove)
+        {
+            RelationshipType obj_Rel = Relationships.Get(str_RelName);
+            if (obj_Rel == null) return "The relationship " + str_RelName + " is not in the relationship list.";
             XmlElement xe_Container = obj_Store.Find(obj_Rel.Container, str_ContainerID);
-            if (xe_Container == null)
+            if (xe_Container == null) return "No " + obj_Rel.Container + " with key '" + str_ContainerID + "' is stored.";
+            XmlNode xn_Existing = xe_Container.SelectSingleNode(obj_Rel.Name + "[normalize-space(.)='" + str_ContainsID.Trim() + "']");
+            if (bln_Remove)
             {
-                return bln_Add ? "No " + obj_Rel.Container + " with key '" + str_ContainerID + "' is stored." : null;
+                if (xn_Existing != null) xe_Container.RemoveChild(xn_Existing);
+                return null;
             }
-            string str_XPath = obj_Rel.Name + (str_ContainsID.Trim().Length == 0 ? "" : "[normalize-space(.)='" + str_ContainsID.Trim() + "']");
-            XmlNodeList xnl_Links = xe_Container.SelectNodes(str_XPath);
-            if (!bln_Add)
-            {
-                foreach (XmlNode xn_Link in xnl_Links) xe_Container.RemoveChild(xn_Link);
-            }
-            else if (xnl_Links.Count == 0)
+            if (obj_Store.Find(obj_Rel.Contains, str_ContainsID) == null) return "No " + obj_Rel.Contains + " with key '" + str_ContainsID + "' is stored.";
+            if (xn_Existing == null)
             {
                 XmlElement xe_Link = obj_Store.Doc.CreateElement(obj_Rel.Name);
                 xe_Link.SetAttribute("TYPE", "RELATION");
@@ -78,116 +93,156 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Whether a relation written on an entity is kept on the other end: where the entity is the relationship's contained
-        /// type, or (an entity related to its own type) where PARENTID="TRUE" names the container.
+        /// True where a relation element names the container of the entity it is written on: PARENTID="TRUE", or the
+        /// relationship contains the entity's type and is not held by it. The link is then noted and stored on the container.
         /// </summary>
-        private static bool LinkOnOther(RelationshipType obj_Rel, XmlElement xe_Stored, XmlElement xe_Relation)
+        private bool NoteParentLink(XmlElement xe_Stored, XmlElement xe_Child, RelationshipType obj_Rel, string str_Target)
         {
             string str_Type = xe_Stored.LocalName.ToUpper();
-            if (obj_Rel.Container == obj_Rel.Contains) return obj_Rel.Container == str_Type && xe_Relation.GetAttribute("PARENTID").ToUpper() == "TRUE";
-            return obj_Rel.Contains == str_Type;
-        }
-
-        private static string KeyOf(XmlElement xe_Stored, XmlElement xe_Input)
-        {
-            string str_Pk = Relationships.PrimaryKey(xe_Stored.LocalName);
-            string str_ID = Text(xe_Stored, str_Pk);
-            return str_ID.Length > 0 ? str_ID : Text(xe_Input, str_Pk);
-        }
-
-        /// <summary>RELATIONSHIPTYPE{RELATIONSHIPTYPEID, RELATIONSHIPNAME, CONTAINERTYPEID, CONTAINSTYPEID, RELATIONSHIPTYPE}; the ids are the names.</summary>
-        private string ReadRelationshipByName(string str_Name, ref string OutputXml)
-        {
-            RelationshipType obj_Rel = Relationships.Get(str_Name);
-            if (obj_Rel == null) return ALEngineError.PrepareErrorXML("The relationship " + str_Name + " is not in the relationship list.");
-            OutputXml = string.Format("<RELATIONSHIPTYPE><RELATIONSHIPTYPEID>{0}</RELATIONSHIPTYPEID><RELATIONSHIPNAME>{0}</RELATIONSHIPNAME>"
-                + "<CONTAINERTYPEID>{1}</CONTAINERTYPEID><CONTAINSTYPEID>{2}</CONTAINSTYPEID><RELATIONSHIPTYPE>{3}</RELATIONSHIPTYPE></RELATIONSHIPTYPE>",
-                obj_Rel.Name, obj_Rel.Container, obj_Rel.Contains, obj_Rel.IsFacet ? "FACET" : "ENTITY");
-            return null;
-        }
-        #endregion
-
-        #region Authorization
-        /// <summary>Stores each OBJECTINSTANCE's access list as an AUTHORIZATION record (OBJECTID, OBJECTTYPE, OBJECTTYPENAME, ACCESSCONTROLLIST), entries added to any kept.</summary>
-        private string CreateAuthorization(EntityStore obj_Store, XmlNode xn_Input)
-        {
-            foreach (XmlElement xe_Instance in xn_Input.SelectNodes(".//OBJECTINSTANCE"))
-            {
-                string str_ID = Text(xe_Instance, "OBJECTID");
-                XmlElement xe_Acl = null;
-                foreach (XmlElement xe_Kept in AclsOf(obj_Store, str_ID)) xe_Acl = xe_Kept;
-                if (xe_Acl == null)
-                {
-                    xe_Acl = obj_Store.Doc.CreateElement("AUTHORIZATION");
-                    foreach (string str_Field in new string[] { "OBJECTID", "OBJECTTYPE", "OBJECTTYPENAME" })
-                    {
-                        xe_Acl.AppendChild(obj_Store.Doc.CreateElement(str_Field)).InnerText = Text(xe_Instance, str_Field);
-                    }
-                    xe_Acl.AppendChild(obj_Store.Doc.CreateElement("ACCESSCONTROLLIST"));
-                    obj_Store.Doc.DocumentElement.AppendChild(xe_Acl);
-                }
-                XmlNode xn_List = xe_Acl.SelectSingleNode("ACCESSCONTROLLIST");
-                foreach (XmlNode xn_Entry in xe_Instance.SelectNodes("ACCESSCONTROLLIST/ACCESSCONTROLENTRY"))
-                {
-                    xn_List.AppendChild(obj_Store.Doc.ImportNode(xn_Entry, true));
-                }
-            }
-            return null;
-        }
-
-        private static List<XmlElement> AclsOf(EntityStore obj_Store, string str_ObjectID)
-        {
-            List<XmlElement> lst_Acls = new List<XmlElement>();
-            foreach (XmlNode xn_Acl in obj_Store.Doc.DocumentElement.SelectNodes("AUTHORIZATION[normalize-space(OBJECTID)='" + str_ObjectID.Trim() + "']"))
-            {
-                lst_Acls.Add((XmlElement)xn_Acl);
-            }
-            return lst_Acls;
+            if (xe_Child.GetAttribute("PARENTID").ToUpper() != "TRUE" && !(obj_Rel.Container != str_Type && obj_Rel.Contains == str_Type)) return false;
+            ParentLink obj_Link = new ParentLink();
+            obj_Link.Child = xe_Stored;
+            obj_Link.Rel = obj_Rel;
+            obj_Link.ContainerID = str_Target;
+            obj_Link.Disassociate = xe_Child.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE";
+            lst_ParentLinks.Add(obj_Link);
+            return true;
         }
 
         /// <summary>
-        /// Whether a user may see an instance in a search that requires authorization: yes where no access list is kept for it,
-        /// else where an entry other than NOACCESS names the user, one of the user's groups (GROUP_USER, up GROUP_SUBGROUP) or EVERYONE.
+        /// Stores the noted links on their containers, which the queue may have created after the contained entity. A link to a
+        /// container not stored yet waits on the contained entity (PARENTID="TRUE") and is stored once the container is.
         /// </summary>
-        internal static bool IsAuthorized(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, string str_UserID)
+        private string StoreParentLinks(EntityStore obj_Store)
         {
-            string str_ID = Text(xe_Instance, Relationships.PrimaryKey(str_Type));
-            List<XmlElement> lst_Acls = AclsOf(obj_Store, str_ID);
-            if (lst_Acls.Count == 0) return true;
-            List<string> lst_Groups = null;
-            foreach (XmlElement xe_Acl in lst_Acls)
+            List<XmlElement> lst_Waiting = new List<XmlElement>();
+            foreach (XmlElement xe_Waiting in obj_Store.Doc.DocumentElement.SelectNodes("*/*[@PARENTID='TRUE']")) lst_Waiting.Add(xe_Waiting);
+            foreach (XmlElement xe_Waiting in lst_Waiting)
             {
-                if (string.Compare(Text(xe_Acl, "OBJECTTYPENAME"), str_Type, true) != 0) continue;
-                foreach (XmlNode xn_Entry in xe_Acl.SelectNodes("ACCESSCONTROLLIST/ACCESSCONTROLENTRY"))
-                {
-                    if (Text(xn_Entry, "PRIVILEGENAME").ToUpper() == "NOACCESS") continue;
-                    string str_Accessor = Text(xn_Entry, "ACCESSORTYPE").ToUpper();
-                    string str_AccessorID = Text(xn_Entry, "ACCESSORID");
-                    if (str_Accessor == "EVERYONE" || (str_Accessor == "USER" && str_AccessorID == str_UserID)) return true;
-                    if (str_Accessor != "GROUP") continue;
-                    if (lst_Groups == null) lst_Groups = GroupsOf(obj_Store, str_UserID);
-                    if (lst_Groups.Contains(str_AccessorID)) return true;
-                }
+                XmlElement xe_Child = (XmlElement)xe_Waiting.ParentNode;
+                RelationshipType obj_Rel = Relationships.Get(xe_Waiting.LocalName);
+                if (obj_Rel == null || obj_Store.Find(obj_Rel.Container, xe_Waiting.InnerText) == null) continue;
+                xe_Child.RemoveChild(xe_Waiting);
+                Link(obj_Store, obj_Rel.Name, xe_Waiting.InnerText.Trim(), Text(xe_Child, Relationships.PrimaryKey(xe_Child.LocalName)), false);
             }
-            return false;
+            foreach (ParentLink obj_Link in lst_ParentLinks)
+            {
+                if (!obj_Link.Disassociate && obj_Store.Find(obj_Link.Rel.Container, obj_Link.ContainerID) == null)
+                {
+                    XmlElement xe_Wait = obj_Store.Doc.CreateElement(obj_Link.Rel.Name);
+                    xe_Wait.SetAttribute("TYPE", "RELATION");
+                    xe_Wait.SetAttribute("PARENTID", "TRUE");
+                    xe_Wait.InnerText = obj_Link.ContainerID;
+                    obj_Link.Child.AppendChild(xe_Wait);
+                    continue;
+                }
+                string str_Error = Link(obj_Store, obj_Link.Rel.Name, obj_Link.ContainerID,
+                    Text(obj_Link.Child, Relationships.PrimaryKey(obj_Link.Child.LocalName)), obj_Link.Disassociate);
+                if (str_Error != null) return str_Error;
+            }
+            lst_ParentLinks.Clear();
+            return null;
         }
 
-        private static List<string> GroupsOf(EntityStore obj_Store, string str_UserID)
+        /// <summary>READRELATIONSHIPBYNAME and READASSOCIATEDENTITYTYPEEX; type and relationship ids are their names here.</summary>
+        private string RelationTypeData(XmlElement xe_Operation, ref string OutputXml)
         {
-            List<string> lst_Groups = new List<string>();
-            foreach (XmlElement xe_Group in obj_Store.Instances("GROUP"))
+            string str_Method = Text(xe_Operation, "METHOD").ToUpper();
+            if (str_Method == "READRELATIONSHIPBYNAME")
             {
-                if (xe_Group.SelectSingleNode("GROUP_USER[normalize-space(.)='" + str_UserID + "']") != null) lst_Groups.Add(Text(xe_Group, "GROUPID"));
+                RelationshipType obj_Rel = Relationships.Get(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"));
+                if (obj_Rel == null) return ALEngineError.PrepareErrorXML("The relationship " + Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']") + " is not in the relationship list.");
+                OutputXml = string.Format("<RELATIONSHIPTYPE><RELATIONSHIPNAME>{0}</RELATIONSHIPNAME><CONTAINERTYPEID>{1}</CONTAINERTYPEID><CONTAINSTYPEID>{2}</CONTAINSTYPEID>"
+                    + "<RELATIONSHIPTYPEID>{0}</RELATIONSHIPTYPEID><RELATIONSHIPTYPE>{3}</RELATIONSHIPTYPE></RELATIONSHIPTYPE>",
+                    obj_Rel.Name, obj_Rel.Container, obj_Rel.Contains, obj_Rel.IsFacet ? "FACET" : "ENTITY");
+                return null;
             }
-            for (int int_Index = 0; int_Index < lst_Groups.Count; int_Index++)
+            if (str_Method == "READASSOCIATEDENTITYTYPEEX")
             {
-                foreach (XmlElement xe_Group in obj_Store.Instances("GROUP"))
+                StringBuilder sb_Out = new StringBuilder("<RELATIONSHIPTYPECOLLECTION>");
+                foreach (RelationshipType obj_Rel in Relationships.Of(Text(xe_Operation, "PARAM[@Name='TYPENAME']").ToUpper()))
                 {
-                    string str_ID = Text(xe_Group, "GROUPID");
-                    if (!lst_Groups.Contains(str_ID) && xe_Group.SelectSingleNode("GROUP_SUBGROUP[normalize-space(.)='" + lst_Groups[int_Index] + "']") != null) lst_Groups.Add(str_ID);
+                    if (!obj_Rel.IsFacet) sb_Out.AppendFormat("<RELATIONSHIPTYPE><RELATIONSHIPNAME>{0}</RELATIONSHIPNAME><CONTAINSTYPENAME>{1}</CONTAINSTYPENAME></RELATIONSHIPTYPE>", obj_Rel.Name, obj_Rel.Contains);
                 }
+                OutputXml = sb_Out.Append("</RELATIONSHIPTYPECOLLECTION>").ToString();
+                return null;
             }
-            return lst_Groups;
+            return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");
+        }
+        #endregion
+
+        #region Field values and files
+        /// <summary>A relation element that holds related entities (as a search gives them back): each one stored is updated.</summary>
+        private string UpdateNested(EntityStore obj_Store, XmlElement xe_Relation)
+        {
+            foreach (XmlElement xe_Related in Children(xe_Relation))
+            {
+                if (obj_Store.Find(xe_Related.LocalName, Text(xe_Related, Relationships.PrimaryKey(xe_Related.LocalName))) == null) continue;
+                string str_Error = Update(obj_Store, xe_Related);
+                if (str_Error != null) return str_Error;
+            }
+            return null;
+        }
+
+        /// <summary>Gives a new entity the fields its type lists with a Default value where the input has none.</summary>
+        private static void ApplyDefaults(XmlElement xe_New)
+        {
+            foreach (XmlElement xe_Field in Relationships.Fields(xe_New.LocalName))
+            {
+                if (!xe_Field.HasAttribute("Default") || xe_New.SelectSingleNode(xe_Field.GetAttribute("Name")) != null) continue;
+                xe_New.AppendChild(xe_New.OwnerDocument.CreateElement(xe_Field.GetAttribute("Name"))).InnerText = xe_Field.GetAttribute("Default");
+            }
+        }
+
+        /// <summary>A field's new content: "FIELD+n" or "FIELD-n" (the field's own name) changes the stored number by n.</summary>
+        private static string FieldValue(XmlNode xn_Stored, XmlElement xe_Input)
+        {
+            Match obj_Match = Regex.Match(xe_Input.InnerXml, @"^\s*" + Regex.Escape(xe_Input.LocalName) + @"\s*([+-])\s*(\d+)\s*$", RegexOptions.IgnoreCase);
+            if (!obj_Match.Success) return xe_Input.InnerXml;
+            long lng_Old = 0;
+            long.TryParse(xn_Stored.InnerText.Trim(), out lng_Old);
+            long lng_By = long.Parse(obj_Match.Groups[2].Value);
+            return (obj_Match.Groups[1].Value == "+" ? lng_Old + lng_By : lng_Old - lng_By).ToString();
+        }
+
+        /// <summary>
+        /// Stores the FILE/BINDER fields of a FILESYSTEM element, one per FIELDNAME. A FILE with a MountPoint attribute has its
+        /// file moved from PATH to MountPoint\NAME (a relative mount point is under the install root) and PATH set to it.
+        /// </summary>
+        private static string StoreFiles(EntityStore obj_Store, XmlElement xe_Stored, XmlElement xe_Input)
+        {
+            XmlElement xe_Files = (XmlElement)xe_Stored.SelectSingleNode("FILESYSTEM");
+            if (xe_Files == null) xe_Files = (XmlElement)xe_Stored.AppendChild(obj_Store.Doc.CreateElement("FILESYSTEM"));
+            foreach (XmlElement xe_File in Children(xe_Input))
+            {
+                XmlElement xe_New = (XmlElement)obj_Store.Doc.ImportNode(xe_File, true);
+                string str_MountPoint = xe_New.GetAttribute("MountPoint");
+                xe_New.RemoveAttribute("MountPoint");
+                XmlNode xn_Path = xe_New.SelectSingleNode("PATH");
+                if (str_MountPoint.Length > 0 && xn_Path != null)
+                {
+                    if (!Path.IsPathRooted(str_MountPoint.Replace('\\', '/'))) str_MountPoint = ALCommon.GetInstallationDir() + str_MountPoint;
+                    string str_Target = str_MountPoint.TrimEnd('\\', '/') + "\\" + Text(xe_New, "NAME");
+                    string str_Source = xn_Path.InnerText.Trim();
+                    try
+                    {
+                        if (string.Compare(Path.GetFullPath(str_Source), Path.GetFullPath(str_Target)) != 0)
+                        {
+                            Directory.CreateDirectory(Path.GetDirectoryName(str_Target.Replace('\\', '/')));
+                            File.Move(str_Source, str_Target);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        return "The file " + str_Source + " could not be moved to " + str_Target + ": " + ex.Message;
+                    }
+                    xn_Path.InnerText = str_Target;
+                }
+                XmlNode xn_Old = xe_Files.SelectSingleNode("*[FIELDNAME='" + Text(xe_New, "FIELDNAME") + "']");
+                if (xn_Old != null) xe_Files.ReplaceChild(xe_New, xn_Old);
+                else xe_Files.AppendChild(xe_New);
+            }
+            return null;
         }
         #endregion
     }

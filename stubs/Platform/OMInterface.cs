@@ -38,7 +38,7 @@ namespace Welbeza.Framework
                 {
                     XmlDocument obj_Queue = new XmlDocument();
                     obj_Queue.LoadXml(OperationQueueXml);
-                    lst_PendingLinks.Clear();
+                    lst_ParentLinks.Clear();
                     foreach (XmlElement xe_Operation in obj_Queue.SelectNodes("INPUTXML/OPERATION"))
                     {
                         string str_Error = RunOperation(obj_Store, xe_Operation);
@@ -48,11 +48,11 @@ namespace Welbeza.Framework
                             return ALEngineError.PrepareErrorXML(str_Error);
                         }
                     }
-                    string str_Pending = LinkPending(obj_Store);
-                    if (str_Pending != null)
+                    string str_LinkError = StoreParentLinks(obj_Store);
+                    if (str_LinkError != null)
                     {
                         obj_Store.Reload();
-                        return ALEngineError.PrepareErrorXML(str_Pending);
+                        return ALEngineError.PrepareErrorXML(str_LinkError);
                     }
                     obj_Store.Save();
                     OperationQueueXml = obj_Queue.OuterXml;
@@ -71,11 +71,12 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
-            if (str_Object == "RELATION" || str_Object == "AUTHORIZATION") return RunRelationOperation(obj_Store, str_Object, str_Method, xe_Operation);
+            if (str_Object == "AUTHORIZATION" || (str_Object == "RELATION" && str_Method != "DISASSOCIATEALLINSTANCESEX")) return RunRelationOperation(obj_Store, str_Object, str_Method, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
+            if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
             switch (str_Method)
             {
                 case "CREATEDATA":
@@ -120,6 +121,7 @@ namespace Welbeza.Framework
             XmlElement xe_New = obj_Store.Doc.CreateElement(str_Type);
             string str_Error = Apply(obj_Store, xe_New, xe_Input);
             if (str_Error != null) return str_Error;
+            ApplyDefaults(xe_New);
             obj_Store.Doc.DocumentElement.AppendChild(xe_New);
             return null;
         }
@@ -148,16 +150,15 @@ namespace Welbeza.Framework
                 else if (obj_Rel != null || xe_Child.GetAttribute("TYPE").ToUpper() == "RELATION")
                 {
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
-                    string str_Target = xe_Child.InnerText.Trim();
-                    if (str_Target.Length == 0 || xe_Child.SelectSingleNode("*") != null) continue;
-                    if (LinkOnOther(obj_Rel, xe_Stored, xe_Child))
+                    if (xe_Child.SelectSingleNode("*") != null)
                     {
-                        if (WaitsForContainer(obj_Store, obj_Rel, str_Target, KeyOf(xe_Stored, xe_Input), xe_Child)) continue;
-                        string str_Error = Link(obj_Store, obj_Rel, str_Target, KeyOf(xe_Stored, xe_Input),
-                            xe_Child.GetAttribute("DISASSOCIATE").ToUpper() != "TRUE");
+                        string str_Error = UpdateNested(obj_Store, xe_Child);
                         if (str_Error != null) return str_Error;
                         continue;
                     }
+                    string str_Target = xe_Child.InnerText.Trim();
+                    if (str_Target.Length == 0) continue;
+                    if (NoteParentLink(xe_Stored, xe_Child, obj_Rel, str_Target)) continue;
                     XmlNode xn_Existing = xe_Stored.SelectSingleNode(str_Name + "[normalize-space(.)='" + str_Target + "']");
                     if (xe_Child.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE")
                     {
@@ -171,7 +172,11 @@ namespace Welbeza.Framework
                         xe_Stored.AppendChild(xe_Link);
                     }
                 }
-                else if (str_Name == "FILESYSTEM") StoreFiles(obj_Store, xe_Stored, xe_Child);
+                else if (str_Name == "FILESYSTEM")
+                {
+                    string str_Error = StoreFiles(obj_Store, xe_Stored, xe_Child);
+                    if (str_Error != null) return str_Error;
+                }
                 else
                 {
                     XmlNode xn_Field = xe_Stored.SelectSingleNode(str_Name);
@@ -306,7 +311,7 @@ namespace Welbeza.Framework
                 }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
-                    return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");
+                    return RelationTypeData(xe_Operation, ref OutputXml);
                 }
                 OutputXml = TypeHierarchy(Text(xe_Operation, "PARAM[@Name='TYPENAME']").ToUpper(), "");
                 return null;

@@ -58,9 +58,13 @@ namespace Welbeza.Framework
             return string.Compare(xe_Relationship.GetAttribute("HIERARCHY"), "BOTTOMUP", true) == 0;
         }
 
+        /// <summary>The instances whose levels are being nested, so that linked instances (A to B to A) end the nesting.</summary>
+        [ThreadStatic]
+        private static List<XmlElement> lst_Path;
+
         /// <summary>
         /// Under an instance reached through a relationship of its type to itself, read top-down: the next level of that
-        /// relationship, projected as the relationship asks, nested down to the leaves.
+        /// relationship, projected as the relationship asks, nested down to the leaves (an instance already above stops it).
         /// </summary>
         private static string SubHierarchy(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlElement xe_Relationship)
         {
@@ -71,14 +75,24 @@ namespace Welbeza.Framework
             {
                 if (string.Compare(xe_Nested.GetAttribute("NAME") + xe_Nested.GetAttribute("Name"), str_Rel, true) == 0) return string.Empty;
             }
-            StringBuilder sb_Out = new StringBuilder("<" + obj_Rel.Name + ">");
-            string str_Other;
-            foreach (XmlElement xe_Related in Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other))
+            if (lst_Path == null) lst_Path = new List<XmlElement>();
+            if (lst_Path.Contains(xe_Instance)) return string.Empty;
+            lst_Path.Add(xe_Instance);
+            try
             {
-                if (!Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER"))) continue;
-                sb_Out.Append(Project(obj_Store, str_Other, xe_Related, xe_Relationship, false));
+                StringBuilder sb_Out = new StringBuilder("<" + obj_Rel.Name + ">");
+                string str_Other;
+                foreach (XmlElement xe_Related in Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other))
+                {
+                    if (!Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER"))) continue;
+                    sb_Out.Append(Project(obj_Store, str_Other, xe_Related, xe_Relationship, false));
+                }
+                return sb_Out.Append("</" + obj_Rel.Name + ">").ToString();
             }
-            return sb_Out.Append("</" + obj_Rel.Name + ">").ToString();
+            finally
+            {
+                lst_Path.Remove(xe_Instance);
+            }
         }
 
         /// <summary>
