@@ -56,6 +56,7 @@ namespace Welbeza.Framework
         /// <summary>Adds (or removes) the link of a relationship, kept on the container; removing with no contained id drops all.</summary>
         private string Link(EntityStore obj_Store, RelationshipType obj_Rel, string str_ContainerID, string str_ContainsID, bool bln_Add)
         {
+            if (str_ContainerID.Trim() == "0") return null;     // id 0 names no entity: a folder with no parent
             XmlElement xe_Container = obj_Store.Find(obj_Rel.Container, str_ContainerID);
             if (xe_Container == null)
             {
@@ -103,6 +104,26 @@ namespace Welbeza.Framework
             OutputXml = string.Format("<RELATIONSHIPTYPE><RELATIONSHIPTYPEID>{0}</RELATIONSHIPTYPEID><RELATIONSHIPNAME>{0}</RELATIONSHIPNAME>"
                 + "<CONTAINERTYPEID>{1}</CONTAINERTYPEID><CONTAINSTYPEID>{2}</CONTAINSTYPEID><RELATIONSHIPTYPE>{3}</RELATIONSHIPTYPE></RELATIONSHIPTYPE>",
                 obj_Rel.Name, obj_Rel.Container, obj_Rel.Contains, obj_Rel.IsFacet ? "FACET" : "ENTITY");
+            return null;
+        }
+
+        /// <summary>
+        /// After an entity is deleted: its access list goes, and so do the entities it contains through a relation of its type to
+        /// itself (a folder's subfolders), each in the same way.
+        /// </summary>
+        private string DeleteContained(EntityStore obj_Store, string str_Type, XmlElement xe_Deleted)
+        {
+            foreach (XmlElement xe_Acl in AclsOf(obj_Store, KeyOf(xe_Deleted, xe_Deleted))) xe_Acl.ParentNode.RemoveChild(xe_Acl);
+            foreach (RelationshipType obj_Rel in Relationships.Of(str_Type))
+            {
+                if (obj_Rel.Contains != str_Type) continue;
+                foreach (XmlNode xn_Link in xe_Deleted.SelectNodes(obj_Rel.Name))
+                {
+                    if (obj_Store.Find(str_Type, xn_Link.InnerText) == null) continue;
+                    string str_Error = Delete(obj_Store, str_Type, xn_Link.InnerText.Trim());
+                    if (str_Error != null) return str_Error;
+                }
+            }
             return null;
         }
         #endregion

@@ -224,7 +224,7 @@ namespace Welbeza.Framework
                     xn_Link.ParentNode.RemoveChild(xn_Link);
                 }
             }
-            return null;
+            return DeleteContained(obj_Store, str_Type, xe_Stored);
         }
 
         private string DeleteFacet(EntityStore obj_Store, string str_FacetType, string str_ID)

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Xml;
 using Welbeza.Tests.Infra;
 using Xunit;
@@ -170,13 +171,13 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
-        public void DeleteSectionRemovesTheFolder()
+        public void DeleteSectionRemovesTheFolderAndItsSubfolders()
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Tree(obj_Install);
-                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
-                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "DeleteSection", "<SECTIONLIST><SECTION><SECTIONID>" + str_Logos + "</SECTIONID></SECTION></SECTIONLIST>"), "RETURN"));
+                string str_Design = Tree(obj_Install);
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "DeleteSection", "<SECTIONLIST><SECTION><SECTIONID>" + str_Design + "</SECTIONID></SECTION></SECTIONLIST>"), "RETURN"));
+                Assert.Null(Find(obj_Install, "My Files\\Design"));
                 Assert.Null(Find(obj_Install, "My Files\\Design\\Logos"));
             }
         }
@@ -221,6 +222,26 @@ namespace Welbeza.Tests.Dam
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "Copy", str_Archive, "My Files\\Design",
                     "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Logos + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>"), "RETURN"));
                 Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Logos"));
+            }
+        }
+
+        [Fact]
+        public void MoveFromCartIntoAnotherVaultRecreatesTheFoldersThereAndDropsTheSource()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Design = Tree(obj_Install);
+                string str_Vault = obj_Install.Iec("CreateEntityInstance", "<VAULT><NAME>Second</NAME><MOUNTPOINT>Vaults/Second</MOUNTPOINT><VAULTTYPE>USER</VAULTTYPE><ONMEDIASERVER>False</ONMEDIASERVER></VAULT>");
+                str_Vault = Regex.Match(str_Vault, "<VAULTID>(\\d+)</VAULTID>").Groups[1].Value;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", "<SECTION><NAME>Shared</NAME><PATH>Shared</PATH><ISROOTSECTION>1</ISROOTSECTION>"
+                    + "<SECTION_SUBSECTION TYPE=\"RELATION\" PARENTID=\"TRUE\">0</SECTION_SUBSECTION><SECTION_SECURITYPOLICY TYPE=\"RELATION\">12</SECTION_SECURITYPOLICY>"
+                    + "<SECTION_VAULT TYPE=\"RELATION\">" + str_Vault + "</SECTION_VAULT></SECTION>"), "RETURN"));
+                string str_Shared = Find(obj_Install, "Shared").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "MoveFromCart", str_Shared,
+                    "<CARTCONTENTS><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Design + "</SECTIONID></SECTION></SECTIONCOLLECTION></CARTCONTENTS>", "true", "false"), "RETURN"));
+                Assert.NotNull(Find(obj_Install, "Shared\\Design\\Logos"));
+                Assert.Null(Find(obj_Install, "My Files\\Design"));
+                Assert.Null(Find(obj_Install, "My Files\\Design\\Logos"));
             }
         }
 
