@@ -9,7 +9,7 @@ namespace Welbeza.Framework
 {
     /// <summary>
     /// Answers a search from the stored entities: &lt;TARGETCOLLECTION&gt;&lt;TARGET&gt; with the primary key and the selected fields
-    /// (all fields with no SELECTLIST), each RELATIONSHIP asked for as &lt;REL&gt;&lt;TYPE&gt;...&lt;/TYPE&gt;&lt;/REL&gt; (either direction),
+    /// (all fields with no SELECTLIST; a selected file field as FILESYSTEM/FILE), each RELATIONSHIP asked for as &lt;REL&gt;&lt;TYPE&gt;...&lt;/TYPE&gt;&lt;/REL&gt; (either direction),
     /// and every facet with SEARCHALLFACETS TRUE. Filters (EQUALTO, NOTEQUALTO, IN, LIKE, STARTSWITH) are all to hold;
     /// a filter with RELATIONSHIPNAME holds where a related entity matches it.
     /// </summary>
@@ -42,14 +42,18 @@ namespace Welbeza.Framework
             XmlNodeList xnl_Select = xe_Target == null ? null : xe_Target.SelectNodes("SELECTLIST/EXPRESSION");
             if (xnl_Select != null && xnl_Select.Count > 0)
             {
+                StringBuilder sb_Files = new StringBuilder();
                 foreach (XmlElement xe_Expression in xnl_Select)
                 {
                     string str_Field = OMInterface.Text(xe_Expression, "FIELDNAME").ToUpper();
                     string str_Alias = OMInterface.Text(xe_Expression, "ALIAS");
                     if (str_Alias.Length == 0) str_Alias = str_Field;
                     if (str_Alias == str_Pk) continue;
-                    sb_Out.AppendFormat("<{0}>{1}</{0}>", str_Alias, Value(xe_Instance, str_Field));
+                    XmlNode xn_File = xe_Instance.SelectSingleNode("FILESYSTEM/*[FIELDNAME='" + str_Field + "']");
+                    if (xn_File != null) sb_Files.Append(xn_File.OuterXml);
+                    else sb_Out.AppendFormat("<{0}>{1}</{0}>", str_Alias, Value(xe_Instance, str_Field));
                 }
+                if (sb_Files.Length > 0) sb_Out.Append("<FILESYSTEM>").Append(sb_Files.ToString()).Append("</FILESYSTEM>");
             }
             else
             {
@@ -97,11 +101,16 @@ namespace Welbeza.Framework
             return sb_Out.ToString();
         }
 
-        /// <summary>The entities related to an instance through a relationship, from either end.</summary>
+        /// <summary>The entities related to an instance through a relationship, from either end (a facet relationship: the instance's rows).</summary>
         private static List<XmlElement> Related(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, RelationshipType obj_Rel, out string str_Other, bool bln_BottomUp = false)
         {
             List<XmlElement> lst_Related = new List<XmlElement>();
-            if (obj_Rel.Container == str_Type && !(bln_BottomUp && obj_Rel.Contains == str_Type))
+            if (obj_Rel.IsFacet && obj_Rel.Container == str_Type)
+            {
+                str_Other = obj_Rel.Contains;
+                foreach (XmlNode xn_Row in xe_Instance.SelectNodes(obj_Rel.Name + "/*")) lst_Related.Add((XmlElement)xn_Row);
+            }
+            else if (obj_Rel.Container == str_Type && !(bln_BottomUp && obj_Rel.Contains == str_Type))
             {
                 str_Other = obj_Rel.Contains;
                 foreach (XmlNode xn_Link in xe_Instance.SelectNodes(obj_Rel.Name))
