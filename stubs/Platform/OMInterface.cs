@@ -71,12 +71,12 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
-            if (str_Object == "AUTHORIZATION" || (str_Object == "RELATION" && str_Method != "DISASSOCIATEALLINSTANCESEX")) return RunRelationOperation(obj_Store, str_Object, str_Method, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
             if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
+            if (str_Object == "AUTHORIZATION") return RunAuthorization(obj_Store, str_Method, xe_Operation);
             switch (str_Method)
             {
                 case "CREATEDATA":
@@ -238,7 +238,7 @@ namespace Welbeza.Framework
                     xn_Link.ParentNode.RemoveChild(xn_Link);
                 }
             }
-            return null;
+            return DeleteContained(obj_Store, str_Type, xe_Stored);
         }
 
         private string DeleteFacet(EntityStore obj_Store, string str_FacetType, string str_ID)
@@ -305,10 +305,6 @@ namespace Welbeza.Framework
                 XmlDocument obj_Queue = new XmlDocument();
                 obj_Queue.LoadXml(OperationQueueXml);
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
-                if (Text(xe_Operation, "METHOD").ToUpper() == "READRELATIONSHIPBYNAME")
-                {
-                    return ReadRelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"), ref OutputXml);
-                }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
                     return RelationTypeData(xe_Operation, ref OutputXml);
