@@ -1,6 +1,6 @@
 // Stand-in for the platform's object manager (Welbeza.Framework.OMInterface), continued: AUTHORIZATION CREATE / REVOKE
 // (access lists kept as AUTHORIZATION records of the tenant's entity store, which searches with AUTHORIZATIONREQUIRED TRUE
-// heed), and what a delete takes along (the access list, and the entities contained through a relation of a type to itself).
+// heed), and what a delete takes along (the access list, and the entities below it in a hierarchy: a folder's subfolders).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -26,15 +26,15 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// After an entity is deleted: its access list goes, and so do the entities it contains through a relation of its type to
-        /// itself (a folder's subfolders), each in the same way.
+        /// After an entity is deleted: its access list goes, and so do the entities it contains through a hierarchy (a relation
+        /// of its type to itself listed Hierarchy="TRUE": a folder's subfolders), each in the same way.
         /// </summary>
         private string DeleteContained(EntityStore obj_Store, string str_Type, XmlElement xe_Deleted)
         {
             foreach (XmlElement xe_Acl in AclsOf(obj_Store, Text(xe_Deleted, Relationships.PrimaryKey(str_Type)))) xe_Acl.ParentNode.RemoveChild(xe_Acl);
             foreach (RelationshipType obj_Rel in Relationships.Of(str_Type))
             {
-                if (obj_Rel.Contains != str_Type) continue;
+                if (!obj_Rel.IsHierarchy) continue;
                 foreach (XmlNode xn_Link in xe_Deleted.SelectNodes(obj_Rel.Name))
                 {
                     if (obj_Store.Find(str_Type, xn_Link.InnerText) == null) continue;

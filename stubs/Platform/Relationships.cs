@@ -13,6 +13,8 @@ namespace Welbeza.Framework
         internal string Container;
         internal string Contains;
         internal bool IsFacet;
+        /// <summary>A relation of a type to itself that forms a tree (Hierarchy="TRUE": a folder's subfolders).</summary>
+        internal bool IsHierarchy;
     }
 
     /// <summary>
@@ -90,6 +92,7 @@ namespace Welbeza.Framework
             obj_Rel.Container = xe_Rel.GetAttribute("Container");
             obj_Rel.Contains = xe_Rel.GetAttribute("Contains");
             obj_Rel.IsFacet = IsFacetType(obj_Rel.Contains);
+            obj_Rel.IsHierarchy = xe_Rel.GetAttribute("Hierarchy").ToUpper() == "TRUE";
             return obj_Rel;
         }
     }

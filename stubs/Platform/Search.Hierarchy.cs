@@ -1,6 +1,6 @@
 // Stand-in for the platform's search over the object store (see Search.cs): filter combination (FILTERCOMBINATION, or
 // else filters on one field OR-ed and on different fields AND-ed), AUTHORIZATIONREQUIRED against the kept access lists,
-// SORTLIST, MAXRESULTSIZE, and hierarchies of an entity related to its own type (top-down nested, or HIERARCHY='BOTTOMUP').
+// SORTLIST, MAXRESULTSIZE, and hierarchies (a type related to itself, Hierarchy="TRUE": top-down nested, or HIERARCHY='BOTTOMUP').
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +11,9 @@ namespace Welbeza.Framework
 {
     internal static partial class OMSearch
     {
+        [ThreadStatic]
+        private static int int_Depth;
+
         /// <summary>The instances of the target that pass the filters and the authorization, sorted and cut to MAXRESULTSIZE.</summary>
         private static List<XmlElement> Selected(EntityStore obj_Store, string str_Type, XmlElement xe_Search, XmlElement xe_Target)
         {
@@ -59,24 +62,33 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Under an instance reached through a relationship of its type to itself, read top-down: the next level of that
-        /// relationship, projected as the relationship asks, nested down to the leaves.
+        /// Under an instance reached through a hierarchy (a relationship of its type to itself listed Hierarchy="TRUE"), read
+        /// top-down: the next level of that relationship, projected as the relationship asks, nested down to the leaves.
         /// </summary>
         private static string SubHierarchy(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlElement xe_Relationship)
         {
             string str_Rel = (xe_Relationship.GetAttribute("NAME") + xe_Relationship.GetAttribute("Name")).ToUpper();
             RelationshipType obj_Rel = Relationships.Get(str_Rel);
-            if (obj_Rel == null || obj_Rel.Container != str_Type || obj_Rel.Contains != str_Type || IsBottomUp(xe_Relationship)) return string.Empty;
+            if (obj_Rel == null || !obj_Rel.IsHierarchy || obj_Rel.Container != str_Type || IsBottomUp(xe_Relationship)) return string.Empty;
             foreach (XmlElement xe_Nested in xe_Relationship.SelectNodes("RELATIONSHIP"))
             {
                 if (string.Compare(xe_Nested.GetAttribute("NAME") + xe_Nested.GetAttribute("Name"), str_Rel, true) == 0) return string.Empty;
             }
+            if (int_Depth >= 100) return string.Empty;      // a tree is not that deep; stops a cycle in bad data
             StringBuilder sb_Out = new StringBuilder("<" + obj_Rel.Name + ">");
             string str_Other;
-            foreach (XmlElement xe_Related in Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other))
+            int_Depth++;
+            try
             {
-                if (!Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER"))) continue;
-                sb_Out.Append(Project(obj_Store, str_Other, xe_Related, xe_Relationship, false));
+                foreach (XmlElement xe_Related in Related(obj_Store, str_Type, xe_Instance, obj_Rel, out str_Other))
+                {
+                    if (!Matches(obj_Store, str_Other, xe_Related, xe_Relationship.SelectNodes("FILTERLIST/FILTER"))) continue;
+                    sb_Out.Append(Project(obj_Store, str_Other, xe_Related, xe_Relationship, false));
+                }
+            }
+            finally
+            {
+                int_Depth--;
             }
             return sb_Out.Append("</" + obj_Rel.Name + ">").ToString();
         }

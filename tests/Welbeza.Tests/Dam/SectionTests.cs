@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Welbeza.Tests.Dam
 {
-    /// <summary>Part 002's Section jobs run through the engine example on a copy of install/ (Acme: root "My Files" is 20, policy SP_DEFAULT 10, viewer user 103).</summary>
+    /// <summary>Part 002's Section jobs run through the engine example on a copy of install/ (Acme: root "My Files" is 20, policy SP_DEFAULT 10, viewer user 104).</summary>
     public class SectionTests
     {
         private const string DAM = "Welbeza.Services.Engines.DAMEngine";
@@ -85,10 +85,10 @@ namespace Welbeza.Tests.Dam
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "103", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "103", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
                 XmlNode xn_Area = Find(obj_Install, "My Files\\viewer");
-                Assert.Equal("103", xn_Area.SelectSingleNode("USER_WORKAREA/USER/USERID").InnerText);
+                Assert.Equal("104", xn_Area.SelectSingleNode("USER_WORKAREA/USER/USERID").InnerText);
                 Assert.Equal("11", xn_Area.SelectSingleNode("SECTION_SECURITYPOLICY/SECURITYPOLICY/SECURITYPOLICYID").InnerText);
                 Assert.Equal(1, obj_Install.Store.Split(new[] { "<PATH>My Files\\viewer</PATH>" }, System.StringSplitOptions.None).Length - 1);
             }
@@ -100,10 +100,10 @@ namespace Welbeza.Tests.Dam
             using (InfraInstall obj_Install = new InfraInstall())
             {
                 string str_Design = Tree(obj_Install);
-                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "ChangeSectionOwner", str_Design, "103"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "ChangeSectionOwner", str_Design, "104"), "RETURN"));
                 XmlNodeList xnl_Owners = Find(obj_Install, "My Files\\Design").SelectNodes("SECTION_OWNER/USER/USERID");
                 Assert.Equal(1, xnl_Owners.Count);
-                Assert.Equal("103", xnl_Owners[0].InnerText);
+                Assert.Equal("104", xnl_Owners[0].InnerText);
             }
         }
 
@@ -139,9 +139,9 @@ namespace Welbeza.Tests.Dam
             {
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
                 string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
-                Assert.Equal("False", InfraInstall.Value(obj_Install.Run("--user", "103", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_CREATE_PERMISSION"), "RequestedAccessRightGranted"));
-                Assert.Equal("True", InfraInstall.Value(obj_Install.Run("--user", "103", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_VIEW_ORIGINAL"), "RequestedAccessRightGranted"));
-                Assert.Equal("DW_VIEW_ORIGINAL", InfraInstall.Value(obj_Install.Run("--user", "103", DAM, "Section", "GetMaxAccessRight", str_Shared), "AccessRight"));
+                Assert.Equal("False", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_CREATE_PERMISSION"), "RequestedAccessRightGranted"));
+                Assert.Equal("True", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_VIEW_ORIGINAL"), "RequestedAccessRightGranted"));
+                Assert.Equal("DW_VIEW_ORIGINAL", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "GetMaxAccessRight", str_Shared), "AccessRight"));
                 string str_Out = Sec(obj_Install, "GetMaxAccessRight", "<SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Shared + "</SECTIONID></SECTION></SECTIONCOLLECTION>", "");
                 Assert.Contains("<MAXACCESSRIGHT>DW_COMPLETE_ACCESS</MAXACCESSRIGHT>", InfraInstall.Value(str_Out, "AccessRightXML"));
                 Assert.Equal("My Files\\Design\\", InfraInstall.Value(Sec(obj_Install, "GetCommonPathBetweenSections", "My Files\\Design\\Logos", "My Files\\Design\\Icons"), "RETURN"));
@@ -155,7 +155,7 @@ namespace Welbeza.Tests.Dam
             {
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
                 string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
-                string str_Out = obj_Install.Run("--user", "103", DAM, "Section", "CreateSection", string.Format(FOLDER, "Mine", str_Shared));
+                string str_Out = obj_Install.Run("--user", "104", DAM, "Section", "CreateSection", string.Format(FOLDER, "Mine", str_Shared));
                 Assert.Contains("DAMENGINE_SECTION_ACCESSDENIED", InfraInstall.Value(str_Out, "RETURN"));
                 Assert.Null(Find(obj_Install, "My Files\\Shared\\Mine"));
             }
@@ -237,6 +237,7 @@ namespace Welbeza.Tests.Dam
                     + "<SECTION_SUBSECTION TYPE=\"RELATION\" PARENTID=\"TRUE\">0</SECTION_SUBSECTION><SECTION_SECURITYPOLICY TYPE=\"RELATION\">12</SECTION_SECURITYPOLICY>"
                     + "<SECTION_VAULT TYPE=\"RELATION\">" + str_Vault + "</SECTION_VAULT></SECTION>"), "RETURN"));
                 string str_Shared = Find(obj_Install, "Shared").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("CreateEntityInstance", "<CART><USER_CART TYPE=\"RELATION\" PARENTID=\"TRUE\">102</USER_CART></CART>"), "RETURN"));
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "MoveFromCart", str_Shared,
                     "<CARTCONTENTS><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Design + "</SECTIONID></SECTION></SECTIONCOLLECTION></CARTCONTENTS>", "true", "false"), "RETURN"));
                 Assert.NotNull(Find(obj_Install, "Shared\\Design\\Logos"));
@@ -254,6 +255,7 @@ namespace Welbeza.Tests.Dam
                 string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSectionsOnPath", "My Files\\Archive"), "RETURN"));
                 string str_Archive = Find(obj_Install, "My Files\\Archive").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("CreateEntityInstance", "<CART><USER_CART TYPE=\"RELATION\" PARENTID=\"TRUE\">102</USER_CART></CART>"), "RETURN"));
                 string str_Cart = "<CARTCONTENTS><SECTIONCOLLECTION><SECTION><SECTIONID>{0}</SECTIONID></SECTION></SECTIONCOLLECTION></CARTCONTENTS>";
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "PasteFromCart", str_Archive, string.Format(str_Cart, str_Logos), "true", "false"), "RETURN"));
                 Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Logos"));
