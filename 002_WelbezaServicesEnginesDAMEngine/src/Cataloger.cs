@@ -281,9 +281,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     ErrorXML = ALInfrastructureObj1.SignOut(UserID);
                     if (ErrorXML != null)
                     {
-                        // The method name recorded here is GetAllFileFormats even though this is
-                        // GetNewCatalogerJobs.
-                        ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_SIGNOUTFAILED", this.GetType().ToString(), "GetAllFileFormats", null, ErrorXML);
+                        ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_SIGNOUTFAILED", this.GetType().ToString(), "GetNewCatalogerJobs", null, ErrorXML);
                         return ALEngineErrorObj.ErrorCollectionXML;
                     }
                 }
@@ -307,16 +305,14 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
                 else
                 {
-                    CatalogJobXML = XmlDocWithRootNodeObj.OuterXml;
+                    CatalogJobXML = XmlNodeCatalogJobCollection.OuterXml;
                 }
                 return null;
             }
             catch (Exception Ex)
             {
                 CatalogJobXML = null;
-                // The method name recorded here is CreateCatalogJob even though this is
-                // GetNewCatalogerJobs.
-                ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_CATALOGJOBCREATIONFAILED", this.GetType().ToString(), "CreateCatalogJob", Ex, null);
+                ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_CATALOGJOBCREATIONFAILED", this.GetType().ToString(), "GetNewCatalogerJobs", Ex, null);
                 return ALEngineErrorObj.ErrorCollectionXML;
             }
         }

@@ -125,13 +125,25 @@ namespace Welbeza.Framework
         internal static bool Matches(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlNodeList xnl_Filters)
         {
             if (xnl_Filters == null) return true;
+            // Filters on one field (other than NOTEQUALTO) are alternatives: STATUS Released or In-Progress.
+            Dictionary<string, bool> dic_Groups = new Dictionary<string, bool>();
             foreach (XmlElement xe_Filter in xnl_Filters)
+            {
+                string str_Group = OMInterface.Text(xe_Filter, "RELATIONSHIPNAME").ToUpper() + "|" + (OMInterface.Text(xe_Filter, "EXPRESSION")
+                    + OMInterface.Text(xe_Filter, "FIELDNAME")).ToUpper() + (OMInterface.Text(xe_Filter, "OPERATOR").ToUpper() == "NOTEQUALTO" ? "|" + dic_Groups.Count : "");
+                bool bln_Held = Matches(obj_Store, str_Type, xe_Instance, xe_Filter);
+                dic_Groups[str_Group] = bln_Held || (dic_Groups.ContainsKey(str_Group) && dic_Groups[str_Group]);
+            }
+            return !dic_Groups.ContainsValue(false);
+        }
+
+        private static bool Matches(EntityStore obj_Store, string str_Type, XmlElement xe_Instance, XmlElement xe_Filter)
+        {
             {
                 string str_Rel = OMInterface.Text(xe_Filter, "RELATIONSHIPNAME").ToUpper();
                 if (str_Rel.Length == 0)
                 {
-                    if (!Holds(xe_Instance, xe_Filter)) return false;
-                    continue;
+                    return Holds(xe_Instance, xe_Filter);
                 }
                 RelationshipType obj_Rel = Relationships.Get(str_Rel);
                 if (obj_Rel == null) throw new ArgumentException("The relationship " + str_Rel + " is not in the relationship list.");
@@ -141,9 +153,8 @@ namespace Welbeza.Framework
                 {
                     if (Holds(xe_Related, xe_Filter)) { bln_Any = true; break; }
                 }
-                if (!bln_Any) return false;
+                return bln_Any;
             }
-            return true;
         }
 
         private static bool Holds(XmlElement xe_Instance, XmlElement xe_Filter)

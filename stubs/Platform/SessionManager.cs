@@ -82,9 +82,13 @@ namespace Welbeza
         {
             XmlDocument obj_Config = new XmlDocument();
             obj_Config.Load(ALCommon.GetConfigurationXMLPath() + "Welbeza.xml");
-            XmlNode xn_System = obj_Config.SelectSingleNode("Welbeza/SYSTEMUSER");
-            if (xn_System == null || !SamePassword(OMInterface.Text(xn_System, "LOGINNAME"), SystemUserLoginName)
-                || !SamePassword(OMInterface.Text(xn_System, "PASSWORD"), SystemUserPassword))
+            XmlNode xn_System = null;
+            foreach (XmlNode xn_Entry in obj_Config.SelectNodes("Welbeza/SYSTEMUSER"))
+            {
+                if (SamePassword(OMInterface.Text(xn_Entry, "LOGINNAME"), SystemUserLoginName)
+                    && SamePassword(OMInterface.Text(xn_Entry, "PASSWORD"), SystemUserPassword)) xn_System = xn_Entry;
+            }
+            if (xn_System == null)
             {
                 return Error("INVALID_SYSTEM_LOGIN", "The system user's key or password is wrong.");
             }
