@@ -80,11 +80,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     XMLNodeObj = TenantXMLDoc.CreateElement("FILEWATCHERCOLLECTION");
 
                 // One XmlDocument is reloaded for every tenant, and every FILEWATCHER node is
-                // created in that document. NewXMLNodeObj is not reset at the start of each pass,
-                // so a tenant with no CATALOGER or network settings appends the previous tenant's
-                // node object again.
+                // created in that document.
                 for (int i = 0; i < TenantsCollObj.Count; i++)
                 {
+                    NewXMLNodeObj = null;
                     TenantXMLFilePathBuilderObj.Remove(0, TenantXMLFilePathBuilderObj.Length);
                     TenantXMLFilePathBuilderObj.AppendFormat("{0}", ALCommon.GetTenantXMLPath(TenantsCollObj[i]));
                     TenantXMLDoc.Load(TenantXMLFilePathBuilderObj.ToString());
@@ -153,10 +152,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     }
 
 
-                    // This runs even when no FILEWATCHER node was created for this tenant. If
-                    // CATALOGER and the network folder were both absent, NewXMLNodeObj may still
-                    // be null here.
-                    if (DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
+                    if (NewXMLNodeObj != null && DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
                     {
                         ChildXMLNodeObj = TenantXMLDoc.CreateElement(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED);
                         ChildXMLNodeObj.InnerText = DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED).InnerText;
@@ -524,7 +520,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 for (int j = 0; j < TenantsCollObj.Count; j++)
                 {
                     mountPointstr = null;
-
+                    FileNotificationListBuilder.Length = 0;
+                    RelationID = null;
                     NetworkLocation = null;
                     // The inherited TenantName and UserID fields are overwritten for each tenant
                     // and keep the last tenant's values after the method returns.
@@ -649,10 +646,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     {
                         FileNotificationID = OrphanFileNotificationNodeObj.SelectSingleNode("NOTIFICATIONID").InnerText;
 
-                        // The builder and the separator in RelationID are declared outside the
-                        // tenant loop and never reset. Once one tenant has orphans, later tenants
-                        // re-send those IDs. The first ID has no leading comma, and every later ID
-                        // is preceded by ",", for example "12,15,20".
+                        // The first ID has no leading comma, and every later ID is preceded by
+                        // ",", for example "12,15,20".
                         FileNotificationListBuilder.Append(RelationID + FileNotificationID);
                         if (RelationID == null)
                             RelationID = ",";

@@ -64,6 +64,7 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
@@ -142,6 +143,13 @@ namespace Welbeza.Framework
                     if (obj_Rel == null) return "The relationship " + str_Name + " is not in the relationship list.";
                     string str_Target = xe_Child.InnerText.Trim();
                     if (str_Target.Length == 0) continue;
+                    if (xe_Child.GetAttribute("PARENTID").ToUpper() == "TRUE")
+                    {
+                        // PARENTID: the id is the container's; the link is kept in the container.
+                        string str_Error = LinkToParent(obj_Store, xe_Stored, obj_Rel, str_Target);
+                        if (str_Error != null) return str_Error;
+                        continue;
+                    }
                     XmlNode xn_Existing = xe_Stored.SelectSingleNode(str_Name + "[normalize-space(.)='" + str_Target + "']");
                     if (xe_Child.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE")
                     {
@@ -283,6 +291,11 @@ namespace Welbeza.Framework
                 XmlDocument obj_Queue = new XmlDocument();
                 obj_Queue.LoadXml(OperationQueueXml);
                 XmlElement xe_Operation = (XmlElement)obj_Queue.SelectSingleNode("INPUTXML/OPERATION");
+                if (Text(xe_Operation, "METHOD").ToUpper() == "READRELATIONSHIPBYNAME")
+                {
+                    OutputXml = RelationshipByName(Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']"));
+                    return OutputXml == null ? ALEngineError.PrepareErrorXML("The relationship " + Text(xe_Operation, "PARAM[@Name='RELATIONSHIPNAME']") + " is not in the relationship list.") : null;
+                }
                 if (Text(xe_Operation, "METHOD").ToUpper() != "READTYPEHIERARCHY")
                 {
                     return ALEngineError.PrepareErrorXML("The object manager does not read type data by " + Text(xe_Operation, "METHOD") + ".");

@@ -1,0 +1,73 @@
+// Stand-in members of the platform's object manager (Welbeza.Framework.OMInterface) for RELATION operations: the
+// relationship read by name (GetTypeData READRELATIONSHIPBYNAME) and the links ASSOCIATEINSTANCE / REMOVEASSOCIATIONS
+// write, kept as <REL TYPE="RELATION">id</REL> in the container entity as CREATEDATA keeps them.
+using System.Xml;
+
+namespace Welbeza.Framework
+{
+    public partial class OMInterface
+    {
+        /// <summary>
+        /// &lt;RELATIONSHIPTYPE&gt;&lt;CONTAINERTYPEID/&gt;&lt;CONTAINSTYPEID/&gt;&lt;RELATIONSHIPTYPEID/&gt;&lt;RELATIONSHIPTYPE/&gt;: the
+        /// type ids are the type names and the relationship's id and type are its name.
+        /// </summary>
+        internal static string RelationshipByName(string str_Name)
+        {
+            RelationshipType obj_Rel = Relationships.Get(str_Name);
+            if (obj_Rel == null) return null;
+            return "<RELATIONSHIPTYPE><CONTAINERTYPEID>" + obj_Rel.Container + "</CONTAINERTYPEID><CONTAINSTYPEID>" + obj_Rel.Contains
+                + "</CONTAINSTYPEID><RELATIONSHIPTYPEID>" + obj_Rel.Name + "</RELATIONSHIPTYPEID><RELATIONSHIPTYPE>" + obj_Rel.Name
+                + "</RELATIONSHIPTYPE></RELATIONSHIPTYPE>";
+        }
+
+        /// <summary>
+        /// RELATION ASSOCIATEINSTANCE (INPUTXML &lt;ASSEMBLY&gt; with RELATIONSHIPTYPEID, CONTAINERID, CONTAINSID) links the two
+        /// instances; REMOVEASSOCIATIONS (CONTAINERID, CONTAINSID, RELATIONSHIPNAME) drops the link.
+        /// </summary>
+        private string RunRelation(EntityStore obj_Store, XmlElement xe_Operation)
+        {
+            string str_Method = Text(xe_Operation, "METHOD").ToUpper();
+            XmlNode xn_Params = xe_Operation;
+            string str_Rel = Text(xn_Params, "PARAM[@Name='RELATIONSHIPNAME']");
+            if (str_Method == "ASSOCIATEINSTANCE")
+            {
+                xn_Params = xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']/ASSEMBLY");
+                str_Rel = Text(xn_Params, "RELATIONSHIPTYPEID");
+                if (str_Rel.Length == 0) str_Rel = Text(xn_Params, "RELATIONSHIPTYPE");
+            }
+            else if (str_Method != "REMOVEASSOCIATIONS")
+            {
+                return "The object manager does not run RELATION " + str_Method + ".";
+            }
+            string str_ContainerID = Text(xn_Params, str_Method == "ASSOCIATEINSTANCE" ? "CONTAINERID" : "PARAM[@Name='CONTAINERID']");
+            string str_ContainsID = Text(xn_Params, str_Method == "ASSOCIATEINSTANCE" ? "CONTAINSID" : "PARAM[@Name='CONTAINSID']");
+            RelationshipType obj_Rel = Relationships.Get(str_Rel);
+            if (obj_Rel == null) return "The relationship " + str_Rel + " is not in the relationship list.";
+            XmlElement xe_Container = obj_Store.Find(obj_Rel.Container, str_ContainerID);
+            if (xe_Container == null) return "No " + obj_Rel.Container + " with key '" + str_ContainerID + "' is stored.";
+            if (str_Method == "ASSOCIATEINSTANCE" && obj_Store.Find(obj_Rel.Contains, str_ContainsID) == null)
+            {
+                return "No " + obj_Rel.Contains + " with key '" + str_ContainsID + "' is stored.";
+            }
+            XmlElement xe_Link = obj_Store.Doc.CreateElement(obj_Rel.Name);
+            xe_Link.SetAttribute("TYPE", "RELATION");
+            xe_Link.InnerText = str_ContainsID;
+            if (str_Method == "REMOVEASSOCIATIONS") xe_Link.SetAttribute("DISASSOCIATE", "TRUE");
+            XmlElement xe_Change = obj_Store.Doc.CreateElement(obj_Rel.Container);
+            xe_Change.AppendChild(xe_Link);
+            return Apply(obj_Store, xe_Container, xe_Change);
+        }
+    
+        /// <summary>A relation given with PARENTID="TRUE" in the contained entity: the container links to it.</summary>
+        private string LinkToParent(EntityStore obj_Store, XmlElement xe_Stored, RelationshipType obj_Rel, string str_ParentID)
+        {
+            XmlElement xe_Parent = obj_Store.Find(obj_Rel.Container, str_ParentID);
+            if (xe_Parent == null) return "No " + obj_Rel.Container + " with key '" + str_ParentID + "' is stored.";
+            XmlElement xe_Change = obj_Store.Doc.CreateElement(obj_Rel.Container);
+            XmlElement xe_Link = (XmlElement)xe_Change.AppendChild(obj_Store.Doc.CreateElement(obj_Rel.Name));
+            xe_Link.SetAttribute("TYPE", "RELATION");
+            xe_Link.InnerText = Text(xe_Stored, Relationships.PrimaryKey(xe_Stored.LocalName));
+            return Apply(obj_Store, xe_Parent, xe_Change);
+        }
+    }
+}
