@@ -1194,7 +1194,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 						PageName = PageName.Replace (' ','_');
 					}
 					string DirectoryPath = Path + "\\" + TenantName + "\\Logs\\" + SolutionName;
-					string FilePath = Path + "\\" + TenantName + "\\Logs\\" +SolutionName+ " \\" + PageName + ".txt" ;
+					string FilePath = Path + "\\" + TenantName + "\\Logs\\" +SolutionName+ "\\" + PageName + ".txt" ;
 					FileStream ObjFileStream =null;
 					StreamWriter ObjStreamWriter =null;
 					try

@@ -1,0 +1,117 @@
+using System.IO;
+using Welbeza.Tests.Infra;
+using Xunit;
+
+namespace Welbeza.Tests.Dam
+{
+    /// <summary>Part 002's DAMJob, DAMProcess and FileWatcher jobs for tenant Acme through the engine example.</summary>
+    public class JobTests
+    {
+        private const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
+
+        internal static string Run(InfraInstall obj_Install, string str_Class, params string[] args)
+        {
+            string[] arr_All = new string[args.Length + 2];
+            arr_All[0] = ASSEMBLY; arr_All[1] = str_Class;
+            args.CopyTo(arr_All, 2);
+            return obj_Install.Run(arr_All);
+        }
+
+        [Fact]
+        public void DamProcessesAreCreatedUpdatedAndDeleted()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Out = Run(obj_Install, "DAMProcess", "CreateProcesses",
+                    "<DAMPROCESSCOLLECTION><DAMASSETPROCESSORS><NAME>Zip</NAME></DAMASSETPROCESSORS></DAMPROCESSCOLLECTION>");
+                string str_ID = System.Text.RegularExpressions.Regex.Match(InfraInstall.Value(str_Out, "DAMProcessXML"), "<DAMASSETPROCESSORSID>(\\d+)<").Groups[1].Value;
+                Assert.NotEqual("", str_ID);
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "DAMProcess", "UpdateProcesses", "<DAMPROCESSCOLLECTION><DAMASSETPROCESSORS><DAMASSETPROCESSORSID>"
+                    + str_ID + "</DAMASSETPROCESSORSID><NAME>Archive</NAME></DAMASSETPROCESSORS></DAMPROCESSCOLLECTION>"), "RETURN"));
+                Assert.Contains("<NAME>Archive</NAME>", obj_Install.Store);
+                string str_Delete = "<DAMPROCESSCOLLECTION><DAMASSETPROCESSORS><DAMASSETPROCESSORSID>" + str_ID + "</DAMASSETPROCESSORSID></DAMASSETPROCESSORS></DAMPROCESSCOLLECTION>";
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "DAMProcess", "DeleteProcesses", str_Delete), "RETURN"));
+                Assert.DoesNotContain("<NAME>Archive</NAME>", obj_Install.Store);
+                Assert.Contains("DAMENGINE_DAMPROCESS_DELETEPROCESSFAILED", Run(obj_Install, "DAMProcess", "DeleteProcesses", str_Delete));
+            }
+        }
+
+        [Fact]
+        public void DamJobsAreCreatedUpdatedAndDeleted()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Out = Run(obj_Install, "DAMJob", "CreateJob", "<DAMJOB><JOBNAME>Download</JOBNAME><STATUS>New</STATUS></DAMJOB>");
+                string str_ID = System.Text.RegularExpressions.Regex.Match(InfraInstall.Value(str_Out, "DAMJobXML"), "<DAMJOBID>(\\d+)<").Groups[1].Value;
+                Assert.NotEqual("", str_ID);
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "DAMJob", "UpdateJob", "<DAMJOB><DAMJOBID>" + str_ID + "</DAMJOBID><STATUS>Done</STATUS></DAMJOB>"), "RETURN"));
+                Assert.Contains("<STATUS>Done</STATUS>", obj_Install.Store);
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "DAMJob", "DeleteJob", "<DAMJOBCOLLECTION><DAMJOB><DAMJOBID>" + str_ID + "</DAMJOBID></DAMJOB></DAMJOBCOLLECTION>"), "RETURN"));
+                Assert.DoesNotContain("<JOBNAME>Download</JOBNAME>", obj_Install.Store);
+                Assert.Contains("DAMENGINE_DAMJOB_UPDATEJOBFAILED", Run(obj_Install, "DAMJob", "UpdateJob", "<DAMJOB><DAMJOBID>" + str_ID + "</DAMJOBID></DAMJOB>"));
+            }
+        }
+
+        [Fact]
+        public void WriteLogWritesThePageLogWhenLoggingIsOn()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Values = Path.Combine(obj_Install.Root, "registry", "LocalMachine", "software", "welbeza", "values.xml");
+                File.WriteAllText(str_Values, File.ReadAllText(str_Values).Replace("</values>", "<value name=\"EnableLog\" type=\"string\">1</value></values>"));
+                Run(obj_Install, "DAMJob", "WriteLog", "Acme", "DAM", "/pages/Job List.aspx", "0", "Job started");
+                Assert.Contains("Job started Date:", File.ReadAllText(obj_Install.InstallDir + "Acme/Logs/DAM/Job_List.txt"));
+            }
+        }
+
+        [Fact]
+        public void GetAllFileWatcherMountPointsGivesTheTenantsCatalogerAndNetworkFolders()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Assert.Equal("<FILEWATCHERCOLLECTION><FILEWATCHER><TENANTNAME>Acme</TENANTNAME><APPLICATION>CATALOGER</APPLICATION><MOUNTPOINT>Watch</MOUNTPOINT>"
+                    + "<EXTERNALCATALOGERMOUNTPOINT>ExternalWatch</EXTERNALCATALOGERMOUNTPOINT><ENABLEVERSONING>TRUE</ENABLEVERSONING><SUPPORTNETWORKFOLDER>TRUE</SUPPORTNETWORKFOLDER>"
+                    + "<NETWORKFOLDERPATH>NetworkDrop</NETWORKFOLDERPATH><XMPSUPPORTREQUIRED>NO</XMPSUPPORTREQUIRED></FILEWATCHER></FILEWATCHERCOLLECTION>",
+                    InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetAllFileWatcherMountPoints"), "FileWatcherMountPoints"));
+            }
+        }
+
+        [Fact]
+        public void GetUnProcessedJobsCancelsOrphansAndGivesJobsUnderTheMountPoint()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "FileWatcher", "CreateFileNotification",
+                    "<FILENOTIFICATION><NOTIFICATIONID>7001</NOTIFICATIONID><JOBNAME>Orphan</JOBNAME><ORIGINALPATH></ORIGINALPATH><STATUS>New Job</STATUS></FILENOTIFICATION>"), "RETURN"));
+                Run(obj_Install, "FileWatcher", "CreateFileNotification",
+                    "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><JOBNAME>Drop</JOBNAME><ORIGINALPATH>Watch\\a.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
+                Run(obj_Install, "FileWatcher", "CreateFileNotification",
+                    "<FILENOTIFICATION><NOTIFICATIONID>7003</NOTIFICATIONID><JOBNAME>Other</JOBNAME><ORIGINALPATH>Elsewhere\\b.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
+                string str_Jobs = InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetUnProcessedJobs", "FILEWATCHER"), "FileNotificationCollectionXML");
+                Assert.Contains("<FILENOTIFICATION TenantName=\"Acme\"><NOTIFICATIONID>7002</NOTIFICATIONID>", str_Jobs);
+                Assert.DoesNotContain("7003", str_Jobs);
+                string str_Store = obj_Install.Store;
+                Assert.Matches("<NOTIFICATIONID>7001</NOTIFICATIONID>\\s*<JOBNAME>Orphan</JOBNAME>\\s*<ORIGINALPATH />\\s*<STATUS>Cancelled</STATUS>\\s*<FILENOTIFICATION_JOBERROR TYPE=\"RELATION\">", str_Store);
+                Assert.Contains("DAMENGINE_FILEWATCHER_SERVICE_STOPPED_BEFORE_JOB_COULD_BE_PROCESSED", str_Store);
+            }
+        }
+
+        [Fact]
+        public void FileNotificationsAreUpdatedAssociatedWithAUserAndDeleted()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Run(obj_Install, "FileWatcher", "CreateFileNotification", "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><JOBNAME>Drop</JOBNAME></FILENOTIFICATION>");
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "FileWatcher", "UpdateFileNotification",
+                    "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><STATUS>Completed</STATUS></FILENOTIFICATION>"), "RETURN"));
+                Assert.Contains("<STATUS>Completed</STATUS>", obj_Install.Store);
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "FileWatcher", "AssociateUserWithFileNotification", "102", "7002"), "RETURN"));
+                Assert.Contains("<USER_FILENOTIFICATION TYPE=\"RELATION\">102</USER_FILENOTIFICATION>", obj_Install.Store);
+                Assert.Contains("DAMENGINE_FILEWATCHER_USERFILENOTIFICATIONASSOCIATIONFAILED", Run(obj_Install, "FileWatcher", "AssociateUserWithFileNotification", "102", "7999"));
+                Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "FileWatcher", "DeleteFileNotificationJobs",
+                    "<FILENOTIFICATIONCOLLECTION><FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID></FILENOTIFICATION></FILENOTIFICATIONCOLLECTION>"), "RETURN"));
+                Assert.DoesNotContain("<JOBNAME>Drop</JOBNAME>", obj_Install.Store);
+            }
+        }
+    }
+}
