@@ -9,7 +9,8 @@ namespace Welbeza.Examples
     /// Does the web-service host's part for an engine: creates an engine class of a part for a user, language and tenant,
     /// calls one public method with the arguments given (@file reads a file's text; out parameters take none), and prints what
     /// comes back. With no METHOD it only creates the engine class and prints "CREATED: " and its type.
-    /// Usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS [METHOD [ARG...]]
+    /// --config names the host's configuration file (appSettings such as DefaultPath), as a web service has its Web.config.
+    /// Usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] [--config FILE] ASSEMBLY CLASS [METHOD [ARG...]]
     /// </summary>
     public class Program
     {
@@ -26,11 +27,18 @@ namespace Welbeza.Examples
                     case "--user": ulng_User = ulong.Parse(args[int_Arg + 1]); break;
                     case "--lang": str_Language = args[int_Arg + 1]; break;
                     case "--tenant": str_Tenant = args[int_Arg + 1]; break;
+                    case "--config":
+                        AppDomainSetup obj_Setup = new AppDomainSetup();
+                        obj_Setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+                        obj_Setup.ConfigurationFile = Path.GetFullPath(args[int_Arg + 1]);
+                        int int_Config = int_Arg;
+                        return AppDomain.CreateDomain("Host", null, obj_Setup).ExecuteAssembly(Assembly.GetExecutingAssembly().Location,
+                            args.Where((a, i) => i != int_Config && i != int_Config + 1).ToArray());
                 }
             }
             if (args.Length - int_Arg < 2)
             {
-                Console.Error.WriteLine("usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] ASSEMBLY CLASS [METHOD [ARG...]]");
+                Console.Error.WriteLine("usage: EngineExample [--session N] [--user N] [--lang L] [--tenant T] [--config FILE] ASSEMBLY CLASS [METHOD [ARG...]]");
                 return 2;
             }
             Assembly obj_Assembly = Assembly.Load(args[int_Arg]);
