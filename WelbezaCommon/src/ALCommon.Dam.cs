@@ -43,13 +43,16 @@ namespace Welbeza
 
         /// <summary>
         /// The name a downloaded rendition gets: the asset's name, numbered "_n" where n assets of that name are downloaded
-        /// together (n above 1), with the extension of the rendition's file.
+        /// together (n above 1), with the extension of the rendition's file (of the asset's name where the file has none, as
+        /// where a format such as JPEG is given).
         /// </summary>
         public static string GetDigitalAssetDownloadFileName(string str_AssetName, string str_FileName, int int_Count, string str_RenditionType, string str_TenantName)
         {
             string str_Base = Path.GetFileNameWithoutExtension(str_AssetName ?? string.Empty);
             if (str_Base.Length == 0) str_Base = Path.GetFileNameWithoutExtension(str_FileName ?? string.Empty);
-            return str_Base + (int_Count > 1 ? "_" + int_Count : string.Empty) + Path.GetExtension(str_FileName ?? string.Empty);
+            string str_Extension = Path.GetExtension(str_FileName ?? string.Empty);
+            if (str_Extension.Length == 0) str_Extension = Path.GetExtension(str_AssetName ?? string.Empty);
+            return str_Base + (int_Count > 1 ? "_" + int_Count : string.Empty) + str_Extension;
         }
         #endregion
 

@@ -163,7 +163,8 @@ namespace Welbeza.Framework
                         xe_Stored.AppendChild(xe_Link);
                     }
                 }
-                else if (str_Name != "FILESYSTEM")
+                else if (str_Name == "FILESYSTEM") ApplyFiles(obj_Store, xe_Stored, xe_Child);
+                else
                 {
                     XmlNode xn_Field = xe_Stored.SelectSingleNode(str_Name);
                     if (xn_Field == null) xn_Field = xe_Stored.AppendChild(obj_Store.Doc.CreateElement(str_Name));

@@ -49,6 +49,8 @@ namespace Welbeza.Framework
                     string str_Alias = OMInterface.Text(xe_Expression, "ALIAS");
                     if (str_Alias.Length == 0) str_Alias = str_Field;
                     if (str_Alias == str_Pk) continue;
+                    XmlNode xn_File = xe_Instance.SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='" + str_Field + "']");
+                    if (xn_File != null) { sb_Out.Append("<FILESYSTEM>" + xn_File.OuterXml + "</FILESYSTEM>"); continue; }
                     sb_Out.AppendFormat("<{0}>{1}</{0}>", str_Alias, Value(xe_Instance, str_Field));
                 }
             }

@@ -138,13 +138,13 @@ namespace Welbeza
         /// <summary>Puts the file of a FILE node on the media server; null or error XML.</summary>
         public string PushFileToMediaServer(ref XmlNode FileNode)
         {
-            return Place(FileNode, "1", "PushFileToMediaServer");
+            return Place(FileNode, "TRUE", "PushFileToMediaServer");
         }
 
         /// <summary>Takes the file of a FILE node from the media server; null or error XML.</summary>
         public string PullFileFromMediaServer(ref XmlNode FileNode)
         {
-            return Place(FileNode, "0", "PullFileFromMediaServer");
+            return Place(FileNode, "FALSE", "PullFileFromMediaServer");
         }
 
         private static string Place(XmlNode xn_File, string str_OnMediaServer, string str_Method)

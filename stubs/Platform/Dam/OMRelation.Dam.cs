@@ -69,5 +69,23 @@ namespace Welbeza.Framework
             xe_Link.InnerText = Text(xe_Stored, Relationships.PrimaryKey(xe_Stored.LocalName));
             return Apply(obj_Store, xe_Parent, xe_Change);
         }
+    
+        /// <summary>
+        /// The files of file fields (&lt;FILESYSTEM&gt;&lt;FILE&gt;&lt;FIELDNAME/&gt;&lt;PATH/&gt;&lt;NAME/&gt;...) are kept as given, one FILE a
+        /// field, each with a FILEID; a search that selects the field gives &lt;FILESYSTEM&gt;&lt;FILE&gt;.
+        /// </summary>
+        private void ApplyFiles(EntityStore obj_Store, XmlElement xe_Stored, XmlElement xe_Files)
+        {
+            XmlNode xn_Stored = xe_Stored.SelectSingleNode("FILESYSTEM");
+            if (xn_Stored == null) xn_Stored = xe_Stored.AppendChild(obj_Store.Doc.CreateElement("FILESYSTEM"));
+            foreach (XmlElement xe_File in xe_Files.SelectNodes(".//FILE"))
+            {
+                if (xe_File.SelectSingleNode("FILEID") == null) xe_File.AppendChild(xe_File.OwnerDocument.CreateElement("FILEID")).InnerText = NewKey();
+                XmlNode xn_Old = xn_Stored.SelectSingleNode("FILE[FIELDNAME='" + Text(xe_File, "FIELDNAME") + "']");
+                XmlNode xn_New = obj_Store.Doc.ImportNode(xe_File, true);
+                if (xn_Old != null) xn_Stored.ReplaceChild(xn_New, xn_Old);
+                else xn_Stored.AppendChild(xn_New);
+            }
+        }
     }
 }
