@@ -1044,7 +1044,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     TempStringBuilder.Remove(0, TempStringBuilder.Length);
                                     TempStringBuilder.AppendFormat(@"{0}\{1}.{2}", Environment.GetEnvironmentVariable("Temp",
                                                                                                                         EnvironmentVariableTarget.
-                                                                                                                            Machine), UniqueNumber,
+                                                                                                                            Machine) ?? System.IO.Path.GetTempPath(), UniqueNumber,
                                                                    NewFilePath);
                                     NewFilePath = TempStringBuilder.ToString();
                                     ErrorXML = DirectoryOperationsObj.MoveFile(FilePath, NewFilePath);

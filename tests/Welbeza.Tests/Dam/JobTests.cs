@@ -52,6 +52,56 @@ namespace Welbeza.Tests.Dam
             }
         }
 
+        /// <summary>The host's configuration (DefaultPath under the install tree) and a stored ORIGINAL rendition with its file.</summary>
+        internal static string HostWithRendition(InfraInstall obj_Install, string str_RenditionID)
+        {
+            string str_Config = Path.Combine(obj_Install.Root, "host.config");
+            File.WriteAllText(str_Config, "<configuration><appSettings><add key=\"DefaultPath\" value=\"" + obj_Install.InstallDir + "Data\"/></appSettings></configuration>");
+            Directory.CreateDirectory(obj_Install.InstallDir + "Vaults/Main");
+            File.WriteAllText(obj_Install.InstallDir + "Vaults/Main/photo.jpg", "JPEG");
+            obj_Install.Iec("CreateEntityInstance", "<ASSETRENDITION><ASSETRENDITIONID>" + str_RenditionID + "</ASSETRENDITIONID><NAME>photo</NAME><RENDITIONTYPE>ORIGINAL</RENDITIONTYPE>"
+                + "<FILEFORMAT>JPEG</FILEFORMAT><FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><NAME>photo.jpg</NAME><PATH>" + obj_Install.InstallDir
+                + "Vaults/Main/photo.jpg</PATH></FILE></FILESYSTEM></ASSETRENDITION>");
+            return str_Config;
+        }
+
+        private static string DownloadJob(string str_Processor)
+        {
+            return "<DAMJOB><JOBNAME>Download</JOBNAME><STATUS>New</STATUS><SUBMISSIONTIME><DAY>13</DAY></SUBMISSIONTIME><INPUTXML><BATCHDOWNLOAD><ASSET>"
+                + "<ASSETRENDITIONID>8001</ASSETRENDITIONID><DIGITALASSETID>8100</DIGITALASSETID><NAME>photo</NAME><ORGFILEFORMAT>JPEG</ORGFILEFORMAT></ASSET>"
+                + "</BATCHDOWNLOAD></INPUTXML><CONFIGXML><COMPRESSION>ZIP</COMPRESSION></CONFIGXML><DAMJOB_DAMASSETPROCESS TYPE=\"RELATION\">" + str_Processor
+                + "</DAMJOB_DAMASSETPROCESS></DAMJOB>";
+        }
+
+        [Fact]
+        public void ProcessJobMovesTheRenditionsIntoTheJobFolderAndQueuesTheProcessorRequest()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Config = HostWithRendition(obj_Install, "8001");
+                string str_ID = System.Text.RegularExpressions.Regex.Match(Run(obj_Install, "DAMJob", "CreateJob", DownloadJob("9101")), "<DAMJOBID>(\\d+)<").Groups[1].Value;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "ProcessJob", str_ID), "RETURN"));
+                Assert.True(File.Exists(obj_Install.InstallDir + "Data/Plugins/" + str_ID + "/INPUT/photo.JPEG"));
+                Assert.False(File.Exists(obj_Install.InstallDir + "Vaults/Main/photo.jpg"));
+                Assert.Contains("<STATUS>In-Progress</STATUS>", obj_Install.Store);
+                Assert.Contains("<MODE>SEQUENTIALDOWNLOAD_APP</MODE>", obj_Install.Store);
+            }
+        }
+
+        [Fact]
+        public void CreateAndProcessJobProcessesTheNewJobOnItsOwnThread()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Config = HostWithRendition(obj_Install, "8001");
+                string str_Out = obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "CreateAndProcessJob", DownloadJob("9102"));
+                Assert.Equal("(null)", InfraInstall.Value(str_Out, "RETURN"));
+                string str_ID = System.Text.RegularExpressions.Regex.Match(str_Out, "<DAMJOBID>(\\d+)<").Groups[1].Value;
+                Assert.True(File.Exists(obj_Install.InstallDir + "Data/Plugins/" + str_ID + "/INPUT/photo.JPEG"));
+                Assert.Contains("<MODE>SIMULTANEOUSDOWNLOAD_APP</MODE>", obj_Install.Store);
+            }
+        }
+
         [Fact]
         public void WriteLogWritesThePageLogWhenLoggingIsOn()
         {
