@@ -83,10 +83,9 @@ namespace Welbeza
             XmlDocument obj_Config = new XmlDocument();
             obj_Config.Load(ALCommon.GetConfigurationXMLPath() + "Welbeza.xml");
             XmlNode xn_System = null;
-            foreach (XmlNode xn_Entry in obj_Config.SelectNodes("Welbeza/SYSTEMUSER"))
+            foreach (XmlNode xn_User in obj_Config.SelectNodes("Welbeza/SYSTEMUSER"))
             {
-                if (SamePassword(OMInterface.Text(xn_Entry, "LOGINNAME"), SystemUserLoginName)
-                    && SamePassword(OMInterface.Text(xn_Entry, "PASSWORD"), SystemUserPassword)) xn_System = xn_Entry;
+                if (SamePassword(OMInterface.Text(xn_User, "LOGINNAME"), SystemUserLoginName) && SamePassword(OMInterface.Text(xn_User, "PASSWORD"), SystemUserPassword)) xn_System = xn_User;
             }
             if (xn_System == null)
             {
