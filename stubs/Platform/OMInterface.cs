@@ -103,8 +103,8 @@ namespace Welbeza.Framework
             if (xe_Pk == null)
             {
                 xe_Pk = xe_Input.OwnerDocument.CreateElement(str_Pk);
-                xe_Input.PrependChild(xe_Pk);
             }
+            xe_Input.PrependChild(xe_Pk);
             if (xe_Pk.InnerText.Trim().Length == 0) xe_Pk.InnerText = NewKey();
             else if (obj_Store.Find(str_Type, xe_Pk.InnerText) != null)
             {
@@ -168,7 +168,7 @@ namespace Welbeza.Framework
                 {
                     XmlNode xn_Field = xe_Stored.SelectSingleNode(str_Name);
                     if (xn_Field == null) xn_Field = xe_Stored.AppendChild(obj_Store.Doc.CreateElement(str_Name));
-                    xn_Field.InnerXml = xe_Child.InnerXml;
+                    xn_Field.InnerXml = Evaluated(str_Name, xn_Field.InnerText, xe_Child.InnerXml);
                 }
             }
             return null;

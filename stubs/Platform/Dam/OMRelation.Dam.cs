@@ -1,6 +1,7 @@
 // Stand-in members of the platform's object manager (Welbeza.Framework.OMInterface) for RELATION operations: the
 // relationship read by name (GetTypeData READRELATIONSHIPBYNAME) and the links ASSOCIATEINSTANCE / REMOVEASSOCIATIONS
-// write, kept as <REL TYPE="RELATION">id</REL> in the container entity as CREATEDATA keeps them.
+// write, kept as <REL TYPE="RELATION">id</REL> in the container entity as CREATEDATA keeps them; PARENTID relations, file
+// fields (FILESYSTEM/FILE) and fields written as an expression on their own value (TOTALUSEDSPACE+n).
 using System.Xml;
 
 namespace Welbeza.Framework
@@ -80,12 +81,33 @@ namespace Welbeza.Framework
             if (xn_Stored == null) xn_Stored = xe_Stored.AppendChild(obj_Store.Doc.CreateElement("FILESYSTEM"));
             foreach (XmlElement xe_File in xe_Files.SelectNodes(".//FILE"))
             {
+                if (xe_File.HasAttribute("MountPoint"))
+                {
+                    // A file given with the vault's mount point is stored there under its NAME.
+                    string str_Target = xe_File.GetAttribute("MountPoint") + "\\" + Text(xe_File, "NAME");
+                    string str_Local = str_Target.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(str_Local));
+                    System.IO.File.Move(Text(xe_File, "PATH").Replace('\\', System.IO.Path.DirectorySeparatorChar), str_Local);
+                    xe_File.SelectSingleNode("PATH").InnerText = str_Target;
+                    xe_File.RemoveAttribute("MountPoint");
+                }
                 if (xe_File.SelectSingleNode("FILEID") == null) xe_File.AppendChild(xe_File.OwnerDocument.CreateElement("FILEID")).InnerText = NewKey();
                 XmlNode xn_Old = xn_Stored.SelectSingleNode("FILE[FIELDNAME='" + Text(xe_File, "FIELDNAME") + "']");
                 XmlNode xn_New = obj_Store.Doc.ImportNode(xe_File, true);
                 if (xn_Old != null) xn_Stored.ReplaceChild(xn_New, xn_Old);
                 else xn_Stored.AppendChild(xn_New);
             }
+        }
+    
+        /// <summary>A field's new content: "FIELD+n" or "FIELD-n" on the field's own name changes its stored number by n.</summary>
+        private static string Evaluated(string str_Field, string str_Stored, string str_Given)
+        {
+            System.Text.RegularExpressions.Match obj_Match = System.Text.RegularExpressions.Regex.Match(str_Given.Trim(), "^" + str_Field + "\\s*([+-])\\s*(\\d+)$");
+            if (!obj_Match.Success) return str_Given;
+            long lng_Stored;
+            long.TryParse(str_Stored.Trim(), out lng_Stored);
+            long lng_By = long.Parse(obj_Match.Groups[2].Value);
+            return (obj_Match.Groups[1].Value == "+" ? lng_Stored + lng_By : lng_Stored - lng_By).ToString();
         }
     }
 }
