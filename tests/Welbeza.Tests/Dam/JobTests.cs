@@ -89,6 +89,21 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void ProcessJobOfAJobWithoutProcessorLogsTheErrorAndMarksTheJob()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Config = HostWithRendition(obj_Install, "8001");
+                string str_ID = System.Text.RegularExpressions.Regex.Match(Run(obj_Install, "DAMJob", "CreateJob", DownloadJob("9101").Replace(">9101<", "><")), "<DAMJOBID>(\\d+)<").Groups[1].Value;
+                Assert.Contains("DAMENGINE_DAMJOB_PROCESSORDOESNOTEXISTS", obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "ProcessJob", str_ID));
+                string str_Store = obj_Install.Store;
+                Assert.Contains("<STATUS>Error</STATUS>", str_Store);
+                Assert.Matches("<DAMJOB_JOBERROR TYPE=\"RELATION\">\\d+</DAMJOB_JOBERROR>", str_Store);
+                Assert.True(File.Exists(obj_Install.InstallDir + "Vaults/Main/photo.jpg"));
+            }
+        }
+
+        [Fact]
         public void CreateAndProcessJobProcessesTheNewJobOnItsOwnThread()
         {
             using (InfraInstall obj_Install = new InfraInstall())
