@@ -668,6 +668,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             , JobParameters
                             , Welbeza.ErrorType.Error
                             , WelbeZaNotificationConstants.FILENOTIFICATION_JOBERROR);
+                        OrphanFileNotificationNodeObj.ParentNode.RemoveChild(OrphanFileNotificationNodeObj);
 
                     }
 

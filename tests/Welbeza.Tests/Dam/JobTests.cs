@@ -149,14 +149,19 @@ namespace Welbeza.Tests.Dam
                 Assert.Equal("(null)", InfraInstall.Value(Run(obj_Install, "FileWatcher", "CreateFileNotification",
                     "<FILENOTIFICATION><NOTIFICATIONID>7001</NOTIFICATIONID><JOBNAME>Orphan</JOBNAME><ORIGINALPATH></ORIGINALPATH><STATUS>New Job</STATUS></FILENOTIFICATION>"), "RETURN"));
                 Run(obj_Install, "FileWatcher", "CreateFileNotification",
+                    "<FILENOTIFICATION><NOTIFICATIONID>7004</NOTIFICATIONID><JOBNAME>Orphan2</JOBNAME><ORIGINALPATH></ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
+                Run(obj_Install, "FileWatcher", "CreateFileNotification",
                     "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><JOBNAME>Drop</JOBNAME><ORIGINALPATH>Watch\\a.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
                 Run(obj_Install, "FileWatcher", "CreateFileNotification",
                     "<FILENOTIFICATION><NOTIFICATIONID>7003</NOTIFICATIONID><JOBNAME>Other</JOBNAME><ORIGINALPATH>Elsewhere\\b.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
                 string str_Jobs = InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetUnProcessedJobs", "FILEWATCHER"), "FileNotificationCollectionXML");
                 Assert.Contains("<FILENOTIFICATION TenantName=\"Acme\"><NOTIFICATIONID>7002</NOTIFICATIONID>", str_Jobs);
+                Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(str_Jobs, "<FILENOTIFICATION ").Count);
                 Assert.DoesNotContain("7003", str_Jobs);
+                Assert.DoesNotContain("Orphan", str_Jobs);
                 string str_Store = obj_Install.Store;
                 Assert.Matches("<NOTIFICATIONID>7001</NOTIFICATIONID>\\s*<JOBNAME>Orphan</JOBNAME>\\s*<ORIGINALPATH />\\s*<STATUS>Cancelled</STATUS>\\s*<FILENOTIFICATION_JOBERROR TYPE=\"RELATION\">", str_Store);
+                Assert.Matches("<NOTIFICATIONID>7004</NOTIFICATIONID>\\s*<JOBNAME>Orphan2</JOBNAME>\\s*<ORIGINALPATH />\\s*<STATUS>Cancelled</STATUS>", str_Store);
                 Assert.Contains("DAMENGINE_FILEWATCHER_SERVICE_STOPPED_BEFORE_JOB_COULD_BE_PROCESSED", str_Store);
             }
         }
