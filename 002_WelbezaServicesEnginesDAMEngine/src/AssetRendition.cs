@@ -314,7 +314,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         ErrorXML = CommonFunctionsObj.UpdateFileNode(ref FileNode, VaultNode); 
                         if (ErrorXML != null)
                         {
-                            ALEngineErrorObj.AppendError("AMENGINE_ASSETRENDITION_MOVEFILE", GetType().ToString(), "CreateAssetRendition", null, ErrorXML);
+                            ALEngineErrorObj.AppendError("DAMENGINE_ASSETRENDITION_MOVEFILE", GetType().ToString(), "CreateAssetRendition", null, ErrorXML);
                             ReturnMessage = ALEngineErrorObj.ErrorCollectionXML;
                             return ReturnMessage;
                         }
