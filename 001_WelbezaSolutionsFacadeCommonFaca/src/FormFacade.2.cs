@@ -13,7 +13,6 @@ using Welbeza.Solutions.Facade.CommonFacade ;
 using Welbeza.WebServices.ALTMSWS;
 using Welbeza.CustomControls;
 using Welbeza.Solutions ;
-using Welbeza.Search;
 
 namespace Welbeza.Solutions.Facade.CommonFacade
 {
