@@ -307,6 +307,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                     strObjectTypeName = xpFormConfigDocNav.GetAttribute("OBJECTTYPENAME", "").ToUpper();
                     strDefaultValue = "";
+                    xpTempNav = null;
 
                     // A field with an empty FIELDNAME is a sample field, and it is looked up by
                     // Name under the target entity's SAMPLEFIELDS node instead.
@@ -323,7 +324,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             case "LISTCONTROL":
                             case "SUBFORM":
                                 xpFormConfigDocNav.GetAttribute("OBJECTTYPENAME", "");
-                                xpTempNav = xpResultDocNav.SelectSingleNode(TargetEntityName + "//" + strRelationshipName);
+                                xpTempNav = xpResultDocNav.SelectSingleNode(strTargetEntityName + "//" + strRelationshipName);
                                 break;
                             default:
                                 // A field with no relationship is read directly under the target

@@ -241,12 +241,11 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 if (string.IsNullOrEmpty(CurrentFilterValue))
                     xNode_CurrentField = xDoc_FormIpXml.SelectSingleNode("FieldList/Field[@Name='" + objWSParamList.ParameterFormFieldName + "']");
                 else
-                    xNode_CurrentField = xDoc_FormIpXml.SelectSingleNode("FieldList/Field[@Name='" + objWSParamList.ParameterFormFieldName + "' and FilterValue=" + ALXmlUtil.GetXpathValueString(CurrentFilterValue) + "]");
-                // The first parameter with no matching Field ends the whole method, so later
-                // parameters are not applied and FormInputXml keeps its incoming text.
+                    xNode_CurrentField = xDoc_FormIpXml.SelectSingleNode("FieldList/Field[@Name='" + objWSParamList.ParameterFormFieldName + "' and @FilterValue=" + ALXmlUtil.GetXpathValueString(CurrentFilterValue) + "]");
+                // A parameter with no matching Field is passed over.
                 if (xNode_CurrentField == null)
                 {
-                    return;
+                    continue;
                 }
                 xpNav_CurrentField = xpNav_FormNav.SelectSingleNode("Section/Column/Field[@Name='" + objWSParamList.ParameterFormFieldName + "']");
                 // A field without a UIType attribute is treated as a plain edit box.
