@@ -58,7 +58,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
         /// <summary>
         /// Moves a job (&lt;FOLDERCOLLECTION&gt;&lt;FOLDER Name=job&gt;...&lt;FILE&gt;path&lt;/FILE&gt;) to &lt;MountPoint&gt;\&lt;UserName&gt;\&lt;job&gt;\, each
-        /// file keeping its place under the job folder, and removes the emptied job folder.
+        /// file keeping its place under the job folder, and removes the emptied job folder. A relative mount point is under the install root.
         /// </summary>
         public string MoveJob(ref string FolderXML, string MountPoint, string UserName)
         {
@@ -69,7 +69,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 foreach (XmlElement xe_Folder in xd_Folders.SelectNodes("FOLDERCOLLECTION/FOLDER"))
                 {
                     string str_Job = xe_Folder.GetAttribute("Name");
-                    string str_Target = Join(Join(MountPoint, UserName), str_Job);
+                    string str_Mount = Path.IsPathRooted(MountPoint) ? MountPoint : ALCommon.GetInstallationDir() + MountPoint;
+                    string str_Target = Join(Join(str_Mount, UserName), str_Job);
                     string str_Source = null;
                     foreach (XmlNode xn_File in xe_Folder.SelectNodes(".//FILE"))
                     {

@@ -1,0 +1,195 @@
+using System.Collections.Generic;
+using System.Xml;
+using Welbeza.ALWebServiceInterface;
+using Welbeza.CustomControls;
+using Welbeza.Solutions.Facade.CommonFacade;
+using Xunit;
+
+namespace Welbeza.Tests.Facade
+{
+    /// <summary>FormFacade (part 001) on the Project form of tenant Acme, as the form page calls it.</summary>
+    public class FormFacadeTests
+    {
+        private const string DATA = "<PROJECTCOLLECTION><PROJECT><PROJECTID>7</PROJECTID><NAME>Bridge</NAME><CODE>B-1</CODE><STATUS>Open</STATUS>"
+            + "<PROJECT_MILESTONE><MILESTONE><MILESTONEID>9</MILESTONEID><TITLE>Survey</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT></PROJECTCOLLECTION>";
+
+        private static FormFacade Project()
+        {
+            FormFacade obj_Facade = new FormFacade("1", "102", "Acme", "English");
+            obj_Facade.FormName = "Project";
+            obj_Facade.ConfigurationXMLType = "XMLPath";
+            return obj_Facade;
+        }
+
+        private static string InputXml(string str_Mode, string str_Data, out List<ObjectInfo> lst_Objects)
+        {
+            string str_Input;
+            Assert.Null(Project().GetFormInputXML(str_Mode, str_Data, out str_Input, out lst_Objects));
+            return str_Input;
+        }
+
+        private static string Value(string str_Xml, string str_XPath)
+        {
+            XmlDocument obj_Doc = new XmlDocument();
+            obj_Doc.LoadXml(str_Xml);
+            XmlNode xn_Node = obj_Doc.SelectSingleNode(str_XPath);
+            return xn_Node == null ? null : xn_Node.InnerText;
+        }
+
+        [Fact]
+        public void GetFormInputXMLGivesANewFormItsDefaultsAndTheTenantsWorkingWeek()
+        {
+            using (new FacadeInstall())
+            {
+                List<ObjectInfo> lst_Objects;
+                string str_Input = InputXml("CREATE", null, out lst_Objects);
+                Assert.Equal("New project", Value(str_Input, "FieldList[@DisplayMode='EDIT']/Field[@Name='ProjectName']"));
+                Assert.Equal("5", Value(str_Input, "FieldList/AdditionalInformation/NumberOfWeekDays"));
+                Assert.Equal("Saturday,Sunday", Value(str_Input, "FieldList/AdditionalInformation/WeekEndDays"));
+            }
+        }
+
+        [Fact]
+        public void GetFormDataXMLTurnsTheFormsValuesIntoDataOfTheEntityAndItsFacet()
+        {
+            using (new FacadeInstall())
+            {
+                List<ObjectInfo> lst_Objects;
+                Form obj_Form = new Form();
+                obj_Form.InputXML = InputXml("EDIT", DATA, out lst_Objects);
+                Assert.Equal(new[] { "PROJECTID=7", "MILESTONEID=9" }, lst_Objects.ConvertAll(o => o.PrimaryKeyName + "=" + o.PrimaryKeyValue).ToArray());
+                string str_Data;
+                Assert.Null(Project().GetFormDataXML("EDIT", "DATAFIELD", obj_Form, lst_Objects, out str_Data));
+                Assert.Equal("<PROJECT><PROJECTID>7</PROJECTID><NAME>Bridge</NAME><CODE>B-1</CODE><STATUS>Open</STATUS><PROJECT_MILESTONE TYPE=\"RELATION\">"
+                    + "<MILESTONE MODIFIED='TRUE'><MILESTONEID>9</MILESTONEID><TITLE>Survey</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT>", str_Data);
+            }
+        }
+
+        [Fact]
+        public void GetNSearchInputXMLBuildsASearchThatFindsTheStoredProject()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                obj_Install.AddToStore("<PROJECT><PROJECTID>7</PROJECTID><NAME>Bridge</NAME><CODE>B-1</CODE><STATUS>Open</STATUS></PROJECT>"
+                    + "<PROJECT><PROJECTID>8</PROJECTID><NAME>Tunnel</NAME><CODE>T-1</CODE><STATUS>Open</STATUS></PROJECT>");
+                Form obj_Form = new Form();
+                obj_Form.InputXML = "<FieldList FormName=\"Project\"><Field Name=\"ProjectName\" UIType=\"EDITBOX\"><Value>Bri</Value></Field></FieldList>";
+                string str_Output, str_Search, str_Combination, str_Result = null;
+                int int_Filters;
+                Assert.Null(Project().GetNSearchInputXML("EDIT", "DATAFIELD", obj_Form, null, out str_Output, out str_Search, out str_Combination, out int_Filters));
+                Assert.Null(new SearchConfiguration("1", "102", "Acme", "English").GetHierarchialData(str_Search, ref str_Result));
+                Assert.Equal("7", Value(str_Result, "PROJECTCOLLECTION/PROJECT/PROJECTID"));
+                Assert.DoesNotContain("Tunnel", str_Result);
+            }
+        }
+
+        [Fact]
+        public void GetSearchAndFieldCollectionXMLAndCreateDataXMLGiveTheFormsDataSkeleton()
+        {
+            using (new FacadeInstall())
+            {
+                string str_Search, str_Fields, str_Data;
+                FormFacade obj_Facade = Project();
+                Assert.Null(obj_Facade.GetSearchAndFieldCollectionXML("CREATE", out str_Search, out str_Fields));
+                Assert.Equal("<SEARCH><TARGETOBJECT>PROJECT</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE></SEARCH>", str_Search);
+                Assert.Null(obj_Facade.CreateDataXML(str_Fields, out str_Data));
+                Assert.Equal("<PROJECTCOLLECTION><PROJECT><NAME></NAME><CODE></CODE><STATUS></STATUS><PROJECT_MILESTONE TYPE=\"RELATION\"><MILESTONE><TITLE></TITLE>"
+                    + "</MILESTONE></PROJECT_MILESTONE></PROJECT></PROJECTCOLLECTION>", str_Data);
+            }
+        }
+
+        [Fact]
+        public void GetHierarchicalSearchXMLAndCreateHierarchicalDataXMLGiveTheSameSkeleton()
+        {
+            using (new FacadeInstall())
+            {
+                string str_Search, str_Data;
+                FormFacade obj_Facade = Project();
+                Assert.Null(obj_Facade.GetHierarchicalSearchXML("CREATE", out str_Search));
+                Assert.StartsWith("<SEARCH><TARGETOBJECT>PROJECT</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><FIELD ", str_Search);
+                Assert.Null(obj_Facade.CreateHierarchicalDataXML(str_Search, out str_Data));
+                Assert.Equal("<PROJECTCOLLECTION><PROJECT><NAME></NAME><CODE></CODE><STATUS></STATUS><PROJECT_MILESTONE TYPE=\"RELATION\"><MILESTONE><TITLE></TITLE>"
+                    + "</MILESTONE></PROJECT_MILESTONE></PROJECT></PROJECTCOLLECTION>", str_Data);
+            }
+        }
+
+        [Fact]
+        public void ARuleHidesTheSectionItNamesFromTheFieldCollection()
+        {
+            using (new FacadeInstall())
+            {
+                string str_Search, str_Fields;
+                FormFacade obj_Facade = Project();
+                obj_Facade.AddRuleDefination("STATUS", "closed");
+                Assert.Null(obj_Facade.GetSearchAndFieldCollectionXML("CREATE", out str_Search, out str_Fields));
+                Assert.DoesNotContain("TITLE", str_Fields);
+                obj_Facade = Project();
+                obj_Facade.AddRuleDefination("STATUS", "Open");
+                Assert.Null(obj_Facade.GetSearchAndFieldCollectionXML("CREATE", out str_Search, out str_Fields));
+                Assert.Contains("FIELDNAME=\"TITLE\"", str_Fields);
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlFillsTheNamedFieldsAndPassesOverUnknownOnes()
+        {
+            using (new FacadeInstall())
+            {
+                List<ObjectInfo> lst_Objects;
+                string str_Input = InputXml("EDIT", DATA, out lst_Objects);
+                Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
+                dic_Params["a"] = new WebServiceParamList { ParameterFormFieldName = "NoSuchField", ParameterValue = "x" };
+                dic_Params["b"] = new WebServiceParamList { ParameterFormFieldName = "ProjectCode", ParameterValue = "B-2" };
+                string str_OM = null, str_Config = null;
+                Project().GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
+                Assert.Equal("B-2", Value(str_Input, "FieldList/Field[@Name='ProjectCode']/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlWithAFilterValueFillsTheFieldOfThatFilter()
+        {
+            using (new FacadeInstall())
+            {
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"ProjectCode\" FilterValue=\"2023\" UIType=\"EDITBOX\"><Value>A</Value></Field>"
+                    + "<Field Name=\"ProjectCode\" FilterValue=\"2024\" UIType=\"EDITBOX\"><Value>B</Value></Field></FieldList>";
+                Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
+                dic_Params["b"] = new WebServiceParamList { ParameterFormFieldName = "ProjectCode", ParameterValue = "C" };
+                string str_OM = null, str_Config = null;
+                Project().GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, "2024");
+                Assert.Equal("A", Value(str_Input, "FieldList/Field[@FilterValue='2023']/Value"));
+                Assert.Equal("C", Value(str_Input, "FieldList/Field[@FilterValue='2024']/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlFromDataFillsFieldsAndTheirFacetFields()
+        {
+            using (new FacadeInstall())
+            {
+                List<ObjectInfo> lst_Objects;
+                string str_Input = InputXml("CREATE", null, out lst_Objects);
+                Dictionary<string, WebServiceParamList> dic_Params = null;
+                string str_OM = "<PROJECT><NAME>Bridge</NAME><PROJECT_MILESTONE TYPE=\"RELATION\"><MILESTONE><TITLE>Design</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT>";
+                string str_Config = null;
+                Project().GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, true, false, null);
+                Assert.Equal("Bridge", Value(str_Input, "FieldList/Field[@Name='ProjectName']/Value"));
+                Assert.Equal("Design", Value(str_Input, "FieldList/Field[@Name='MilestoneTitle']/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetFormInputXMLWithoutAFormNameIsRefused()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.FormName = null;
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Equal("FormName is not specified", obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
+                Assert.Null(str_Input);
+            }
+        }
+    }
+}
