@@ -105,6 +105,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     }
 
                     ItemName = OriginalFileName;
+                    JobName.Remove(0, JobName.Length);
+                    JobNamePath.Remove(0, JobNamePath.Length);
                     DateTimeVal = System.DateTime.Now.Year + "" + System.DateTime.Now.Month + "" + System.DateTime.Now.Day + "" + System.DateTime.Now.Hour + "" + System.DateTime.Now.Minute + "" + System.DateTime.Now.Second;
                     JobName.AppendFormat("{0}_{1}", OriginalFileName, DateTimeVal);
 
@@ -710,6 +712,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                         ALSolutionCommon.DecodeSpecialCharacters(ref OriginalFileName);
 
                         FileName = "CatalogJob";
+                        JobName.Remove(0, JobName.Length);
+                        JobNamePath.Remove(0, JobNamePath.Length);
                         DateTimeVal = System.DateTime.Now.Year + "" + System.DateTime.Now.Month + "" + System.DateTime.Now.Day + "" + System.DateTime.Now.Hour + "" + System.DateTime.Now.Minute + "" + System.DateTime.Now.Second;
                         JobName.AppendFormat("{0}_{1}", FileName, DateTimeVal);
 
@@ -904,7 +908,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                             OriginalfileName = xNodeDigitalAsset.SelectSingleNode("DIGITALASSET_CURRENTREVISION/DIGITALASSET/NAME").InnerText;
                             if (OriginalfileName.IndexOf(".") == -1)
                             {
-                                xnode = xNodeDigitalAsset.SelectSingleNode("CONTENTREVISION_RENDITION/ASSETRENDITION/RENDITIONTYPE[text()='Original']/FILEFORMAT");
+                                xnode = xNodeDigitalAsset.SelectSingleNode("CONTENTREVISION_RENDITION/ASSETRENDITION[RENDITIONTYPE='Original']/FILEFORMAT");
                                 if (xnode != null)
                                 {
                                     fileExtension = xnode.InnerText;

@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using System.Xml.XPath;
+using Welbeza.Solutions.Facade.DAMFacade;
+using Xunit;
+
+namespace Welbeza.Tests.Facade
+{
+    /// <summary>DAM_CheckIn (part 003): check-in jobs for the cataloger, and the cataloger service probe.</summary>
+    public class DamCheckInTests
+    {
+        private static XPathNavigator Upload(FacadeInstall obj_Install, string str_Name)
+        {
+            string str_Saved = obj_Install.Root + "/upload-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(str_Saved, "content of " + str_Name);
+            return new XPathDocument(new StringReader("<UploadedFiles SectionID=\"5\"><File RenditionType=\"Original\" NTFSFolder=\"Originals\" SavedFilePath=\""
+                + str_Saved + "\">C:\\Users\\me\\" + str_Name + "</File></UploadedFiles>")).CreateNavigator();
+        }
+
+        [Fact]
+        public void PrepareJobAndMoveJobHandTheUploadAndItsAssetInfoToTheCataloger()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
+                string str_JobPath = null, str_Folders = null;
+                Assert.Equal("", obj_CheckIn.PrepareJob("<FACETINFORMATION><DESCRIPTION>Q3</DESCRIPTION></FACETINFORMATION>", Upload(obj_Install, "Report.pdf"),
+                    ref str_JobPath, ref str_Folders, null, null, true, "/Marketing"));
+                string str_Job = Path.GetFileName(str_JobPath.Replace('\\', '/'));
+                Assert.StartsWith("Report_", str_Job);
+                Assert.Null(obj_CheckIn.MoveJob(str_JobPath, ref str_Folders));
+                string str_Target = obj_Install.InstallDir + "Cataloger/Admin/" + str_Job + "/";
+                Assert.Equal("content of Report.pdf", File.ReadAllText(str_Target + "Originals/Report.pdf"));
+                XmlDocument obj_AssetInfo = new XmlDocument();
+                obj_AssetInfo.Load(str_Target + "AssetInfo");
+                Assert.Equal("/Marketing", obj_AssetInfo.SelectSingleNode("ASSETINFO[@ForCheckin='TRUE']/SECTION/@Path").Value);
+                Assert.Equal("Report.pdf", obj_AssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/NAME").InnerText);
+                Assert.Equal("Q3", obj_AssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/DESCRIPTION").InnerText);
+                Assert.False(Directory.Exists(str_JobPath.Replace('\\', '/')));
+            }
+        }
+
+        [Fact]
+        public void ASecondPrepareJobOnTheSameFacadeMakesAJobOfItsOwnFile()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
+                string str_JobPath = null, str_Folders = null;
+                Assert.Equal("", obj_CheckIn.PrepareJob("", Upload(obj_Install, "One.txt"), ref str_JobPath, ref str_Folders, null, null, true, "/A"));
+                Assert.Equal("", obj_CheckIn.PrepareJob("", Upload(obj_Install, "Two.txt"), ref str_JobPath, ref str_Folders, null, null, true, "/A"));
+                Assert.StartsWith("Two_", Path.GetFileName(str_JobPath.Replace('\\', '/')));
+                Assert.True(File.Exists(str_JobPath.Replace('\\', '/') + "/Originals/Two.txt"));
+            }
+        }
+
+        [Fact]
+        public void PrepareJobWithoutAnOriginalFileIsRefused()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                string str_JobPath = null, str_Folders = null;
+                XPathNavigator obj_Files = new XPathDocument(new StringReader("<UploadedFiles SectionID=\"5\"><File RenditionType=\"Preview\" NTFSFolder=\"Previews\" "
+                    + "SavedFilePath=\"x\">C:\\a.jpg</File></UploadedFiles>")).CreateNavigator();
+                Assert.Contains("Original File must not be empty.", new DAM_CheckIn("1", "102", "Acme", "English").PrepareJob("", obj_Files, ref str_JobPath, ref str_Folders, null, null, true, "/A"));
+            }
+        }
+
+        [Fact]
+        public void IsServiceRunningTellsWhetherTheCatalogerRuns()
+        {
+            using (new FacadeInstall())
+            {
+                string str_Service = "WelbezaCataloger" + Guid.NewGuid().ToString("N");
+                DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
+                Assert.False(obj_CheckIn.IsServiceRunning(str_Service));
+                using (Process obj_Service = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"sleep 30\" " + str_Service) { UseShellExecute = false }))
+                {
+                    try
+                    {
+                        Assert.True(obj_CheckIn.IsServiceRunning(str_Service));
+                    }
+                    finally
+                    {
+                        obj_Service.Kill();
+                        obj_Service.WaitForExit();
+                    }
+                }
+            }
+        }
+    }
+}
