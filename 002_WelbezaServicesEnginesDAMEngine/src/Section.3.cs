@@ -1,8 +1,8 @@
 using System;
 using System.Xml;
 
-using WelbeZa.EngineConsumer;
-using Welbeza.Services.Engines.Directory;
+//using WelbeZa.EngineConsumer;
+//using Welbeza.Services.Engines.Directory;
 
 
 namespace Welbeza.Services.Engines.DAMEngine
@@ -10,7 +10,7 @@ namespace Welbeza.Services.Engines.DAMEngine
     /// <summary>
     /// This class defines the services offered by the DAM Engine that deals with Section object
     /// </summary>
-    public partial class Section : Welbeza.Services.ALBaseEngine
+    public partial class Section : Welbeza.ALBaseEngine
     {
 
         /// <summary>

@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace Welbeza
 {
-    /// <summary>The string, user-name, tenant and service helpers the facades call.</summary>
+    /// <summary>The string, user-name and service helpers the facades call.</summary>
     public partial class ALCommon
     {
         #region Strings
@@ -54,19 +54,6 @@ namespace Welbeza
         {
             XmlNode xn_Field = obj_Doc.SelectSingleNode("descendant-or-self::*[" + str_Field + "][1]/" + str_Field);
             return xn_Field == null ? string.Empty : xn_Field.InnerText.Trim();
-        }
-        #endregion
-
-        #region Tenant settings
-        /// <summary>The tenant's multi-select delimiter, tenant setting MULTISELECTSEPARATOR; "$AL$" where it is not set.</summary>
-        public string MultiSelectSeparator(string str_TenantName)
-        {
-            string str_Separator;
-            if (GetTenantSetting(str_TenantName, "MULTISELECTSEPARATOR", out str_Separator) != null || string.IsNullOrEmpty(str_Separator))
-            {
-                str_Separator = "$AL$";
-            }
-            return str_Separator;
         }
         #endregion
 

@@ -1,5 +1,5 @@
 // Stand-in for the platform's media request router: the roots of a storage area, read from the router configuration
-// <install>Configuration\XML\MediaRequestRouter.xml (<MEDIAREQUESTROUTER><AREA Name LocalPath NetworkPath/>...).
+// <install>Configuration\XML\MediaRequestRouter.xml (<MEDIAPROCESSORS><AREA Name LocalPath NetworkPath/>...).
 using System.Xml;
 
 namespace Welbeza
@@ -27,7 +27,7 @@ namespace Welbeza
         {
             XmlDocument obj_Doc = new XmlDocument();
             obj_Doc.Load(ALCommon.GetConfigurationXMLPath() + "MediaRequestRouter.xml");
-            XmlElement xe_Area = (XmlElement)obj_Doc.SelectSingleNode("MEDIAREQUESTROUTER/AREA[@Name='" + AreaName + "']");
+            XmlElement xe_Area = (XmlElement)obj_Doc.SelectSingleNode("MEDIAPROCESSORS/AREA[@Name='" + AreaName + "']");
             if (xe_Area == null) return ALEngineError.PrepareErrorXML("The media request router has no area " + AreaName + ".");
             LocalPath = Rooted(xe_Area.GetAttribute("LocalPath"));
             NetworkPath = Rooted(xe_Area.GetAttribute("NetworkPath"));
