@@ -50,6 +50,21 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
+        public void GetFormInputXMLListsTheNamedHierarchysValuesBesideTheStoredValue()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                obj_Install.AddToStore("<NAMEDHIERARCHY><NAMEDHIERARCHYID>40</NAMEDHIERARCHYID><NAME>PROJECTSTATUS</NAME><NAMEDHIERARCHY_VALUE>"
+                    + "<NAMEDHIERARCHYVALUE><NAMEDHIERARCHYVALUEID>41</NAMEDHIERARCHYVALUEID><NAME>Open</NAME></NAMEDHIERARCHYVALUE>"
+                    + "<NAMEDHIERARCHYVALUE><NAMEDHIERARCHYVALUEID>42</NAMEDHIERARCHYVALUEID><NAME>Closed</NAME></NAMEDHIERARCHYVALUE></NAMEDHIERARCHY_VALUE></NAMEDHIERARCHY>");
+                List<ObjectInfo> lst_Objects;
+                string str_Input = InputXml("EDIT", DATA, out lst_Objects);
+                Assert.Equal("Closed", Value(str_Input, "FieldList/Field[@Name='ProjectStatus']/Item[2]/Value"));
+                Assert.Equal("Open", Value(str_Input, "FieldList/Field[@Name='ProjectStatus']/Value"));
+            }
+        }
+
+        [Fact]
         public void GetFormDataXMLTurnsTheFormsValuesIntoDataOfTheEntityAndItsFacet()
         {
             using (new FacadeInstall())
