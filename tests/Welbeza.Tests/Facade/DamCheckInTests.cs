@@ -24,10 +24,11 @@ namespace Welbeza.Tests.Facade
         {
             using (FacadeInstall obj_Install = new FacadeInstall())
             {
+                obj_Install.AddToStore("<SECTION><SECTIONID>5</SECTIONID><NAME>Marketing</NAME><PATH>/Marketing</PATH></SECTION>");
                 DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
                 string str_JobPath = null, str_Folders = null;
                 Assert.Equal("", obj_CheckIn.PrepareJob("<FACETINFORMATION><DESCRIPTION>Q3</DESCRIPTION></FACETINFORMATION>", Upload(obj_Install, "Report.pdf"),
-                    ref str_JobPath, ref str_Folders, null, null, true, "/Marketing"));
+                    ref str_JobPath, ref str_Folders, null, null, true, ""));
                 string str_Job = Path.GetFileName(str_JobPath.Replace('\\', '/'));
                 Assert.StartsWith("Report_", str_Job);
                 Assert.Null(obj_CheckIn.MoveJob(str_JobPath, ref str_Folders));
