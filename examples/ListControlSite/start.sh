@@ -13,12 +13,14 @@ install="$(cd "${2:-$repo/install}" && pwd)/"
 if [ "${NO_BUILD:-0}" != 1 ]; then
   dotnet build "$repo/007_WelbezaCustomControls/Welbeza.CustomControls.csproj" -nologo -v q >/dev/null
   dotnet build "$repo/001_WelbezaSolutionsFacadeCommonFaca/Welbeza.Solutions.Facade.CommonFacade.csproj" -nologo -v q >/dev/null
+  dotnet build "$repo/003_WelbezaSolutionsFacadeDAMFacade/Welbeza.Solutions.Facade.DAMFacade.csproj" -nologo -v q >/dev/null
   dotnet build "$repo/stubs/Xsp/XspHost.csproj" -nologo -v q >/dev/null
 fi
 mkdir -p "$site/bin"
 cp "$repo/007_WelbezaCustomControls/bin/Debug/Welbeza.CustomControls.dll" "$repo/007_WelbezaCustomControls/bin/Debug/WelbezaCommon.dll" \
   "$repo/stubs/Xsp/bin/Debug/XspHost.exe" "$site/bin/"
 cp "$repo/001_WelbezaSolutionsFacadeCommonFaca/bin/Debug/"*.dll "$repo/001_WelbezaSolutionsFacadeCommonFaca/bin/Debug/"*.dll.config "$site/bin/"
+cp "$repo/003_WelbezaSolutionsFacadeDAMFacade/bin/Debug/"*.dll "$site/bin/"
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)}"
 mkdir -p "$MONO_REGISTRY_PATH/LocalMachine/software/welbeza"
 printf '<values>\n<value name="InstallationDir"\ntype="string">%s</value>\n</values>\n' "$install" \
