@@ -255,8 +255,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 			ulong UserIdTemp = 0;
 
 			ulong.TryParse(base.SessionID, out SessionIdTemp);
-			// Both values are parsed from SessionID, so UserIdTemp is never taken from UserID.
-			ulong.TryParse(base.SessionID, out UserIdTemp);
+			ulong.TryParse(base.UserID, out UserIdTemp);
 
 			if (SessionIdTemp != 0 && UserIdTemp != 0)
 			{

@@ -450,9 +450,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         {
             string PaneConfigName = null;
 
-            // This ignores the tenant fallback in the constructor. With no solution name the file
-            // name is just "_TaskPane".
-            PaneConfigName = this.SolutionName + "_TaskPane";
+            // As in the constructor, with no solution name the tenant's "<TenantName>_TaskPane" is used.
+            PaneConfigName = (String.IsNullOrEmpty(this.SolutionName) ? this.TenantName : this.SolutionName) + "_TaskPane";
             return ALSolutionCommon.GetConfigurationXMLPath(TenantName, SolutionName, "", PaneConfigName);
         }
 

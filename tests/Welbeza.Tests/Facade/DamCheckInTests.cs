@@ -77,7 +77,7 @@ namespace Welbeza.Tests.Facade
                 string str_Service = "WelbezaCataloger" + Guid.NewGuid().ToString("N");
                 DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
                 Assert.False(obj_CheckIn.IsServiceRunning(str_Service));
-                using (Process obj_Service = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"sleep 30\" " + str_Service) { UseShellExecute = false }))
+                using (Process obj_Service = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"sleep 10; true\" " + str_Service) { UseShellExecute = false }))
                 {
                     try
                     {

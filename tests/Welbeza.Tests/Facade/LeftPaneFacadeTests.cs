@@ -37,6 +37,23 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
+        public void GenerateLeftbarXMLWithoutASolutionTakesTheTenantsTaskPane()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                string str_Config = obj_Install.InstallDir + "Acme/Configuration/XML/";
+                File.Copy(str_Config + "MOM/MOM_TaskPane.xml", str_Config + "Acme_TaskPane.xml");
+                LicenseInformation.CacheProductLicenses("1", "102", "Acme", "English");
+                Hashtable obj_Panes = new Hashtable();
+                obj_Panes["Find"] = "Find a project";
+                XmlDocument obj_Bar = new XmlDocument();
+                obj_Bar.LoadXml(new LeftPaneFacade("1", "102", "Acme", "English").GenerateLeftbarXML(obj_Panes, new Hashtable()));
+                Assert.Equal("/Form.aspx?SessionID=1&TenantName=Acme&UserID=102&Language=English&FormName=Project&Mode=SEARCH",
+                    Section(obj_Bar, "Find a project").GetAttribute("URL"));
+            }
+        }
+
+        [Fact]
         public void CheckForPageAccessRefusesAPageThatIsNotStored()
         {
             using (FacadeInstall obj_Install = new FacadeInstall())
