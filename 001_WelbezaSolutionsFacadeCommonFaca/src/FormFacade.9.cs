@@ -1169,7 +1169,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             }
 
                             sDefaultValue = xpFieldsIter.Current.GetAttribute("DEFAULTVALUE", "");
-                            if (!(string.IsNullOrEmpty(sDefaultValue)))
+                            if (!(string.IsNullOrEmpty(sDefaultValue)) && xpTOCollection == null)
                             {
                                 switch (UIType)
                                 {

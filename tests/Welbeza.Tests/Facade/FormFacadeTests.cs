@@ -194,6 +194,24 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
+        public void AFieldsDEFAULTVALUEIsItsOneValueOnlyWhereTheDataHasNone()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"ProjectCode\" FIELDNAME=\"CODE\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"EDITBOX\" DEFAULTVALUE=\"P-0\" /></Column></Section></Form>";
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Null(obj_Facade.GetFormInputXML("EDIT", DATA, out str_Input, out lst_Objects));
+                Assert.Equal("<Value>B-1</Value>", str_Input.Substring(str_Input.IndexOf("<Value>"), str_Input.IndexOf("</Field>") - str_Input.IndexOf("<Value>")));
+                Assert.Null(obj_Facade.GetFormInputXML("EDIT", DATA.Replace("<CODE>B-1</CODE>", ""), out str_Input, out lst_Objects));
+                Assert.Equal("<Value>P-0</Value>", str_Input.Substring(str_Input.IndexOf("<Value>"), str_Input.IndexOf("</Field>") - str_Input.IndexOf("<Value>")));
+            }
+        }
+
+        [Fact]
         public void GetFormInputXMLWithoutAFormNameIsRefused()
         {
             using (new FacadeInstall())
