@@ -13,16 +13,20 @@ namespace Welbeza.Solutions
             return ALCommon.GetInstallationDir();
         }
 
-        /// <summary>The download folder of a tenant, &lt;install&gt;&lt;tenant&gt;\Download\, ending with a separator.</summary>
+        /// <summary>The download folder of a tenant, &lt;install&gt;&lt;tenant&gt;\Download\, ending with a separator; created if absent.</summary>
         public static string GetDownloadFilePath(string str_TenantName)
         {
-            return ALCommon.GetTenantPath(str_TenantName) + "\\Download\\";
+            string str_Path = ALCommon.GetTenantPath(str_TenantName) + "\\Download\\";
+            Directory.CreateDirectory(str_Path);
+            return str_Path;
         }
 
-        /// <summary>The download folder of a session, &lt;install&gt;&lt;tenant&gt;\Download\&lt;session&gt;\, ending with a separator.</summary>
+        /// <summary>The download folder of a session, &lt;install&gt;&lt;tenant&gt;\Download\&lt;session&gt;\, ending with a separator; created if absent.</summary>
         public static string GetDownloadFilePath(string str_TenantName, string str_SessionID)
         {
-            return GetDownloadFilePath(str_TenantName) + str_SessionID + "\\";
+            string str_Path = ALCommon.GetTenantPath(str_TenantName) + "\\Download\\" + str_SessionID + "\\";
+            Directory.CreateDirectory(str_Path);
+            return str_Path;
         }
 
         /// <summary>

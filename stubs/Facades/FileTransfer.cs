@@ -22,8 +22,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         }
 
         /// <summary>
-        /// A &lt;FILECOLLECTION&gt;&lt;FILE&gt;&lt;PATH/&gt;&lt;NAME/&gt;&lt;DESTINATIONPATH/&gt;: copies each PATH\NAME to DESTINATIONPATH.
-        /// A &lt;FILESYSTEM&gt;&lt;FILE|BINDER&gt;&lt;PATH/&gt;&lt;NAME/&gt;: copies PATH\NAME to GetFilePath + DownloadFileName.
+        /// A &lt;FILECOLLECTION&gt;&lt;FILE&gt;&lt;PATH/&gt;&lt;NAME/&gt;&lt;DESTINATIONPATH/&gt;: copies each file to DESTINATIONPATH.
+        /// A &lt;FILESYSTEM&gt;&lt;FILE|BINDER&gt;&lt;PATH/&gt;&lt;NAME/&gt;: copies the file to GetFilePath + DownloadFileName.
+        /// A file is PATH where that is the file itself, else PATH\NAME.
         /// </summary>
         public string GetFile(ref string FileXML)
         {
@@ -35,13 +36,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 {
                     foreach (XmlElement xe_File in xd_Files.SelectNodes("FILECOLLECTION/FILE"))
                     {
-                        File.Copy(Join(Text(xe_File, "PATH"), Text(xe_File, "NAME")), Text(xe_File, "DESTINATIONPATH"), true);
+                        File.Copy(Source(xe_File), Text(xe_File, "DESTINATIONPATH"), true);
                     }
                     return null;
                 }
                 XmlNode xn_File = xd_Files.SelectSingleNode("//FILESYSTEM/*[1]");
                 Directory.CreateDirectory(GetFilePath);
-                File.Copy(Join(Text(xn_File, "PATH"), Text(xn_File, "NAME")), Join(GetFilePath, DownloadFileName), true);
+                File.Copy(Source(xn_File), Join(GetFilePath, DownloadFileName), true);
                 return null;
             }
             catch (Exception ex)
@@ -92,6 +93,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             }
         }
 
+        /// <summary>The file a FILE names: its PATH where that is the file itself, else PATH\NAME.</summary>
+        internal static string Source(XmlNode xn_File)
+        {
+            string str_Path = Text(xn_File, "PATH");
+            return File.Exists(str_Path) ? str_Path : Join(str_Path, Text(xn_File, "NAME"));
+        }
+
         private static string Join(string str_Folder, string str_Name)
         {
             return str_Folder.EndsWith("\\") || str_Folder.EndsWith("/") ? str_Folder + str_Name : str_Folder + "\\" + str_Name;
@@ -128,7 +136,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         xe_File.AppendChild(xd_Files.CreateElement("OBJECTID")).InnerText = xn_ID == null ? ((XmlElement)xe_File.ParentNode).GetAttribute("ObjectID") : xn_ID.InnerText;
                     }
                     if (xe_File.SelectSingleNode("ONMEDIASERVER") == null) xe_File.AppendChild(xd_Files.CreateElement("ONMEDIASERVER")).InnerText = "false";
-                    if (!File.Exists(xe_File.SelectSingleNode("PATH").InnerText.TrimEnd('\\') + "\\" + xe_File.SelectSingleNode("NAME").InnerText))
+                    if (!File.Exists(FileTransfer.Source(xe_File)))
                     {
                         return ALEngineError.PrepareErrorXML("The file " + xe_File.SelectSingleNode("NAME").InnerText + " is not stored.");
                     }

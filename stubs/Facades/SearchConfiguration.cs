@@ -65,8 +65,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
         /// <summary>
         /// Runs the searches of an &lt;INPUTXML&gt;&lt;SEARCHCOLLECTION&gt;&lt;SEARCH&gt;... (TARGETOBJECT, FILTERLIST/FILTER{FIELDNAME,
-        /// OPERATOR, FIELDVALUE, NAVIGATIONPATH}, FIELDCOLLECTION); the answer holds one &lt;TARGETCOLLECTION&gt; a search,
-        /// with the related entities and facets of each FIELDCOLLECTION/*[@NavigationPath] nested by relationship.
+        /// OPERATOR, FIELDVALUE, NAVIGATIONPATH}, FIELDCOLLECTION); the answer holds one &lt;TARGETCOLLECTION&gt; a search
+        /// with the TARGETENTITYFIELDS asked for (all fields where none are named),
+        /// with the related entities and facets of each FIELDCOLLECTION/*[@NavigationPath] nested by relationship. A navigation
+        /// path names the target type and then the relationships, separated by dots (CONTENTREVISION.CONTENTREVISION_RENDITION).
         /// </summary>
         public string DoSearch(string InputXml, ref string OutputXml)
         {
@@ -84,17 +86,24 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     List<string> lst_Paths = new List<string>();
                     foreach (XmlElement xe_Filter in xe_Search.SelectNodes("FILTERLIST/FILTER"))
                     {
-                        string str_Path = Text(xe_Filter, "NAVIGATIONPATH");
+                        string[] arr_Path = Path(Text(xe_Filter, "NAVIGATIONPATH"), str_Target);
                         string str_Filter = "<FILTER><FIELDNAME>" + Text(xe_Filter, "FIELDNAME") + "</FIELDNAME><OPERATOR>" + Text(xe_Filter, "OPERATOR")
                             + "</OPERATOR><FIELDVALUE>" + ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(Text(xe_Filter, "FIELDVALUE").Trim('(', ')'))
                             + "</FIELDVALUE><ISCASESENSITIVE>" + Text(xe_Filter, "ISCASESENSITIVE") + "</ISCASESENSITIVE>";
-                        if (str_Path.Length > 0 && string.Compare(str_Path, str_Target, true) != 0) str_Filter += "<RELATIONSHIPNAME>" + str_Path + "</RELATIONSHIPNAME>";
+                        if (arr_Path.Length > 0) str_Filter += "<RELATIONSHIPNAME>" + arr_Path[arr_Path.Length - 1] + "</RELATIONSHIPNAME>";
                         sb_Search.Append(str_Filter + "</FILTER>");
                     }
                     sb_Search.Append("</FILTERLIST>");
+                    XmlNodeList xnl_Fields = xe_Search.SelectNodes("FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD");
+                    if (xnl_Fields.Count > 0)
+                    {
+                        sb_Search.Append("<SELECTLIST>");
+                        foreach (XmlNode xn_Field in xnl_Fields) sb_Search.Append("<EXPRESSION><FIELDNAME>" + xn_Field.InnerText.Trim() + "</FIELDNAME></EXPRESSION>");
+                        sb_Search.Append("</SELECTLIST>");
+                    }
                     foreach (XmlElement xe_Fields in xe_Search.SelectNodes("FIELDCOLLECTION/*[@NavigationPath]"))
                     {
-                        AppendRelationships(sb_Search, xe_Fields.GetAttribute("NavigationPath").Split('/'), 0);
+                        AppendRelationships(sb_Search, Path(xe_Fields.GetAttribute("NavigationPath"), str_Target), 0);
                     }
                     sb_Search.Append("</TARGETENTITY></SEARCH>");
                     string str_Output = null;
@@ -111,12 +120,20 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             }
         }
 
-        /// <summary>A path of relationships (REL1/TYPE1/REL2/TYPE2...) as nested RELATIONSHIP elements of the search.</summary>
+        /// <summary>The relationships of a navigation path (TARGET.REL1.REL2...): the path without the target type.</summary>
+        private static string[] Path(string str_Path, string str_Target)
+        {
+            List<string> lst_Path = new List<string>(str_Path.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries));
+            if (lst_Path.Count > 0 && string.Compare(lst_Path[0], str_Target, true) == 0) lst_Path.RemoveAt(0);
+            return lst_Path.ToArray();
+        }
+
+        /// <summary>A path of relationships as nested RELATIONSHIP elements of the search.</summary>
         private static void AppendRelationships(StringBuilder sb_Search, string[] arr_Path, int int_Index)
         {
-            if (int_Index >= arr_Path.Length || arr_Path[int_Index].Length == 0) return;
+            if (int_Index >= arr_Path.Length) return;
             sb_Search.Append("<RELATIONSHIP NAME=\"" + arr_Path[int_Index] + "\">");
-            AppendRelationships(sb_Search, arr_Path, int_Index + 2);
+            AppendRelationships(sb_Search, arr_Path, int_Index + 1);
             sb_Search.Append("</RELATIONSHIP>");
         }
 

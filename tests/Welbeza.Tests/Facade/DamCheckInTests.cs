@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Solutions.Facade.DAMFacade;
@@ -40,6 +42,47 @@ namespace Welbeza.Tests.Facade
                 Assert.Equal("Report.pdf", obj_AssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/NAME").InnerText);
                 Assert.Equal("Q3", obj_AssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/DESCRIPTION").InnerText);
                 Assert.False(Directory.Exists(str_JobPath.Replace('\\', '/')));
+            }
+        }
+
+        [Fact]
+        public void CatalogDigitalAssetsCataloguesAStoredAssetAgainInTheBackground()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                string str_Vault = obj_Install.Root + "/vault/";
+                Directory.CreateDirectory(str_Vault);
+                StringBuilder sb_Store = new StringBuilder("<SECTION><SECTIONID>21</SECTIONID><NAME>Photos</NAME><PATH>/Photos</PATH></SECTION>"
+                    + "<DIGITALASSET><DIGITALASSETID>31</DIGITALASSETID><NAME>Photo</NAME><DESCRIPTION>Dawn</DESCRIPTION>"
+                    + "<DIGITALASSET_CURRENTREVISION TYPE=\"RELATION\">32</DIGITALASSET_CURRENTREVISION></DIGITALASSET><CONTENTREVISION><CONTENTREVISIONID>32</CONTENTREVISIONID>");
+                string[] arr_Renditions = { "Original", "Preview", "Thumbnail" };
+                for (int i = 0; i < 3; i++) sb_Store.Append("<CONTENTREVISION_RENDITION TYPE=\"RELATION\">" + (33 + i) + "</CONTENTREVISION_RENDITION>");
+                sb_Store.Append("</CONTENTREVISION>");
+                for (int i = 0; i < 3; i++)
+                {
+                    File.WriteAllText(str_Vault + arr_Renditions[i] + ".jpg", arr_Renditions[i] + " of Photo");
+                    sb_Store.Append("<ASSETRENDITION><ASSETRENDITIONID>" + (33 + i) + "</ASSETRENDITIONID><RENDITIONTYPE>" + arr_Renditions[i] + "</RENDITIONTYPE><FILEFORMAT>jpg</FILEFORMAT>"
+                        + "<FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><NAME>" + arr_Renditions[i] + ".jpg</NAME><PATH>" + str_Vault + arr_Renditions[i] + ".jpg</PATH>"
+                        + "<OBJECTID>" + (40 + i) + "</OBJECTID></FILE></FILESYSTEM></ASSETRENDITION>");
+                }
+                obj_Install.AddToStore(sb_Store.ToString());
+                new DAM_CheckIn("1", "102", "Acme", "English").CatalogDigitalAssets("31", "21", "");
+                string str_Jobs = obj_Install.InstallDir + "Cataloger/Admin/";
+                string[] arr_Jobs = new string[0];
+                for (int i = 0; i < 100 && arr_Jobs.Length == 0; i++)
+                {
+                    Thread.Sleep(200);
+                    if (Directory.Exists(str_Jobs)) arr_Jobs = Directory.GetFiles(str_Jobs, "AssetInfo", SearchOption.AllDirectories);
+                }
+                Assert.Single(arr_Jobs);
+                string str_Job = Path.GetDirectoryName(arr_Jobs[0]) + "/";
+                Assert.StartsWith("CatalogJob_", Path.GetFileName(Path.GetDirectoryName(arr_Jobs[0])));
+                Assert.Equal("Original of Photo", File.ReadAllText(str_Job + "Originals/Photo.jpg"));
+                Assert.Equal("Preview of Photo", File.ReadAllText(str_Job + "Previews/Photo.jpg.jpg"));
+                XmlDocument obj_AssetInfo = new XmlDocument();
+                obj_AssetInfo.Load(arr_Jobs[0]);
+                Assert.Equal("/Photos", obj_AssetInfo.SelectSingleNode("ASSETINFO[@ForCheckin='TRUE']/SECTION/@Path").Value);
+                Assert.Equal("Dawn", obj_AssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET[NAME='Photo.jpg']/DESCRIPTION").InnerText);
             }
         }
 
