@@ -134,7 +134,7 @@ namespace Welbeza.Tests.Dam
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Assert.Equal("<FILEWATCHERCOLLECTION><FILEWATCHER><TENANTNAME>Acme</TENANTNAME><APPLICATION>CATALOGER</APPLICATION><MOUNTPOINT>Watch</MOUNTPOINT>"
+                Assert.Equal("<FILEWATCHERCOLLECTION><FILEWATCHER><TENANTNAME>Acme</TENANTNAME><APPLICATION>CATALOGER</APPLICATION><MOUNTPOINT>Cataloger</MOUNTPOINT>"
                     + "<EXTERNALCATALOGERMOUNTPOINT>ExternalWatch</EXTERNALCATALOGERMOUNTPOINT><ENABLEVERSONING>TRUE</ENABLEVERSONING><SUPPORTNETWORKFOLDER>TRUE</SUPPORTNETWORKFOLDER>"
                     + "<NETWORKFOLDERPATH>NetworkDrop</NETWORKFOLDERPATH><XMPSUPPORTREQUIRED>NO</XMPSUPPORTREQUIRED></FILEWATCHER></FILEWATCHERCOLLECTION>",
                     InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetAllFileWatcherMountPoints"), "FileWatcherMountPoints"));
@@ -151,7 +151,7 @@ namespace Welbeza.Tests.Dam
                 Run(obj_Install, "FileWatcher", "CreateFileNotification",
                     "<FILENOTIFICATION><NOTIFICATIONID>7004</NOTIFICATIONID><JOBNAME>Orphan2</JOBNAME><ORIGINALPATH></ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
                 Run(obj_Install, "FileWatcher", "CreateFileNotification",
-                    "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><JOBNAME>Drop</JOBNAME><ORIGINALPATH>Watch\\a.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
+                    "<FILENOTIFICATION><NOTIFICATIONID>7002</NOTIFICATIONID><JOBNAME>Drop</JOBNAME><ORIGINALPATH>Cataloger\\a.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
                 Run(obj_Install, "FileWatcher", "CreateFileNotification",
                     "<FILENOTIFICATION><NOTIFICATIONID>7003</NOTIFICATIONID><JOBNAME>Other</JOBNAME><ORIGINALPATH>Elsewhere\\b.jpg</ORIGINALPATH><STATUS>Job Arrived</STATUS></FILENOTIFICATION>");
                 string str_Jobs = InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetUnProcessedJobs", "FILEWATCHER"), "FileNotificationCollectionXML");
