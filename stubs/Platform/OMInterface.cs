@@ -71,11 +71,11 @@ namespace Welbeza.Framework
             string str_Object = Text(xe_Operation, "OBJECTNAME").ToUpper();
             string str_Method = Text(xe_Operation, "METHOD").ToUpper();
             XmlElement xe_Input = (XmlElement)xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
             if (str_Object == "FACET" && str_Method == "DELETE")
             {
                 return DeleteFacet(obj_Store, Text(xe_Operation, "PARAM[@Name='FACETTYPENAME']"), Text(xe_Operation, "PARAM[@Name='FACETID']"));
             }
-            if (str_Object == "RELATION") return RunRelation(obj_Store, xe_Operation);
             if (str_Object == "AUTHORIZATION") return RunAuthorization(obj_Store, str_Method, xe_Operation);
             switch (str_Method)
             {
@@ -111,8 +111,8 @@ namespace Welbeza.Framework
             if (xe_Pk == null)
             {
                 xe_Pk = xe_Input.OwnerDocument.CreateElement(str_Pk);
-                xe_Input.PrependChild(xe_Pk);
             }
+            xe_Input.PrependChild(xe_Pk);
             if (xe_Pk.InnerText.Trim().Length == 0) xe_Pk.InnerText = NewKey();
             else if (obj_Store.Find(str_Type, xe_Pk.InnerText) != null)
             {
