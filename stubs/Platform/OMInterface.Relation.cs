@@ -238,6 +238,7 @@ namespace Welbeza.Framework
                     }
                     xn_Path.InnerText = str_Target;
                 }
+                if (xe_New.SelectSingleNode("FILEID") == null) xe_New.AppendChild(obj_Store.Doc.CreateElement("FILEID")).InnerText = NewKey();
                 XmlNode xn_Old = xe_Files.SelectSingleNode("*[FIELDNAME='" + Text(xe_New, "FIELDNAME") + "']");
                 if (xn_Old != null) xe_Files.ReplaceChild(xe_New, xn_Old);
                 else xe_Files.AppendChild(xe_New);

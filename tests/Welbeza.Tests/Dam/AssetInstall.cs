@@ -30,7 +30,7 @@ namespace Welbeza.Tests.Dam
         public AssetInstall()
         {
             string str_Store = Install.InstallDir + "Acme/Data/EntityStore.xml";
-            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("<USER_CART TYPE=\"RELATION\">40</USER_CART>", "").Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE=\"RELATION\">25</USER_CART>")
+            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE=\"RELATION\">25</USER_CART>")
                 .Replace("</STORE>", SEED + "</STORE>"));
             Directory.CreateDirectory(Install.InstallDir + "Data");
             File.WriteAllText(Install.InstallDir + "Data/UniqueID.txt", "30");

@@ -7,7 +7,7 @@ namespace Welbeza.Tests.Dam
     /// <summary>
     /// A temporary install (InfraInstall) whose tenant Acme holds a DefaultSP policy, a root section of vault Main (mounted in
     /// the temporary folder) with two assets (one linked to the other, one with a revision and its original rendition) and a
-    /// collection, a second section, both assets in the administrator's cart (40) and a user who is no administrator; runs
+    /// collection, a second section, the administrator's cart with both assets and a user who is no administrator; runs
     /// part 002's engine classes through the engine example.
     /// </summary>
     public sealed class CollInstall : IDisposable
@@ -34,6 +34,7 @@ namespace Welbeza.Tests.Dam
             "<FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><PATH>Sunrise.jpg</PATH><NAME>Sunrise.jpg</NAME></FILE></FILESYSTEM></ASSETRENDITION>" +
             "<DIGITALASSET><DIGITALASSETID>2003</DIGITALASSETID><NAME>Harbour.jpg</NAME><MARKEDASDELETED>0</MARKEDASDELETED></DIGITALASSET>" +
             "<COLLECTION><COLLECTIONID>2004</COLLECTIONID><NAME>Seaside</NAME><MARKEDASDELETED>0</MARKEDASDELETED><COLLECTION_OWNER TYPE='RELATION'>102</COLLECTION_OWNER></COLLECTION>" +
+            "<CART><CARTID>2005</CARTID><CART_DIGITALASSET TYPE='RELATION'>2002</CART_DIGITALASSET><CART_DIGITALASSET TYPE='RELATION'>2003</CART_DIGITALASSET></CART>" +
             "<USER><USERID>2006</USERID><LOGINNAME>jdoe</LOGINNAME><STATUS>Active</STATUS></USER>" +
             "<SECTION><SECTIONID>2007</SECTIONID><NAME>Archive</NAME><PATH>Main\\Archive</PATH><MARKEDASDELETED>0</MARKEDASDELETED><ISSYSTEMVAULT>0</ISSYSTEMVAULT>" +
             "<SECTION_VAULT TYPE='RELATION'>2</SECTION_VAULT><SECTION_OWNER TYPE='RELATION'>102</SECTION_OWNER><SECTION_SECURITYPOLICY TYPE='RELATION'>2000</SECTION_SECURITYPOLICY></SECTION>";
@@ -42,7 +43,7 @@ namespace Welbeza.Tests.Dam
         {
             string str_Path = Install.InstallDir + "Acme/Data/EntityStore.xml";
             string str_Store = File.ReadAllText(str_Path);
-            str_Store = str_Store.Replace("<CARTID>40</CARTID>", "<CARTID>40</CARTID><CART_DIGITALASSET TYPE='RELATION'>2002</CART_DIGITALASSET><CART_DIGITALASSET TYPE='RELATION'>2003</CART_DIGITALASSET>").Replace("</STORE>", FIXTURE + "</STORE>")
+            str_Store = str_Store.Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE='RELATION'>2005</USER_CART>").Replace("</STORE>", FIXTURE + "</STORE>")
                 .Replace("<MOUNTPOINT>Vaults/Main</MOUNTPOINT>", "<MOUNTPOINT>" + Install.Root + "/vaults/Main</MOUNTPOINT><TOTALUSEDSPACE>100</TOTALUSEDSPACE>");
             File.WriteAllText(str_Path, str_Store);
         }
