@@ -24,7 +24,7 @@ namespace Welbeza.Tests.Facade
         {
             Root = Path.Combine(Path.GetTempPath(), "welbeza-facade-" + Guid.NewGuid().ToString("N"));
             InstallDir = Path.Combine(Root, "welbeza") + "/";
-            CopyFolder(Path.Combine(RepoRoot(), "install"), InstallDir);
+            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), InstallDir);
             using (RegistryKey obj_Key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WELBEZA"))
             {
                 obj_Key.SetValue("InstallationDir", InstallDir);
@@ -41,20 +41,6 @@ namespace Welbeza.Tests.Facade
         public void Dispose()
         {
             try { Directory.Delete(Root, true); } catch (Exception) { }
-        }
-
-        private static string RepoRoot()
-        {
-            string str_Dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(str_Dir, "install")) || !File.Exists(Path.Combine(str_Dir, "Welbeza.sln"))) str_Dir = Path.GetDirectoryName(str_Dir.TrimEnd('/'));
-            return str_Dir;
-        }
-
-        private static void CopyFolder(string str_From, string str_To)
-        {
-            Directory.CreateDirectory(str_To);
-            foreach (string str_File in Directory.GetFiles(str_From)) File.Copy(str_File, Path.Combine(str_To, Path.GetFileName(str_File)));
-            foreach (string str_Sub in Directory.GetDirectories(str_From)) CopyFolder(str_Sub, Path.Combine(str_To, Path.GetFileName(str_Sub)));
         }
     }
 }

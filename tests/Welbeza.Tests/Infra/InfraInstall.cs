@@ -70,14 +70,14 @@ namespace Welbeza.Tests.Infra
             return "\"" + str_Arg.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
 
-        private static string RepoRoot()
+        internal static string RepoRoot()
         {
             string str_Dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(str_Dir, "install")) || !File.Exists(Path.Combine(str_Dir, "Welbeza.sln"))) str_Dir = Path.GetDirectoryName(str_Dir.TrimEnd('/'));
             return str_Dir;
         }
 
-        private static void CopyFolder(string str_From, string str_To)
+        internal static void CopyFolder(string str_From, string str_To)
         {
             Directory.CreateDirectory(str_To);
             foreach (string str_File in Directory.GetFiles(str_From)) File.Copy(str_File, Path.Combine(str_To, Path.GetFileName(str_File)));

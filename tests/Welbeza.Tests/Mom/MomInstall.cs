@@ -25,7 +25,7 @@ namespace Welbeza.Tests.Mom
             Root = Path.Combine(Path.GetTempPath(), "mom_" + Guid.NewGuid().ToString("N"));
             Inst = Path.Combine(Root, "inst");
             Registry = Path.Combine(Root, "registry");
-            CopyTree(Path.Combine(RepoRoot(), "install"), Inst);
+            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), Inst);
             string str_Key = Path.Combine(Registry, "LocalMachine", "software", "welbeza");
             Directory.CreateDirectory(str_Key);
             File.WriteAllText(Path.Combine(str_Key, "values.xml"), "<values>\n<value name=\"InstallationDir\"\ntype=\"string\">" + Inst + "/</value>\n</values>\n");
@@ -132,20 +132,6 @@ namespace Welbeza.Tests.Mom
         private static void Assert(bool bln_Condition, string str_Message)
         {
             if (!bln_Condition) throw new Exception(str_Message);
-        }
-
-        private static string RepoRoot()
-        {
-            string str_Dir = str_Bin;
-            while (!File.Exists(Path.Combine(str_Dir, "Welbeza.sln"))) str_Dir = Path.GetDirectoryName(str_Dir);
-            return str_Dir;
-        }
-
-        private static void CopyTree(string str_From, string str_To)
-        {
-            Directory.CreateDirectory(str_To);
-            foreach (string str_File in Directory.GetFiles(str_From)) File.Copy(str_File, Path.Combine(str_To, Path.GetFileName(str_File)));
-            foreach (string str_Dir in Directory.GetDirectories(str_From)) CopyTree(str_Dir, Path.Combine(str_To, Path.GetFileName(str_Dir)));
         }
 
         public void Dispose()

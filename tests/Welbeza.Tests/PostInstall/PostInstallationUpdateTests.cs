@@ -22,7 +22,7 @@ namespace Welbeza.Tests.PostInstall
         {
             str_Root = Path.Combine(Path.GetTempPath(), "postinstall_" + Guid.NewGuid().ToString("N"));
             str_Install = Path.Combine(str_Root, "welbeza") + "/";
-            CopyTree(Path.Combine(FindRepoRoot(), "install"), str_Install);
+            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), str_Install);
         }
 
         public void Dispose()
@@ -171,28 +171,6 @@ namespace Welbeza.Tests.PostInstall
             return Load(str_RelativePath).SelectSingleNode(str_XPath);
         }
 
-        private static string FindRepoRoot()
-        {
-            DirectoryInfo obj_Dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(obj_Dir.FullName, "Welbeza.sln")))
-            {
-                obj_Dir = obj_Dir.Parent;
-            }
-            return obj_Dir.FullName;
-        }
-
-        private static void CopyTree(string str_Source, string str_Target)
-        {
-            Directory.CreateDirectory(str_Target);
-            foreach (string str_File in Directory.GetFiles(str_Source))
-            {
-                File.Copy(str_File, Path.Combine(str_Target, Path.GetFileName(str_File)));
-            }
-            foreach (string str_Dir in Directory.GetDirectories(str_Source))
-            {
-                CopyTree(str_Dir, Path.Combine(str_Target, Path.GetFileName(str_Dir)));
-            }
-        }
         #endregion
     }
 }
