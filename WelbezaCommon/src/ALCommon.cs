@@ -75,7 +75,7 @@ namespace Welbeza
         /// <summary>Trims a value and XML-escapes it for element text or an attribute.</summary>
         public static string TrimAndReplaceSpecialChars(string str_Value)
         {
-            return str_Value == null ? null : ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(str_Value.Trim());
+            return ALSpecialCharHandling.TrimAndReplaceSpecialChars(str_Value);
         }
 
         /// <summary>The text between the first start tag and the next end tag after it; empty where either is absent.</summary>

@@ -93,7 +93,7 @@ namespace Welbeza.Solutions
         /// <summary>Trims a value and XML-escapes it.</summary>
         public static string TrimAndReplaceSpecialChars(string str_Value)
         {
-            return ALCommon.TrimAndReplaceSpecialChars(str_Value);
+            return ALSpecialCharHandling.TrimAndReplaceSpecialChars(str_Value);
         }
         #endregion
 

@@ -28,8 +28,7 @@ namespace Welbeza
         /// <summary>Turns the XML escapes written by EncodeSpecialCharactersWOTrim back into characters.</summary>
         public static void DecodeSpecialCharacters(ref string str_Value)
         {
-            if (string.IsNullOrEmpty(str_Value)) return;
-            str_Value = str_Value.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
+            str_Value = DecodeSpecialCharacters(str_Value);
         }
     }
 }
