@@ -24,7 +24,7 @@ namespace Welbeza.Solutions
         /// <summary>The download folder of a session, &lt;install&gt;&lt;tenant&gt;\Download\&lt;session&gt;\, ending with a separator; created if absent.</summary>
         public static string GetDownloadFilePath(string str_TenantName, string str_SessionID)
         {
-            string str_Path = ALCommon.GetTenantPath(str_TenantName) + "\\Download\\" + str_SessionID + "\\";
+            string str_Path = GetDownloadFilePath(str_TenantName) + str_SessionID + "\\";
             Directory.CreateDirectory(str_Path);
             return str_Path;
         }

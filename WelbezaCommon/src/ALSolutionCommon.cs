@@ -71,7 +71,7 @@ namespace Welbeza.Solutions
         /// <summary>The temp folder of a session, &lt;install&gt;Temp\&lt;session&gt;\, created if absent.</summary>
         public static string GetTempPath(string str_SessionID)
         {
-            string str_Path = ALCommon.GetInstallationDir() + "Temp\\" + str_SessionID + "\\";
+            string str_Path = ALCommon.GetTempPath() + str_SessionID + "\\";
             Directory.CreateDirectory(str_Path);
             return str_Path;
         }
