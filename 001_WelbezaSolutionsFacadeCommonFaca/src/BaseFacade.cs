@@ -25,8 +25,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         public string CurrentLanguage { get; set; }
         /// <summary>The solution the call comes from; empty for the tenant's own configuration.</summary>
         public string SolutionName { get; set; }
-        /// <summary>The theme of the caller's pages.</summary>
-        public string ThemeName { get; set; }
         #endregion
 
         #region Constructors
@@ -46,7 +44,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             : this(SessionID, UserID, TenantName, CurrentLanguage)
         {
             this.SolutionName = SolutionName;
-            this.ThemeName = ThemeName;
         }
         #endregion
 

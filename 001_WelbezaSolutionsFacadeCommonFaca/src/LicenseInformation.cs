@@ -14,8 +14,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         private const string cStr_LicenseRequest = "<ProductLicenseRequest><ProductNumber>804</ProductNumber><ProductNumber>959</ProductNumber></ProductLicenseRequest>";
         #endregion
 
-        /// <summary>The product's name.</summary>
-        public string ProductName { get; set; }
         /// <summary>"true" while the product is licensed, else "false".</summary>
         public string IsLicensed { get; set; }
 
@@ -37,7 +35,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 XmlNode xn_Licensed = string.IsNullOrEmpty(str_LicenseXml) ? null
                     : xd_Licenses.SelectSingleNode("ProductLicenseResponse/ProductLicense[ProductName='" + str_Product + "']/Licensed");
                 LicenseInformation obj_Licence = new LicenseInformation();
-                obj_Licence.ProductName = str_Product;
                 obj_Licence.IsLicensed = xn_Licensed != null && xn_Licensed.InnerText == "true" ? "true" : "false";
                 CacheManager.AddCacheItem(str_Product, obj_Licence);
             }

@@ -10,24 +10,14 @@ namespace Welbeza
     /// </summary>
     public partial class ALCommon
     {
-        #region Fields
-        private string str_TenantName;
-        private string str_UserID;
-        private string str_SessionID;
-        private string str_Language;
-        #endregion
-
         #region Constructors
         public ALCommon()
         {
         }
 
+        /// <summary>A helper for a caller's tenant, user, session and language; the members called take the values they need as arguments.</summary>
         public ALCommon(string TenantName, string UserID, string SessionID, string Language)
         {
-            str_TenantName = TenantName;
-            str_UserID = UserID;
-            str_SessionID = SessionID;
-            str_Language = Language;
         }
         #endregion
 

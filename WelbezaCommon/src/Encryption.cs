@@ -3,11 +3,6 @@ namespace Welbeza
     /// <summary>The encryption of stored secrets and passwords; the same cipher as ALCommon.Encrypt/Decrypt.</summary>
     public class Encryption
     {
-        public static string Encrypt(string PlainText)
-        {
-            return ALCommon.Encrypt(PlainText);
-        }
-
         public static string Decrypt(string CipherText)
         {
             return ALCommon.Decrypt(CipherText);

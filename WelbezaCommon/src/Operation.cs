@@ -78,9 +78,6 @@ namespace Welbeza
             if (OperationObj != null) lst_Operations.Add(OperationObj);
         }
 
-        /// <summary>The number of operations queued.</summary>
-        public int Count { get { return lst_Operations.Count; } }
-
         /// <summary>The batch's XML; an empty queue gives an INPUTXML with no OPERATION.</summary>
         public string Xml
         {
