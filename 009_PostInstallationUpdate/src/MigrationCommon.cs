@@ -19,7 +19,7 @@ namespace MigrationCommonWS
     {
         #region Constants
         /// <summary>The product's registry key under HKEY_LOCAL_MACHINE.</summary>
-        private const string REGISTRY_KEY = @"SOFTWARE\WELBEZA";
+        private const string REGISTRY_KEY = ALCommon.REGISTRY_KEY;
         /// <summary>Registry value holding the shared base path of a load balanced install; absent means the install root.</summary>
         private const string BASE_PATH_VALUE = "BasePath";
         /// <summary>The migration configuration, relative to the install root.</summary>
