@@ -140,10 +140,9 @@ namespace Welbeza.CustomControls
             {
                 WebControl obj_Control = FindControl(obj_Pair.Key) as WebControl;
                 if (obj_Control == null) continue;
-                foreach (KeyValuePair<string, string> obj_Pair2 in obj_Pair.Value)
+                foreach (KeyValuePair<string, string> obj_Attr in obj_Pair.Value)
                 {
-                    KeyValuePair<string, string> obj_Attr = new KeyValuePair<string, string>(obj_Pair2.Key, (obj_Pair2.Value ?? "").Replace("$CONTROLID$", obj_Control.UniqueID));
-                    obj_Control.Attributes[obj_Attr.Key] = obj_Attr.Value;
+                    obj_Control.Attributes[obj_Attr.Key] = (obj_Attr.Value ?? "").Replace("$CONTROLID$", obj_Control.UniqueID);
                 }
             }
         }
