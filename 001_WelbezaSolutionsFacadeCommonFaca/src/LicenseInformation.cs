@@ -32,8 +32,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             if (!string.IsNullOrEmpty(str_LicenseXml)) xd_Licenses.LoadXml(str_LicenseXml);
             foreach (string str_Product in new string[] { "MOMFDN", "MOMSDM" })
             {
-                XmlNode xn_Licensed = string.IsNullOrEmpty(str_LicenseXml) ? null
-                    : xd_Licenses.SelectSingleNode("ProductLicenseResponse/ProductLicense[ProductName='" + str_Product + "']/Licensed");
+                XmlNode xn_Licensed = xd_Licenses.SelectSingleNode("ProductLicenseResponse/ProductLicense[ProductName='" + str_Product + "']/Licensed");
                 LicenseInformation obj_Licence = new LicenseInformation();
                 obj_Licence.IsLicensed = xn_Licensed != null && xn_Licensed.InnerText == "true" ? "true" : "false";
                 CacheManager.AddCacheItem(str_Product, obj_Licence);
