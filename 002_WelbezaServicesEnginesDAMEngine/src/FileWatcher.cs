@@ -152,7 +152,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     }
 
 
-                    if (NewXMLNodeObj != null && DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
+                    // This runs even when no FILEWATCHER node was created for this tenant. If
+                    // CATALOGER and the network folder were both absent, NewXMLNodeObj may still
+                    // be null here.
+                    if (DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
                     {
                         ChildXMLNodeObj = TenantXMLDoc.CreateElement(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED);
                         ChildXMLNodeObj.InnerText = DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED).InnerText;
@@ -520,6 +523,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 for (int j = 0; j < TenantsCollObj.Count; j++)
                 {
                     mountPointstr = null;
+
                     FileNotificationListBuilder.Length = 0;
                     RelationID = null;
                     NetworkLocation = null;
