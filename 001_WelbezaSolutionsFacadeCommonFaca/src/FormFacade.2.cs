@@ -246,7 +246,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 		/// <summary>
 		/// Returns the metadata XML for a type by name, or null. The type kinds ENTITYTYPE and
 		/// FACETTYPE are mapped to the service's names ENTITY and FACET. The service is only called
-		/// when the session id parses to a non-zero number.
+		/// when the session and user ids parse to non-zero numbers.
 		/// </summary>
 		protected string getTypeDetails(string TypeName, string ObjectType)
 		{
