@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using Welbeza.Framework;
 
 namespace Welbeza.Solutions.Facade.CommonFacade
 {
@@ -36,7 +37,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 {
                     foreach (XmlElement xe_File in xd_Files.SelectNodes("FILECOLLECTION/FILE"))
                     {
-                        File.Copy(Source(xe_File), Text(xe_File, "DESTINATIONPATH"), true);
+                        File.Copy(Source(xe_File), OMInterface.Text(xe_File, "DESTINATIONPATH"), true);
                     }
                     return null;
                 }
@@ -96,8 +97,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         /// <summary>The file a FILE names: its PATH where that is the file itself, else PATH\NAME.</summary>
         internal static string Source(XmlNode xn_File)
         {
-            string str_Path = Text(xn_File, "PATH");
-            return File.Exists(str_Path) ? str_Path : Join(str_Path, Text(xn_File, "NAME"));
+            string str_Path = OMInterface.Text(xn_File, "PATH");
+            return File.Exists(str_Path) ? str_Path : Join(str_Path, OMInterface.Text(xn_File, "NAME"));
         }
 
         private static string Join(string str_Folder, string str_Name)
@@ -105,11 +106,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             return str_Folder.EndsWith("\\") || str_Folder.EndsWith("/") ? str_Folder + str_Name : str_Folder + "\\" + str_Name;
         }
 
-        private static string Text(XmlNode xn_Parent, string str_Child)
-        {
-            XmlNode xn_Child = xn_Parent.SelectSingleNode(str_Child);
-            return xn_Child == null ? string.Empty : xn_Child.InnerText.Trim();
-        }
     }
 
     /// <summary>

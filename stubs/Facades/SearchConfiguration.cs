@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Xml;
+using Welbeza.Framework;
 
 namespace Welbeza.Solutions.Facade.CommonFacade
 {
@@ -79,17 +80,17 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 StringBuilder sb_Output = new StringBuilder("<OUTPUTXML>");
                 foreach (XmlElement xe_Search in xd_Input.SelectNodes("INPUTXML/SEARCHCOLLECTION/SEARCH"))
                 {
-                    string str_Target = Text(xe_Search, "TARGETOBJECT");
+                    string str_Target = OMInterface.Text(xe_Search, "TARGETOBJECT");
                     StringBuilder sb_Search = new StringBuilder("<SEARCH>");
                     sb_Search.AppendFormat("<TARGETOBJECT>{0}</TARGETOBJECT><SEARCHALLFACETS>{1}</SEARCHALLFACETS><TARGETENTITY><FILTERLIST>",
-                        str_Target, Text(xe_Search, "SEARCHALLFACETS"));
+                        str_Target, OMInterface.Text(xe_Search, "SEARCHALLFACETS"));
                     List<string> lst_Paths = new List<string>();
                     foreach (XmlElement xe_Filter in xe_Search.SelectNodes("FILTERLIST/FILTER"))
                     {
-                        string[] arr_Path = Path(Text(xe_Filter, "NAVIGATIONPATH"), str_Target);
-                        string str_Filter = "<FILTER><FIELDNAME>" + Text(xe_Filter, "FIELDNAME") + "</FIELDNAME><OPERATOR>" + Text(xe_Filter, "OPERATOR")
-                            + "</OPERATOR><FIELDVALUE>" + ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(Text(xe_Filter, "FIELDVALUE").Trim('(', ')'))
-                            + "</FIELDVALUE><ISCASESENSITIVE>" + Text(xe_Filter, "ISCASESENSITIVE") + "</ISCASESENSITIVE>";
+                        string[] arr_Path = Path(OMInterface.Text(xe_Filter, "NAVIGATIONPATH"), str_Target);
+                        string str_Filter = "<FILTER><FIELDNAME>" + OMInterface.Text(xe_Filter, "FIELDNAME") + "</FIELDNAME><OPERATOR>" + OMInterface.Text(xe_Filter, "OPERATOR")
+                            + "</OPERATOR><FIELDVALUE>" + ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(OMInterface.Text(xe_Filter, "FIELDVALUE").Trim('(', ')'))
+                            + "</FIELDVALUE><ISCASESENSITIVE>" + OMInterface.Text(xe_Filter, "ISCASESENSITIVE") + "</ISCASESENSITIVE>";
                         if (arr_Path.Length > 0) str_Filter += "<RELATIONSHIPNAME>" + arr_Path[arr_Path.Length - 1] + "</RELATIONSHIPNAME>";
                         sb_Search.Append(str_Filter + "</FILTER>");
                     }
@@ -139,15 +140,15 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
         private static bool InRange(XmlElement xe_Instance, XmlElement xe_Range)
         {
-            string str_Field = Text(xe_Range, "EXPRESSION") + Text(xe_Range, "FIELDNAME");
-            string str_Bound = Text(xe_Range, "EXPRESSIONVALUE") + Text(xe_Range, "FIELDVALUE");
+            string str_Field = OMInterface.Text(xe_Range, "EXPRESSION") + OMInterface.Text(xe_Range, "FIELDNAME");
+            string str_Bound = OMInterface.Text(xe_Range, "EXPRESSIONVALUE") + OMInterface.Text(xe_Range, "FIELDVALUE");
             XmlNode xn_Value = xe_Instance.SelectSingleNode(str_Field);
             if (xn_Value == null) return false;
             decimal dec_Value, dec_Bound;
             int int_Compare = decimal.TryParse(xn_Value.InnerText, NumberStyles.Any, CultureInfo.InvariantCulture, out dec_Value)
                 && decimal.TryParse(str_Bound, NumberStyles.Any, CultureInfo.InvariantCulture, out dec_Bound)
                 ? dec_Value.CompareTo(dec_Bound) : string.Compare(xn_Value.InnerText, str_Bound, StringComparison.OrdinalIgnoreCase);
-            switch (Text(xe_Range, "OPERATOR").ToUpper())
+            switch (OMInterface.Text(xe_Range, "OPERATOR").ToUpper())
             {
                 case "GREATERTHANEQUALTO": return int_Compare >= 0;
                 case "LESSTHANEQUALTO": return int_Compare <= 0;
@@ -157,11 +158,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             }
         }
 
-        private static string Text(XmlNode xn_Parent, string str_Child)
-        {
-            XmlNode xn_Child = xn_Parent.SelectSingleNode(str_Child);
-            return xn_Child == null ? string.Empty : xn_Child.InnerText.Trim();
-        }
     }
 }
 

@@ -6,6 +6,11 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
+// The other stand-ins read XML with OMInterface.Text.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Welbeza.FacadeStubs")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TMSFacade")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Welbeza.OfficeProcessor")]
+
 namespace Welbeza.Framework
 {
     /// <summary>The object manager: Execute, GetHierarchialData and GetTypeData; each returns null or error XML.</summary>

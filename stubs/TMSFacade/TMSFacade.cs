@@ -2,6 +2,7 @@
 // the platform's type manager (TMEngine) and named-hierarchy store (NHEngine) in this process.
 using System.Text;
 using System.Xml;
+using Welbeza.Framework;
 using Welbeza.Services.Engines.TMSEngine;
 
 namespace Welbeza.Solutions.Facade.TMSFacade
@@ -34,21 +35,16 @@ namespace Welbeza.Solutions.Facade.TMSFacade
             StringBuilder sb_Out = new StringBuilder("<ROOT><NAMEDHIERARCHYVALUECOLLECTION>");
             foreach (XmlElement xe_Value in xd_Values.SelectNodes("ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE"))
             {
-                if (!GetObsoleteValues && Text(xe_Value, "ISOBSOLETE") == "1") continue;
-                string str_Parent = Text(xe_Value, "PARENTID");
+                if (!GetObsoleteValues && OMInterface.Text(xe_Value, "ISOBSOLETE") == "1") continue;
+                string str_Parent = OMInterface.Text(xe_Value, "PARENTID");
                 sb_Out.AppendFormat("<NAMEDHIERARCHYVALUE><NAMEDHIERARCHYID>{0}</NAMEDHIERARCHYID><NAME>{1}</NAME><DISPLAYTEXTID>{2}</DISPLAYTEXTID><PARENTID>{3}</PARENTID></NAMEDHIERARCHYVALUE>",
-                    Text(xe_Value, "NAMEDHIERARCHYVALUEID"), ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(Text(xe_Value, "NAME")),
-                    ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(Text(xe_Value, "DISPLAYTEXTID")), str_Parent.Length == 0 ? "0" : str_Parent);
+                    OMInterface.Text(xe_Value, "NAMEDHIERARCHYVALUEID"), ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(OMInterface.Text(xe_Value, "NAME")),
+                    ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(OMInterface.Text(xe_Value, "DISPLAYTEXTID")), str_Parent.Length == 0 ? "0" : str_Parent);
             }
             OutputXml = sb_Out.Append("</NAMEDHIERARCHYVALUECOLLECTION></ROOT>").ToString();
             return null;
         }
 
-        private static string Text(XmlNode xn_Parent, string str_Child)
-        {
-            XmlNode xn_Child = xn_Parent.SelectSingleNode(str_Child);
-            return xn_Child == null ? string.Empty : xn_Child.InnerText.Trim();
-        }
     }
 
     /// <summary>Type schemas for the facades; each method returns null or error XML.</summary>
