@@ -1,7 +1,7 @@
 // Stand-in for the platform's change-management store: each change is recorded as a CHANGELOG entity in the
 // tenant's entity store.
 using System;
-using Welbeza.Framework;
+using Welbeza.PlatformStandIn;
 
 namespace Welbeza
 {
@@ -13,14 +13,10 @@ namespace Welbeza
             string ObjectType, string ObjectTypeName, string ObjectID, string ChangedBy, DateTime ChangedOn, string ChangeXml,
             string ParentChangeXml, string ChangeXmlForm, string Comments, bool IsRelationshipChange, string AdditionalInfo)
         {
-            Operation obj_Operation = new Operation("ENTITY", "CREATEDATA");
-            obj_Operation.AddParameter("INPUTXML", "<CHANGELOG><SOLUTIONNAME>" + ALCommon.TrimAndReplaceSpecialChars(SolutionName) + "</SOLUTIONNAME><CHANGEDBY>"
+            string str_Stored = null;
+            return Store.Create(Convert.ToUInt64("0" + UserID), Language, TenantName, "<CHANGELOG><SOLUTIONNAME>" + ALCommon.TrimAndReplaceSpecialChars(SolutionName) + "</SOLUTIONNAME><CHANGEDBY>"
                 + ALCommon.TrimAndReplaceSpecialChars(ChangedBy) + "</CHANGEDBY><CHANGEDON>" + ALCommon.DateTimeToXml(ChangedOn) + "</CHANGEDON><CHANGEXML>"
-                + (ChangeXmlForm == "INNERXML" ? ChangeXml : ALCommon.TrimAndReplaceSpecialChars(ChangeXml)) + "</CHANGEXML></CHANGELOG>");
-            OperationQueue obj_Queue = new OperationQueue(true);
-            obj_Queue.AddOperation(obj_Operation);
-            string str_Queue = obj_Queue.Xml;
-            return new OMInterface(Convert.ToUInt64("0" + UserID), Language, TenantName).Execute(ref str_Queue);
+                + (ChangeXmlForm == "INNERXML" ? ChangeXml : ALCommon.TrimAndReplaceSpecialChars(ChangeXml)) + "</CHANGEXML></CHANGELOG>", ref str_Stored);
         }
     }
 }

@@ -112,7 +112,7 @@ namespace Welbeza
 
 namespace Welbeza.Services.Engines.NotificationEngine
 {
-    using Welbeza.Framework;
+    using Welbeza.PlatformStandIn;
 
     /// <summary>The notification engine: records each stamped notification as a NOTIFICATION entity.</summary>
     public class NotificationEngine
@@ -131,13 +131,9 @@ namespace Welbeza.Services.Engines.NotificationEngine
         /// <summary>Records a notification; returns null or error XML.</summary>
         public string StampNotification(string NotificationXml)
         {
-            Operation obj_Operation = new Operation("ENTITY", "CREATEDATA");
-            obj_Operation.AddParameter("INPUTXML", "<NOTIFICATION><STAMPEDON>" + DateTime.Now.ToString("s") + "</STAMPEDON><STATUS>Recorded</STATUS><NOTIFICATIONXML>"
-                + NotificationXml + "</NOTIFICATIONXML></NOTIFICATION>");
-            OperationQueue obj_Queue = new OperationQueue(true);
-            obj_Queue.AddOperation(obj_Operation);
-            string str_Queue = obj_Queue.Xml;
-            return new OMInterface(ulng_UserID, str_Language, str_TenantName).Execute(ref str_Queue);
+            string str_Stored = null;
+            return Store.Create(ulng_UserID, str_Language, str_TenantName, "<NOTIFICATION><STAMPEDON>" + DateTime.Now.ToString("s") + "</STAMPEDON><STATUS>Recorded</STATUS><NOTIFICATIONXML>"
+                + NotificationXml + "</NOTIFICATIONXML></NOTIFICATION>", ref str_Stored);
         }
     }
 }

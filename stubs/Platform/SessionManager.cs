@@ -5,6 +5,7 @@ using System;
 using System.Text;
 using System.Xml;
 using Welbeza.Framework;
+using Welbeza.PlatformStandIn;
 
 namespace Welbeza
 {
@@ -175,12 +176,8 @@ namespace Welbeza
                     }
                     XmlElement xe_Status = (XmlElement)xe_User.SelectSingleNode("STATUS");
                     if (xe_Status == null) xe_User.AppendChild(obj_Input.CreateElement("STATUS")).InnerText = "Active";
-                    Operation obj_Operation = new Operation("ENTITY", "CREATEDATA");
-                    obj_Operation.AddParameter("INPUTXML", xe_User.OuterXml);
-                    OperationQueue obj_Queue = new OperationQueue(true);
-                    obj_Queue.AddOperation(obj_Operation);
-                    string str_Queue = obj_Queue.Xml;
-                    string str_Error = new OMInterface(ulng_UserID, str_Language, str_TenantName).Execute(ref str_Queue);
+                    string str_Stored = null;
+                    string str_Error = Store.Create(ulng_UserID, str_Language, str_TenantName, xe_User.OuterXml, ref str_Stored);
                     if (str_Error != null)
                     {
                         ALEngineError obj_Error = new ALEngineError();

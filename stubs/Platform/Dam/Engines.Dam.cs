@@ -4,6 +4,7 @@ using System;
 using System.Text;
 using System.Xml;
 using Welbeza.Framework;
+using Welbeza.PlatformStandIn;
 
 namespace Welbeza
 {
@@ -34,14 +35,10 @@ namespace Welbeza
             sb_Request.AppendFormat("<SESSIONID>{0}</SESSIONID><USERID>{1}</USERID><REQUESTEDON>{2}</REQUESTEDON>",
                 ALCommon.TrimAndReplaceSpecialChars(str_SessionID), ALCommon.TrimAndReplaceSpecialChars(str_UserID), ALBaseEngine.GetCurrentDate());
             sb_Request.Append("</MEDIAREQUEST>");
-            Operation obj_Operation = new Operation("ENTITY", "CREATEDATA");
-            obj_Operation.AddParameter("INPUTXML", sb_Request.ToString());
-            OperationQueue obj_Queue = new OperationQueue(true);
-            obj_Queue.AddOperation(obj_Operation);
-            string str_Queue = obj_Queue.Xml;
             ulong ulng_UserID;
             ulong.TryParse(str_UserID, out ulng_UserID);
-            string str_Error = new OMInterface(ulng_UserID, str_Language, str_TenantName).Execute(ref str_Queue);
+            string str_Stored = null;
+            string str_Error = Store.Create(ulng_UserID, str_Language, str_TenantName, sb_Request.ToString(), ref str_Stored);
             if (str_Error == null && string.Compare(Mode, "COPY_MOVE", true) == 0) str_Error = HandBackCopyMoveJob(RequestXml);
             return str_Error;
         }
