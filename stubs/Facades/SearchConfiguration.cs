@@ -2,8 +2,7 @@
 // web service's proxy (Welbeza.WebServices.ALSearchWS.Search): hand each search to the platform's search engine
 // (WelbezaSearch, over the tenant's entity store) in this process. The range operators (GREATERTHANEQUALTO,
 // LESSTHANEQUALTO, GREATERTHAN, LESSTHAN) are applied here to the engine's answer, compared as numbers where both
-// sides are numbers. AUTHORIZATIONREQUIRED is taken as asked: the stand-in platform keeps no privileges, so each user
-// may read every stored entity of the tenant.
+// sides are numbers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
