@@ -5,7 +5,6 @@
 // sides are numbers.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Text;
 using System.Xml;
 using Welbeza.Framework;
@@ -143,10 +142,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             string str_Bound = OMInterface.Text(xe_Range, "EXPRESSIONVALUE") + OMInterface.Text(xe_Range, "FIELDVALUE");
             XmlNode xn_Value = xe_Instance.SelectSingleNode(str_Field);
             if (xn_Value == null) return false;
-            decimal dec_Value, dec_Bound;
-            int int_Compare = decimal.TryParse(xn_Value.InnerText, NumberStyles.Any, CultureInfo.InvariantCulture, out dec_Value)
-                && decimal.TryParse(str_Bound, NumberStyles.Any, CultureInfo.InvariantCulture, out dec_Bound)
-                ? dec_Value.CompareTo(dec_Bound) : string.Compare(xn_Value.InnerText, str_Bound, StringComparison.OrdinalIgnoreCase);
+            int int_Compare = OMSearch.SortComparer.Instance.Compare(xn_Value.InnerText, str_Bound);
             switch (OMInterface.Text(xe_Range, "OPERATOR").ToUpper())
             {
                 case "GREATERTHANEQUALTO": return int_Compare >= 0;

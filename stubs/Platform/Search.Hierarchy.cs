@@ -1,9 +1,8 @@
 // Stand-in for the platform's search over the object store (see Search.cs): filter combination (FILTERCOMBINATION, or
 // else filters on one field OR-ed and on different fields AND-ed), AUTHORIZATIONREQUIRED against the kept access lists,
-// SORTLIST, MAXRESULTSIZE, and hierarchies (a type related to itself, Hierarchy="TRUE": top-down nested, or HIERARCHY='BOTTOMUP').
+// SORTLIST and MAXRESULTSIZE (Search.Sort.cs), and hierarchies (a type related to itself, Hierarchy="TRUE": top-down nested, or HIERARCHY='BOTTOMUP').
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -27,33 +26,7 @@ namespace Welbeza.Framework
                 if (bln_Authorize && !OMInterface.IsAuthorized(obj_Store, str_Type, xe_Instance, str_UserID)) continue;
                 lst_Selected.Add(xe_Instance);
             }
-            XmlNode xn_Sort = xe_Search.SelectSingleNode("SORTLIST/SORTEXPRESSION");
-            if (xn_Sort != null)
-            {
-                string str_Field = (OMInterface.Text(xn_Sort, "FIELDNAME") + OMInterface.Text(xn_Sort, "EXPRESSION")).ToUpper();
-                int int_Order = OMInterface.Text(xn_Sort, "SORTORDER").ToUpper().StartsWith("DESC") ? -1 : 1;
-                List<XmlElement> lst_Sorted = new List<XmlElement>(lst_Selected);
-                // A stable sort: equal keys keep the store's order.
-                lst_Selected.Sort(delegate (XmlElement a, XmlElement b)
-                {
-                    int int_Compare = CompareValues(OMInterface.Text(a, str_Field), OMInterface.Text(b, str_Field)) * int_Order;
-                    return int_Compare != 0 ? int_Compare : lst_Sorted.IndexOf(a).CompareTo(lst_Sorted.IndexOf(b));
-                });
-            }
-            int int_Max;
-            if (int.TryParse(OMInterface.Text(xe_Search, "MAXRESULTSIZE"), out int_Max) && int_Max > 0 && lst_Selected.Count > int_Max)
-            {
-                lst_Selected.RemoveRange(int_Max, lst_Selected.Count - int_Max);
-            }
-            return lst_Selected;
-        }
-
-        private static int CompareValues(string str_A, string str_B)
-        {
-            decimal dec_A, dec_B;
-            if (decimal.TryParse(str_A, NumberStyles.Number, CultureInfo.InvariantCulture, out dec_A)
-                && decimal.TryParse(str_B, NumberStyles.Number, CultureInfo.InvariantCulture, out dec_B)) return dec_A.CompareTo(dec_B);
-            return string.Compare(str_A, str_B, StringComparison.OrdinalIgnoreCase);
+            return SortAndLimit(xe_Search, lst_Selected);
         }
 
         private static bool IsBottomUp(XmlElement xe_Relationship)

@@ -1,7 +1,8 @@
-// Stand-in for the platform's search (OMSearch): a RELATIONSHIP's own SORTLIST (SORTEXPRESSION FIELDNAME or COLUMNNAME,
-// SORTORDER ASC|DESC) orders its related rows, numbers as numbers, and its MAXRESULTSIZE caps how many are returned.
+// Stand-in for the platform's search (OMSearch): the SORTLIST of a SEARCH or of a RELATIONSHIP (SORTEXPRESSION FIELDNAME,
+// EXPRESSION or COLUMNNAME, SORTORDER ASC|DESC) orders its rows, numbers as numbers, and its MAXRESULTSIZE caps how many are returned.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -9,14 +10,14 @@ namespace Welbeza.Framework
 {
     internal static partial class OMSearch
     {
-        /// <summary>The related rows found, in the relationship's sort order and no more than its MAXRESULTSIZE.</summary>
+        /// <summary>The rows found, in the search's or relationship's sort order and no more than its MAXRESULTSIZE.</summary>
         private static List<XmlElement> SortAndLimit(XmlElement xe_Search, List<XmlElement> lst_Found)
         {
             IEnumerable<XmlElement> enm_Rows = lst_Found;
             IOrderedEnumerable<XmlElement> enm_Ordered = null;
             foreach (XmlElement xe_Sort in xe_Search.SelectNodes("SORTLIST/SORTEXPRESSION"))
             {
-                string str_Field = (OMInterface.Text(xe_Sort, "FIELDNAME") + OMInterface.Text(xe_Sort, "COLUMNNAME")).ToUpper();
+                string str_Field = (OMInterface.Text(xe_Sort, "FIELDNAME") + OMInterface.Text(xe_Sort, "EXPRESSION") + OMInterface.Text(xe_Sort, "COLUMNNAME")).ToUpper();
                 bool bln_Desc = OMInterface.Text(xe_Sort, "SORTORDER").ToUpper().StartsWith("DESC");
                 Func<XmlElement, string> fn_Key = delegate(XmlElement xe_Row) { return OMInterface.Text(xe_Row, str_Field); };
                 if (enm_Ordered == null) enm_Ordered = bln_Desc ? enm_Rows.OrderByDescending(fn_Key, SortComparer.Instance) : enm_Rows.OrderBy(fn_Key, SortComparer.Instance);
@@ -29,14 +30,15 @@ namespace Welbeza.Framework
         }
 
         /// <summary>Compares two field values: as numbers where both are numbers, else as text without regard to case.</summary>
-        private class SortComparer : IComparer<string>
+        internal class SortComparer : IComparer<string>
         {
             internal static readonly SortComparer Instance = new SortComparer();
 
             public int Compare(string str_A, string str_B)
             {
                 decimal dec_A, dec_B;
-                if (decimal.TryParse(str_A, out dec_A) && decimal.TryParse(str_B, out dec_B)) return dec_A.CompareTo(dec_B);
+                if (decimal.TryParse(str_A, NumberStyles.Number, CultureInfo.InvariantCulture, out dec_A)
+                    && decimal.TryParse(str_B, NumberStyles.Number, CultureInfo.InvariantCulture, out dec_B)) return dec_A.CompareTo(dec_B);
                 return string.Compare(str_A, str_B, StringComparison.OrdinalIgnoreCase);
             }
         }
