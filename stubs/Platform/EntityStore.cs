@@ -32,7 +32,6 @@ namespace Welbeza.Framework
                 {
                     obj_Store = new EntityStore();
                     obj_Store.str_Path = str_Path;
-                    obj_Store.Doc = new XmlDocument();
                     obj_Store.Reload();
                     dic_Stores[str_Path] = obj_Store;
                 }

@@ -17,15 +17,11 @@ namespace Welbeza.Framework
     public partial class OMInterface
     {
         #region Fields
-        private ulong ulng_UserID;
-        private string str_Language;
         private string str_TenantName;
         #endregion
 
         public OMInterface(ulong UserID, string Language, string TenantName)
         {
-            ulng_UserID = UserID;
-            str_Language = Language;
             str_TenantName = TenantName;
         }
 

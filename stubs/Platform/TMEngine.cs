@@ -1,5 +1,6 @@
 // Stand-in for the platform's type manager: answers from the relationship list (Relationships).
 using System.Text;
+using System.Xml;
 using Welbeza.Framework;
 
 namespace Welbeza.Services.Engines.TMSEngine
@@ -7,15 +8,8 @@ namespace Welbeza.Services.Engines.TMSEngine
     /// <summary>The type manager; each method returns null or error XML.</summary>
     public partial class TMEngine
     {
-        private ulong ulng_UserID;
-        private string str_Language;
-        private string str_TenantName;
-
         public TMEngine(ulong UserID, string Language, string TenantName)
         {
-            ulng_UserID = UserID;
-            str_Language = Language;
-            str_TenantName = TenantName;
         }
 
         /// <summary>The types a type relates to: RELATIONSHIPTYPECOLLECTION/ENTITYCOLLECTION|FACETCOLLECTION/RELATIONSHIPTYPE{RELATIONSHIPNAME, CONTAINSTYPENAME}.</summary>
@@ -33,15 +27,7 @@ namespace Welbeza.Services.Engines.TMSEngine
                 + "</FACETCOLLECTION></RELATIONSHIPTYPECOLLECTION>";
             return null;
         }
-    }
-}
 
-namespace Welbeza.Services.Engines.TMSEngine
-{
-    using System.Xml;
-
-    public partial class TMEngine
-    {
         /// <summary>A type's schema from the relationship list: TYPE{TYPENAME, OBJECTTYPE, PRIMARYKEY, FIELDCOLLECTION/FIELD{FIELDNAME, DATATYPE, [NAMEDHIERARCHYID]}}.</summary>
         public string GetTypeInfobyName(string ObjectType, string TypeName, ref string OutputXml)
         {

@@ -33,15 +33,7 @@ namespace Welbeza.Services.Engines.DirectoryEngine
     /// <summary>The directory engine: folders and files on this machine (the media server's disk is this machine's too).</summary>
     public class DirectoryOperations
     {
-        private bool bln_OnMediaServer;
-
         public DirectoryOperations(ulong UserID, string Language, string TenantName, bool UsingMediaServer)
-        {
-            bln_OnMediaServer = UsingMediaServer;
-        }
-
-        public DirectoryOperations(ulong UserID, string Language, string TenantName)
-            : this(UserID, Language, TenantName, false)
         {
         }
 
