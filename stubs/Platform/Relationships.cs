@@ -66,19 +66,20 @@ namespace Welbeza.Framework
         /// <summary>The relationships whose container is the type.</summary>
         internal static List<RelationshipType> Of(string str_Container)
         {
-            List<RelationshipType> lst_Rels = new List<RelationshipType>();
-            foreach (XmlElement xe_Rel in Doc().DocumentElement.SelectNodes("RELATIONSHIP[@Container='" + str_Container.ToUpper() + "']"))
-            {
-                lst_Rels.Add(Make(xe_Rel));
-            }
-            return lst_Rels;
+            return WithEnd("Container", str_Container);
         }
 
         /// <summary>The relationships that contain the type.</summary>
         internal static List<RelationshipType> To(string str_Contains)
         {
+            return WithEnd("Contains", str_Contains);
+        }
+
+        /// <summary>The relationships whose Container or Contains (str_End) is the type.</summary>
+        private static List<RelationshipType> WithEnd(string str_End, string str_Type)
+        {
             List<RelationshipType> lst_Rels = new List<RelationshipType>();
-            foreach (XmlElement xe_Rel in Doc().DocumentElement.SelectNodes("RELATIONSHIP[@Contains='" + str_Contains.ToUpper() + "']"))
+            foreach (XmlElement xe_Rel in Doc().DocumentElement.SelectNodes("RELATIONSHIP[@" + str_End + "='" + str_Type.ToUpper() + "']"))
             {
                 lst_Rels.Add(Make(xe_Rel));
             }
