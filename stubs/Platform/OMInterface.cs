@@ -6,21 +6,22 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
+// The other stand-ins read XML with OMInterface.Text.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Welbeza.FacadeStubs")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TMSFacade")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Welbeza.OfficeProcessor")]
+
 namespace Welbeza.Framework
 {
     /// <summary>The object manager: Execute, GetHierarchialData and GetTypeData; each returns null or error XML.</summary>
     public partial class OMInterface
     {
         #region Fields
-        private ulong ulng_UserID;
-        private string str_Language;
         private string str_TenantName;
         #endregion
 
         public OMInterface(ulong UserID, string Language, string TenantName)
         {
-            ulng_UserID = UserID;
-            str_Language = Language;
             str_TenantName = TenantName;
         }
 
