@@ -12,13 +12,12 @@ namespace Welbeza.Tests.Infra
             + "{0}</BATCHUPDATE></JOBINPUTXML></BATCHUPDATEJOB>";
         private const string RUN = "<EXTRAINFORMATION><BATCHUPDATEJOB><JOBID>60</JOBID></BATCHUPDATEJOB></EXTRAINFORMATION>";
 
-        private static XmlDocument Prepare(InfraInstall obj_Install, string str_Details)
+        private static void Prepare(InfraInstall obj_Install, string str_Details)
         {
             obj_Install.Iec("CreateEntityInstance", "<PROJECT><PROJECTID>50</PROJECTID><STATUS>Open</STATUS><PROJECT_MILESTONE><MILESTONE><TITLE>Design</TITLE>"
                 + "<REFERENCE>R1</REFERENCE></MILESTONE></PROJECT_MILESTONE></PROJECT>");
             obj_Install.Iec("CreateEntityInstance", "<PROJECT><PROJECTID>51</PROJECTID><STATUS>Open</STATUS></PROJECT>");
             Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("CreateEntityInstance", string.Format(JOB, str_Details)), "RETURN"));
-            return null;
         }
 
         private static XmlDocument Store(InfraInstall obj_Install)
