@@ -11,7 +11,6 @@ namespace Welbeza.Tests.Dam
     /// </summary>
     public sealed class AssetInstall : IDisposable
     {
-        public const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
         public readonly InfraInstall Install = new InfraInstall();
 
         private const string SEED =
@@ -36,24 +35,13 @@ namespace Welbeza.Tests.Dam
             File.WriteAllText(Install.InstallDir + "Data/UniqueID.txt", "30");
         }
 
-        /// <summary>Adds entities to Acme's store as the stand-in stores them.</summary>
-        public void Seed(string str_Entities)
-        {
-            string str_Store = Install.InstallDir + "Acme/Data/EntityStore.xml";
-            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("</STORE>", str_Entities + "</STORE>"));
-        }
-
         /// <summary>Runs a DigitalAsset method through the engine example (as user 102, or --user first) and gives RETURN.</summary>
         public string Da(params string[] args)
         {
-            string[] arr_All = new string[args.Length + 2];
-            int int_At = 0;
-            if (args.Length > 1 && args[0] == "--user") { arr_All[0] = args[0]; arr_All[1] = args[1]; int_At = 2; }
-            string[] arr_Rest = new string[args.Length + 2 - int_At];
-            Array.Copy(new[] { ASSEMBLY, "DigitalAsset" }, arr_Rest, 2);
-            Array.Copy(args, int_At, arr_Rest, 2, args.Length - int_At);
-            Array.Copy(arr_Rest, 0, arr_All, int_At, arr_Rest.Length);
-            Last = Install.Run(arr_All);
+            bool bln_User = args.Length > 1 && args[0] == "--user";
+            string[] arr_Rest = new string[bln_User ? args.Length - 2 : args.Length];
+            Array.Copy(args, args.Length - arr_Rest.Length, arr_Rest, 0, arr_Rest.Length);
+            Last = Install.RunAs(bln_User ? args[1] : null, InfraInstall.DAM, "DigitalAsset", arr_Rest);
             return InfraInstall.Value(Last, "RETURN");
         }
 

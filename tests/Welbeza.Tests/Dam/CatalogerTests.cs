@@ -6,7 +6,6 @@ namespace Welbeza.Tests.Dam
     /// <summary>Part 002's Cataloger jobs for tenant Acme through the engine example.</summary>
     public class CatalogerTests
     {
-        private const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
 
         internal static string Job(string str_ID, string str_Priority, string str_Status, string str_Type)
         {
@@ -17,10 +16,7 @@ namespace Welbeza.Tests.Dam
 
         private static string Run(InfraInstall obj_Install, params string[] args)
         {
-            string[] arr_All = new string[args.Length + 2];
-            arr_All[0] = ASSEMBLY; arr_All[1] = "Cataloger";
-            args.CopyTo(arr_All, 2);
-            return obj_Install.Run(arr_All);
+            return obj_Install.RunAs(null, InfraInstall.DAM, "Cataloger", args);
         }
 
         [Fact]

@@ -12,7 +12,6 @@ namespace Welbeza.Tests.Dam
     /// </summary>
     public sealed class CollInstall : IDisposable
     {
-        public const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
         public const string NONADMIN = "2006";
         public readonly InfraInstall Install = new InfraInstall();
 
@@ -49,20 +48,15 @@ namespace Welbeza.Tests.Dam
         }
 
         /// <summary>Runs a method of a DAM engine class as the administrator (102) and gives the example's output.</summary>
-        public string Dam(string str_Class, string str_Method, params string[] args)
+        public string Dam(string str_Class, params string[] args)
         {
-            return RunAs(null, str_Class, str_Method, args);
+            return RunAs(null, str_Class, args);
         }
 
         /// <summary>Runs a method of a DAM engine class as a user (null: the administrator).</summary>
-        public string RunAs(string str_User, string str_Class, string str_Method, params string[] args)
+        public string RunAs(string str_User, string str_Class, params string[] args)
         {
-            int int_First = str_User == null ? 0 : 2;
-            string[] arr_All = new string[args.Length + 3 + int_First];
-            if (str_User != null) { arr_All[0] = "--user"; arr_All[1] = str_User; }
-            arr_All[int_First] = ASSEMBLY; arr_All[int_First + 1] = str_Class; arr_All[int_First + 2] = str_Method;
-            args.CopyTo(arr_All, int_First + 3);
-            return Install.Run(arr_All);
+            return Install.RunAs(str_User, InfraInstall.DAM, str_Class, args);
         }
 
         public string Store { get { return Install.Store; } }

@@ -259,12 +259,12 @@ namespace Welbeza.Tests.Dam
             using (AssetInstall obj = new AssetInstall())
             {
                 string str_ID = obj.Create(obj.AssetXml("photo.txt"));
-                obj.Seed("<VAULT><VAULTID>27</VAULTID><MOUNTPOINT>Vaults/Second</MOUNTPOINT></VAULT><SECTION><SECTIONID>26</SECTIONID><PATH>Archive</PATH>"
+                obj.Install.AddToStore("<VAULT><VAULTID>27</VAULTID><MOUNTPOINT>Vaults/Second</MOUNTPOINT></VAULT><SECTION><SECTIONID>26</SECTIONID><PATH>Archive</PATH>"
                     + "<ISROOTSECTION>1</ISROOTSECTION><ASSETCOUNTINSECTION>0</ASSETCOUNTINSECTION><ASSETCOUNTINPATH>0</ASSETCOUNTINPATH><SECTION_OWNER TYPE=\"RELATION\">102</SECTION_OWNER>"
                     + "<SECTION_SECURITYPOLICY TYPE=\"RELATION\">20</SECTION_SECURITYPOLICY><SECTION_VAULT TYPE=\"RELATION\">27</SECTION_VAULT></SECTION>"
                     + "<CATALOGJOB><CATALOGJOBID>29</CATALOGJOBID><STATUS>New</STATUS></CATALOGJOB><JOBDETAILS><JOBDETAILSID>28</JOBDETAILSID><CATALOGJOBID>29</CATALOGJOBID>"
                     + "<ENTITYTYPENAME>DIGITALASSET</ENTITYTYPENAME><ENTITYID>" + str_ID + "</ENTITYID><PARENTSECTIONID>0</PARENTSECTIONID><STATUS>New</STATUS></JOBDETAILS>");
-                Assert.Equal("(null)", Infra.InfraInstall.Value(obj.Install.Run(AssetInstall.ASSEMBLY, "Section", "Move", "<CATALOGJOB><CATALOGJOBID>29</CATALOGJOBID>"
+                Assert.Equal("(null)", Infra.InfraInstall.Value(obj.Install.Run(Infra.InfraInstall.DAM, "Section", "Move", "<CATALOGJOB><CATALOGJOBID>29</CATALOGJOBID>"
                     + "<JOBNAME>Move</JOBNAME><STATUS>New</STATUS><JOBXML><MOVE><TARGETSECTIONID>26</TARGETSECTIONID></MOVE></JOBXML></CATALOGJOB>"), "RETURN"));
                 Assert.Contains("<SECTIONID>26</SECTIONID>", obj.Asset(str_ID, "SECTION_DIGITALASSET"));
                 Assert.True(File.Exists(obj.Install.InstallDir + "Vaults/Second/photo.txt.Original.33.TXT"));

@@ -7,14 +7,10 @@ namespace Welbeza.Tests.Dam
     /// <summary>Part 002's DAMJob, DAMProcess and FileWatcher jobs for tenant Acme through the engine example.</summary>
     public class JobTests
     {
-        private const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
 
-        internal static string Run(InfraInstall obj_Install, string str_Class, params string[] args)
+        private static string Run(InfraInstall obj_Install, string str_Class, params string[] args)
         {
-            string[] arr_All = new string[args.Length + 2];
-            arr_All[0] = ASSEMBLY; arr_All[1] = str_Class;
-            args.CopyTo(arr_All, 2);
-            return obj_Install.Run(arr_All);
+            return obj_Install.RunAs(null, InfraInstall.DAM, str_Class, args);
         }
 
         [Fact]
@@ -55,9 +51,7 @@ namespace Welbeza.Tests.Dam
         /// <summary>The host's configuration (DefaultPath under the install tree) and a stored ORIGINAL rendition with its file.</summary>
         internal static string HostWithRendition(InfraInstall obj_Install, string str_RenditionID)
         {
-            string str_Config = Path.Combine(obj_Install.Root, "host.config");
-            File.WriteAllText(str_Config, "<configuration><appSettings><add key=\"DefaultPath\" value=\"" + obj_Install.InstallDir + "Data\"/></appSettings></configuration>");
-            Directory.CreateDirectory(obj_Install.InstallDir + "Vaults/Main");
+            string str_Config = obj_Install.HostConfig();
             File.WriteAllText(obj_Install.InstallDir + "Vaults/Main/photo.jpg", "JPEG");
             obj_Install.Iec("CreateEntityInstance", "<ASSETRENDITION><ASSETRENDITIONID>" + str_RenditionID + "</ASSETRENDITIONID><NAME>photo</NAME><RENDITIONTYPE>ORIGINAL</RENDITIONTYPE>"
                 + "<FILEFORMAT>JPEG</FILEFORMAT><FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><NAME>photo.jpg</NAME><PATH>" + obj_Install.InstallDir
@@ -80,7 +74,7 @@ namespace Welbeza.Tests.Dam
             {
                 string str_Config = HostWithRendition(obj_Install, "8001");
                 string str_ID = System.Text.RegularExpressions.Regex.Match(Run(obj_Install, "DAMJob", "CreateJob", DownloadJob("9101")), "<DAMJOBID>(\\d+)<").Groups[1].Value;
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "ProcessJob", str_ID), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "DAMJob", "ProcessJob", str_ID), "RETURN"));
                 Assert.True(File.Exists(obj_Install.InstallDir + "Data/Plugins/" + str_ID + "/INPUT/photo.JPEG"));
                 Assert.False(File.Exists(obj_Install.InstallDir + "Vaults/Main/photo.jpg"));
                 Assert.Contains("<STATUS>In-Progress</STATUS>", obj_Install.Store);
@@ -95,7 +89,7 @@ namespace Welbeza.Tests.Dam
             {
                 string str_Config = HostWithRendition(obj_Install, "8001");
                 string str_ID = System.Text.RegularExpressions.Regex.Match(Run(obj_Install, "DAMJob", "CreateJob", DownloadJob("9101").Replace(">9101<", "><")), "<DAMJOBID>(\\d+)<").Groups[1].Value;
-                Assert.Contains("DAMENGINE_DAMJOB_PROCESSORDOESNOTEXISTS", obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "ProcessJob", str_ID));
+                Assert.Contains("DAMENGINE_DAMJOB_PROCESSORDOESNOTEXISTS", obj_Install.Run("--config", str_Config, InfraInstall.DAM, "DAMJob", "ProcessJob", str_ID));
                 string str_Store = obj_Install.Store;
                 Assert.Contains("<STATUS>Error</STATUS>", str_Store);
                 Assert.Matches("<DAMJOB_JOBERROR TYPE=\"RELATION\">\\d+</DAMJOB_JOBERROR>", str_Store);
@@ -109,7 +103,7 @@ namespace Welbeza.Tests.Dam
             using (InfraInstall obj_Install = new InfraInstall())
             {
                 string str_Config = HostWithRendition(obj_Install, "8001");
-                string str_Out = obj_Install.Run("--config", str_Config, ASSEMBLY, "DAMJob", "CreateAndProcessJob", DownloadJob("9102"));
+                string str_Out = obj_Install.Run("--config", str_Config, InfraInstall.DAM, "DAMJob", "CreateAndProcessJob", DownloadJob("9102"));
                 Assert.Equal("(null)", InfraInstall.Value(str_Out, "RETURN"));
                 string str_ID = System.Text.RegularExpressions.Regex.Match(str_Out, "<DAMJOBID>(\\d+)<").Groups[1].Value;
                 Assert.True(File.Exists(obj_Install.InstallDir + "Data/Plugins/" + str_ID + "/INPUT/photo.JPEG"));
@@ -122,8 +116,7 @@ namespace Welbeza.Tests.Dam
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                string str_Values = Path.Combine(obj_Install.Root, "registry", "LocalMachine", "software", "welbeza", "values.xml");
-                File.WriteAllText(str_Values, File.ReadAllText(str_Values).Replace("</values>", "<value name=\"EnableLog\" type=\"string\">1</value></values>"));
+                TestTree.SetRegistryValue(obj_Install.Registry, "EnableLog", "1");
                 Run(obj_Install, "DAMJob", "WriteLog", "Acme", "DAM", "/pages/Job List.aspx", "0", "Job started");
                 Assert.Contains("Job started Date:", File.ReadAllText(obj_Install.InstallDir + "Acme/Logs/DAM/Job_List.txt"));
             }

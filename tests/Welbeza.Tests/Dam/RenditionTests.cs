@@ -10,14 +10,11 @@ namespace Welbeza.Tests.Dam
     /// <summary>Part 002's AssetRendition jobs for tenant Acme through the engine example, run with the host's DefaultPath.</summary>
     public class RenditionTests
     {
-        private const string ASSEMBLY = "Welbeza.Services.Engines.DAMEngine";
 
         /// <summary>A section of vault Main (mount point under the install tree) holding asset 8100 with revision 8300.</summary>
         private static string Seed(InfraInstall obj_Install)
         {
-            string str_Config = Path.Combine(obj_Install.Root, "host.config");
-            File.WriteAllText(str_Config, "<configuration><appSettings><add key=\"DefaultPath\" value=\"" + obj_Install.InstallDir + "Data\"/></appSettings></configuration>");
-            Directory.CreateDirectory(obj_Install.InstallDir + "Vaults/Main");
+            string str_Config = obj_Install.HostConfig();
             obj_Install.Iec("UpdateEntityInstance", "<VAULT><VAULTID>2</VAULTID><MOUNTPOINT>" + obj_Install.InstallDir + "Vaults/Main</MOUNTPOINT><TOTALUSEDSPACE>100</TOTALUSEDSPACE></VAULT>");
             obj_Install.Iec("CreateEntityInstance", "<SECURITYPOLICY><SECURITYPOLICYID>8200</SECURITYPOLICYID><POLICYDETAILS><SECURITYPOLICY/></POLICYDETAILS></SECURITYPOLICY>");
             obj_Install.Iec("CreateEntityInstance", "<CONTENTREVISION><CONTENTREVISIONID>8300</CONTENTREVISIONID></CONTENTREVISION>");
@@ -43,7 +40,7 @@ namespace Welbeza.Tests.Dam
 
         private static string Create(InfraInstall obj_Install, string str_Config, string str_Type, string str_Path)
         {
-            string str_Out = obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "CreateAssetRendition", Rendition(str_Type, str_Path));
+            string str_Out = obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "CreateAssetRendition", Rendition(str_Type, str_Path));
             Assert.Equal("(null)", InfraInstall.Value(str_Out, "RETURN"));
             return System.Text.RegularExpressions.Regex.Match(str_Out, "<ASSETRENDITIONID>(\\d+)<").Groups[1].Value;
         }
@@ -72,7 +69,7 @@ namespace Welbeza.Tests.Dam
             using (InfraInstall obj_Install = new InfraInstall())
             {
                 string str_Config = Seed(obj_Install);
-                string str_Out = obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "CreateAssetRendition",
+                string str_Out = obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "CreateAssetRendition",
                     Rendition("PREVIEW", Picture(obj_Install, "red.png", 4, 3)).Replace(">8300<", ">8399<"));
                 Assert.Contains("DAMENGINE_ASSETRENDITION_DIGITALASSETNOTFOUND", str_Out);
             }
@@ -87,7 +84,7 @@ namespace Welbeza.Tests.Dam
                 string str_ID = Create(obj_Install, str_Config, "PREVIEW", Picture(obj_Install, "red.png", 40, 30));
                 long lng_Old = new FileInfo(obj_Install.InstallDir + "Vaults/Main/red.png.PREVIEW." + str_ID + ".PNG").Length;
                 string str_New = Picture(obj_Install, "big.png", 80, 60);
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "UpdateAssetRendition",
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "UpdateAssetRendition",
                     Rendition("PREVIEW", str_New).Replace("<NAME>red.png</NAME><RENDITIONTYPE>", "<ASSETRENDITIONID>" + str_ID + "</ASSETRENDITIONID><NAME>red.png</NAME><RENDITIONTYPE>")), "RETURN"));
                 string str_Store = obj_Install.Store;
                 Assert.Matches("<HEIGHT>60</HEIGHT>\\s*<WIDTH>80</WIDTH>", str_Store);
@@ -102,7 +99,7 @@ namespace Welbeza.Tests.Dam
             using (InfraInstall obj_Install = new InfraInstall())
             {
                 string str_Config = Seed(obj_Install);
-                string str_Path = InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "DynamicRendering",
+                string str_Path = InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "DynamicRendering",
                     Picture(obj_Install, "red.png", 40, 30), "20", "20", "72", "jpg", "false", ""), "RenderedFilePath");
                 Assert.StartsWith(obj_Install.InstallDir + "Data\\Dynamic Previews\\", str_Path);
                 using (Image obj_Image = Image.FromFile(str_Path.Replace('\\', '/')))
@@ -123,7 +120,7 @@ namespace Welbeza.Tests.Dam
                 string str_Temp = Environment.GetEnvironmentVariable("TMPDIR");
                 Environment.SetEnvironmentVariable("TMPDIR", obj_Install.Root);
                 string str_Out;
-                try { str_Out = obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "DynamicRendering", str_ID, "20", "20", "72", "jpg", "true"); }
+                try { str_Out = obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "DynamicRendering", str_ID, "20", "20", "72", "jpg", "true"); }
                 finally { Environment.SetEnvironmentVariable("TMPDIR", str_Temp); }
                 using (Image obj_Image = Image.FromFile(InfraInstall.Value(str_Out, "RenderedFilePath").Replace('\\', '/')))
                 {
@@ -143,10 +140,10 @@ namespace Welbeza.Tests.Dam
                 obj_Install.Iec("UpdateEntityInstance", "<DIGITALASSET><DIGITALASSETID>8100</DIGITALASSETID><DIGITALASSET_CURRENTORIGINALRENDITION TYPE=\"RELATION\">" + str_ID
                     + "</DIGITALASSET_CURRENTORIGINALRENDITION></DIGITALASSET>");
                 string str_Tags = "<tags><tag id=\"t1\" type=\"ASSET\" value=\"8100\"/></tags>";
-                string str_Out = InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "GenerateLowResolutionFiles", str_Tags, ""), "generatedLowResFileDetails");
+                string str_Out = InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "GenerateLowResolutionFiles", str_Tags, ""), "generatedLowResFileDetails");
                 string str_File = System.Text.RegularExpressions.Regex.Match(str_Out, "^<tags><tag id='t1' type='ASSET' value='8100' FilePath='([^']*)'/></tags>$").Groups[1].Value;
                 Assert.True(File.Exists(str_File.Replace('\\', '/')));
-                string str_Again = InfraInstall.Value(obj_Install.Run("--config", str_Config, ASSEMBLY, "AssetRendition", "GenerateLowResolutionFiles", str_Tags, ""), "generatedLowResFileDetails");
+                string str_Again = InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "GenerateLowResolutionFiles", str_Tags, ""), "generatedLowResFileDetails");
                 Assert.Equal(str_Out.Replace("\\\\", "\\"), str_Again.Replace("\\\\", "\\"));
             }
         }
@@ -156,12 +153,10 @@ namespace Welbeza.Tests.Dam
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Assert.Equal("False", InfraInstall.Value(obj_Install.Run(ASSEMBLY, "AssetRendition", "IsMediaServerAndSolutionTogether"), "RETURN"));
-                string str_Values = Path.Combine(obj_Install.Root, "registry", "LocalMachine", "software", "welbeza", "values.xml");
-                File.WriteAllText(str_Values, File.ReadAllText(str_Values).Replace("</values>",
-                    "<value name=\"MediaServer Installed\" type=\"string\">1</value><value name=\"SolutionsInstalled\" type=\"string\">1</value></values>"));
-                Assert.Equal("True", InfraInstall.Value(obj_Install.Run(ASSEMBLY, "AssetRendition", "IsMediaServerAndSolutionTogether"), "RETURN"));
-                string str_Out = obj_Install.Run(ASSEMBLY, "AssetRendition", "ConvertPPTToPDF", "8100");
+                Assert.Equal("False", InfraInstall.Value(obj_Install.Run(InfraInstall.DAM, "AssetRendition", "IsMediaServerAndSolutionTogether"), "RETURN"));
+                TestTree.SetRegistryValues(obj_Install.Registry, new System.Collections.Generic.Dictionary<string, string> { { "MediaServer Installed", "1" }, { "SolutionsInstalled", "1" } });
+                Assert.Equal("True", InfraInstall.Value(obj_Install.Run(InfraInstall.DAM, "AssetRendition", "IsMediaServerAndSolutionTogether"), "RETURN"));
+                string str_Out = obj_Install.Run(InfraInstall.DAM, "AssetRendition", "ConvertPPTToPDF", "8100");
                 Assert.Equal("(null)", InfraInstall.Value(str_Out, "RETURN"));
                 Assert.Equal("(null)", InfraInstall.Value(str_Out, "PDFFilePath"));
             }

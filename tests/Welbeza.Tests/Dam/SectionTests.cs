@@ -8,16 +8,12 @@ namespace Welbeza.Tests.Dam
     /// <summary>Part 002's Section jobs run through the engine example on a copy of install/ (Acme: root "My Files" is 20, policy SP_DEFAULT 10, viewer user 104).</summary>
     public class SectionTests
     {
-        private const string DAM = "Welbeza.Services.Engines.DAMEngine";
         private const string FOLDER = "<SECTION><NAME>{0}</NAME><SECTION_SUBSECTION TYPE=\"RELATION\" PARENTID=\"TRUE\">{1}</SECTION_SUBSECTION>"
             + "<SECTION_SECURITYPOLICY TYPE=\"RELATION\">10</SECTION_SECURITYPOLICY><SECTION_VAULT TYPE=\"RELATION\">2</SECTION_VAULT></SECTION>";
 
-        private static string Sec(InfraInstall obj_Install, string str_Method, params string[] args)
+        private static string Sec(InfraInstall obj_Install, params string[] args)
         {
-            string[] arr_All = new string[args.Length + 3];
-            arr_All[0] = DAM; arr_All[1] = "Section"; arr_All[2] = str_Method;
-            args.CopyTo(arr_All, 3);
-            return obj_Install.Run(arr_All);
+            return obj_Install.RunAs(null, InfraInstall.DAM, "Section", args);
         }
 
         /// <summary>Creates My Files\Design\Logos as the administrator; the id of Design.</summary>
@@ -85,8 +81,8 @@ namespace Welbeza.Tests.Dam
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
-                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "CreateUserWorkArea"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.RunAs("104", InfraInstall.DAM, "Section", "CreateUserWorkArea"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.RunAs("104", InfraInstall.DAM, "Section", "CreateUserWorkArea"), "RETURN"));
                 XmlNode xn_Area = Find(obj_Install, "My Files\\viewer");
                 Assert.Equal("104", xn_Area.SelectSingleNode("USER_WORKAREA/USER/USERID").InnerText);
                 Assert.Equal("11", xn_Area.SelectSingleNode("SECTION_SECURITYPOLICY/SECURITYPOLICY/SECURITYPOLICYID").InnerText);
@@ -139,9 +135,9 @@ namespace Welbeza.Tests.Dam
             {
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
                 string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
-                Assert.Equal("False", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_CREATE_PERMISSION"), "RequestedAccessRightGranted"));
-                Assert.Equal("True", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "IsAccessAllowed", str_Shared, "DW_VIEW_ORIGINAL"), "RequestedAccessRightGranted"));
-                Assert.Equal("DW_VIEW_ORIGINAL", InfraInstall.Value(obj_Install.Run("--user", "104", DAM, "Section", "GetMaxAccessRight", str_Shared), "AccessRight"));
+                Assert.Equal("False", InfraInstall.Value(obj_Install.RunAs("104", InfraInstall.DAM, "Section", "IsAccessAllowed", str_Shared, "DW_CREATE_PERMISSION"), "RequestedAccessRightGranted"));
+                Assert.Equal("True", InfraInstall.Value(obj_Install.RunAs("104", InfraInstall.DAM, "Section", "IsAccessAllowed", str_Shared, "DW_VIEW_ORIGINAL"), "RequestedAccessRightGranted"));
+                Assert.Equal("DW_VIEW_ORIGINAL", InfraInstall.Value(obj_Install.RunAs("104", InfraInstall.DAM, "Section", "GetMaxAccessRight", str_Shared), "AccessRight"));
                 string str_Out = Sec(obj_Install, "GetMaxAccessRight", "<SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Shared + "</SECTIONID></SECTION></SECTIONCOLLECTION>", "");
                 Assert.Contains("<MAXACCESSRIGHT>DW_COMPLETE_ACCESS</MAXACCESSRIGHT>", InfraInstall.Value(str_Out, "AccessRightXML"));
                 Assert.Equal("My Files\\Design\\", InfraInstall.Value(Sec(obj_Install, "GetCommonPathBetweenSections", "My Files\\Design\\Logos", "My Files\\Design\\Icons"), "RETURN"));
@@ -155,7 +151,7 @@ namespace Welbeza.Tests.Dam
             {
                 Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
                 string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
-                string str_Out = obj_Install.Run("--user", "104", DAM, "Section", "CreateSection", string.Format(FOLDER, "Mine", str_Shared));
+                string str_Out = obj_Install.RunAs("104", InfraInstall.DAM, "Section", "CreateSection", string.Format(FOLDER, "Mine", str_Shared));
                 Assert.Contains("DAMENGINE_SECTION_ACCESSDENIED", InfraInstall.Value(str_Out, "RETURN"));
                 Assert.Null(Find(obj_Install, "My Files\\Shared\\Mine"));
             }

@@ -5,14 +5,13 @@ using Microsoft.Win32;
 namespace Welbeza.Tests.Facade
 {
     /// <summary>
-    /// A temporary copy of install/ for the facades, which run in this process as the pages join them: its root is set
+    /// A temporary install (InfraInstall) for the facades, which run in this process as the pages join them: its root is set
     /// as InstallationDir in a registry folder of the test run's own.
     /// </summary>
     public sealed class FacadeInstall : IDisposable
     {
         private static readonly string str_Registry = Path.Combine(Path.GetTempPath(), "welbeza-facade-registry-" + Guid.NewGuid().ToString("N"));
-        public readonly string Root;
-        public readonly string InstallDir;
+        public readonly Infra.InfraInstall Install = new Infra.InfraInstall();
 
         static FacadeInstall()
         {
@@ -22,25 +21,24 @@ namespace Welbeza.Tests.Facade
 
         public FacadeInstall()
         {
-            Root = Path.Combine(Path.GetTempPath(), "welbeza-facade-" + Guid.NewGuid().ToString("N"));
-            InstallDir = Path.Combine(Root, "welbeza") + "/";
-            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), InstallDir);
             using (RegistryKey obj_Key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WELBEZA"))
             {
-                obj_Key.SetValue("InstallationDir", InstallDir);
+                obj_Key.SetValue("InstallationDir", Install.InstallDir);
             }
         }
 
-        /// <summary>Adds entities to tenant Acme's entity store (before its first use).</summary>
+        public string Root { get { return Install.Root; } }
+
+        public string InstallDir { get { return Install.InstallDir; } }
+
         public void AddToStore(string str_EntitiesXml)
         {
-            string str_Store = InstallDir + "Acme/Data/EntityStore.xml";
-            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("</STORE>", str_EntitiesXml + "</STORE>"));
+            Install.AddToStore(str_EntitiesXml);
         }
 
         public void Dispose()
         {
-            try { Directory.Delete(Root, true); } catch (Exception) { }
+            Install.Dispose();
         }
     }
 }

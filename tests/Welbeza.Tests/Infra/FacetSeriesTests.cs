@@ -29,9 +29,9 @@ namespace Welbeza.Tests.Infra
             return obj_Install.InstallDir + "OfficeProcessor/MSOfficeProcessor/Acme/fs1/";
         }
 
-        private static string Fs(InfraInstall obj_Install, string str_Method, params string[] args)
+        private static string Fs(InfraInstall obj_Install, params string[] args)
         {
-            return obj_Install.Run(new[] { InfraInstall.ASSEMBLY, "FacetSeries", str_Method }.Concat(args).ToArray());
+            return obj_Install.RunAs(null, InfraInstall.ASSEMBLY, "FacetSeries", args);
         }
 
         /// <summary>Exports the data, then puts a copy of the workbook, with cells changed, in the session's temp folder.</summary>

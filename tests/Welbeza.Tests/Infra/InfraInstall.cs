@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -9,18 +10,17 @@ namespace Welbeza.Tests.Infra
     public sealed class InfraInstall : IDisposable
     {
         public const string ASSEMBLY = "Welbeza.Services.Engines.InfrastructureEngine";
+        public const string DAM = "Welbeza.Services.Engines.DAMEngine";
         public readonly string Root;
         public readonly string InstallDir;
+        public string Registry { get { return Path.Combine(Root, "registry"); } }
 
         public InfraInstall()
         {
             Root = Path.Combine(Path.GetTempPath(), "welbeza-infra-" + Guid.NewGuid().ToString("N"));
             InstallDir = Path.Combine(Root, "welbeza") + "/";
-            CopyFolder(Path.Combine(RepoRoot(), "install"), InstallDir);
-            string str_Registry = Path.Combine(Root, "registry", "LocalMachine", "software", "welbeza");
-            Directory.CreateDirectory(str_Registry);
-            File.WriteAllText(Path.Combine(str_Registry, "values.xml"),
-                "<values><value name=\"InstallationDir\" type=\"string\">" + InstallDir + "</value></values>");
+            TestTree.CopyFolder(Path.Combine(TestTree.RepoRoot(), "install"), InstallDir);
+            TestTree.SetRegistryValue(Registry, "InstallationDir", InstallDir);
         }
 
         /// <summary>Runs one engine method through the example and gives its output.</summary>
@@ -33,7 +33,7 @@ namespace Welbeza.Tests.Infra
             obj_Start.RedirectStandardOutput = true;
             obj_Start.RedirectStandardError = true;
             obj_Start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            obj_Start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            obj_Start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
             using (Process obj_Process = Process.Start(obj_Start))
             {
                 string str_Out = obj_Process.StandardOutput.ReadToEnd() + obj_Process.StandardError.ReadToEnd();
@@ -42,13 +42,30 @@ namespace Welbeza.Tests.Infra
             }
         }
 
-        /// <summary>Runs a method of InfrastructureEngineClass as user 102 of Acme.</summary>
-        public string Iec(string str_Method, params string[] args)
+        /// <summary>Runs a method of an engine class (args: the method, then its arguments) as a user of Acme (null: the administrator 102).</summary>
+        public string RunAs(string str_User, string str_Assembly, string str_Class, params string[] args)
         {
-            string[] arr_All = new string[args.Length + 3];
-            arr_All[0] = ASSEMBLY; arr_All[1] = "InfrastructureEngineClass"; arr_All[2] = str_Method;
-            args.CopyTo(arr_All, 3);
-            return Run(arr_All);
+            List<string> lst_All = new List<string>();
+            if (str_User != null) { lst_All.Add("--user"); lst_All.Add(str_User); }
+            lst_All.Add(str_Assembly);
+            lst_All.Add(str_Class);
+            lst_All.AddRange(args);
+            return Run(lst_All.ToArray());
+        }
+
+        /// <summary>Runs a method of InfrastructureEngineClass (args: the method, then its arguments) as user 102 of Acme.</summary>
+        public string Iec(params string[] args)
+        {
+            return RunAs(null, ASSEMBLY, "InfrastructureEngineClass", args);
+        }
+
+        /// <summary>The host's configuration that the example takes with --config: DefaultPath under the install tree; makes the folder of vault Main.</summary>
+        public string HostConfig()
+        {
+            string str_Config = Path.Combine(Root, "host.config");
+            File.WriteAllText(str_Config, "<configuration><appSettings><add key=\"DefaultPath\" value=\"" + InstallDir + "Data\"/></appSettings></configuration>");
+            Directory.CreateDirectory(InstallDir + "Vaults/Main");
+            return str_Config;
         }
 
         /// <summary>The value printed for a returned or ref/out value ("RETURN", "SessionID", ...).</summary>
@@ -60,6 +77,13 @@ namespace Welbeza.Tests.Infra
 
         public string Store { get { return File.ReadAllText(InstallDir + "Acme/Data/EntityStore.xml"); } }
 
+        /// <summary>Adds entities to tenant Acme's entity store, as the platform stand-in stores them (before its first use).</summary>
+        public void AddToStore(string str_EntitiesXml)
+        {
+            string str_Store = InstallDir + "Acme/Data/EntityStore.xml";
+            File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("</STORE>", str_EntitiesXml + "</STORE>"));
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Root, true); } catch (Exception) { }
@@ -68,20 +92,6 @@ namespace Welbeza.Tests.Infra
         private static string Quote(string str_Arg)
         {
             return "\"" + str_Arg.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
-        }
-
-        internal static string RepoRoot()
-        {
-            string str_Dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(str_Dir, "install")) || !File.Exists(Path.Combine(str_Dir, "Welbeza.sln"))) str_Dir = Path.GetDirectoryName(str_Dir.TrimEnd('/'));
-            return str_Dir;
-        }
-
-        internal static void CopyFolder(string str_From, string str_To)
-        {
-            Directory.CreateDirectory(str_To);
-            foreach (string str_File in Directory.GetFiles(str_From)) File.Copy(str_File, Path.Combine(str_To, Path.GetFileName(str_File)));
-            foreach (string str_Sub in Directory.GetDirectories(str_From)) CopyFolder(str_Sub, Path.Combine(str_To, Path.GetFileName(str_Sub)));
         }
     }
 }

@@ -6,12 +6,9 @@ namespace Welbeza.Tests.Infra
     /// <summary>Sandboxes of part 008: create, the lock rule of updates, abort.</summary>
     public class SandboxTests
     {
-        private static string Sandbox(InfraInstall obj_Install, string str_User, string str_Method, params string[] args)
+        private static string Sandbox(InfraInstall obj_Install, string str_User, params string[] args)
         {
-            string[] arr_All = new string[args.Length + 5];
-            arr_All[0] = "--user"; arr_All[1] = str_User; arr_All[2] = InfraInstall.ASSEMBLY; arr_All[3] = "SandboxEngine"; arr_All[4] = str_Method;
-            args.CopyTo(arr_All, 5);
-            return obj_Install.Run(arr_All);
+            return obj_Install.RunAs(str_User, InfraInstall.ASSEMBLY, "SandboxEngine", args);
         }
 
         private static string Create(InfraInstall obj_Install)

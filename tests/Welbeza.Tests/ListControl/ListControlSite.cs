@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 
 namespace Welbeza.Tests.ListControl
@@ -17,63 +14,32 @@ namespace Welbeza.Tests.ListControl
     /// </summary>
     public sealed class ListControlSite : IDisposable
     {
-        public readonly string Repo, Root, Install, Registry, Url;
-        private readonly Process obj_Server;
+        public readonly string Root, Install, Registry, Url;
+        private readonly XspSite obj_Server;
 
         public ListControlSite()
         {
-            Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+            string str_Repo = TestTree.RepoRoot();
             Root = Path.Combine(Path.GetTempPath(), "ListControlSite_" + Guid.NewGuid().ToString("N"));
             Install = Path.Combine(Root, "install") + "/";
             Registry = Path.Combine(Root, "registry");
             string str_Site = Path.Combine(Root, "site");
-            CopyTree(Path.Combine(Repo, "install"), Install);
+            TestTree.CopyFolder(Path.Combine(str_Repo, "install"), Install);
             Directory.CreateDirectory(Path.Combine(str_Site, "bin"));
             foreach (string str_File in new[] { "Default.aspx", "web.config", "SampleList.xml" })
-                File.Copy(Path.Combine(Repo, "examples", "ListControlSite", str_File), Path.Combine(str_Site, str_File));
-            CopyTree(Path.Combine(Install, "Acme"), Path.Combine(str_Site, "Acme"));
+                File.Copy(Path.Combine(str_Repo, "examples", "ListControlSite", str_File), Path.Combine(str_Site, str_File));
+            TestTree.CopyFolder(Path.Combine(Install, "Acme"), Path.Combine(str_Site, "Acme"));
             foreach (string str_File in new[] { "007_WelbezaCustomControls/bin/Debug/Welbeza.CustomControls.dll", "007_WelbezaCustomControls/bin/Debug/WelbezaCommon.dll", "stubs/Xsp/bin/Debug/XspHost.exe" })
-                File.Copy(Path.Combine(Repo, str_File), Path.Combine(str_Site, "bin", Path.GetFileName(str_File)));
-            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine", "software", "welbeza"));
-            File.WriteAllText(Path.Combine(Registry, "LocalMachine", "software", "welbeza", "values.xml"),
-                "<values>\n<value name=\"InstallationDir\"\ntype=\"string\">" + SecurityElementEscape(Install) + "</value>\n</values>\n");
-
-            TcpListener obj_Probe = new TcpListener(IPAddress.Loopback, 0);
-            obj_Probe.Start();
-            int int_Port = ((IPEndPoint)obj_Probe.LocalEndpoint).Port;
-            obj_Probe.Stop();
-            Url = "http://127.0.0.1:" + int_Port + "/Default.aspx";
-
-            ProcessStartInfo obj_Start = new ProcessStartInfo("mono", "\"" + Path.Combine(str_Site, "bin", "XspHost.exe") + "\" --address 127.0.0.1 --port " + int_Port + " --root \"" + str_Site + "\"");
-            obj_Start.UseShellExecute = false;
-            obj_Start.RedirectStandardOutput = true;
-            obj_Start.RedirectStandardError = true;
-            obj_Start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
-            obj_Start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            obj_Server = Process.Start(obj_Start);
-            obj_Server.OutputDataReceived += delegate { };
-            obj_Server.ErrorDataReceived += delegate { };
-            obj_Server.BeginOutputReadLine();
-            obj_Server.BeginErrorReadLine();
-            for (int i = 0; ; i++)
-            {
-                try
-                {
-                    Get();
-                    break;
-                }
-                catch (WebException) when (i < 120)
-                {
-                    Thread.Sleep(500);
-                }
-            }
+                File.Copy(Path.Combine(str_Repo, str_File), Path.Combine(str_Site, "bin", Path.GetFileName(str_File)));
+            TestTree.SetRegistryValue(Registry, "InstallationDir", Install);
+            obj_Server = new XspSite(str_Site, Registry, "Default.aspx");
+            Url = obj_Server.Url + "Default.aspx";
         }
 
         /// <summary>The page as first opened.</summary>
         public string Get()
         {
-            using (WebClient obj_Client = new WebClient())
-                return obj_Client.DownloadString(Url);
+            return obj_Server.Get("Default.aspx");
         }
 
         /// <summary>Posts the page's form back as a browser does: its fields, the event target and argument, and the changed fields.</summary>
@@ -106,22 +72,8 @@ namespace Welbeza.Tests.ListControl
 
         public void Dispose()
         {
-            try { if (!obj_Server.HasExited) obj_Server.Kill(); obj_Server.WaitForExit(5000); } catch (InvalidOperationException) { }
+            obj_Server.Dispose();
             try { Directory.Delete(Root, true); } catch (IOException) { }
-        }
-
-        private static string SecurityElementEscape(string str_Value)
-        {
-            return System.Security.SecurityElement.Escape(str_Value);
-        }
-
-        private static void CopyTree(string str_From, string str_To)
-        {
-            Directory.CreateDirectory(str_To);
-            foreach (string str_Dir in Directory.GetDirectories(str_From, "*", SearchOption.AllDirectories))
-                Directory.CreateDirectory(str_To.TrimEnd('/') + str_Dir.Substring(str_From.Length));
-            foreach (string str_File in Directory.GetFiles(str_From, "*", SearchOption.AllDirectories))
-                File.Copy(str_File, str_To.TrimEnd('/') + str_File.Substring(str_From.Length));
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml;
 
 namespace Welbeza.Tests.Mom
@@ -25,19 +23,14 @@ namespace Welbeza.Tests.Mom
             Root = Path.Combine(Path.GetTempPath(), "mom_" + Guid.NewGuid().ToString("N"));
             Inst = Path.Combine(Root, "inst");
             Registry = Path.Combine(Root, "registry");
-            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), Inst);
-            string str_Key = Path.Combine(Registry, "LocalMachine", "software", "welbeza");
-            Directory.CreateDirectory(str_Key);
-            File.WriteAllText(Path.Combine(str_Key, "values.xml"), "<values>\n<value name=\"InstallationDir\"\ntype=\"string\">" + Inst + "/</value>\n</values>\n");
+            TestTree.CopyFolder(Path.Combine(TestTree.RepoRoot(), "install"), Inst);
+            TestTree.SetRegistryValue(Registry, "InstallationDir", Inst + "/");
             AppDir = Path.Combine(Inst, "Acme", "FileStore", "app");
             MediaDir = Path.Combine(Inst, "Acme", "FileStore", "media");
             Directory.CreateDirectory(AppDir);
             Directory.CreateDirectory(MediaDir);
 
-            TcpListener obj_Probe = new TcpListener(IPAddress.Loopback, 0);
-            obj_Probe.Start();
-            int int_Port = ((IPEndPoint)obj_Probe.LocalEndpoint).Port;
-            obj_Probe.Stop();
+            int int_Port = TestTree.FreePort();
 
             // The shipped connection string names the stand-in's default port; point it at this one.
             string str_TenantXml = Path.Combine(Inst, "Acme", "Configuration", "XML", "Acme.xml");
@@ -57,10 +50,8 @@ namespace Welbeza.Tests.Mom
         public int Execute(string str_Sql, params object[] arr_Values)
         {
             using (SqlConnection obj_Con = new SqlConnection(str_ConnectionString))
-            using (SqlCommand obj_Cmd = new SqlCommand(str_Sql, obj_Con))
+            using (SqlCommand obj_Cmd = Command(obj_Con, str_Sql, arr_Values))
             {
-                for (int i = 0; i < arr_Values.Length; i++) obj_Cmd.Parameters.AddWithValue("@p" + i, arr_Values[i] ?? DBNull.Value);
-                obj_Con.Open();
                 return obj_Cmd.ExecuteNonQuery();
             }
         }
@@ -69,13 +60,20 @@ namespace Welbeza.Tests.Mom
         public object Scalar(string str_Sql, params object[] arr_Values)
         {
             using (SqlConnection obj_Con = new SqlConnection(str_ConnectionString))
-            using (SqlCommand obj_Cmd = new SqlCommand(str_Sql, obj_Con))
+            using (SqlCommand obj_Cmd = Command(obj_Con, str_Sql, arr_Values))
             {
-                for (int i = 0; i < arr_Values.Length; i++) obj_Cmd.Parameters.AddWithValue("@p" + i, arr_Values[i]);
-                obj_Con.Open();
                 object obj_Value = obj_Cmd.ExecuteScalar();
                 return obj_Value is DBNull ? null : obj_Value;
             }
+        }
+
+        /// <summary>A command on an opened connection with @p0, @p1, ... bound to the values.</summary>
+        private static SqlCommand Command(SqlConnection obj_Con, string str_Sql, object[] arr_Values)
+        {
+            SqlCommand obj_Cmd = new SqlCommand(str_Sql, obj_Con);
+            for (int i = 0; i < arr_Values.Length; i++) obj_Cmd.Parameters.AddWithValue("@p" + i, arr_Values[i] ?? DBNull.Value);
+            obj_Con.Open();
+            return obj_Cmd;
         }
 
         public void AddFolder(long lng_Id, string str_Path, bool bln_Media)

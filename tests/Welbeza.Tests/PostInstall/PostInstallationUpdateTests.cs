@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Security;
-using System.Text;
 using System.Xml;
 using Xunit;
 
@@ -22,7 +20,7 @@ namespace Welbeza.Tests.PostInstall
         {
             str_Root = Path.Combine(Path.GetTempPath(), "postinstall_" + Guid.NewGuid().ToString("N"));
             str_Install = Path.Combine(str_Root, "welbeza") + "/";
-            Infra.InfraInstall.CopyFolder(Path.Combine(Infra.InfraInstall.RepoRoot(), "install"), str_Install);
+            TestTree.CopyFolder(Path.Combine(TestTree.RepoRoot(), "install"), str_Install);
         }
 
         public void Dispose()
@@ -131,14 +129,7 @@ namespace Welbeza.Tests.PostInstall
 
         private int Run(Dictionary<string, string> dic_Registry)
         {
-            StringBuilder sb_Values = new StringBuilder("<values>\n");
-            foreach (KeyValuePair<string, string> obj_Pair in dic_Registry)
-            {
-                sb_Values.Append("<value name=\"" + SecurityElement.Escape(obj_Pair.Key) + "\" type=\"string\">" + SecurityElement.Escape(obj_Pair.Value) + "</value>\n");
-            }
-            sb_Values.Append("</values>\n");
-            Directory.CreateDirectory(Path.GetDirectoryName(RegistryFile()));
-            File.WriteAllText(RegistryFile(), sb_Values.ToString());
+            TestTree.SetRegistryValues(Path.Combine(str_Root, "registry"), dic_Registry);
 
             ProcessStartInfo obj_Start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PostInstallationUpdate.exe") + "\"");
             obj_Start.UseShellExecute = false;
