@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
+using System.Text;
 using System.Threading;
 
 namespace Welbeza.Tests
@@ -36,10 +37,13 @@ namespace Welbeza.Tests
             string str_Key = Path.Combine(str_Registry, "LocalMachine", "software", "welbeza");
             string str_File = Path.Combine(str_Key, "values.xml");
             Directory.CreateDirectory(str_Key);
-            string str_Values = "";
+            StringBuilder sb_Values = new StringBuilder();
             foreach (KeyValuePair<string, string> obj_Pair in dic_Values)
-                str_Values += "<value name=\"" + SecurityElement.Escape(obj_Pair.Key) + "\" type=\"string\">" + SecurityElement.Escape(obj_Pair.Value) + "</value>\n";
-            File.WriteAllText(str_File, File.Exists(str_File) ? File.ReadAllText(str_File).Replace("</values>", str_Values + "</values>") : "<values>\n" + str_Values + "</values>\n");
+            {
+                sb_Values.Append("<value name=\"" + SecurityElement.Escape(obj_Pair.Key) + "\" type=\"string\">" + SecurityElement.Escape(obj_Pair.Value) + "</value>\n");
+            }
+            sb_Values.Append("</values>");
+            File.WriteAllText(str_File, File.Exists(str_File) ? File.ReadAllText(str_File).Replace("</values>", sb_Values.ToString()) : "<values>\n" + sb_Values + "\n");
         }
 
         internal static void SetRegistryValue(string str_Registry, string str_Name, string str_Value)
