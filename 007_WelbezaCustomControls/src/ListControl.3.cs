@@ -98,6 +98,7 @@ namespace Welbeza.CustomControls
                     if (d != null)
                     {
                         SelectedRecordIDs = null;
+                        Source = Source; // the rows, built before this event with the posted selection, are built again without it
                         d(this, SelectedRowXML);
 
                         if (this.GetType().GetMethod("GetUpdatedOperationXmlPath") != null) //Raise a custom method to get the updated search result xml

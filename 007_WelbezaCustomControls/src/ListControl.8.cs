@@ -284,7 +284,7 @@ namespace Welbeza.CustomControls
 
                                 if (AcrossPageSelection == true)
                                 {
-                                    if (!string.IsNullOrEmpty(SelectedRecordIDs) && SelectedRecordIDs.Contains(iterator.GetAttribute("SelectionValue", "")))
+                                    if (!string.IsNullOrEmpty(SelectedRecordIDs) && ("," + SelectedRecordIDs + ",").Contains("," + iterator.GetAttribute("SelectionValue", "") + ","))
                                     {
                                         sbHTML.Append(" checked=\"checked\" ");
                                         if (String.IsNullOrEmpty(sbPreSelectedRecordIDs.ToString()))

@@ -22,6 +22,11 @@ namespace Welbeza.Tests.ListControl
             return Regex.Matches(str_Page, "value=\"([^\"]*)\" size=\"50\" name=\"List1\\$List1_EB_1_\\d+\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
         }
 
+        private static string[] Ticked(string str_Page)
+        {
+            return Regex.Matches(str_Page, "name=\"Sel_List1_\" value=\"([^\"]*)\" checked=\"checked\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+        }
+
         private static string Events(string str_Page)
         {
             return Regex.Match(str_Page, "<span id=\"EventLog\">(.*?)</span>").Groups[1].Value;
@@ -76,6 +81,28 @@ namespace Welbeza.Tests.ListControl
             string str_Page = obj_Site.Post(obj_Site.Get(), "List1$List1_ActionBar$DeleteSeriesRecord", "101,103",
                 new Dictionary<string, string> { { "Hidden_List1_SelRecIDs", "101,103" } });
             Assert.Equal("DeleteRows:101,103;", Events(str_Page));
+            Assert.Empty(Ticked(str_Page));
+        }
+
+        [Fact]
+        public void Selection_TicksARowOnlyWhenItsWholeIDIsSelected()
+        {
+            string str_List = Path.Combine(obj_Site.Root, "site", "SampleList.xml"), str_Sample = File.ReadAllText(str_List), str_Page;
+            File.WriteAllText(str_List, str_Sample.Replace("SelectionValue=\"101\"", "SelectionValue=\"7\"").Replace("SelectionValue=\"102\"", "SelectionValue=\"17\""));
+            try { str_Page = obj_Site.Get(); }
+            finally { File.WriteAllText(str_List, str_Sample); }
+            str_Page = obj_Site.Post(str_Page, "", "", new Dictionary<string, string> { { "Hidden_List1_SelRecIDs", "17" } });
+            Assert.Equal(new[] { "17" }, Ticked(str_Page));
+        }
+
+        [Fact]
+        public void Delete_AsksItsQuestionInTheResourceText()
+        {
+            string str_Page = obj_Site.Get();
+            string str_Delete = HttpUtility.HtmlDecode(Regex.Match(str_Page, "id=\"List1_List1_ActionBar_DeleteSeriesRecord\"[^>]*href=\"javascript:([^\"]*)\"").Groups[1].Value);
+            Jint.Engine obj_Engine = Script(File.ReadAllText(Path.Combine(obj_Site.Install, "Acme", "Common", "JS", "CustomControls_Common.js")), ListControlSite.Fields(str_Page), "Hidden_List1_SelRecIDs", "101");
+            obj_Engine.Execute(str_Delete);
+            Assert.Equal("Delete the selected rows?", obj_Engine.GetValue("__question").AsString());
         }
 
         [Fact]
@@ -96,8 +123,14 @@ namespace Welbeza.Tests.ListControl
         /// <summary>Runs the submit button's script in a JavaScript engine over the page's fields, one field changed; true when the submit goes ahead.</summary>
         private static bool Submit(string str_Script, string str_OnClick, Dictionary<string, string> dic_Fields, string str_ChangedID, string str_Value)
         {
+            return Script(str_Script, dic_Fields, str_ChangedID, str_Value).Execute("var __result = (function () { " + str_OnClick + "; return true; })();").GetValue("__result").AsBoolean();
+        }
+
+        /// <summary>A JavaScript engine with the list script over the page's fields, one field changed; a confirm question is kept in __question and answered no.</summary>
+        private static Jint.Engine Script(string str_Script, Dictionary<string, string> dic_Fields, string str_ChangedID, string str_Value)
+        {
             Jint.Engine obj_Engine = new Jint.Engine();
-            obj_Engine.Execute("var __fields = {}; var document = { getElementById: function (id) { return __fields[id] || null; } }; function alert(msg) { }");
+            obj_Engine.Execute("var __fields = {}, __question = null; var document = { getElementById: function (id) { return __fields[id] || null; } }; function alert(msg) { } function confirm(msg) { __question = msg; return false; }");
             foreach (KeyValuePair<string, string> obj_Field in dic_Fields)
             {
                 string str_ID = obj_Field.Key.Replace('$', '_');
@@ -105,7 +138,7 @@ namespace Welbeza.Tests.ListControl
                 obj_Engine.Execute("__fields['" + HttpUtility.JavaScriptStringEncode(str_ID) + "'] = { id: '" + HttpUtility.JavaScriptStringEncode(str_ID) + "', value: '" + HttpUtility.JavaScriptStringEncode(str_FieldValue) + "', className: '' };");
             }
             obj_Engine.Execute(str_Script);
-            return obj_Engine.Execute("var __result = (function () { " + str_OnClick + "; return true; })();").GetValue("__result").AsBoolean();
+            return obj_Engine;
         }
     }
 }
