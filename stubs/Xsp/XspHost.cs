@@ -38,9 +38,14 @@ namespace Welbeza.Stubs.Xsp
     /// <summary>The server: takes requests on the address and port and runs them in the application.</summary>
     public static class Program
     {
+        private static readonly object obj_Lock = new object();
+        private static string str_Root;
+        private static AppHost obj_Host;
+
         public static int Main(string[] args)
         {
-            string str_Address = "127.0.0.1", str_Root = Directory.GetCurrentDirectory();
+            string str_Address = "127.0.0.1";
+            str_Root = Directory.GetCurrentDirectory();
             int int_Port = 8080;
             for (int i = 0; i + 1 < args.Length; i++)
             {
@@ -48,7 +53,7 @@ namespace Welbeza.Stubs.Xsp
                 else if (args[i] == "--port") int_Port = int.Parse(args[++i]);
                 else if (args[i] == "--root") str_Root = Path.GetFullPath(args[++i]);
             }
-            AppHost obj_Host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", str_Root);
+            Host(null);
             HttpListener obj_Listener = new HttpListener();
             obj_Listener.Prefixes.Add("http://" + str_Address + ":" + int_Port + "/");
             obj_Listener.Start();
@@ -56,11 +61,24 @@ namespace Welbeza.Stubs.Xsp
             while (true)
             {
                 HttpListenerContext obj_Context = obj_Listener.GetContext();
-                ThreadPool.QueueUserWorkItem(delegate { Serve(obj_Host, obj_Context); });
+                ThreadPool.QueueUserWorkItem(delegate { Serve(obj_Context); });
             }
         }
 
-        private static void Serve(AppHost obj_Host, HttpListenerContext obj_Context)
+        /// <summary>
+        /// The application's host. It is created again when the application has restarted (its domain unloaded after a
+        /// change to web.config or bin/), as xsp4 does; obj_Unloaded is the host that answered AppDomainUnloadedException.
+        /// </summary>
+        private static AppHost Host(AppHost obj_Unloaded)
+        {
+            lock (obj_Lock)
+            {
+                if (obj_Host == null || obj_Host == obj_Unloaded) obj_Host = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", str_Root);
+                return obj_Host;
+            }
+        }
+
+        private static void Serve(HttpListenerContext obj_Context)
         {
             try
             {
@@ -82,7 +100,10 @@ namespace Welbeza.Stubs.Xsp
                     if (obj_Request.HasEntityBody) obj_Request.InputStream.CopyTo(obj_Body);
                     obj_Data.Body = obj_Body.ToArray();
                 }
-                ResponseData obj_Response = obj_Host.Process(obj_Data);
+                AppHost obj_App = Host(null);
+                ResponseData obj_Response;
+                try { obj_Response = obj_App.Process(obj_Data); }
+                catch (AppDomainUnloadedException) { obj_Response = Host(obj_App).Process(obj_Data); }
                 obj_Context.Response.StatusCode = obj_Response.Status;
                 obj_Context.Response.StatusDescription = obj_Response.StatusText;
                 for (int i = 0; i < obj_Response.HeaderNames.Count; i++)
