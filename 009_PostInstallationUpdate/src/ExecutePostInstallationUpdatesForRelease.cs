@@ -1202,7 +1202,7 @@ namespace PostInstallationUpdate
                         //Update ALMediaServices web.config and put local machine path --> installation path in ALMediaServices folder
                         try
                         {
-                            inputFilePath = InstallationPath + @"ALMediaServices\Web.config";
+                            inputFilePath = InstallationPath + @"ALMediaServices\Web.Config";
                             reader = new StreamReader(inputFilePath);
                             xmlStr = reader.ReadToEnd();
                             reader.Close();

@@ -56,6 +56,50 @@ namespace Welbeza.Tests.PostInstall
         }
 
         [Fact]
+        public void BaseRelease_OnLoadBalancedWebServicesAndMediaServerMachine_FillsEachServiceFile()
+        {
+            string str_Share = Path.Combine(str_Root, "share") + "/";
+            Directory.CreateDirectory(str_Share + "Configuration/XML");
+            File.Copy(str_Install + "Configuration/XML/Welbeza Queue Manager Config.xml", str_Share + "Configuration/XML/Welbeza Queue Manager Config.xml");
+            Dictionary<string, string> dic_Registry = Registry("6", "0_R14", "0", "WebServicesInstalled", "MediaServer Installed");
+            dic_Registry["BasePath"] = str_Share;
+
+            Assert.Equal(0, Run(dic_Registry));
+
+            Assert.DoesNotContain("Unable to update file", Read("Logs/1_PostInstallationUpdateLog.log"));
+            foreach (string str_File in new[] { "ALBackOfficeService.exe.config", "ALImportInvoiceUtility.exe.config", "ALNotificationService.exe.config", "ALReportScheduler.exe.config", "ALTextCataloger.exe.config", "AL_DAMBackGroundRequestHandler.exe.config", "DamVaultUserAccess.exe.config", "DashboardService.exe.Config", "PluginService.exe.config", "SecurityPolicyService.exe.config" })
+            {
+                Assert.DoesNotContain("$", Read("Binaries/" + str_File));
+            }
+            // Load balanced: the web services' virtual address.
+            Assert.Contains("key=\"WEBSERVICEURL\" value=\"http://127.0.0.22/ALServices/\"", Read("Binaries/ALBackOfficeService.exe.config"));
+            Assert.Contains("key=\"INSTALLATIONMODE\" value=\"Multi\"", Read("Binaries/DashboardService.exe.Config"));
+            // Both of the media server's steps write the one web.config.
+            string str_Media = Read("ALMediaServices/Web.Config");
+            Assert.Contains("key=\"WEBSERVICEURL\" value=\"http://127.0.0.22/ALServices/\"", str_Media);
+            Assert.Contains("key=\"MEDIASERVERIP\" value=\"127.0.0.19\"", str_Media);
+            Assert.DoesNotContain("$", str_Media);
+            Assert.Equal("http://127.0.0.18:18383/", Select("Configuration/XML/InDesignCS3_Config.xml", "INDESIGNCS3/SERVERCONFIGURATION/SERVERPATH").InnerText);
+            Assert.Contains("DIRECT=TCP:127.0.0.22\\Private$\\EVENTQ", File.ReadAllText(str_Share + "Configuration/XML/Welbeza Queue Manager Config.xml"));
+        }
+
+        [Fact]
+        public void BaseRelease_WithSolutionsSharedDrive_CopiesTheSharedFilesToIt()
+        {
+            string str_Share = Path.Combine(str_Root, "share") + "/";
+            string str_Migration = str_Install + "MigrationBinaries/MigrationConfiguration.xml";
+            File.WriteAllText(str_Migration, File.ReadAllText(str_Migration).Replace("</DeploymentDetails>", "<SharedDriveRoot_Solutions>" + str_Share + "</SharedDriveRoot_Solutions></DeploymentDetails>"));
+
+            Assert.Equal(0, Run(Registry("6", "0_R14", "0", "SolutionsInstalled")));
+
+            foreach (string str_File in new[] { "Welbeza.xml", "ALCleanUp.xml", "Welbeza Queue Manager Config.xml", "MediaRequestRouter.xml", "FrameWork_Tree.xml" })
+            {
+                Assert.True(File.Exists(str_Share + "Configuration/XML/" + str_File), str_File);
+            }
+            Assert.Contains("key=\"SHAREDDRIVEROOT\" value=\"" + str_Share + "\"", Read("Binaries/DAMJobCopy.exe.Config"));
+        }
+
+        [Fact]
         public void Update_OnCatalogerMachine_FillsEachFileAndTakesSameNetworkFlagsFromBackup()
         {
             Assert.Equal(0, Run(Registry("6", "0_R13", "7", "CatalogerInstalled", "IsPrimaryCataloger")));
