@@ -1935,7 +1935,7 @@ namespace PostInstallationUpdate
                     //Update ALServices web.config and put local machine path --> installation path in ALServices folder
                     try
                     {
-                        inputFilePath = InstallationPath + @"ALServices\Web.config";
+                        inputFilePath = InstallationPath + @"ALServices\Web.Config";
                         reader = new StreamReader(inputFilePath);
                         xmlStr = reader.ReadToEnd();
                         reader.Close();
