@@ -217,6 +217,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 // field be appended, so attributes must be added before the close and children
                 // after it.
                 sbFormInputXML.Append("<Field Name=\"" + Name + "\" ");
+                sbFormInputXML.Append(" Label=\"" + ALSpecialCharHandling.TrimAndReplaceSpecialChars(xpFieldsIter.Current.GetAttribute("Label", "")) + "\" ");
                 sbFormInputXML.Append(" FIELDNAME=\"" + FieldName + "\" ");
                 sbFormInputXML.Append(" OBJECTTYPEID=\"" + xpFieldsIter.Current.GetAttribute("OBJECTTYPEID", "") + "\" ");
                 sbFormInputXML.Append(" OBJECTTYPE=\"" + ObjectType + "\" ");

@@ -384,6 +384,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             string PrimaryKeyValue = null;
 
             XPathNavigator xpTempNav = null;
+            XPathNavigator xpSectionNav = null;
             XPathNavigator xpFilterNav = null;
             string Seperator;
             List<string[]> xpFilterValuesList = null;
@@ -512,6 +513,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     }
                     FilterListCount = 0;
                     xpTempNav = null;
+                    RuleListObj.xpFormNav = xpFormNav;
                     do
                     {
                         xpSectionNavigator = xpFormNav.Select("Section/Column/Field");
@@ -527,6 +529,14 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             FieldUIType = xpSectionNavigator.Current.GetAttribute("UIType", "").ToUpper();
                             FieldContentType = xpSectionNavigator.Current.GetAttribute("FIELDCONTENTTYPE", "").ToUpper();
                             FieldVisible = xpSectionNavigator.Current.GetAttribute("FieldVisible", "").ToUpper();
+                            // A field of a section that the rules (AddRuleDefination) hide is not visible.
+                            xpSectionNav = xpSectionNavigator.Current.Clone();
+                            xpSectionNav.MoveToParent();
+                            xpSectionNav.MoveToParent();
+                            if (RuleListObj.ValidateRuleDefination(xpSectionNav.GetAttribute("Order", "")) == "FALSE")
+                            {
+                                FieldVisible = "FALSE";
+                            }
 
                             if (String.Equals(Mode.ToUpper(), "CREATE"))
                             {

@@ -60,7 +60,7 @@ namespace Welbeza
         #region Services
         /// <summary>
         /// Whether a service of this machine runs: asked of the service control manager on Windows; elsewhere a
-        /// running process whose command line names the service.
+        /// running process whose program (or, under mono, whose assembly) is the service's: Name or Name.exe.
         /// </summary>
         public static bool IsServiceRunning(string str_ServiceName)
         {
@@ -83,8 +83,14 @@ namespace Welbeza
             {
                 try
                 {
-                    string str_CmdLine = File.ReadAllText(str_Process + "/cmdline").Replace('\0', ' ');
-                    if (str_CmdLine.IndexOf(str_ServiceName, StringComparison.OrdinalIgnoreCase) >= 0
+                    string[] arr_Args = File.ReadAllText(str_Process + "/cmdline").Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                    string str_Program = arr_Args.Length == 0 ? string.Empty : arr_Args[0];
+                    // Under a mono launcher (mono, mono-service) the program is its first argument that is no option.
+                    for (int i = 1; i < arr_Args.Length && Path.GetFileName(arr_Args[0]).StartsWith("mono", StringComparison.OrdinalIgnoreCase); i++)
+                    {
+                        if (!arr_Args[i].StartsWith("-")) { str_Program = arr_Args[i]; break; }
+                    }
+                    if (string.Compare(Path.GetFileNameWithoutExtension(str_Program), str_ServiceName, true) == 0
                         && str_Process != "/proc/self" && Path.GetFileName(str_Process) != Process.GetCurrentProcess().Id.ToString())
                     {
                         return true;

@@ -113,6 +113,13 @@ namespace Welbeza.Tests
                 return obj_Client.DownloadString(Url + str_Page);
         }
 
+        /// <summary>Posts a form to a page and gives the page answered.</summary>
+        public string Post(string str_Page, System.Collections.Specialized.NameValueCollection obj_Form)
+        {
+            using (WebClient obj_Client = new WebClient())
+                return Encoding.UTF8.GetString(obj_Client.UploadValues(Url + str_Page, obj_Form));
+        }
+
         public void Dispose()
         {
             try { if (!obj_Server.HasExited) obj_Server.Kill(); obj_Server.WaitForExit(5000); } catch (InvalidOperationException) { }

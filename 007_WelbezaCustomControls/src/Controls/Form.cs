@@ -246,6 +246,8 @@ namespace Welbeza.CustomControls
                 else if (xnl_Items.Count > 0)
                 {
                     writer.Write("<select name=\"" + HttpUtility.HtmlAttributeEncode(str_Input) + "\">");
+                    // A list with no value yet offers no value, so that nothing is picked unasked (a search form filters on nothing).
+                    if (str_Value.Length == 0) writer.Write("<option value=\"\"></option>");
                     foreach (XmlElement xe_Item in xnl_Items)
                     {
                         XmlNode xn_Value = xe_Item.SelectSingleNode("Value");

@@ -113,23 +113,27 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
-        public void IsServiceRunningTellsWhetherTheCatalogerRuns()
+        public void IsServiceRunningCountsTheServicesOwnProgramOnly()
         {
-            using (new FacadeInstall())
+            using (FacadeInstall obj_Install = new FacadeInstall())
             {
                 string str_Service = "WelbezaCataloger" + Guid.NewGuid().ToString("N");
+                string str_Program = obj_Install.Root + "/" + str_Service;
+                File.Copy("/bin/sleep", str_Program);
                 DAM_CheckIn obj_CheckIn = new DAM_CheckIn("1", "102", "Acme", "English");
-                Assert.False(obj_CheckIn.IsServiceRunning(str_Service));
-                using (Process obj_Service = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"sleep 10; true\" " + str_Service) { UseShellExecute = false }))
+                foreach (string[] arr_Run in new[] { new[] { "/bin/sh", "-c \"sleep 10; true\" " + str_Service }, new[] { str_Program, "10" } })
                 {
-                    try
+                    using (Process obj_Process = Process.Start(new ProcessStartInfo(arr_Run[0], arr_Run[1]) { UseShellExecute = false }))
                     {
-                        Assert.True(obj_CheckIn.IsServiceRunning(str_Service));
-                    }
-                    finally
-                    {
-                        obj_Service.Kill();
-                        obj_Service.WaitForExit();
+                        try
+                        {
+                            Assert.Equal(arr_Run[0] == str_Program, obj_CheckIn.IsServiceRunning(str_Service));
+                        }
+                        finally
+                        {
+                            obj_Process.Kill();
+                            obj_Process.WaitForExit();
+                        }
                     }
                 }
             }
