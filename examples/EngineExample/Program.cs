@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Welbeza.Examples
 {
     /// <summary>
-    /// Does the web-service host's part for an engine: creates an engine class of a part for a user, language and tenant,
+    /// Does the web-service host's part for an engine: creates an engine class (or a facade) of a part for a user, language and tenant,
     /// calls one public method with the arguments given (@file reads a file's text; out parameters take none), and prints what
     /// comes back. With no METHOD it only creates the engine class and prints "CREATED: " and its type.
     /// --config names the host's configuration file (appSettings such as DefaultPath), as a web service has its Web.config.
@@ -61,6 +61,12 @@ namespace Welbeza.Examples
                 arr_Args[i] = arr_Params[i].IsOut ? null : Convert(arr_Values[j++], obj_ParamType);
             }
             object obj_Result = obj_Method.Invoke(obj_Engine, arr_Args);
+            // The host outlives the call: the work a class started in the background (a thread it keeps) ends first.
+            foreach (FieldInfo obj_Field in obj_Type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => obj_Engine != null && f.FieldType == typeof(System.Threading.Thread)))
+            {
+                System.Threading.Thread obj_Thread = (System.Threading.Thread)obj_Field.GetValue(obj_Engine);
+                if (obj_Thread != null) obj_Thread.Join();
+            }
             Console.WriteLine("RETURN: " + (obj_Result == null ? "(null)" : obj_Result.ToString()));
             for (int i = 0; i < arr_Params.Length; i++)
             {
@@ -73,6 +79,9 @@ namespace Welbeza.Examples
         {
             ConstructorInfo obj_Ctor = obj_Type.GetConstructor(new[] { typeof(ulong), typeof(ulong), typeof(string), typeof(string) });
             if (obj_Ctor != null) return obj_Ctor.Invoke(new object[] { ulng_Session, ulng_User, str_Language, str_Tenant });
+            // A facade (parts 001, 003) takes its session, user, tenant and language as strings.
+            obj_Ctor = obj_Type.GetConstructor(new[] { typeof(string), typeof(string), typeof(string), typeof(string) });
+            if (obj_Ctor != null) return obj_Ctor.Invoke(new object[] { ulng_Session.ToString(), ulng_User.ToString(), str_Tenant, str_Language });
             return obj_Type.GetConstructor(new[] { typeof(ulong), typeof(string), typeof(string) }).Invoke(new object[] { ulng_User, str_Language, str_Tenant });
         }
 
