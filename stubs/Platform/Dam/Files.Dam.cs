@@ -118,33 +118,54 @@ namespace Welbeza
     using Welbeza.PlatformStandIn;
 
     /// <summary>
-    /// The media server's file transfer for a FILE node (PATH, ONMEDIASERVER). The media server's store is this machine's
-    /// disk, so a push or pull checks that the file is there and records where it now is.
+    /// The media server's file transfer for a FILE node (PATH, ONMEDIASERVER). The media server's store is a folder of this
+    /// machine, the area MEDIASERVER of the media request router: a push copies the file to &lt;store&gt;\&lt;tenant&gt;\ and points
+    /// PATH at the copy (the file stays where it was); a pull checks that the file is there. Both record where it now is.
     /// </summary>
     public class MediaServerOperations
     {
+        private string str_TenantName;
+
         public MediaServerOperations(ulong UserID, string Language, string TenantName)
         {
+            str_TenantName = TenantName;
         }
 
-        /// <summary>Puts the file of a FILE node on the media server; null or error XML.</summary>
+        /// <summary>Puts a copy of the file of a FILE node on the media server's store; null or error XML.</summary>
         public string PushFileToMediaServer(ref XmlNode FileNode)
         {
-            return Place(FileNode, "TRUE", "PushFileToMediaServer");
+            string str_Store = null;
+            string str_NetworkPath = null;
+            string str_Error = new MediaRequestRouter(str_TenantName, null, null, null, "DAM").GetNetworkPath("MEDIASERVER", ref str_Store, ref str_NetworkPath);
+            return str_Error ?? Place(FileNode, "TRUE", "PushFileToMediaServer", str_Store + "\\" + str_TenantName);
         }
 
         /// <summary>Takes the file of a FILE node from the media server; null or error XML.</summary>
         public string PullFileFromMediaServer(ref XmlNode FileNode)
         {
-            return Place(FileNode, "FALSE", "PullFileFromMediaServer");
+            return Place(FileNode, "FALSE", "PullFileFromMediaServer", null);
         }
 
-        private static string Place(XmlNode xn_File, string str_OnMediaServer, string str_Method)
+        private static string Place(XmlNode xn_File, string str_OnMediaServer, string str_Method, string str_Folder)
         {
             XmlNode xn_Path = xn_File.SelectSingleNode("PATH");
             if (xn_Path == null || !File.Exists(LocalFiles.Local(xn_Path.InnerText)))
             {
                 return LocalFiles.Error("MEDIASERVER_FILENOTFOUND", str_Method, new FileNotFoundException("The file is not there.", xn_Path == null ? null : xn_Path.InnerText));
+            }
+            if (str_Folder != null)
+            {
+                try
+                {
+                    string str_Copy = str_Folder + "\\" + Path.GetFileName(LocalFiles.Local(xn_Path.InnerText));
+                    Directory.CreateDirectory(LocalFiles.Local(str_Folder));
+                    File.Copy(LocalFiles.Local(xn_Path.InnerText), LocalFiles.Local(str_Copy), true);
+                    xn_Path.InnerText = str_Copy;
+                }
+                catch (Exception ex)
+                {
+                    return LocalFiles.Error("MEDIASERVER_COPYFILEFAILED", str_Method, ex);
+                }
             }
             XmlNode xn_On = xn_File.SelectSingleNode("ONMEDIASERVER");
             if (xn_On == null)

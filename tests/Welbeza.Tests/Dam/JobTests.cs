@@ -76,7 +76,7 @@ namespace Welbeza.Tests.Dam
                 string str_ID = System.Text.RegularExpressions.Regex.Match(Run(obj_Install, "DAMJob", "CreateJob", DownloadJob("9101")), "<DAMJOBID>(\\d+)<").Groups[1].Value;
                 Assert.Equal("(null)", InfraInstall.Value(obj_Install.Run("--config", str_Config, InfraInstall.DAM, "DAMJob", "ProcessJob", str_ID), "RETURN"));
                 Assert.True(File.Exists(obj_Install.InstallDir + "Data/Plugins/" + str_ID + "/INPUT/photo.JPEG"));
-                Assert.False(File.Exists(obj_Install.InstallDir + "Vaults/Main/photo.jpg"));
+                Assert.True(File.Exists(obj_Install.InstallDir + "Vaults/Main/photo.jpg"));
                 Assert.Contains("<STATUS>In-Progress</STATUS>", obj_Install.Store);
                 Assert.Contains("<MODE>SEQUENTIALDOWNLOAD_APP</MODE>", obj_Install.Store);
             }

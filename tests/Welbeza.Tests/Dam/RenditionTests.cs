@@ -122,6 +122,7 @@ namespace Welbeza.Tests.Dam
                 string str_Out;
                 try { str_Out = obj_Install.Run("--config", str_Config, InfraInstall.DAM, "AssetRendition", "DynamicRendering", str_ID, "20", "20", "72", "jpg", "true"); }
                 finally { Environment.SetEnvironmentVariable("TMPDIR", str_Temp); }
+                Assert.True(File.Exists(obj_Install.InstallDir + "Vaults/Main/red.png.PREVIEW." + str_ID + ".PNG"));
                 using (Image obj_Image = Image.FromFile(InfraInstall.Value(str_Out, "RenderedFilePath").Replace('\\', '/')))
                 {
                     Assert.Equal(20, obj_Image.Width);
