@@ -9,16 +9,31 @@ namespace Welbeza.Framework
 {
     public partial class OMInterface
     {
-        /// <summary>AUTHORIZATION: CREATE (&lt;AUTHORIZATION&gt;&lt;OBJECTINSTANCE&gt;...) and REVOKE (&lt;REVOKELIST&gt;&lt;OBJECT&gt;&lt;ID&gt;); null or the error text.</summary>
+        /// <summary>
+        /// AUTHORIZATION: CREATE (&lt;AUTHORIZATION&gt;&lt;OBJECTINSTANCE&gt;...) and REVOKE (&lt;REVOKELIST&gt;&lt;OBJECT&gt;&lt;ID/&gt;&lt;ACCESSOR&gt;&lt;ID/&gt;...: the
+        /// entries of the accessors named, or the whole access list of an OBJECT that names none); null or the error text.
+        /// </summary>
         private string RunAuthorization(EntityStore obj_Store, string str_Method, XmlElement xe_Operation)
         {
             XmlNode xn_Input = xe_Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
             if (str_Method == "CREATE") return CreateAuthorization(obj_Store, xn_Input);
             if (str_Method == "REVOKE")
             {
-                foreach (XmlNode xn_ID in xn_Input.SelectNodes(".//OBJECT/ID"))
+                foreach (XmlNode xn_Object in xn_Input.SelectNodes(".//OBJECT"))
                 {
-                    foreach (XmlElement xe_Acl in AclsOf(obj_Store, xn_ID.InnerText.Trim())) xe_Acl.ParentNode.RemoveChild(xe_Acl);
+                    XmlNodeList xnl_Accessors = xn_Object.SelectNodes("ACCESSOR/ID");
+                    foreach (XmlElement xe_Acl in AclsOf(obj_Store, Text(xn_Object, "ID")))
+                    {
+                        if (xnl_Accessors.Count == 0) xe_Acl.ParentNode.RemoveChild(xe_Acl);
+                        foreach (XmlNode xn_Accessor in xnl_Accessors)
+                        {
+                            XmlNode xn_Entry;
+                            while ((xn_Entry = xe_Acl.SelectSingleNode("ACCESSCONTROLLIST/ACCESSCONTROLENTRY[normalize-space(ACCESSORID)='" + xn_Accessor.InnerText.Trim() + "']")) != null)
+                            {
+                                xn_Entry.ParentNode.RemoveChild(xn_Entry);
+                            }
+                        }
+                    }
                 }
                 return null;
             }

@@ -61,6 +61,29 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void PolicyUpdateThatDropsAGroupKeepsTheOtherEntriesOfTheAccessList()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                string str_Private = "<SECURITYPOLICY>{0}<POLICYNAME>Private</POLICYNAME><POLICYDETAILS><SECURITYPOLICY><READ OMAccessRightValue='READ'><GROUPID>8</GROUPID>{1}</READ>"
+                    + "<OWNER_PERMISSION OMAccessRightValue='FULLCONTROL'/><EVERYONE_PERMISSION OMAccessRightValue='NOACCESS'/><DW_COMPLETE_ACCESS OMAccessRightValue='FULLCONTROL'/>"
+                    + "</SECURITYPOLICY></POLICYDETAILS></SECURITYPOLICY>";
+                string str_ID = System.Text.RegularExpressions.Regex.Match(obj_Dam.Dam("SecurityPolicy", "CreateSecurityPolicy", string.Format(str_Private, "", "<GROUPID>9</GROUPID>")),
+                    "<SECURITYPOLICYID>(\\d+)<").Groups[1].Value;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Section", "SetAccessRights", "2007", "102", str_ID, "SECTIONONLY"), "RETURN"));
+                Assert.Matches("<ACCESSORTYPE>GROUP</ACCESSORTYPE>\\s*<ACCESSORID>9</ACCESSORID>", obj_Dam.Store);
+
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("SecurityPolicy", "UpdateSecurityPolicy",
+                    string.Format(str_Private, "<SECURITYPOLICYID>" + str_ID + "</SECURITYPOLICYID>", "")), "RETURN"));
+                string str_Store = obj_Dam.Store;
+                Assert.DoesNotMatch("<ACCESSORTYPE>GROUP</ACCESSORTYPE>\\s*<ACCESSORID>9</ACCESSORID>", str_Store);
+                Assert.Matches("<PRIVILEGENAME>READ</PRIVILEGENAME>\\s*<ACCESSORTYPE>GROUP</ACCESSORTYPE>\\s*<ACCESSORID>8</ACCESSORID>", str_Store);
+                Assert.Matches("<PRIVILEGENAME>FULLCONTROL</PRIVILEGENAME>\\s*<ACCESSORTYPE>USER</ACCESSORTYPE>\\s*<ACCESSORID>102</ACCESSORID>", str_Store);
+                Assert.Matches("<PRIVILEGENAME>NOACCESS</PRIVILEGENAME>\\s*<ACCESSORTYPE>EVERYONE</ACCESSORTYPE>", str_Store);
+            }
+        }
+
+        [Fact]
         public void UpdateSecurityPolicyWithoutPolicyIdIsRefused()
         {
             using (CollInstall obj_Dam = new CollInstall())
