@@ -32,6 +32,21 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void VaultHoldingACollectionMadeWithoutItsDeletedFlagIsNotDeleted()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                string str_Vault = InfraInstall.Value(obj_Dam.Dam("Vault", "CreateVault", "<VAULT><NAME>Photos</NAME><VAULTTYPE>USER</VAULTTYPE><MOUNTPOINT>" + obj_Dam.Install.Root
+                    + "/vaults/Photos</MOUNTPOINT><VAULT_SECURITYPOLICY>2000</VAULT_SECURITYPOLICY></VAULT>"), "VaultXML");
+                string str_ID = System.Text.RegularExpressions.Regex.Match(str_Vault, "<VAULTID>(\\d+)<").Groups[1].Value;
+                string str_Root = System.Text.RegularExpressions.Regex.Match(obj_Dam.Store, "<VAULTID>" + str_ID + "</VAULTID>[\\s\\S]*?<VAULT_ROOTSECTION TYPE=\"RELATION\">(\\d+)<").Groups[1].Value;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Dam.Dam("Collection", "CreateCollection",
+                    "<COLLECTION><NAME>Boats</NAME><SECTION_COLLECTION TYPE='RELATION' PARENTID='TRUE'>" + str_Root + "</SECTION_COLLECTION></COLLECTION>"), "RETURN"));
+                Assert.Contains("DAMENGINE_VAULT_VAULTNOTEMPTY", obj_Dam.Dam("Vault", "DeleteVault", str_ID));
+            }
+        }
+
+        [Fact]
         public void CreateCollectionWithoutSectionIsRefused()
         {
             using (CollInstall obj_Dam = new CollInstall())
