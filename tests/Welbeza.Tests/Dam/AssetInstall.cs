@@ -7,7 +7,7 @@ namespace Welbeza.Tests.Dam
     /// <summary>
     /// A temporary install (InfraInstall) whose Acme store also holds what the DAM asset jobs read, stored as the platform
     /// stand-in stores it: a root section "Library" (21) owned by the administrator with a security policy (20) and the vault
-    /// (2), the DAM message board and forum, the recycle bin, the administrator's cart (25) and a plain user jane (103).
+    /// (2), the recycle bin, the administrator's cart (25) and a plain user jane (103); the DAM message board and forum are Acme's own.
     /// </summary>
     public sealed class AssetInstall : IDisposable
     {
@@ -22,12 +22,12 @@ namespace Welbeza.Tests.Dam
             + "<SECTION><SECTIONID>21</SECTIONID><NAME>Library</NAME><PATH>Library</PATH><ISROOTSECTION>1</ISROOTSECTION><MARKEDASDELETED>0</MARKEDASDELETED>"
             + "<ASSETCOUNTINSECTION>0</ASSETCOUNTINSECTION><ASSETCOUNTINPATH>0</ASSETCOUNTINPATH><SECTION_OWNER TYPE=\"RELATION\">102</SECTION_OWNER>"
             + "<SECTION_SECURITYPOLICY TYPE=\"RELATION\">20</SECTION_SECURITYPOLICY><SECTION_VAULT TYPE=\"RELATION\">2</SECTION_VAULT></SECTION>"
-            + "<MESSAGEBOARD><MESSAGEBOARDID>22</MESSAGEBOARDID><MESSAGEBOARDTITLE>DAM_MESSAGEBOARD</MESSAGEBOARDTITLE><MESSAGEBOARDFORUM TYPE=\"RELATION\">23</MESSAGEBOARDFORUM></MESSAGEBOARD>"
-            + "<FORUM><FORUMID>23</FORUMID><FORUMTITLE>DAM_FORUM</FORUMTITLE></FORUM>"
             + "<RECYCLEBIN><RECYCLEBINID>24</RECYCLEBINID><NAME>RECYCLEBIN</NAME></RECYCLEBIN><CART><CARTID>25</CARTID></CART>";
 
-        public AssetInstall()
+        /// <summary>The install as described; with bln_Seeded false, the fresh copy of install/ alone.</summary>
+        public AssetInstall(bool bln_Seeded = true)
         {
+            if (!bln_Seeded) return;
             string str_Store = Install.InstallDir + "Acme/Data/EntityStore.xml";
             File.WriteAllText(str_Store, File.ReadAllText(str_Store).Replace("<USERID>102</USERID>", "<USERID>102</USERID><USER_CART TYPE=\"RELATION\">25</USER_CART>")
                 .Replace("</STORE>", SEED + "</STORE>"));

@@ -24,6 +24,16 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void CreateDigitalAssetChecksAnAssetIntoMyFilesOfAFreshInstall()
+        {
+            using (AssetInstall obj = new AssetInstall(false))
+            {
+                string str_ID = obj.Create(obj.AssetXml("photo.txt").Replace(">21<", ">20<"));
+                Assert.Contains("<SECTIONID>20</SECTIONID>", obj.Asset(str_ID, "SECTION_DIGITALASSET"));
+            }
+        }
+
+        [Fact]
         public void CreatingAnAssetOfTheSameNameAddsAVersionWithItsChildrenAndAFrozenAssetRefusesIt()
         {
             using (AssetInstall obj = new AssetInstall())
