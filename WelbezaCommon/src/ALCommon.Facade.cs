@@ -86,7 +86,8 @@ namespace Welbeza
                     string[] arr_Args = File.ReadAllText(str_Process + "/cmdline").Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
                     string str_Program = arr_Args.Length == 0 ? string.Empty : arr_Args[0];
                     // Under a mono launcher (mono, mono-service) the program is its first argument that is no option.
-                    for (int i = 1; i < arr_Args.Length && Path.GetFileName(arr_Args[0]).StartsWith("mono", StringComparison.OrdinalIgnoreCase); i++)
+                    bool bln_Mono = Path.GetFileName(str_Program).StartsWith("mono", StringComparison.OrdinalIgnoreCase);
+                    for (int i = 1; bln_Mono && i < arr_Args.Length; i++)
                     {
                         if (!arr_Args[i].StartsWith("-")) { str_Program = arr_Args[i]; break; }
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 
@@ -14,7 +13,7 @@ namespace Welbeza.Tests.ListControl
     /// </summary>
     public sealed class ListControlSite : IDisposable
     {
-        public readonly string Root, Install, Registry, Url;
+        public readonly string Root, Install, Registry;
         private readonly XspSite obj_Server;
 
         public ListControlSite()
@@ -33,7 +32,6 @@ namespace Welbeza.Tests.ListControl
                 File.Copy(Path.Combine(str_Repo, str_File), Path.Combine(str_Site, "bin", Path.GetFileName(str_File)));
             TestTree.SetRegistryValue(Registry, "InstallationDir", Install);
             obj_Server = new XspSite(str_Site, Registry, "Default.aspx");
-            Url = obj_Server.Url + "Default.aspx";
         }
 
         /// <summary>The page as first opened.</summary>
@@ -50,8 +48,7 @@ namespace Welbeza.Tests.ListControl
             obj_Form["__EVENTTARGET"] = str_Target;
             obj_Form["__EVENTARGUMENT"] = str_Argument;
             if (dic_Changes != null) foreach (KeyValuePair<string, string> obj_Change in dic_Changes) obj_Form[obj_Change.Key] = obj_Change.Value;
-            using (WebClient obj_Client = new WebClient())
-                return System.Text.Encoding.UTF8.GetString(obj_Client.UploadValues(Url, obj_Form));
+            return obj_Server.Post("Default.aspx", obj_Form);
         }
 
         /// <summary>The text and hidden inputs of a page, by name.</summary>
