@@ -463,6 +463,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 // attributes are written when DAY is absent.
                                 if (xpTempNav.SelectSingleNode("DAY") == null) continue;//continue loop if date is not selected or default date as set null in object model
                                 strDay = xpTempNav.SelectSingleNode("DAY").InnerXml;
+                                strMonth = null; strYear = null; strHour = null; strMinute = null; strSecond = null;
                                 if (xpTempNav.SelectSingleNode("MONTH") != null)//validate if month is not null
                                 {
                                     strMonth = xpTempNav.SelectSingleNode("MONTH").InnerXml;
