@@ -389,6 +389,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 RelationShipType = xpRelatedEntities.Current.GetAttribute("RELATIONSHIPTYPE", "");
                 RelationShipName = xpRelatedEntities.Current.GetAttribute("RELATIONSHIPNAME", "");
                 TypeName = xpRelatedEntities.Current.GetAttribute("TYPENAME", "");
+                bAddFormData = true;
 
                 if (string.Compare(xpRelatedEntities.Current.GetAttribute("IsSeries", ""), "YES", true) == 0)
                     bSeries = true;
@@ -444,9 +445,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                         sbFormOutputXML.Append(TokenValue);
                                         sbFormOutputXML.Append("</" + TokenName + ">");
                                         bModified = true;
-                                        // This stays false for the rest of the loop, so later
-                                        // relationships in this call also add their form data as
-                                        // for an existing record.
+                                        // This is reset for each relationship, so only this one
+                                        // adds its form data as for an existing record.
                                         bAddFormData = false;
                                     }
                                     else
@@ -582,6 +582,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 RelationShipType = xpRelatedFacets.Current.GetAttribute("RELATIONSHIPTYPE", "");
                 RelationShipName = xpRelatedFacets.Current.GetAttribute("RELATIONSHIPNAME", "");
                 TypeName = xpRelatedFacets.Current.GetAttribute("TYPENAME", "");
+                bAddFormData = true;
                 // TokenName starts out as the facet's primary-key name, which is used for filter
                 // rows and sub-forms. In edit mode GetObjectInfo overwrites it.
                 TokenName = xpRelatedFacets.Current.GetAttribute("PRIMARYKEY", "");
@@ -797,9 +798,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     xPathStringDoc = new XPathDocument(new StringReader(strFormDataXML));
                     xpStringNav = xPathStringDoc.CreateNavigator();
                     // The root is selected by TargetEntityName, which the recursive call has just
-                    // set on the copy and not on this instance. The root is therefore found only
-                    // when the sub-form targets the same object name as this form.
-                    xpStringNav = xpStringNav.SelectSingleNode(TargetEntityName);
+                    // set on the copy and not on this instance, so the copy's value is used.
+                    xpStringNav = xpStringNav.SelectSingleNode(objForm.TargetEntityName);
                     if (xpStringNav != null)
                     {
                         sbFormOutputXML.Append(xpStringNav.InnerXml);
