@@ -124,7 +124,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         else if (UIType == ALConstantsALL.MULTISELECT)
                         {
                             itr = xpTOCollection.Select(TargetObjectName + "/" + RelationShipName + "/" + ObjectTypeName + "/" + FieldName);
-                            if (itr == null)
+                            if (itr.Count == 0)
                             {
                                 // This fallback path looks for the relationship two element levels
                                 // below the target object.
@@ -826,13 +826,14 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         }
                         break;
                     // Only the Value, Input and TextValue openings are written here, and TextValue
-                    // is closed; Input and Value are left open for later output. xpNav must be
-                    // non-null on this path.
+                    // is closed; Input and Value are left open for later output. When xpNav is
+                    // null on this path, TextValue is left empty.
                     case ALConstantsALL.SELECTEDITOPTION: // For PromptFormInputMultiple - Popup    
                         sbFormInputXML.Append("<Value>");
                         sbFormInputXML.Append("<Input>");
                         sbFormInputXML.Append("<TextValue>");
-                        sbFormInputXML.Append(xpNav.InnerXml);
+                        if (xpNav != null)
+                            sbFormInputXML.Append(xpNav.InnerXml);
                         sbFormInputXML.Append("</TextValue>");
                         break;
                     default:
@@ -1013,8 +1014,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 string sortOrder = null;
                                 string sortDataType = null;
                                 // Sorting needs SORTORDER, SORTCOLUMN and SORTCOLUMNDATATYPE all
-                                // set. An unlisted data type leaves sortDataType null when passed
-                                // to the stylesheet.
+                                // set. An unlisted data type leaves sortDataType null, and then it
+                                // is not passed to the stylesheet.
                                 if (configxpnav != null && !string.IsNullOrEmpty(configxpnav.GetAttribute("SORTORDER", "")) && !string.IsNullOrEmpty(configxpnav.GetAttribute("SORTCOLUMN", ""))
                                             && !string.IsNullOrEmpty(configxpnav.GetAttribute("SORTCOLUMNDATATYPE", "")))
                                 {
@@ -1046,7 +1047,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                         sortOrder = "ascending";
                                     }
                                     args = new XsltArgumentList();
-                                    args.AddParam("SortDataType", "", sortDataType);
+                                    if (sortDataType != null)
+                                        args.AddParam("SortDataType", "", sortDataType);
                                     args.AddParam("SortOrder", "", sortOrder);
                                     XslCompiledTransform objTransform = null;
                                     objTransform = new XslCompiledTransform();
