@@ -162,6 +162,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     strArrFields = sTokenValue.Split(strArrSplitTokens, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string FieldName in strArrFields)
                     {
+                        sValue = null;
                         // A token with no matching ADDITIONALINFO field is appended as it stands.
                         // This lets the layout mix literal text with field values.
                         xpNav_DisplayField = xpNav_DisplayLayout.SelectSingleNode("ADDITIONALINFO/Field [@UNIQUENAME='" + FieldName + "']");
