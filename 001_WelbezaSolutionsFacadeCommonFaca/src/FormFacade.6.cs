@@ -101,6 +101,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     sSectionOrder = null;
                     xpNavigator = null;
                     bAddField = true;
+                    sFieldMode = null;
+                    sConditionalAttr = null;
+                    sSectionConditionalAttr = null;
 
                     sFieldName = xpFieldIter.Current.GetAttribute("FIELDNAME", "");
                     sName = xpFieldIter.Current.GetAttribute("Name", "");
@@ -476,7 +479,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     {
                                         if (sFieldValue != null && sFieldValue != "")
                                         {
-                                            arrSelectedValues = null;
+                                            arrSelectedValues = new string[0];
 
                                             if (!getNSearchXML)
                                             {
@@ -839,9 +842,11 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                             {
                                                                 if (!String.IsNullOrEmpty(sDisassociatedKeys))
                                                                 {
-                                                                    if (sDisassociatedKeys.Contains(str))
+                                                                    List<string> lstKeys = new List<string>(sDisassociatedKeys.Split(sSeparatorArray, StringSplitOptions.RemoveEmptyEntries));
+                                                                    if (lstKeys.Contains(str))
                                                                     {
-                                                                        sDisassociatedKeys = sDisassociatedKeys.Replace(str + sSeparatorArray[0].ToString(), "");
+                                                                        lstKeys.RemoveAll(delegate(string sKey) { return sKey == str; });
+                                                                        sDisassociatedKeys = String.Join(sSeparatorArray[0], lstKeys.ToArray());
                                                                     }
                                                                     else
                                                                     {
