@@ -26,6 +26,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 case "INTEGER":
                 case "BOOLEAN":
                 case "DESCIMAL":
+                case "DECIMAL":
                 case "FLOAT":
                     strOperator = "EQUALTO";
                     break;
@@ -62,10 +63,11 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             string strFilterName = null;
             try
             {
-                // strFieldMode is not reset between fields, so a field with no match in its
-                // section inherits the previous field's mode.
+                // strFieldMode is reset for each field, so a field with no match in its
+                // section gets no mode.
                 while (xpFieldIter.MoveNext())
                 {
+                    strFieldMode = null;
                     strFieldName = xpFieldIter.Current.GetAttribute("Name", "");
                     strUIType = xpFieldIter.Current.GetAttribute("UIType", "").ToUpper();
                     DataType = xpFieldIter.Current.GetAttribute("DataType", "").ToUpper();
@@ -96,8 +98,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 for (int i = 0; i < FormCtrl.ListOfSections[Convert.ToInt32(strSectionNumber) - 1].ConditionalFieldInfo.Count; i++)
                                 {
                                     // The first ConditionalFieldInfo whose FieldName matches sets
-                                    // the mode. If nothing matches, strFieldMode keeps whatever
-                                    // value an earlier field in this loop left in it.
+                                    // the mode. If nothing matches, strFieldMode stays null for
+                                    // this field.
                                     if (FormCtrl.ListOfSections[Convert.ToInt32(strSectionNumber) - 1].ConditionalFieldInfo[i].FieldName == strFieldName)
                                     {
                                         strFieldMode = FormCtrl.ListOfSections[Convert.ToInt32(strSectionNumber) - 1].ConditionalFieldInfo[i].FieldMode;
