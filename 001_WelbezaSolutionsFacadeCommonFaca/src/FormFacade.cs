@@ -555,6 +555,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                             if (IsFilterBasedForm && xpFilterValuesList.Count > 0)
                             {
+                                xpTempNav = null;
                                 if (xpDataCollectionNav != null)
                                 {
                                     if (IsOrignalDataXML)
@@ -705,7 +706,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 XPathNodeIterator xpRelatedFacetNodeIterator = xpFormNav.Select("RELATEDFACETS/FACET/RELATEDFACETS/FACET");
                 while (xpRelatedFacetNodeIterator.MoveNext())
                 {
-                    xpRelatedFacetNav = xpRelatedFacetNodeIterator.Current;
+                    xpRelatedFacetNav = xpRelatedFacetNodeIterator.Current.Clone();
                     str_RelationShipName = xpRelatedFacetNav.GetAttribute("RELATIONSHIPNAME", "");
                     if (xpRelatedFacetNav.MoveToParent())
                     {
