@@ -520,7 +520,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 string fileUpdated = ((XmlElement)AssetRenditionNode).GetAttribute("ISFILEUPDATED", "");
                 if (string.IsNullOrEmpty(fileUpdated))
-                    fileUpdated = "TRUE";
+                    fileUpdated = AssetRenditionNode.SelectSingleNode("FILESYSTEM/FILE/PATH") != null ? "TRUE" : "FALSE";
 
                 StringBuilder SearchXML = new StringBuilder(256);
 
@@ -694,6 +694,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             IsDiskFullAndSetTheMaxDisk = true;
                             //Raise Vault is full in MessageContainer
                             ALEngineErrorObj.AppendError("DAMENGINE_ASSETRENDITION_DISKISFULL", GetType().ToString(), "UpdateAssetRendition", null, null);
+                            return ALEngineErrorObj.ErrorCollectionXML;
                         }
                         else
                         {
@@ -840,7 +841,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
 
                 //For Adobe XMP
-                if (RenditionType.ToUpper() == "ORIGINAL" && !String.IsNullOrEmpty(FilePath) && ContentRevisionID == CurrentContentRevisionID)
+                if (RenditionType != null && RenditionType.ToUpper() == "ORIGINAL" && !String.IsNullOrEmpty(FilePath) && ContentRevisionID == CurrentContentRevisionID)
                 {
                     if (CommonFunctions.IsXMPSupportRequired(TenantName))
                     {
@@ -2021,6 +2022,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     return string.Empty;
                 }
                 Extension = System.IO.Path.GetExtension(FilePath);
+                if (Extension == null)
+                    return string.Empty;
                 Extension = Extension.Substring(Extension.IndexOf(".") + 1);
                 XPath = @"FILEFORMATCOLLECTION/FILEFORMAT[FILEEXTENSION[translate(text(), 'ABCDEFGHIJKLMNOPQRSTUVWXYZ','abcdefghijklmnopqrstuvwxyz')=";
 
