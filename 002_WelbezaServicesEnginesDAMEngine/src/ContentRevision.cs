@@ -39,8 +39,8 @@ namespace Welbeza.Services.Engines.DAMEngine
         }
 
         /// <summary>
-        /// Creates a content revision and executes only the transactional queue. The
-        /// non-transactional queue filled by the inner call is not executed here. On success, the
+        /// Creates a content revision and executes the transactional queue, then the
+        /// non-transactional queue filled by the inner call. On success, the
         /// result is the error collection, which can still hold non-fatal errors such as a skipped
         /// rendition for lack of disk space.
         /// </summary>
@@ -67,6 +67,15 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     ErrorXML = OMIObj.Execute(ref FinalXML);
 
+                    if (ErrorXML != null)
+                    {
+                        ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_CONTENTREVISIONCREATIONFAILED", this.GetType().ToString(), "CreateContentRevision", null, ErrorXML);
+                        ErrorStr = ALEngineErrorObj.ErrorCollectionXML;
+                        return ErrorStr;
+                    }
+
+                    FinalXML = QMQueueObjectWithOutTransaction.Xml;
+                    ErrorXML = OMIObj.Execute(ref FinalXML);
                     if (ErrorXML != null)
                     {
                         ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_CONTENTREVISIONCREATIONFAILED", this.GetType().ToString(), "CreateContentRevision", null, ErrorXML);
@@ -1307,6 +1316,32 @@ namespace Welbeza.Services.Engines.DAMEngine
                 if (ErrorXML != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_CONTENTREVISIONREADFAILED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, ErrorXML);
+                    ErrorStr = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorStr;
+                }
+
+                SearchHelper RevisionAssetSearchObj = new SearchHelper(UserID, Language, TenantName);
+                RevisionAssetSearchObj.SearchAllFacets = false;
+                RevisionAssetSearchObj.SortColumnName = "DIGITALASSETID";
+                RevisionAssetSearchObj.SortOrder = "ASC";
+                RevisionAssetSearchObj.MaxResultSize = 1;
+                RevisionAssetSearchObj.Init("DIGITALASSET", "ENTITY");
+                RevisionAssetSearchObj.AddFilter("CONTENTREVISIONID", "EQUALTO", ContentRevisionID.ToString(), false, "DIGITALASSET.DIGITALASSET_CONTENTREVISION");
+                RevisionAssetSearchObj.AddFields("DIGITALASSETID", "DIGITALASSET");
+                String RevisionAssetResponseXML = null;
+                ErrorXML = RevisionAssetSearchObj.DoSearch(ref RevisionAssetResponseXML);
+                if (ErrorXML != null)
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_DIGITALASSETREADFAILED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, ErrorXML);
+                    ErrorStr = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorStr;
+                }
+                System.Xml.XmlDocument RevisionAssetXMLDoc = new System.Xml.XmlDocument();
+                RevisionAssetXMLDoc.LoadXml(RevisionAssetResponseXML);
+                System.Xml.XmlNode RevisionAssetIDNode = RevisionAssetXMLDoc.SelectSingleNode("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSETID");
+                if (RevisionAssetIDNode == null || RevisionAssetIDNode.InnerText != DigitalAssetID.ToString())
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_ACCESSDENIED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, null);
                     ErrorStr = ALEngineErrorObj.ErrorCollectionXML;
                     return ErrorStr;
                 }
