@@ -875,7 +875,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             foreach (XPathNavigator nav in assetCollIt)
                             {
                                 // The first collection is copied whole. Later ones add only assets
-                                // whose DIGITALASSETID text is not yet found anywhere in the
+                                // whose DIGITALASSETID element is not yet found anywhere in the
                                 // markup built so far.
                                 if (set)
                                 {
@@ -891,7 +891,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     foreach (XPathNavigator digiassetNav in assetNodes)
                                     {
                                         digiassetNav.MoveToParent();
-                                        if (strAssets.ToString().IndexOf(digiassetNav.SelectSingleNode("DIGITALASSETID").InnerXml) < 0)
+                                        if (strAssets.ToString().IndexOf(string.Concat("<DIGITALASSETID>", digiassetNav.SelectSingleNode("DIGITALASSETID").InnerXml, "</DIGITALASSETID>")) < 0)
                                         {
                                             strAssets.Append(digiassetNav.OuterXml);
                                         }
