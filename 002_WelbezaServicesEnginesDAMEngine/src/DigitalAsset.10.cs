@@ -240,11 +240,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // value, leaves them off.
                 if (!string.IsNullOrEmpty(sResult) && sResult == "TRUE") bEnableAudits = true;
 
-                // Only the first DIGITALASSET node in the input is read, for both the ID and the
-                // reason. Later DIGITALASSET nodes are not read here.
-                if (nav_Asset.SelectSingleNode("ENTITYCOLLECTION/DIGITALASSET/DIGITALASSETID") != null)
+                // Every DIGITALASSETID in the input is read into a comma-separated list. The
+                // reason is taken from the first DIGITALASSET node only.
+                foreach (XPathNavigator nav_AssetID in nav_Asset.Select("ENTITYCOLLECTION/DIGITALASSET/DIGITALASSETID"))
                 {
-                    sbAssetIDList.Append(nav_Asset.SelectSingleNode("ENTITYCOLLECTION/DIGITALASSET/DIGITALASSETID").Value);
+                    if (sbAssetIDList.Length > 0) sbAssetIDList.Append(",");
+                    sbAssetIDList.Append(nav_AssetID.Value);
                 }
                 if (nav_Asset.SelectSingleNode("ENTITYCOLLECTION/DIGITALASSET/REASONFORASSETEXPIRED") != null)
                 {
@@ -309,8 +310,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     xmldoc_SecAccess = new XPathDocument(new StringReader(strSecPolicyDetails));
                     nav_SecAccess = xmldoc_SecAccess.CreateNavigator();
 
-                    // The list held only the first DIGITALASSETID from the input, used to look up
-                    // its sections; it is cleared here and rebuilt from the IDs that
+                    // The list held the DIGITALASSETIDs from the input, used to look up
+                    // their sections; it is cleared here and rebuilt from the IDs that
                     // processAssetExpired returns, so only sections that pass the check contribute
                     // to the update.
                     sbAssetIDList.Remove(0, sbAssetIDList.Length);
