@@ -583,10 +583,11 @@ namespace Welbeza.Services.Engines.DAMEngine
 							}
 						}
 
-						// The root record is queued without its children, because each child is
+						// Each record is queued without its children, because each child is
 						// queued as its own record.
-						if ((i == 0) && (DigitalAssetNode.SelectSingleNode("PARENT_CHILDASSET") != null))
+						if (DigitalAssetNode.SelectSingleNode("PARENT_CHILDASSET") != null)
 						{
+							DigitalAssetNode = DigitalAssetNode.CloneNode(true);
 							DigitalAssetNode.RemoveChild(DigitalAssetNode.SelectSingleNode("PARENT_CHILDASSET"));
 
 						}
