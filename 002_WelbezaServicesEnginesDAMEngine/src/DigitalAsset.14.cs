@@ -417,6 +417,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 								// remaining children are still attempted.
 								if(ErrorXML != null && !bool_IfChildAssetMoved)
 									bool_IfChildAssetMoved = true;
+								if(ErrorXML != null)
+									obj_ALEngineError.AppendError("DAMENGINE_DIGITALASSET_MOVINGCHILDDIGITALASSETSFAILED", this.GetType().ToString(),
+										"MoveDigitalAssetAlongWithChildAsset", null, ErrorXML);
 							}
 						}
 					}
@@ -432,6 +435,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 					rendition.RemoveChild(rendition.SelectSingleNode("ASSETRENDITIONID"));
 
 				relshipNameNode.InnerXml = currentChildAssetRevisionNode.OuterXml;
+				relNode = relshipNameNode.SelectSingleNode("CONTENTREVISION/CONTENTREVISION_CHILDASSET");
+				if(relNode != null)
+					relNode.ParentNode.RemoveChild(relNode);
 
 				MainXMLOuput = digitalAssetNode.OuterXml;
 				if(xpnav_Recipients != null)
@@ -469,6 +475,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 								
 						if(ErrorXML != null && !bool_IfChildAssetMoved)
 							bool_IfChildAssetMoved = true;
+						if(ErrorXML != null)
+							obj_ALEngineError.AppendError("DAMENGINE_DIGITALASSET_MOVINGCHILDDIGITALASSETSFAILED", this.GetType().ToString(),
+								"MoveDigitalAssetAlongWithChildAsset", null, ErrorXML);
 					}
 				}
 				else
