@@ -478,8 +478,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                             #endregion Move Child Reltionships & their Assets
 
                             #region exec
-                            // When Move is non-null nothing is executed. No error is logged here
-                            // and the job is not marked Done.
+                            // When Move is non-null nothing is executed. The error is logged
+                            // against the job and the job is not marked Done.
                             if (Move == null)
                             {
                                 OperationXML = QMQueueObj.Xml;
@@ -506,6 +506,20 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     // executed without error.
                                     CommonFunctionsObj.UpdateJobDetailsStatus(strJobID, "Done");
                                 }
+                            }
+                            else
+                            {
+                                sbErrors.Remove(0, sbErrors.Length);
+                                sbErrors.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", strSourceSectionPath, TargetSectionPath, strDigitalAssetName);
+                                CommonFunctionsObj.FormExtraInformationNode(strDigitalAssetID, strDigitalAssetName, sbErrors.ToString());
+                                strdict_AdditionalInfo.Clear();
+                                strdict_AdditionalInfo.Add("SOURCESECTIONPATH", strSourceSectionPath);
+                                strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
+                                strdict_AdditionalInfo.Add("DIGITALASSETNAME", strDigitalAssetName);
+                                sbErrors.Remove(0, sbErrors.Length);
+                                sbErrors.AppendFormat("Source Section: {0} Target Section: {1}.", strSourceSectionPath, TargetSectionPath);
+                                CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", strJobID, sbErrors.ToString(), Move, strdict_AdditionalInfo, ErrorType.Process);
+                                ErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception)null, Move);
                             }
                             #endregion exec
                         }
