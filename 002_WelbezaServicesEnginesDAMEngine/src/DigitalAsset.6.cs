@@ -82,6 +82,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     {
                         // The flag is cleared first. Only then are all DIGITALASSET_FROZENBY links
                         // with this asset as container removed.
+                        QMQueueObj = new OperationQueue(true);
                         OperObj = new Operation("RELATION", "DISASSOCIATEALLINSTANCESEX");
 
                         OperObj.AddParameter("OBJECTID", xnode.InnerText);
