@@ -483,7 +483,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			                            </SELECTLIST>
 		                            </RELATIONSHIP>
 	                            </TARGETENTITY>
-                            </SEARCH>", Language, UserID.ToString(),TenantName,str_DigitalAssetID);
+                            </SEARCH>", Language, UserID.ToString(),TenantName,System.Security.SecurityElement.Escape(str_DigitalAssetID));
                 
 		        // A non-null return is the search error. The result XML comes back through
 		        // strOutXML.
@@ -494,7 +494,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			        return strOutXML;	
 		        }
 
-		        // The ID is placed into the search XML as-is, so an unknown ID returns no
+		        // The ID is placed into the search XML with markup escaped, so an unknown ID returns no
 		        // DIGITALASSET, and the single-node lookups below are then null.
 		        objXPDocSearchOutput = new XPathDocument(new StringReader(strOutXML));
 		        objXPNavSearchOutput = objXPDocSearchOutput.CreateNavigator();
