@@ -340,6 +340,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     AssetNum = ",";
                                 }
                             }
+                            if (sbDigitalAssetIDList.Length == 0)
+                                continue;
                             OperationXML = sbDigitalAssetIDFilter.ToString();
                             OperationXML = OperationXML.Replace ("$FILTERVALUE$", sbDigitalAssetIDList.ToString());
                             OperationXML = OperationXML.Replace("$EXPIRYDATE$", expiryDateNode.InnerXml);
