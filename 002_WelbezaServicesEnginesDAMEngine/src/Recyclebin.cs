@@ -518,6 +518,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 XPDRecyclebinSearchOutputXML = new XPathDocument(new System.IO.StringReader(Result));
                 XPNShortcutTransportXML = XPDRecyclebinSearchOutputXML.CreateNavigator();
 
+                // Only the IDs found under the recycle bin relationships are kept for the rest of
+                // the method. A kind with no such IDs gets no list.
+                SBSectionIDCollection = CollectRecyclebinIDs(XPNShortcutTransportXML, "RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_SECTION/SECTION/SECTIONID");
+                SBDigitalassetIDCollection = CollectRecyclebinIDs(XPNShortcutTransportXML, "RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_DIGITALASSET/DIGITALASSET/DIGITALASSETID");
+                SBCollectionIDCollection = CollectRecyclebinIDs(XPNShortcutTransportXML, "RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_COLLECTION/COLLECTION/COLLECTIONID");
+
                 ALCommon AlCommonObj = new ALCommon(base.TenantName, base.UserID.ToString(), base.SessionID.ToString(), base.Language);
                 // Auditing is tenant-wide. The setting is read once, and the same test, a
                 // case-insensitive "TRUE", decides every audit step below. It must give the same
@@ -997,6 +1003,25 @@ namespace Welbeza.Services.Engines.DAMEngine
                     System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             return SBIDList.ToString();
+        }
+
+        /// <summary>
+        /// Joins the values selected by the given path into a comma-separated list, or returns
+        /// null when nothing is selected.
+        /// </summary>
+        private static StringBuilder CollectRecyclebinIDs(XPathNavigator Navigator, string IDPath)
+        {
+            StringBuilder SBIDs = null;
+            XPathNodeIterator XPNIIDs = Navigator.Select(IDPath);
+            while (XPNIIDs.MoveNext())
+            {
+                if (SBIDs == null)
+                    SBIDs = new StringBuilder(512);
+                else
+                    SBIDs.Append(',');
+                SBIDs.Append(XPNIIDs.Current.Value);
+            }
+            return SBIDs;
         }
 
     }
