@@ -396,6 +396,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			{
 				strdict_AdditionalInfo.Clear();
 				strdict_AdditionalInfo.Add("EXCEPTIONMESSAGE", e.Message);
+				if (LogMessageString == null) LogMessageString = new StringBuilder();
 				LogMessageString.Remove(0, LogMessageString.Length);
 				LogMessageString.AppendFormat("Exception thrown while copying DigitalAssets. Message : {0}", e.Message);
 				// Prefers the job detail being processed and falls back to the full
