@@ -166,6 +166,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                   if (firstElem != null)
                       tempNodes = firstElem.SelectNodes("RELATEDFACETTYPECOLLECTION/TYPE");
               }
+              else
+                  tempNodes = RelationshipTypeNodes;
 
               foreach (XmlNode relationShipType in tempNodes)
               {
@@ -323,10 +325,10 @@ namespace Welbeza.Services.Engines.DAMEngine
               //< 1. Primary key related nodes
 
               DigitalAssetNode = copydigitalassetsXMLDoc.SelectSingleNode("DIGITALASSETCOLLECTION/DIGITALASSET");
-              // SectionPath is only null here when the section relation was requested above. The
+              // SectionPath is only null or empty here when the section relation was requested above. The
               // relation is read for messages and then dropped, because the target section is
               // added below instead.
-              if (SectionPath == null)
+              if (string.IsNullOrEmpty(SectionPath))
               {
                   Section_DigitalAssetNode = DigitalAssetNode.SelectSingleNode("SECTION_DIGITALASSET");
                   SectionId = Section_DigitalAssetNode.SelectSingleNode("SECTION/SECTIONID").InnerText;
