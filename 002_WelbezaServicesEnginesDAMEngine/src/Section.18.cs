@@ -219,8 +219,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 		/// <summary>
 		/// Removes from the cart XML every asset, collection and the section itself that belong to
 		/// a section the user is denied, logging a COPY or MOVE error for each one removed. Returns
-		/// the accumulated error XML. Any exception is swallowed, so removal may stop partway while
-		/// the errors gathered so far are still returned.
+		/// the accumulated error XML. Any exception is passed on to the caller, so a partly cleaned
+		/// cart is never returned as if it were complete.
 		/// </summary>
 		private string RemoveDeniedAccessNodesFromCopyJobXML
 			(
@@ -388,7 +388,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 			}
 			catch(Exception)
 			{
-				//let's not log yet another error :| ... just return whatever error we have (or empty)
+				//let's not log yet another error :| ... pass it on so the job does not go ahead with this cart
+				throw;
 			}
 			
 			return ALEngineErrorObj.ErrorCollectionXML;	
