@@ -658,8 +658,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                             securityPolicyNav.MoveToParent();
                             securityPolicyNav = securityPolicyNav.SelectSingleNode("SECTION_OWNER/USER/USERID");
                             // The owner comes from the search result when that section is present.
-                            // This throws if a returned section has no owner node.
-                            strOwnerID = securityPolicyNav.Value;
+                            // If that section has no owner node, OwnerID is used instead.
+                            strOwnerID = securityPolicyNav != null ? securityPolicyNav.Value : OwnerID;
                         }
                         else
                             strOwnerID = OwnerID;
@@ -759,14 +759,18 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 OperationQueueObj = new OperationQueue(true);
                             }
                         }
+                        else
+                        {
+                            strBldr_Revoke.Remove(0, strBldr_Revoke.Length);
+                            strBldr_Grant.Remove(0, strBldr_Grant.Length);
+                        }
                     }
                     inc_cnt++;
                 }
 
                 // When IsExecuteOperation is false, list_cnt stays 0. The remaining revoke and
-                // grant builders are still queued here. If the section count is an exact multiple,
-                // the earlier batch builders were not cleared and are wrapped and queued a second
-                // time.
+                // grant builders are still queued here. The builders are cleared after each batch,
+                // so only sections added since the last batch are queued.
                 if (list_cnt < strDict_SectionIDPolicyIDPair.Count)
                 {
                     if (strDict_SectionIDPolicyIDPair.Count > 0)
