@@ -376,6 +376,12 @@ namespace Welbeza.Services.Engines.DAMEngine
 						return RetVal;
 					}
 				}
+				else
+				{
+					ObjEngineError.AppendError("DAMENGINE_SECTION_SECTIONRECYCLEBINRELATIONSHIPNOTFOUND", this.GetType().ToString(), "MarkSectionForDelete", null, ErrorXML);
+					RetVal = ObjEngineError.ErrorCollectionXML;
+					return RetVal;
+				}
 				SectionsCollectionXMLDom = new XmlDocument();
 				SectionsCollectionXMLDom.LoadXml(SearchOutPutXML);
 				SectionNodes = SectionsCollectionXMLDom.SelectNodes("SECTIONCOLLECTION/SECTION");
