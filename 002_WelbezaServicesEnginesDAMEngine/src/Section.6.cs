@@ -237,7 +237,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				// Spaces around separators are removed, so "Lib \ Photos " becomes "Lib\Photos".
 				// Empty segments are dropped by the split, so "Lib\\Photos" also becomes
 				// "Lib\Photos".
-				if (SectionPath.Contains(" \\") || SectionPath.Contains("\\ "))
+				if (SectionPath.Contains(" \\") || SectionPath.Contains("\\ ") || SectionPath.Contains("\\\\") || SectionPath.EndsWith("\\"))
 				{
 					BasePathCollection = new StringCollection();
 					BasePathBuilder = new StringBuilder();
