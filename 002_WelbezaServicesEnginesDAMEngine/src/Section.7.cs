@@ -508,6 +508,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             errorXml = obj_DAMSearch.GetSecurityPolicyDetails(strbld_SecurityPolicyIds.ToString(), ref policyDetailsXml);
                             if (errorXml != null)
                             {
+                                PartialCopyMovePossible = false;
                                 ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONSECURITYPOLICYREADFAILED", GetType().ToString(), "CopyMoveContents", (Exception)null, errorXml);
                                 return ALEngineErrorObj.ErrorCollectionXML;
                             }
@@ -679,9 +680,9 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
             catch (Exception ex)
             {
-                // After an unexpected exception the flag is set to true, even if the failure
-                // happened before any item was checked.
-                PartialCopyMovePossible = true;
+                // After an unexpected exception the flag is cleared, as for the other hard
+                // failures.
+                PartialCopyMovePossible = false;
                 result = ALEngineError.PrepareExceptionXML(ex);
                 Diagnostic.ExceptionTracing.LogError(TenantName, result);
                 ALEngineErrorObj.AppendError("DAMENGINE_SECTION_PASTEFROMCARTFAILED", GetType().ToString(), "Stamp_Copy_Move_CatalogJob", ex);
