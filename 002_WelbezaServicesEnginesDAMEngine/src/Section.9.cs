@@ -617,25 +617,29 @@ namespace Welbeza.Services.Engines.DAMEngine
             finally
             {
                 // Update Catalog Job Status
-                if (ErrorsOccurred)
-                    xmlDoc_JobXML.DocumentElement.SelectSingleNode("STATUS").InnerText = "Error";
-                else
-                    xmlDoc_JobXML.DocumentElement.SelectSingleNode("STATUS").InnerText = "Done";
-
-                // The whole outer job document is serialised back, so the updated STATUS travels
-                // with the unchanged CATALOGJOBID, JOBNAME and JOBXML fields to UpdateCatalogJob.
-                jobXML = xmlDoc_JobXML.InnerXml;
-
-                ErrorXML = objCataloger.UpdateCatalogJob(jobXML);
-                // A failed status update is logged and appended to the error collection, but it
-                // cannot change the value already returned from the catch block.
-                if (!string.IsNullOrEmpty(ErrorXML))
+                XmlNode xmlNode_JobStatus = (xmlDoc_JobXML != null && xmlDoc_JobXML.DocumentElement != null) ? xmlDoc_JobXML.DocumentElement.SelectSingleNode("STATUS") : null;
+                if (xmlNode_JobStatus != null)
                 {
-                    sbLogMessage.Remove(0, sbLogMessage.Length);
-                    sbLogMessage.Append("Error occured while updating Catalog Job status.");
-                    CommonFunctionsObj.LogError("DAMENGINE_SECTION_CATALOGJOBUPDATIONFAILED", CatalogJobID, sbLogMessage.ToString(), ErrorXML, null, ErrorType.Technical);
+                    if (ErrorsOccurred)
+                        xmlNode_JobStatus.InnerText = "Error";
+                    else
+                        xmlNode_JobStatus.InnerText = "Done";
 
-                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CATALOGJOBUPDATIONFAILED", this.GetType().ToString(), "CopyMoveContents", null, ErrorXML);
+                    // The whole outer job document is serialised back, so the updated STATUS travels
+                    // with the unchanged CATALOGJOBID, JOBNAME and JOBXML fields to UpdateCatalogJob.
+                    jobXML = xmlDoc_JobXML.InnerXml;
+
+                    ErrorXML = objCataloger.UpdateCatalogJob(jobXML);
+                    // A failed status update is logged and appended to the error collection, but it
+                    // cannot change the value already returned from the catch block.
+                    if (!string.IsNullOrEmpty(ErrorXML))
+                    {
+                        sbLogMessage.Remove(0, sbLogMessage.Length);
+                        sbLogMessage.Append("Error occured while updating Catalog Job status.");
+                        CommonFunctionsObj.LogError("DAMENGINE_SECTION_CATALOGJOBUPDATIONFAILED", CatalogJobID, sbLogMessage.ToString(), ErrorXML, null, ErrorType.Technical);
+
+                        ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CATALOGJOBUPDATIONFAILED", this.GetType().ToString(), "CopyMoveContents", null, ErrorXML);
+                    }
                 }
 
                 // The lock taken at the start of the try block is released here, after the job
