@@ -269,6 +269,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                     }
 
                 }
+                else
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONCREATIONFAILED", this.GetType().ToString(), "CreateSection", null, null);
+                    strErrorDetailsXML = ALEngineErrorObj.ErrorCollectionXML;
+                    return strErrorDetailsXML;
+                }
 
                 string strOperationXML = QMQueueObj.Xml;
                 OMIObj = new OMInterface(UserID, Language, TenantName);
