@@ -872,6 +872,8 @@ digitalassetCollXMLBuilder.Append("</DIGITALASSETCOLLECTION>");
 
 CollectionXML = AddToCollection(CollectionID, digitalassetCollXMLBuilder.ToString());
 
+if (CollectionXML != null) return CollectionXML;
+
 }
 
 }
@@ -1072,6 +1074,8 @@ if (DigtalAssetbuilder.ToString() != "")
 DigitalAssetIDNode.InnerXml = DigtalAssetbuilder.ToString();
 
 TmpErrorXML = AddToCollection(CollectionID, DigitalAssetIDNode.OuterXml);
+
+if (TmpErrorXML != null) return TmpErrorXML;
 
 }
 
@@ -2124,6 +2128,16 @@ ReturnXML = ALEngineErrorObj.ErrorCollectionXML;
 return ReturnXML;
 
 }
+
+}
+
+else
+
+{
+
+ALEngineErrorObj.AppendError("DAMENGINE_COLLECTION_COLLECTIONRECYCLEBINRELATIONSHIPNOTFOUND", base.GetType().ToString(), "MarkCollectionForDelete", null, ErrorXML);
+
+return ALEngineErrorObj.ErrorCollectionXML;
 
 }
 
@@ -3441,6 +3455,8 @@ SectionNode = CollectionNode.SelectSingleNode("SECTION_COLLECTION/SECTION");
 SectionPath = SectionNode.SelectSingleNode("PATH").InnerText;
 
 }
+
+if (CollectionNode.SelectSingleNode("SECTION_COLLECTION") != null) CollectionNode.RemoveChild(CollectionNode.SelectSingleNode("SECTION_COLLECTION"));
 
 RelationNode = CollectionDoc.CreateElement("SECTION_COLLECTION");
 
