@@ -23,9 +23,9 @@ namespace MOMDiagnosticCommonFunctions
         {
             StringBuilder objSb = new StringBuilder();
 
-            // The "hh" format gives a 12-hour clock with no AM/PM marker, so morning and evening
-            // entries share the same hour values.
-            objSb.AppendFormat("{0}    {1}    {2}", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss:fff"), logEntryType.ToString(), str_ContentToWrite);
+            // The "HH" format gives a 24-hour clock, so morning and evening
+            // entries have distinct hour values.
+            objSb.AppendFormat("{0}    {1}    {2}", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss:fff"), logEntryType.ToString(), str_ContentToWrite);
 
             FileStream ObjFileStream = null;
             StreamWriter ObjStreamWriter = null;
