@@ -184,7 +184,7 @@ namespace MOMDiagnosticUtilityRptGenerator
             if (xmlTenant == null)
             {
                 xmlTenant = xmlMOMDiagnosticUtilitySettings.CreateElement("TENANT");
-                xmlTenant.InnerXml = "<TENANTNAME>" + str_Tenant + "</TENANTNAME><CLEANUP_LOGFILE></CLEANUP_LOGFILE><CLEANUP_REPORT></CLEANUP_REPORT>";
+                xmlTenant.InnerXml = "<TENANTNAME>" + System.Security.SecurityElement.Escape(str_Tenant) + "</TENANTNAME><CLEANUP_LOGFILE></CLEANUP_LOGFILE><CLEANUP_REPORT></CLEANUP_REPORT>";
                 xmlTenantList.AppendChild(xmlTenant);
             }
 
@@ -354,6 +354,12 @@ namespace MOMDiagnosticUtilityRptGenerator
                     sqlDA.Fill(ds_ALFS_FOLDER);
                 }
 
+                DataTable tb_ALFS_NTFS_FILES = new DataTable("ALFS_NTFS_FILES");
+                tb_ALFS_NTFS_FILES.Columns.Add("FILEID");
+                tb_ALFS_NTFS_FILES.Columns.Add("PATH");
+                tb_ALFS_NTFS_FILES.Columns.Add("FILESIZE");
+                tb_ALFS_NTFS_FILES.Columns.Add("NAME");
+
                 if (ds_ALFS_FOLDER.Tables.Count > 0 && ds_ALFS_FOLDER.Tables[0].Rows.Count > 0)
                 {
                     String str_ResultXML = String.Empty;
@@ -361,12 +367,6 @@ namespace MOMDiagnosticUtilityRptGenerator
                     String str_ErrRetrieve = null;
                     XmlDocument doc_RetrievedFileList = null;
                     XmlNodeList files = null;
-
-                    DataTable tb_ALFS_NTFS_FILES = new DataTable("ALFS_NTFS_FILES");
-                    tb_ALFS_NTFS_FILES.Columns.Add("FILEID");
-                    tb_ALFS_NTFS_FILES.Columns.Add("PATH");
-                    tb_ALFS_NTFS_FILES.Columns.Add("FILESIZE");
-                    tb_ALFS_NTFS_FILES.Columns.Add("NAME");
 
                     ALMediaOperation objALMediaOperation = new ALMediaOperation();
                     objALMediaOperation.Url = str_MediaServerURL;
@@ -418,9 +418,10 @@ namespace MOMDiagnosticUtilityRptGenerator
                         }
                     }
 
-                    ds_NTFSFilesMedia.Tables.Add(tb_ALFS_NTFS_FILES);
-                    ds_NTFSFilesMedia.AcceptChanges();                    
                 }
+
+                ds_NTFSFilesMedia.Tables.Add(tb_ALFS_NTFS_FILES);
+                ds_NTFSFilesMedia.AcceptChanges();
 
                 MOMDiagnosticCommonFunctions.MOMDiagnosticCommonFunctions.WriteLog(MOMDiagnosticCommonFunctions.LogType.Information, "GetMediaServerFilesFrom_NTFS() finished.", str_LogFileName);
             }
@@ -1009,10 +1010,10 @@ namespace MOMDiagnosticUtilityRptGenerator
                             sqlComm.Connection = sqlConnec;
                             sqlComm.Parameters.AddRange(list_UpdateParams.ToArray());
                             sqlComm.ExecuteNonQuery();
-                            count = 0;
                             str_update = new System.Text.StringBuilder();
                             list_UpdateParams.Clear();
                         }
+                        count = 0;
                     }
                 }
 
