@@ -480,11 +480,12 @@ namespace Welbeza.CustomControls
                                 if (string.Compare(objHeaderInfo[l].UIType, "SuggestionBox", true) == 0 && !objHeaderInfo[l].IsReadOnly)
                                 {
                                     XmlNode objXNodeCol = objXNodeDataRow.SelectSingleNode("Column [@Name='" + objHeaderInfo[l].ColumnName + "']");
+                                    if (objXNodeCol == null)
+                                        continue;
                                     // A suggestion box column without an Item child gets one with
                                     // Value "0" and an empty DisplayValue, so the Item/Value and
-                                    // Item/DisplayValue lookups below always find a node. This
-                                    // assumes the Column node exists, since objXNodeCol is not
-                                    // null-checked here.
+                                    // Item/DisplayValue lookups below always find a node. A row
+                                    // without the Column node is skipped.
                                     if (objXNodeCol.SelectSingleNode("Item") == null)
                                     {
                                         XmlNode objXItem = objXNodeCol.OwnerDocument.CreateElement("Item");
@@ -830,8 +831,8 @@ namespace Welbeza.CustomControls
                     ((XmlElement)objSourceNode).SetAttribute("Order", DestRow.ToString());
                 }
             }
-            // Every row is re-marked: it is selected when its SelectionValue appears anywhere in
-            // SelectedData, which is a substring test, not an exact ID match. Every row must carry
+            // Every row is re-marked: it is selected when its SelectionValue equals one of the
+            // "$"-separated IDs in SelectedData. Every row must carry
             // a SelectionValue attribute.
             if (!string.IsNullOrEmpty(SelectedData))
             {
@@ -840,7 +841,7 @@ namespace Welbeza.CustomControls
                 {
                     Selected = objChildData.Attributes["SelectionValue", ""].Value;
 
-                    if (SelectedData.Contains(Selected))
+                    if (Array.IndexOf(SelectedData.Split(new char[] { '$' }, StringSplitOptions.RemoveEmptyEntries), Selected) >= 0)
                     {
                         ((XmlElement)objChildData).SetAttribute("Selected", "true");
                     }
