@@ -238,10 +238,10 @@ namespace Welbeza.CustomControls
                         }
                         else
                         {
-                            FUComponent[FUidx][ColumnIterator].InputXML = File.ReadAllText(FUList[FUidx][ColumnIterator - 1].FUValue);
+                            FUComponent[FUidx][ColumnIterator].InputXML = FUList[FUidx][ColumnIterator - 1].FUValue;
                         }
                     }
-                    FUComponent[FUidx][m_Destination - 1].InputXML = File.ReadAllText(FUList[FUidx][m_Source - 1].FUValue);
+                    FUComponent[FUidx][m_Destination - 1].InputXML = FUList[FUidx][m_Source - 1].FUValue;
                 }
             }
             else
@@ -383,7 +383,7 @@ namespace Welbeza.CustomControls
                         }
                         FUComponent[FUidx][ColumnIterator - 1].InputXML = FUList[FUidx][ColumnIterator].FUValue;
                     }
-                    FUComponent[FUidx][m_Destination - 1].InputXML = File.ReadAllText(FUList[FUidx][m_Source - 1].FUValue);
+                    FUComponent[FUidx][m_Destination - 1].InputXML = FUList[FUidx][m_Source - 1].FUValue;
                 }
             }
         }
@@ -466,13 +466,12 @@ namespace Welbeza.CustomControls
                     }
                 }
             }
-            // Each upload component reads the text of the file named by the matching FUValue.
-            // File.ReadAllText throws if that path is missing or empty.
+            // Each upload component takes the saved content held in the matching FUValue.
             for (int FUidx = 0; FUidx < FUCount; FUidx++)
             {
                 for (int ColumnIterator = 0; ColumnIterator < FUComponent[FUidx].Length; ColumnIterator++)
                 {
-                    FUComponent[FUidx][ColumnIterator].InputXML = File.ReadAllText(FUList[FUidx][ColumnIterator].FUValue);
+                    FUComponent[FUidx][ColumnIterator].InputXML = FUList[FUidx][ColumnIterator].FUValue;
                 }
             }
         }
