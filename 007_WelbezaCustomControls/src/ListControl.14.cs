@@ -206,13 +206,13 @@ namespace Welbeza.CustomControls
             // selected. The arguments are the across-page flag written as lowercase true or false,
             // the target control ID, the selection prefix made from SelectionName, "_", this
             // control's ID and a trailing "_", the list ID, and the confirmation message. For
-            // example, with SelectionName "Sel" and ID "List1" the prefix is "Sel_List1_". None of
-            // the arguments are escaped, so a quote in any of them ends the script string early.
+            // example, with SelectionName "Sel" and ID "List1" the prefix is "Sel_List1_". Only the
+            // confirmation message is escaped, so a quote in any other argument ends the script string early.
             if(!string.IsNullOrEmpty(ControlID) && !string.IsNullOrEmpty(ConfirmMsg))
             {
                 // The bool is lowered because ToString gives "True" or "False", and only the
                 // lowercase form is a script literal.
-                return "javascript:HandleCompulsarySelectionButton(" + AcrossPageSelection.ToString().ToLower() + ", '" + ControlID + "','" + SelectionName + "_" + this.ID + "_','" + this.ID + "', '" + ConfirmMsg + "');";
+                return "javascript:HandleCompulsarySelectionButton(" + AcrossPageSelection.ToString().ToLower() + ", '" + ControlID + "','" + SelectionName + "_" + this.ID + "_','" + this.ID + "', '" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ConfirmMsg) + "');";
             }
             else if (!string.IsNullOrEmpty(ControlID) && string.IsNullOrEmpty(ConfirmMsg))
             {
@@ -224,7 +224,7 @@ namespace Welbeza.CustomControls
             {
                 // When no control ID is given, the literal "$CONTROLID$" is written in its place.
                 // Any code that consumes this script must replace that token before it runs.
-                return "javascript:HandleCompulsarySelectionButton(" + AcrossPageSelection.ToString().ToLower() + ", '$CONTROLID$','" + SelectionName + "_" + this.ID + "_','" + this.ID + "', '" + ConfirmMsg + "');";
+                return "javascript:HandleCompulsarySelectionButton(" + AcrossPageSelection.ToString().ToLower() + ", '$CONTROLID$','" + SelectionName + "_" + this.ID + "_','" + this.ID + "', '" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ConfirmMsg) + "');";
             }
             else if (string.IsNullOrEmpty(ControlID) && string.IsNullOrEmpty(ConfirmMsg))
             {
