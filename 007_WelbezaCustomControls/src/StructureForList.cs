@@ -678,6 +678,8 @@ namespace Welbeza.CustomControls
                 IsValidationRequired = "true";
             if (string.IsNullOrEmpty(NotRequiredValue))
                 NotRequiredValue = "";
+            if (string.IsNullOrEmpty(AllowNegative))
+                AllowNegative = "true";
 
             // The data type is matched case-insensitively against the enum names. An unknown name
             // becomes None instead of throwing, unlike Type below.
