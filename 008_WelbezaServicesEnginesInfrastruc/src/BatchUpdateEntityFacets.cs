@@ -161,7 +161,11 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                  
                     }
                     str_InnerXML = addStatusNode(xpNav_JobInputXML, EntityInstanceStatus);
-                    updateBatchJobStatus(ReturnErrorXML, str_BatchUpdateJobID, EntityInstanceIDs, failureCnt, str_InnerXML);
+                    string str_StatusErrorXML = updateBatchJobStatus(ReturnErrorXML, str_BatchUpdateJobID, EntityInstanceIDs, failureCnt, str_InnerXML);
+                    if (str_StatusErrorXML != null && string.IsNullOrEmpty(ReturnErrorXML))
+                    {
+                        ReturnErrorXML = str_StatusErrorXML;
+                    }
                     
                 }
                 else 
@@ -726,6 +730,11 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
             WelbezaSearchObj = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
 
             ErrorXML = WelbezaSearchObj.GetHierarchialData(str_SearchXML, ref str_SearchOutputXML);
+            if (!string.IsNullOrEmpty(ErrorXML))
+            {
+                ALEngineErrorObj.AppendError("INFRASTRUCTUREENGINE_BATCHUPDATEENTITYFACETINSTANCESINJOB_UPDATEENTITYINSTANCE_ENETITYUPDATIONFAILED", this.GetType().ToString(),
+                        "UpdateEntityFacetInstances", null, ErrorXML);
+            }
 
             #endregion GetSyntaxOutput
 
@@ -884,6 +893,10 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                     }
                 }
 
+                else if (!string.IsNullOrEmpty(ErrorXML))
+                {
+                    errorStringFacets = ErrorXML;
+                }
                 #region UPDATE_ENTITY
                 strBuilder_EntityInputXML.Append("</" + this.EntityType + ">");
                 OperationQueue OQInstance = null;
