@@ -748,12 +748,12 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
         return ALEngineErrorObj.ErrorCollectionXML;
       }
 
-      MSOfficeProcessorLocalPath = strnetworkPath + "\\MSOfficeProcessor\\" + TenantName + "\\" + PassedUniqueID.ToString();
+      MSOfficeProcessorLocalPath = strLocalPath + "\\MSOfficeProcessor\\" + TenantName + "\\" + PassedUniqueID.ToString();
       // The folder is created on first use, and repeated calls reuse it.
       if (!Directory.Exists(MSOfficeProcessorLocalPath))
         Directory.CreateDirectory(MSOfficeProcessorLocalPath);
 
-      MSOfficeProcessorNetworkPath = strLocalPath + "\\MSOfficeProcessor\\" + TenantName + "\\" + PassedUniqueID.ToString();
+      MSOfficeProcessorNetworkPath = strnetworkPath + "\\MSOfficeProcessor\\" + TenantName + "\\" + PassedUniqueID.ToString();
       if (!Directory.Exists(MSOfficeProcessorNetworkPath))
         Directory.CreateDirectory(MSOfficeProcessorNetworkPath);
 
