@@ -33,6 +33,7 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
 
         public InfrastructureEngine(UInt64 SessionID, UInt64 UserID, string Language, string TenantName): base(SessionID, UserID, Language, TenantName)
         {
+            ALEngineErrorObj = new ALEngineError();
         }
 
         public string GetErrorMessage(string ErrorXml)
