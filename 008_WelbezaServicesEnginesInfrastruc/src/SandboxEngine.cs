@@ -344,7 +344,7 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                                             "                                                            <ISCASESENSITIVE>False</ISCASESENSITIVE>\r\n" +
                                             "                                                            <RELATIONSHIPNAME>SANDBOX_LOCKEDBY</RELATIONSHIPNAME>\r\n" +
                                         "                                                        </FILTER>\r\n" +
-                                    "                                                    </FILTERLIST>", SandboxID, UserID);
+                                    "                                                    </FILTERLIST>", System.Security.SecurityElement.Escape(SandboxID), UserID);
             }
             else
             {
@@ -361,7 +361,7 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
                                             "                                                    <EXPRESSIONVALUE>1</EXPRESSIONVALUE>\r\n" +
                                             "                                                    <ISCASESENSITIVE>False</ISCASESENSITIVE>                                                   \r\n" +
                                         "                                                </FILTER>\r\n" +
-                                    "                                            </FILTERLIST>", SandboxID);
+                                    "                                            </FILTERLIST>", System.Security.SecurityElement.Escape(SandboxID));
             }
 
             strBuilder.Append("     <SELECTLIST>\r\n");
