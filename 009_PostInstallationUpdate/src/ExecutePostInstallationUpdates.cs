@@ -1872,10 +1872,10 @@ namespace PostInstallationUpdate
             string sCommunicationProtocol = null;
 
             // This fills the class-level Is... fields used by the checks below.
-            // IsMediaStreamingInstalled is not in the component list, so it keeps the value set
-            // earlier in UpdateMediaRequestRouterXML. The order of calls in ExcuteUpdates places
-            // that call after this one, so on this run it is still unset.
+            // IsMediaStreamingInstalled is not in the component list, so it is read from the
+            // registry here.
             CheckForInstalledComponents();
+            MigrationCommonWS.MigrationCommon.ReadWelbezaRegistry("MediaStreamingInstalled", ref IsMediaStreamingInstalled);
 
             ArchitecturePackageFileLocation = MigrationCommonWS.MigrationCommon.GetInstallationDir();
 
