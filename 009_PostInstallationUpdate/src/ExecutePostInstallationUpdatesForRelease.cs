@@ -2083,9 +2083,8 @@ namespace PostInstallationUpdate
                     sTenant = null;
                     while (ItrTenantList.MoveNext())
                     {
-                        // Names are concatenated into markup without escaping; a quote or "<" in a
-                        // tenant name breaks the XML on load.
-                        sTenant += "<Tenant Name=\"" + ItrTenantList.Current.GetAttribute("Name", "") + "\" />";
+                        // Names are escaped before being concatenated into markup.
+                        sTenant += "<Tenant Name=\"" + System.Security.SecurityElement.Escape(ItrTenantList.Current.GetAttribute("Name", "")) + "\" />";
                     }
 
                     if (!string.IsNullOrEmpty(sTenant))
@@ -2192,17 +2191,17 @@ namespace PostInstallationUpdate
                         Directory.CreateDirectory(SharedRootDriveName_Solutions + @"Temp");
                     }
 
-                    // File.Copy without overwrite throws if the target already exists, which
-                    // aborts the installer through the outer catch.
-                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza.xml", SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza.xml");
+                    // File.Copy overwrites an existing target; other copy failures abort the
+                    // installer through the outer catch.
+                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza.xml", SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza.xml' to " + SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\ALCleanUp.xml", SharedRootDriveName_Solutions + @"Configuration\XML\ALCleanUp.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\ALCleanUp.xml", SharedRootDriveName_Solutions + @"Configuration\XML\ALCleanUp.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'ALCleanUp.xml' to " + SharedRootDriveName_Solutions + @"Configuration\XML\ALCleanUp.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza Queue Manager Config.xml", SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza Queue Manager Config.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza Queue Manager Config.xml", SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza Queue Manager Config.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza Queue Manager Config.xml' to " + SharedRootDriveName_Solutions + @"Configuration\XML\Welbeza Queue Manager Config.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\MediaRequestRouter.xml", SharedRootDriveName_Solutions + @"Configuration\XML\MediaRequestRouter.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\MediaRequestRouter.xml", SharedRootDriveName_Solutions + @"Configuration\XML\MediaRequestRouter.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'MediaRequestRouter.xml' to " + SharedRootDriveName_Solutions + @"Configuration\XML\MediaRequestRouter.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\FrameWork_Tree.xml", SharedRootDriveName_Solutions + @"Configuration\XML\FrameWork_Tree.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\FrameWork_Tree.xml", SharedRootDriveName_Solutions + @"Configuration\XML\FrameWork_Tree.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'FrameWork_Tree.xml' to " + SharedRootDriveName_Solutions + @"Configuration\XML\FrameWork_Tree.xml");
                 }
 
@@ -2224,15 +2223,15 @@ namespace PostInstallationUpdate
                         Directory.CreateDirectory(SharedRootDriveName_WebServices + @"Temp");
                     }
 
-                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza.xml", SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza.xml", SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza.xml' to " + SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\ALCleanUp.xml", SharedRootDriveName_WebServices + @"Configuration\XML\ALCleanUp.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\ALCleanUp.xml", SharedRootDriveName_WebServices + @"Configuration\XML\ALCleanUp.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'ALCleanUp.xml' to " + SharedRootDriveName_WebServices + @"Configuration\XML\ALCleanUp.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza Queue Manager Config.xml", SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza Queue Manager Config.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\Welbeza Queue Manager Config.xml", SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza Queue Manager Config.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza Queue Manager Config.xml' to " + SharedRootDriveName_WebServices + @"Configuration\XML\Welbeza Queue Manager Config.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\MediaRequestRouter.xml", SharedRootDriveName_WebServices + @"Configuration\XML\MediaRequestRouter.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\MediaRequestRouter.xml", SharedRootDriveName_WebServices + @"Configuration\XML\MediaRequestRouter.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'MediaRequestRouter.xml' to " + SharedRootDriveName_WebServices + @"Configuration\XML\MediaRequestRouter.xml");
-                    File.Copy(InstallationPath + @"Configuration\XML\FrameWork_Tree.xml", SharedRootDriveName_WebServices + @"Configuration\XML\FrameWork_Tree.xml");
+                    File.Copy(InstallationPath + @"Configuration\XML\FrameWork_Tree.xml", SharedRootDriveName_WebServices + @"Configuration\XML\FrameWork_Tree.xml", true);
                     MigrationCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'FrameWork_Tree.xml' to " + SharedRootDriveName_WebServices + @"Configuration\XML\FrameWork_Tree.xml");
                 }
 
