@@ -342,11 +342,11 @@ namespace Welbeza.CustomControls
         public string GetAllowNoSelectionJavascript(string ControlID, string ConfirmMsg)
         {
             if (!string.IsNullOrEmpty(ControlID) && !string.IsNullOrEmpty(ConfirmMsg))
-                return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '" + ControlID + "','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '" + ConfirmMsg + "');";
+                return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '" + ControlID + "','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ConfirmMsg) + "');";
             else if (!string.IsNullOrEmpty(ControlID) && string.IsNullOrEmpty(ConfirmMsg))
                 return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '" + ControlID + "','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '');";
             else if (string.IsNullOrEmpty(ControlID) && !string.IsNullOrEmpty(ConfirmMsg))
-                return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '$CONTROLID$','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '" + ConfirmMsg + "');";
+                return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '$CONTROLID$','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ConfirmMsg) + "');";
             else if (string.IsNullOrEmpty(ControlID) && string.IsNullOrEmpty(ConfirmMsg))
                 return @"javascript:HandleAllowNoSelectionButton(" + this.AcrossPageSelection.ToString().ToLower() + @", '$CONTROLID$','" + this.SelectionName + "_" + this.ID + @"_','" + this.ID + @"', '');";
             else
