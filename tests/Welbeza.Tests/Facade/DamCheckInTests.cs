@@ -127,6 +127,8 @@ namespace Welbeza.Tests.Facade
                     {
                         try
                         {
+                            // The started process shows its own command line once it has run exec.
+                            Thread.Sleep(500);
                             Assert.Equal(arr_Run[0] == str_Program, obj_CheckIn.IsServiceRunning(str_Service));
                         }
                         finally
