@@ -60,6 +60,7 @@ namespace Welbeza.Tests.Dam
                 Assert.Equal(str_Design, xn_Logos.SelectSingleNode("SECTION_SUBSECTION/SECTION/SECTIONID").InnerText);
                 string str_Out = Sec(obj_Install, "CreateSectionsOnPath", "My Files \\ Design\\Logos ");
                 Assert.Equal(xn_Logos.SelectSingleNode("SECTIONID").InnerText, InfraInstall.Value(str_Out, "SectionID"));
+                Assert.Equal(str_Design, InfraInstall.Value(Sec(obj_Install, "CreateSectionsOnPath", "My Files\\\\Design\\"), "SectionID"));
             }
         }
 
@@ -203,6 +204,16 @@ namespace Welbeza.Tests.Dam
                     "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Design + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>"), "RETURN"));
                 Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Design\\Logos"));
                 Assert.NotNull(Find(obj_Install, "My Files\\Design\\Logos"));
+            }
+        }
+
+        [Fact]
+        public void ACopyJobWithoutAStatusReturnsTheException()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Job = "<CATALOGJOB><CATALOGJOBID>1</CATALOGJOBID><JOBNAME>x</JOBNAME></CATALOGJOB>";
+                Assert.Contains("DAMENGINE_SHARED_EXCEPTION", InfraInstall.Value(Sec(obj_Install, "Copy", str_Job), "RETURN"));
             }
         }
 
