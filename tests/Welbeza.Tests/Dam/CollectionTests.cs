@@ -79,6 +79,16 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void PasteFromCartIntoACollectionTheUserMayNotChangeIsRefused()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                Assert.Contains("DAMENGINE_COLLECTION_ACCESSDENIED", obj_Dam.RunAs(CollInstall.NONADMIN, "Collection", "PasteFromCart", "2004", string.Format(ASSET, "2002")));
+                Assert.DoesNotContain("Sunrise.jpg", Assets(obj_Dam, "2004"));
+            }
+        }
+
+        [Fact]
         public void CollectionIsMarkedForDeleteRestoredAndPermanentlyDeleted()
         {
             using (CollInstall obj_Dam = new CollInstall())
