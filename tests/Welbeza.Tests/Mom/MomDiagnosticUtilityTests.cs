@@ -81,6 +81,21 @@ namespace Welbeza.Tests.Mom
         }
 
         [Fact]
+        public void Generator_WithoutMediaFolders_ReportsDeletedMediaFileRecordsAsMissing()
+        {
+            using (MomInstall obj_Install = new MomInstall())
+            {
+                obj_Install.AddFolder(1, obj_Install.AppDir, false);
+                obj_Install.AddFile(1, obj_Install.AppDir, false, "1", 10, 10);
+                obj_Install.AddFile(11, obj_Install.MediaDir, true, "1", 11, -1);
+                obj_Install.Run(GENERATOR);
+
+                XmlDocument xml_Report = Load(obj_Install.LogFile("MDURG_Acme_*_Report_0.xml"));
+                Assert.Equal("1", Text(xml_Report, "REPORT/MEDIA_SERVER_FILES/MARKASDELETEDFILES/FILE[FILEID='11']/@MISSING"));
+            }
+        }
+
+        [Fact]
         public void Generator_SkipsATenantWithoutConnectionString_AndLogsIt()
         {
             using (MomInstall obj_Install = new MomInstall())
