@@ -42,6 +42,18 @@ namespace Welbeza.Tests.Infra
         }
 
         [Fact]
+        public void BatchUpdateEntityFacetInstancesInJobReportsAFailedFacetSearchAndMarksTheJobError()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Prepare(obj_Install, "<FACETDETAILS Name=\"MILESTONE\" RelationshipName=\"PROJECT_NOSUCH\" PrimaryKey=\"MILESTONEID\"><FIELDCOLLECTION><FIELD>"
+                    + "<FIELD_NAME>REFERENCE</FIELD_NAME><FIELD_VALUE>R9</FIELD_VALUE></FIELD></FIELDCOLLECTION></FACETDETAILS>");
+                Assert.NotEqual("(null)", InfraInstall.Value(obj_Install.Iec("BatchUpdateEntityFacetInstancesInJob", RUN), "RETURN"));
+                Assert.Equal("Error", Store(obj_Install).SelectSingleNode("STORE/BATCHUPDATEJOB/JOBSTATUS").InnerText);
+            }
+        }
+
+        [Fact]
         public void BatchUpdateEntityFacetsChangesExistingFacetRowsAndReportsAnInstanceWithout()
         {
             using (InfraInstall obj_Install = new InfraInstall())
