@@ -56,6 +56,17 @@ namespace Welbeza.Tests.PostInstall
         }
 
         [Fact]
+        public void BaseRelease_OnSolutionsMachine_RestoresABackupTenantWhoseNameHasAnAmpersand()
+        {
+            string str_Backup = str_Install + "Backup/Configuration/XML/Welbeza.xml";
+            File.WriteAllText(str_Backup, File.ReadAllText(str_Backup).Replace("Name=\"Globex\"", "Name=\"Globex &amp; Co\""));
+
+            Assert.Equal(0, Run(Registry("6", "0_R14", "0", "SolutionsInstalled")));
+
+            Assert.Equal("Globex & Co", Select("Configuration/XML/Welbeza.xml", "Welbeza/TenantList/Tenant[2]/@Name").Value);
+        }
+
+        [Fact]
         public void BaseRelease_OnLoadBalancedWebServicesAndMediaServerMachine_FillsEachServiceFile()
         {
             string str_Share = Path.Combine(str_Root, "share") + "/";
@@ -84,13 +95,16 @@ namespace Welbeza.Tests.PostInstall
         }
 
         [Fact]
-        public void BaseRelease_WithSolutionsSharedDrive_CopiesTheSharedFilesToIt()
+        public void BaseRelease_WithSolutionsSharedDrive_CopiesTheSharedFilesToIt_AndARerunOverwritesThem()
         {
             string str_Share = Path.Combine(str_Root, "share") + "/";
             string str_Migration = str_Install + "MigrationBinaries/MigrationConfiguration.xml";
             File.WriteAllText(str_Migration, File.ReadAllText(str_Migration).Replace("</DeploymentDetails>", "<SharedDriveRoot_Solutions>" + str_Share + "</SharedDriveRoot_Solutions></DeploymentDetails>"));
 
             Assert.Equal(0, Run(Registry("6", "0_R14", "0", "SolutionsInstalled")));
+            File.WriteAllText(str_Share + "Configuration/XML/FrameWork_Tree.xml", "stale");
+            Assert.Equal(0, Run(Registry("6", "0_R14", "0", "SolutionsInstalled")));
+            Assert.Equal(Read("Configuration/XML/FrameWork_Tree.xml"), File.ReadAllText(str_Share + "Configuration/XML/FrameWork_Tree.xml"));
 
             foreach (string str_File in new[] { "Welbeza.xml", "ALCleanUp.xml", "Welbeza Queue Manager Config.xml", "MediaRequestRouter.xml", "FrameWork_Tree.xml" })
             {
