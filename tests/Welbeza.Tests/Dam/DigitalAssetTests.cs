@@ -154,6 +154,21 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void MarkForPermanentDeleteTakesOnlyAssetsInTheRecycleBin()
+        {
+            using (AssetInstall obj = new AssetInstall())
+            {
+                string str_Binned = obj.Create(obj.AssetXml("a.txt"));
+                string str_Live = obj.Create(obj.AssetXml("b.txt"));
+                obj.Da("MarkDigitalAssetForDelete", AssetInstall.Ids(COLLECTION, str_Binned));
+                Assert.Equal("(null)", Infra.InfraInstall.Value(obj.Install.RunAs(null, Infra.InfraInstall.DAM, "RecycleBin", "MarkForPermanentDelete",
+                    "<RECYCLEBIN><DIGITALASSETIDCOLLECTION><DIGITALASSETID>" + str_Binned + "," + str_Live + "</DIGITALASSETID></DIGITALASSETIDCOLLECTION></RECYCLEBIN>"), "RETURN"));
+                Assert.Contains("<MARKEDASDELETED>2</MARKEDASDELETED>", obj.Asset(str_Binned));
+                Assert.Contains("<MARKEDASDELETED>0</MARKEDASDELETED>", obj.Asset(str_Live));
+            }
+        }
+
+        [Fact]
         public void DisAssociateParentChild()
         {
             using (AssetInstall obj = new AssetInstall())
@@ -260,6 +275,19 @@ namespace Welbeza.Tests.Dam
                 Assert.Contains("<ASSETEXPIRED>0</ASSETEXPIRED>", str_Found);
                 Assert.Contains("<YEAR>2090</YEAR>", str_Found);
                 Assert.Contains("<DIGITALASSET_EXPIREDBY></DIGITALASSET_EXPIREDBY><DIGITALASSET_REVIVEDBY><USER><USERID>102</USERID>", str_Found);
+            }
+        }
+
+        [Fact]
+        public void MarkDigitalAssetAsExpiredExpiresEveryListedAsset()
+        {
+            using (AssetInstall obj = new AssetInstall())
+            {
+                string str_A = obj.Create(obj.AssetXml("a.txt"));
+                string str_B = obj.Create(obj.AssetXml("b.txt"));
+                Assert.Equal("(null)", obj.Da("MarkDigitalAssetAsExpired", AssetInstall.Ids("ENTITYCOLLECTION", str_A, str_B)));
+                Assert.Contains("<ASSETEXPIRED>1</ASSETEXPIRED>", obj.Asset(str_A));
+                Assert.Contains("<ASSETEXPIRED>1</ASSETEXPIRED>", obj.Asset(str_B));
             }
         }
 
