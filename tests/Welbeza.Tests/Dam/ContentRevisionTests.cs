@@ -48,6 +48,19 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void ARevisionOfAnotherAssetIsNotMadeCurrent()
+        {
+            using (AssetInstall obj = new AssetInstall())
+            {
+                string str_Current = "<DIGITALASSET_CURRENTREVISION><CONTENTREVISION><CONTENTREVISIONID>";
+                string str_ID = obj.Create(obj.AssetXml("a.txt"));
+                Assert.Contains(str_Current + "39<", obj.Asset(obj.Create(obj.AssetXml("b.txt")), "DIGITALASSET_CURRENTREVISION"));
+                Assert.Contains("DAMENGINE_CONTENTREVISION_ACCESSDENIED", obj.Install.RunAs(null, InfraInstall.DAM, "ContentRevision", "SetAsCurrentContentRevision", str_ID, "39"));
+                Assert.Contains(str_Current + "32<", obj.Asset(str_ID, "DIGITALASSET_CURRENTREVISION"));
+            }
+        }
+
+        [Fact]
         public void RevisionIsNotUpdatedWithoutModifyAccess()
         {
             using (CollInstall obj_Dam = new CollInstall())
