@@ -40,6 +40,23 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void RemovingDuplicatesKeepsAnAssetWhoseIDIsPartOfAnothersID()
+        {
+            using (CollInstall obj_Dam = new CollInstall())
+            {
+                obj_Dam.Install.AddToStore("<DIGITALASSET><DIGITALASSETID>200</DIGITALASSETID><NAME>Dawn.jpg</NAME><DIGITALASSET_CURRENTREVISION TYPE='RELATION'>2010</DIGITALASSET_CURRENTREVISION>" +
+                    "</DIGITALASSET><SECTION><SECTIONID>2008</SECTIONID><SECTION_DIGITALASSET TYPE='RELATION'>200</SECTION_DIGITALASSET></SECTION>");
+                string str_Search = "<FILTERLIST><FILTER><EXPRESSION>DIGITALASSETID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>{0}</EXPRESSIONVALUE></FILTER></FILTERLIST>";
+                string str_Current = "<RELATIONSHIP NAME='DIGITALASSET_CURRENTREVISION'/>";
+                string str_Out = obj_Dam.Dam("DAMSearch", "ExecuteSearch", "<SEARCHCOLLECTION>" + string.Format(ASSETSEARCH, string.Format(str_Search, "2002"), str_Current)
+                    + string.Format(ASSETSEARCH, string.Format(str_Search, "200"), str_Current) + "</SEARCHCOLLECTION>",
+                    "<SEARCHCONFIGURATION><REMOVEDUPLICATENODES>TRUE</REMOVEDUPLICATENODES></SEARCHCONFIGURATION>", "");
+                Assert.Contains("<NAME>Sunrise.jpg</NAME>", str_Out);
+                Assert.Contains("<NAME>Dawn.jpg</NAME>", str_Out);
+            }
+        }
+
+        [Fact]
         public void GetLinkedAssetsGivesTheAssetsLinkedToAnAsset()
         {
             using (CollInstall obj_Dam = new CollInstall())
