@@ -175,7 +175,7 @@ namespace Welbeza.CustomControls
 		
 		#region Events
 
-#if false // repeat: the event delegates are built from ListControl.14.cs
+#if false // repeat: the event delegates are built from ListControl.Declarations.cs
 			delegate void AddRowsEventHandler(string param);
 			delegate void CopyRowsEventHandler(string param);
 			delegate void DeleteRowsEventHandler();
@@ -200,7 +200,7 @@ namespace Welbeza.CustomControls
 		
 		#region Properties
 
-#if false // repeat: SourceType is built from ListControl.14.cs
+#if false // repeat: SourceType is built from ListControl.Declarations.cs
 		/// <summary>
 		/// This tells whether Source and ActionBarXML hold a file path or the XML text itself.
 		/// </summary>
@@ -644,7 +644,7 @@ namespace Welbeza.CustomControls
 			get{return (ViewState["UseAllColumnsForImportExport"] == null)? true : (bool)ViewState["UseAllColumnsForImportExport"];}
 			set{ViewState["UseAllColumnsForImportExport"] = value;}
 		}
-#if false // repeat: InBuiltActionMode is built from ListControl.14.cs
+#if false // repeat: InBuiltActionMode is built from ListControl.Declarations.cs
 		public	enum InBuiltActionMode{ None, ReadOnly, Editable, Popup}
 #endif
 		public InBuiltActionMode InBuiltActions

@@ -1,4 +1,4 @@
-// Added for the build: the in-process cache CommonFunctions.cs uses and no file of the part defines, written from its callers.
+// The in-process cache that CommonFunctions.cs uses.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -161,7 +161,7 @@ namespace Welbeza.CustomControls
         public delegate void UpdateAssetEventHandler(object sender, string PrimaryKey, string RelationShipName, string AssetXml);
         #endregion Event declaration
 
-#if false // repeat: these properties are built from ListControl.cs and ListControl.2.cs (ViewState-backed)
+#if false // repeat: these properties are built from ListControl.cs and ListControl.Handlers.cs (ViewState-backed)
         /// <summary>
         /// When true, rows selected on one page stay selected after paging. This flag is written
         /// into the selection script.

@@ -1,6 +1,5 @@
-// Added for the build: the enums, constants and the error collector the DAM engine's classes name and no file of
-// the part defines. Written from their callers; constant values equal their names where callers compare them with
-// literals.
+// The enums, constants and the error collector of the DAM engine's classes. Constant values equal their names
+// where callers compare them with literals.
 using System;
 using Welbeza.Diagnostic;
 

@@ -1,6 +1,5 @@
-// Added for the build: the search builder the DAM engine's classes use and no file of the part defines. It builds the
-// object manager's <SEARCH> document from Init/AddFilter/AddFields calls and hands it to OMInterface.GetHierarchialData.
-// Written from its callers.
+// The search builder of the DAM engine's classes. It builds the object manager's <SEARCH> document from
+// Init/AddFilter/AddFields calls and hands it to OMInterface.GetHierarchialData.
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -19,7 +19,7 @@ namespace Welbeza.CustomControls
 {
     public partial class ListControl : SquareBlankSection
     {
-#if false // repeat: SourceType is built from ListControl.14.cs
+#if false // repeat: SourceType is built from ListControl.Declarations.cs
         public enum SourceType
         {
             XMLPath,
@@ -360,7 +360,7 @@ namespace Welbeza.CustomControls
 
         #region Event Handler Signatures
 
-#if false // repeat: the event delegates are built from ListControl.14.cs
+#if false // repeat: the event delegates are built from ListControl.Declarations.cs
         public delegate void AddRowsEventHandler(object sender);
 
         public delegate void CopyRowsEventHandler(object sender, string sSelectedRecordsID);

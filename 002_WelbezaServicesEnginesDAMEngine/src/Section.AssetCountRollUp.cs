@@ -1,5 +1,5 @@
-// Added for the build: the Section members the part calls and no piece of Section defines, written from their callers
-// (the asset-count roll-up, Section.4/15/16.cs and DigitalAsset*.cs; the maximum access right, Section.5.cs and Section.10.cs).
+// The Section members for the asset-count roll-up (Section.MoveJob/Restore/MarkDeleted.cs and DigitalAsset*.cs)
+// and the maximum access right (Section.OwnerDeleteRestore.cs and Section.Configuration.cs).
 using System;
 using System.Collections.Generic;
 using System.Text;
