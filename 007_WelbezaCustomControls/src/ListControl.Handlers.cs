@@ -381,44 +381,44 @@ namespace Welbeza.CustomControls
 
         public event AddRowsEventHandler onAddRowsClick
         {
-            add { b += value; }
-            remove { b -= value; }
+            add { AddRowsClickHandlers += value; }
+            remove { AddRowsClickHandlers -= value; }
         }
 
         public event CopyRowsEventHandler onCopyRowsClick
         {
-            add { c += value; }
-            remove { c -= value; }
+            add { CopyRowsClickHandlers += value; }
+            remove { CopyRowsClickHandlers -= value; }
         }
 
         public event DeleteRowsEventHandler onDeleteRowsClick
         {
-            add { d += value; }
-            remove { d -= value; }
+            add { DeleteRowsClickHandlers += value; }
+            remove { DeleteRowsClickHandlers -= value; }
         }
 
         public event UpdateSourceDocEventHandler onImportFromXlsDone
         {
-            add { f += value; }
-            remove { f -= value; }
+            add { ImportFromXlsDoneHandlers += value; }
+            remove { ImportFromXlsDoneHandlers -= value; }
         }
 
         public event UpdateSourceDocEventHandler onEditDone
         {
-            add { g += value; }
-            remove { g -= value; }
+            add { EditDoneHandlers += value; }
+            remove { EditDoneHandlers -= value; }
         }
 
         public event UpdateAssetEventHandler onManageAssetDone
         {
-            add { h += value; }
-            remove { h -= value; }
+            add { ManageAssetDoneHandlers += value; }
+            remove { ManageAssetDoneHandlers -= value; }
         }
 
         public event SortColumnEventHandler onSortColumnClick
         {
-            add { i += value; }
-            remove { i -= value; }
+            add { SortColumnClickHandlers += value; }
+            remove { SortColumnClickHandlers -= value; }
         }
 
         #endregion
@@ -818,9 +818,9 @@ namespace Welbeza.CustomControls
                     ViewState ["HeaderInfo"] = header;
                 }
 
-                if (i != null)
+                if (SortColumnClickHandlers != null)
                 {
-                    i(this, clickedColumnSortIndex, columnDataType, ascendingOrder);
+                    SortColumnClickHandlers(this, clickedColumnSortIndex, columnDataType, ascendingOrder);
                 }
                 else
                 {
@@ -976,9 +976,9 @@ namespace Welbeza.CustomControls
                     if (File.Exists(paramsArray[2]))
                     {
                         xmlString = File.ReadAllText(paramsArray[2]);
-                        if (h != null)
+                        if (ManageAssetDoneHandlers != null)
                         {
-                            h(this, paramsArray[0], paramsArray[1], xmlString);
+                            ManageAssetDoneHandlers(this, paramsArray[0], paramsArray[1], xmlString);
                         }
                     }
                 }
@@ -992,7 +992,7 @@ namespace Welbeza.CustomControls
         private void HiddenEditRecordsBtn_Click(object sender, EventArgs e)
         {
             string[] sParamsArray = null;
-            if (g != null)
+            if (EditDoneHandlers != null)
             {
                 string sEpValue = Page.Request.Params.Get("__EVENTARGUMENT");
                 //Note : $AL$  concatenate is required  other wise if some control has  property postback true
@@ -1008,7 +1008,7 @@ namespace Welbeza.CustomControls
                     string sTargetFilePath = Welbeza.ALCommon.Decrypt(sParamsArray[1]);
                     File.Copy(sTargetFilePath, sUpdatedSourceFilePath, true);
                         
-                    g(this, Welbeza.ALCommon.Decrypt(sParamsArray[0]), sUpdatedSourceFilePath);
+                    EditDoneHandlers(this, Welbeza.ALCommon.Decrypt(sParamsArray[0]), sUpdatedSourceFilePath);
 
                 }
             }

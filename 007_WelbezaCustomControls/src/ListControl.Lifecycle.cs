@@ -32,13 +32,13 @@ namespace Welbeza.CustomControls
             string folderPath = ALCommon.Decrypt(this.Page.Request.Params.Get("__EVENTARGUMENT"));
             if (!string.IsNullOrEmpty(folderPath))
             {
-                if (b != null)
+                if (AddRowsClickHandlers != null)
                 {
                     XmlDocument XMLUpdateOperationDoc = null;
                     XMLUpdateOperationDoc = new XmlDocument();
                     XMLUpdateOperationDoc.Load(folderPath);
 
-                    b(this, XMLUpdateOperationDoc);
+                    AddRowsClickHandlers(this, XMLUpdateOperationDoc);
 
                     if (this.GetType().GetMethod("GetUpdatedOperationXmlPath") != null) //Raise a custom method to get the updated search result xml
                     {
@@ -56,7 +56,7 @@ namespace Welbeza.CustomControls
         private void HiddenImportRecordBtn_Click(object sender, EventArgs e)
         {
             string[] splittedEventArg = null;
-            if (f != null)
+            if (ImportFromXlsDoneHandlers != null)
             {
                 string EVENTARGUMENT = this.Page.Request.Params.Get("__EVENTARGUMENT");
                 splittedEventArg = EVENTARGUMENT.Split(',');
@@ -67,7 +67,7 @@ namespace Welbeza.CustomControls
                         string OperationXmlDocPath = (string)this.GetType().GetProperty("OperationXmlDocPath").GetValue(this, null);
                         string XmlPath = ALCommon.Decrypt(splittedEventArg[1]);
                         File.Copy(XmlPath, OperationXmlDocPath, true);
-                        f(this, ALCommon.Decrypt(splittedEventArg[0]), OperationXmlDocPath);
+                        ImportFromXlsDoneHandlers(this, ALCommon.Decrypt(splittedEventArg[0]), OperationXmlDocPath);
                     }
                 }
             }
@@ -95,11 +95,11 @@ namespace Welbeza.CustomControls
             {
                 if (!string.IsNullOrEmpty(SelectedRowXML))
                 {
-                    if (d != null)
+                    if (DeleteRowsClickHandlers != null)
                     {
                         SelectedRecordIDs = null;
                         Source = Source; // the rows, built before this event with the posted selection, are built again without it
-                        d(this, SelectedRowXML);
+                        DeleteRowsClickHandlers(this, SelectedRowXML);
 
                         if (this.GetType().GetMethod("GetUpdatedOperationXmlPath") != null) //Raise a custom method to get the updated search result xml
                         {
@@ -112,10 +112,10 @@ namespace Welbeza.CustomControls
             {
                 if (!string.IsNullOrEmpty(SelectedRowXML))
                 {
-                    if (c != null)
+                    if (CopyRowsClickHandlers != null)
                     {
                         SelectedRecordIDs = null;
-                        c(this, SelectedRowXML);
+                        CopyRowsClickHandlers(this, SelectedRowXML);
 
                         if (this.GetType().GetMethod("GetUpdatedOperationXmlPath") != null) //Raise a custom method to get the updated search result xml
                         {

@@ -8,19 +8,19 @@ namespace Welbeza.CustomControls
     public partial class ListControl
     {
         /// <summary>Handlers of onAddRowsClick.</summary>
-        private AddRowsEventHandler b;
+        private AddRowsEventHandler AddRowsClickHandlers;
         /// <summary>Handlers of onCopyRowsClick.</summary>
-        private CopyRowsEventHandler c;
+        private CopyRowsEventHandler CopyRowsClickHandlers;
         /// <summary>Handlers of onDeleteRowsClick.</summary>
-        private DeleteRowsEventHandler d;
+        private DeleteRowsEventHandler DeleteRowsClickHandlers;
         /// <summary>Handlers of onImportFromXlsDone.</summary>
-        private UpdateSourceDocEventHandler f;
+        private UpdateSourceDocEventHandler ImportFromXlsDoneHandlers;
         /// <summary>Handlers of onEditDone.</summary>
-        private UpdateSourceDocEventHandler g;
+        private UpdateSourceDocEventHandler EditDoneHandlers;
         /// <summary>Handlers of onManageAssetDone.</summary>
-        private UpdateAssetEventHandler h;
+        private UpdateAssetEventHandler ManageAssetDoneHandlers;
         /// <summary>Handlers of onSortColumnClick.</summary>
-        private SortColumnEventHandler i;
+        private SortColumnEventHandler SortColumnClickHandlers;
     
         /// <summary>
         /// The SelectionValue of every row of the list, comma separated: what BatchDownloadDigitalAssets
