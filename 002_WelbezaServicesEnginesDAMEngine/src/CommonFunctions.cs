@@ -1222,7 +1222,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string InnerError, StringDictionary strdict_AdditionalInfo,
             ErrorType ErrorTypeValue, string RelationshipName)
         {
-            XmlDocument JobLogsKDoc = new XmlDocument();
+            XmlDocument JobLogsDoc = new XmlDocument();
             string XmlStr = null ;
 
             XmlNode LogNode = null;
@@ -1237,7 +1237,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode sub_grandChildNode = null;
             XmlNode ErrorCodeNode = null;
 
-            JobLogsKDoc = new XmlDocument();
+            JobLogsDoc = new XmlDocument();
 
             if (InnerError != null)
             {
@@ -1254,26 +1254,26 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
             }
 
-            LogNode = JobLogsKDoc.CreateElement("JOBERROR");
+            LogNode = JobLogsDoc.CreateElement("JOBERROR");
 
-            ChildNode = JobLogsKDoc.CreateElement("APPLICATIONNAME");
+            ChildNode = JobLogsDoc.CreateElement("APPLICATIONNAME");
             ChildNode.InnerText = ApplicationName;
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORTYPE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 ChildNode.InnerText = "ERROR";
             else
                 ChildNode.InnerText = "EXCEPTION";
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORMESSAGE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORMESSAGE");
 
-            ErrorChildNode = JobLogsKDoc.CreateElement("ERROR");
+            ErrorChildNode = JobLogsDoc.CreateElement("ERROR");
 
-            MessageNode = JobLogsKDoc.CreateElement("MESSAGE");
+            MessageNode = JobLogsDoc.CreateElement("MESSAGE");
 
-            ErrorCodeNode = JobLogsKDoc.CreateElement("ERRORCODE");
+            ErrorCodeNode = JobLogsDoc.CreateElement("ERRORCODE");
             if (!string.IsNullOrEmpty(ErrorCode))
             {
                 ErrorCodeNode.InnerText = ErrorCode;
@@ -1287,24 +1287,24 @@ namespace Welbeza.Services.Engines.DAMEngine
             
             if (InnerError != null)
             {
-                sub_grandChildNode = JobLogsKDoc.CreateElement("ERRORDETAILS");
+                sub_grandChildNode = JobLogsDoc.CreateElement("ERRORDETAILS");
                 sub_grandChildNode.InnerXml = InnerError;
                 ErrorChildNode.AppendChild(sub_grandChildNode);
             }
 
             if (strdict_AdditionalInfo != null)
             {
-                AdditionalInfoNode = JobLogsKDoc.CreateElement("ADDITIONALINFO");
+                AdditionalInfoNode = JobLogsDoc.CreateElement("ADDITIONALINFO");
                 IEnumerator enumerator = strdict_AdditionalInfo.GetEnumerator();
-                foreach (DictionaryEntry xx in strdict_AdditionalInfo)
+                foreach (DictionaryEntry AdditionalInfoEntry in strdict_AdditionalInfo)
                 {
                     // Dictionary keys become upper-cased element names, so they must be valid XML
                     // names. Values pass through TrimAndReplaceSpecialChars before being set as
                     // InnerXml.
-                    sub_grandChildNode = JobLogsKDoc.CreateElement(xx.Key.ToString().ToUpper());
-                    if (xx.Value != null)
+                    sub_grandChildNode = JobLogsDoc.CreateElement(AdditionalInfoEntry.Key.ToString().ToUpper());
+                    if (AdditionalInfoEntry.Value != null)
                     {
-                        sub_grandChildNode.InnerXml =  ALCommon.TrimAndReplaceSpecialChars(xx.Value.ToString());
+                        sub_grandChildNode.InnerXml =  ALCommon.TrimAndReplaceSpecialChars(AdditionalInfoEntry.Value.ToString());
                     }
                     AdditionalInfoNode.AppendChild(sub_grandChildNode);
                 }
@@ -1316,17 +1316,17 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             // The relation element named by RelationshipName, with TYPE=RELATION and
             // PARENTID=TRUE, links the error record to the job whose ID is its text.
-            ChildNode = JobLogsKDoc.CreateElement(RelationshipName);
+            ChildNode = JobLogsDoc.CreateElement(RelationshipName);
             ((XmlElement)ChildNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)ChildNode).SetAttribute("PARENTID", "TRUE");
             ChildNode.InnerText = JobID;
             LogNode.AppendChild(ChildNode);
 
-            JobLogsKDoc.AppendChild(LogNode);
+            JobLogsDoc.AppendChild(LogNode);
 
             // The document's InnerXml is the JOBERROR element itself, which is what LogError(ref)
             // stores as CREATEDATA input.
-            XmlStr = JobLogsKDoc.InnerXml;
+            XmlStr = JobLogsDoc.InnerXml;
             ResultXML = LogError(ref XmlStr);
 
             return ResultXML;
@@ -1612,7 +1612,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         internal string LogErrorForJobDetails(String ErrorCode, string JobdetailsIDs, string ErrorMessage,
             string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue)
         {
-            XmlDocument JobLogsKDoc = new XmlDocument();
+            XmlDocument JobLogsDoc = new XmlDocument();
             string XmlStr = null;
 
             XmlNode LogNode = null;
@@ -1637,7 +1637,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string[] strarr_delimeter = { "," };
             string[] DefaultDemimeter = { "" };
             OperationObj = new OperationQueue(true);
-            JobLogsKDoc = new XmlDocument();
+            JobLogsDoc = new XmlDocument();
 
             if (InnerError != null)
             {
@@ -1652,25 +1652,25 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
 
             #region JobError
-            LogNode = JobLogsKDoc.CreateElement("JOBERROR");
-            ChildNode = JobLogsKDoc.CreateElement("APPLICATIONNAME");
+            LogNode = JobLogsDoc.CreateElement("JOBERROR");
+            ChildNode = JobLogsDoc.CreateElement("APPLICATIONNAME");
             ChildNode.InnerText = "Cataloger";
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORTYPE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 ChildNode.InnerText = "ERROR";
             else
                 ChildNode.InnerText = "EXCEPTION";
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORMESSAGE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORMESSAGE");
 
-            ErrorChildNode = JobLogsKDoc.CreateElement("ERROR");
+            ErrorChildNode = JobLogsDoc.CreateElement("ERROR");
 
-            MessageNode = JobLogsKDoc.CreateElement("MESSAGE");
+            MessageNode = JobLogsDoc.CreateElement("MESSAGE");
 
-            ErrorCodeNode = JobLogsKDoc.CreateElement("ERRORCODE");
+            ErrorCodeNode = JobLogsDoc.CreateElement("ERRORCODE");
             if (!string.IsNullOrEmpty(ErrorCode))
             {
                 ErrorCodeNode.InnerText = ErrorCode;
@@ -1684,21 +1684,21 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             if (InnerError != null)
             {
-                sub_grandChildNode = JobLogsKDoc.CreateElement("ERRORDETAILS");
+                sub_grandChildNode = JobLogsDoc.CreateElement("ERRORDETAILS");
                 sub_grandChildNode.InnerXml = InnerError;
                 ErrorChildNode.AppendChild(sub_grandChildNode);
             }
 
             if (strdict_AdditionalInfo != null)
             {
-                AdditionalInfoNode = JobLogsKDoc.CreateElement("ADDITIONALINFO");
+                AdditionalInfoNode = JobLogsDoc.CreateElement("ADDITIONALINFO");
                 IEnumerator enumerator = strdict_AdditionalInfo.GetEnumerator();
-                foreach (DictionaryEntry xx in strdict_AdditionalInfo)
+                foreach (DictionaryEntry AdditionalInfoEntry in strdict_AdditionalInfo)
                 {
-                    sub_grandChildNode = JobLogsKDoc.CreateElement(xx.Key.ToString().ToUpper());
-                    if (xx.Value != null)
+                    sub_grandChildNode = JobLogsDoc.CreateElement(AdditionalInfoEntry.Key.ToString().ToUpper());
+                    if (AdditionalInfoEntry.Value != null)
                     {
-                        sub_grandChildNode.InnerXml = ALCommon.TrimAndReplaceSpecialChars(xx.Value.ToString());
+                        sub_grandChildNode.InnerXml = ALCommon.TrimAndReplaceSpecialChars(AdditionalInfoEntry.Value.ToString());
                     }
                     AdditionalInfoNode.AppendChild(sub_grandChildNode);
                 }
@@ -1754,7 +1754,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             #endregion 
 
-            ChildNode = JobLogsKDoc.CreateElement("JOBDETAILS_JOBERROR");
+            ChildNode = JobLogsDoc.CreateElement("JOBDETAILS_JOBERROR");
             ((XmlElement)ChildNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)ChildNode).SetAttribute("PARENTID", "TRUE");
             // ChildNode is reused as a template. Each pass sets its text and appends a deep clone,
@@ -1765,8 +1765,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ChildNode.InnerText = JobDetailsIDList[i];
                 LogNode.AppendChild(ChildNode.CloneNode (true));
             }
-            JobLogsKDoc.AppendChild(LogNode);
-            XmlStr = JobLogsKDoc.InnerXml;
+            JobLogsDoc.AppendChild(LogNode);
+            XmlStr = JobLogsDoc.InnerXml;
 
             OperObj = new Operation("ENTITY", "CREATEDATA");
             OperObj.AddParameter("INPUTXML",XmlStr );
@@ -1823,7 +1823,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         internal string LogError(String ErrorCode, string CatalogJobID, string ErrorMessage,
             string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue)
         {
-            XmlDocument JobLogsKDoc = null;
+            XmlDocument JobLogsDoc = null;
             string ResultXML = null;
             string XmlStr = null;
 
@@ -1839,7 +1839,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode ErrorCodeNode = null;
             CommonFunctions CommonFunctionObj = null;
 
-            JobLogsKDoc = new XmlDocument();
+            JobLogsDoc = new XmlDocument();
             // A separate CommonFunctions instance does the logging, so the queue, operation and
             // error fields of this instance are left untouched.
             CommonFunctionObj = new CommonFunctions(UserID, Language, TenantName);     
@@ -1855,26 +1855,26 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
             }
 
-            LogNode = JobLogsKDoc.CreateElement("JOBERROR");
+            LogNode = JobLogsDoc.CreateElement("JOBERROR");
 
-            ChildNode = JobLogsKDoc.CreateElement("APPLICATIONNAME");
+            ChildNode = JobLogsDoc.CreateElement("APPLICATIONNAME");
             ChildNode.InnerText = "Cataloger";
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORTYPE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 ChildNode.InnerText = "ERROR";
             else
                 ChildNode.InnerText = "EXCEPTION";
             LogNode.AppendChild(ChildNode);
 
-            ChildNode = JobLogsKDoc.CreateElement("ERRORMESSAGE");
+            ChildNode = JobLogsDoc.CreateElement("ERRORMESSAGE");
 
-            ErrorChildNode = JobLogsKDoc.CreateElement("ERROR");
+            ErrorChildNode = JobLogsDoc.CreateElement("ERROR");
 
-            MessageNode = JobLogsKDoc.CreateElement("MESSAGE");
+            MessageNode = JobLogsDoc.CreateElement("MESSAGE");
 
-            ErrorCodeNode = JobLogsKDoc.CreateElement("ERRORCODE");
+            ErrorCodeNode = JobLogsDoc.CreateElement("ERRORCODE");
             if (!string.IsNullOrEmpty(ErrorCode))
             {
                 ErrorCodeNode.InnerText = ErrorCode;
@@ -1888,21 +1888,21 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             if (InnerError != null)
             {
-                sub_grandChildNode = JobLogsKDoc.CreateElement("ERRORDETAILS");
+                sub_grandChildNode = JobLogsDoc.CreateElement("ERRORDETAILS");
                 sub_grandChildNode.InnerXml = InnerError;
                 ErrorChildNode.AppendChild(sub_grandChildNode);
             }
 
             if (strdict_AdditionalInfo != null)
             {
-                AdditionalInfoNode = JobLogsKDoc.CreateElement("ADDITIONALINFO");
+                AdditionalInfoNode = JobLogsDoc.CreateElement("ADDITIONALINFO");
                 IEnumerator enumerator = strdict_AdditionalInfo.GetEnumerator();
-                foreach (DictionaryEntry xx in strdict_AdditionalInfo)
+                foreach (DictionaryEntry AdditionalInfoEntry in strdict_AdditionalInfo)
                 {
-                    sub_grandChildNode = JobLogsKDoc.CreateElement(xx.Key.ToString().ToUpper());
-                    if (xx.Value != null)
+                    sub_grandChildNode = JobLogsDoc.CreateElement(AdditionalInfoEntry.Key.ToString().ToUpper());
+                    if (AdditionalInfoEntry.Value != null)
                     {
-                        sub_grandChildNode.InnerXml = ALCommon.TrimAndReplaceSpecialChars(xx.Value.ToString());
+                        sub_grandChildNode.InnerXml = ALCommon.TrimAndReplaceSpecialChars(AdditionalInfoEntry.Value.ToString());
                     }
                     AdditionalInfoNode.AppendChild(sub_grandChildNode);
                 }
@@ -1914,15 +1914,15 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             // Errors from this overload are always tied to a catalog job through
             // CATALOGJOB_JOBERROR, with the application name fixed to Cataloger.
-            ChildNode = JobLogsKDoc.CreateElement("CATALOGJOB_JOBERROR");
+            ChildNode = JobLogsDoc.CreateElement("CATALOGJOB_JOBERROR");
             ((XmlElement)ChildNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)ChildNode).SetAttribute("PARENTID", "TRUE");
             ChildNode.InnerText = CatalogJobID;
             LogNode.AppendChild(ChildNode);
 
-            JobLogsKDoc.AppendChild(LogNode);
+            JobLogsDoc.AppendChild(LogNode);
 
-            XmlStr = JobLogsKDoc.InnerXml;
+            XmlStr = JobLogsDoc.InnerXml;
             ResultXML = CommonFunctionObj.LogError(ref XmlStr);
 
             return ResultXML;

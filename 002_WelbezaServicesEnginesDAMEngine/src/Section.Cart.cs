@@ -190,7 +190,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XPathDocument TypeInfoDOM = null;
             XPathNavigator TypeInfoXPNav = null;
             string FacetTypeInfo = null;
-            string tmpStr1 = null;
+            string FacetTypeName = null;
             string PrimaryFieldName = null;
             Hashtable PrimaryFieldInfoHash = null;
             Hashtable NewPrimaryIDsHash = null;
@@ -499,18 +499,18 @@ namespace Welbeza.Services.Engines.DAMEngine
                                         }
 
                                         // get the facet type name
-                                        tmpStr1 = _objNode.SelectSingleNode("*").Name;
+                                        FacetTypeName = _objNode.SelectSingleNode("*").Name;
                                         
                                         /*Get Appropriate Primary field From Hashtable*/
-                                        if (PrimaryFieldInfoHash.ContainsKey(tmpStr1))
-                                            PrimaryFieldName = PrimaryFieldInfoHash[tmpStr1].ToString();
+                                        if (PrimaryFieldInfoHash.ContainsKey(FacetTypeName))
+                                            PrimaryFieldName = PrimaryFieldInfoHash[FacetTypeName].ToString();
                                         else
                                         {
                                             FacetTypeInfo = "";
                                             // The primary key field of the facet type is looked up
                                             // once and cached per type name. A type with no
                                             // primary key field is never added to the hashtables.
-                                            Result = TMEngineInst.GetTypeInfobyName("FACET", tmpStr1, ref FacetTypeInfo);
+                                            Result = TMEngineInst.GetTypeInfobyName("FACET", FacetTypeName, ref FacetTypeInfo);
                                             // Result is ignored here. An empty FacetTypeInfo is
                                             // the only sign of failure, and in that case the type
                                             // stays uncached.
@@ -522,15 +522,15 @@ namespace Welbeza.Services.Engines.DAMEngine
                                                 {
                                                     PrimaryFieldName = _xNavFacetNode.SelectSingleNode("TYPE/FIELDCOLLECTION/FIELD[ISPRIMARYKEY[text()='TRUE']]")
                                                         .SelectSingleNode("FIELDNAME").InnerXml;
-                                                    PrimaryFieldInfoHash.Add(tmpStr1, PrimaryFieldName);
-                                                    NewPrimaryIDsHash.Add(tmpStr1, 0);
+                                                    PrimaryFieldInfoHash.Add(FacetTypeName, PrimaryFieldName);
+                                                    NewPrimaryIDsHash.Add(FacetTypeName, 0);
                                                 }
                                             }
                                         }
 
                                         /*If no new primary ID exists yet for the facet type, create one and copy the facet node with it.
                                          * Otherwise only a reference to the existing ID is appended.*/
-                                        if (NewPrimaryIDsHash[tmpStr1].Equals(0))
+                                        if (NewPrimaryIDsHash[FacetTypeName].Equals(0))
                                         {
                                             // New ID for primary field for Relationship Chain
                                             Welbeza.UniqueID.Read(ref copyAssetId);
@@ -540,20 +540,20 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // field PK and new ID 77 turns "<F>" into
                                             // "<F><PK>77</PK>". Only an exact "<F>" tag with no
                                             // attributes gets matched.
-                                            strbTemp.Append(_objNode.OuterXml.Replace((new StringBuilder("<").Append(tmpStr1).Append(">")).ToString(),
-                                                (new StringBuilder("<").Append(tmpStr1).Append("><")).Append(PrimaryFieldName).Append(">")
+                                            strbTemp.Append(_objNode.OuterXml.Replace((new StringBuilder("<").Append(FacetTypeName).Append(">")).ToString(),
+                                                (new StringBuilder("<").Append(FacetTypeName).Append("><")).Append(PrimaryFieldName).Append(">")
                                                     .Append(copyAssetId).Append("</").Append(PrimaryFieldName).Append(">").ToString()));
                                             // The ID is kept so that later split IDs from the same
                                             // input node reference the same facet record instead
                                             // of creating another one.
-                                            NewPrimaryIDsHash[tmpStr1] = copyAssetId;
+                                            NewPrimaryIDsHash[FacetTypeName] = copyAssetId;
                                         }
                                         else
                                         {
                                             // Later assets point at the already created facet
                                             // through a RELATION element that holds only the new
                                             // ID.
-                                            strbTemp.AppendFormat("<{0} TYPE=\"RELATION\">{1}</{0}>", objtype, NewPrimaryIDsHash[tmpStr1]);
+                                            strbTemp.AppendFormat("<{0} TYPE=\"RELATION\">{1}</{0}>", objtype, NewPrimaryIDsHash[FacetTypeName]);
                                         }
                                     }
                                     else

@@ -308,8 +308,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 			ALEngineError objALError = null;
 			bool isVersioningEnabled = false;
 			string debugMessage = null;
-			StringBuilder temporaryDebugMessageString = null;
-			string temporaryTempString = null;
+			StringBuilder sbJobDetailsIDList = null;
+			string strIDSeparator = null;
 			string DigitalAssetId = null;
 			XmlDocument CatalogJobDetailNodeXMLDoc = null;
 			Welbeza.ALCommon objALCommon = null;
@@ -321,7 +321,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				objALError = new ALEngineError();
 				objALCommon = new Welbeza.ALCommon(TenantName, UserID.ToString(), SessionID.ToString(), Language);
 				strdict_AdditionalInfo = new StringDictionary();
-				temporaryDebugMessageString = new StringBuilder(50);
+				sbJobDetailsIDList = new StringBuilder(50);
 
 				if (CatalogJobDetailNodes.Count > 0)
 				{
@@ -333,8 +333,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 					{
 						DigitalAssetNodeFromCatalogJobDetails = (XmlNode)DigitalAssetNodeObject;
 						debugMessage = DigitalAssetNodeFromCatalogJobDetails.SelectSingleNode("JOBDETAILSID").InnerText;
-						temporaryDebugMessageString.Append(temporaryTempString + debugMessage);
-						if (temporaryTempString == null) temporaryTempString = ",";
+						sbJobDetailsIDList.Append(strIDSeparator + debugMessage);
+						if (strIDSeparator == null) strIDSeparator = ",";
 					}
 					// Cleared so that the catch block falls back to the full list until the
 					// per-asset loop sets a current id.
@@ -405,9 +405,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 				{
 					CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_EXCEPTION", debugMessage, LogMessageString.ToString(), null, strdict_AdditionalInfo, Welbeza.ErrorType.Error);
 				}
-				else if (!string.IsNullOrEmpty(temporaryDebugMessageString.ToString()))
+				else if (!string.IsNullOrEmpty(sbJobDetailsIDList.ToString()))
 				{
-					CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_EXCEPTION", temporaryDebugMessageString.ToString(), LogMessageString.ToString(), null, strdict_AdditionalInfo, Welbeza.ErrorType.Error);
+					CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_EXCEPTION", sbJobDetailsIDList.ToString(), LogMessageString.ToString(), null, strdict_AdditionalInfo, Welbeza.ErrorType.Error);
 				}
 				objALError.AppendError("DAMENGINE_SECTION_COPYDIGITALASSETFAILED", this.GetType().ToString(), "CopyDigitalAssets", e, null);
 				return objALError.ErrorCollectionXML;

@@ -34,7 +34,7 @@ namespace Welbeza.CustomControls
                     alignments[1] = "center";
                     alignments[2] = "right";
 
-                    XPathExpression xpRightORder = null;
+                    XPathExpression xpAlignmentExpr = null;
                     XPathNodeIterator acNodes = null;
                     // Groups are searched left, centre, right in turn, and the search stops at the
                     // first group holding the rows-per-page action.
@@ -42,30 +42,30 @@ namespace Welbeza.CustomControls
                     {
                         if (i == 0)
                         {
-                            string s0 = null;
+                            string strLeftXPath = null;
                             // The left group is anything not RIGHT or CENTER, so a missing or
                             // unknown Alignment counts as left.
-                            s0 = "ActionControlList/ActionControl[(translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')!='RIGHT')";
-                            s0 += " and (translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')!='CENTER')";
+                            strLeftXPath = "ActionControlList/ActionControl[(translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')!='RIGHT')";
+                            strLeftXPath += " and (translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')!='CENTER')";
                             // XPath 1.0 has no lower-case function, so translate upper-cases the
                             // attribute to match TRUE; a missing Visible means visible.
-                            s0 += " and ((translate(@Visible,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + Boolean.TrueString.ToUpper() + "') or not(@Visible))]";
+                            strLeftXPath += " and ((translate(@Visible,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + Boolean.TrueString.ToUpper() + "') or not(@Visible))]";
 
-                            xpRightORder = XPathExpression.Compile(s0);
+                            xpAlignmentExpr = XPathExpression.Compile(strLeftXPath);
                         }
                         else
                         {
-                            string s1 = null;
-                            s1 = "ActionControlList/ActionControl[(translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + alignments[i].ToString().ToUpper() + "')";//uppercasing the string to make it a case-insensitive comparison.
-                            s1 += " and ((translate(@Visible,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + Boolean.TrueString.ToUpper() + "') or not(@Visible))]";
+                            string strAlignmentXPath = null;
+                            strAlignmentXPath = "ActionControlList/ActionControl[(translate(@Alignment,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + alignments[i].ToString().ToUpper() + "')";//uppercasing the string to make it a case-insensitive comparison.
+                            strAlignmentXPath += " and ((translate(@Visible,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + Boolean.TrueString.ToUpper() + "') or not(@Visible))]";
 
-                            xpRightORder = XPathExpression.Compile(s1);
+                            xpAlignmentExpr = XPathExpression.Compile(strAlignmentXPath);
                         }
 
                         // Sorting numerically on @Order makes cnt the action's position within its
                         // group, e.g. orders 5, 10, 20 give positions 0, 1, 2.
-                        xpRightORder.AddSort("@Order", XmlSortOrder.Ascending, XmlCaseOrder.None, ALCommon.GetCurrentCulture(), XmlDataType.Number);
-                        acNodes = xpABNav.Select(xpRightORder);
+                        xpAlignmentExpr.AddSort("@Order", XmlSortOrder.Ascending, XmlCaseOrder.None, ALCommon.GetCurrentCulture(), XmlDataType.Number);
+                        acNodes = xpABNav.Select(xpAlignmentExpr);
                         int cnt = 0;
                         while (acNodes.MoveNext())
                         {

@@ -2909,7 +2909,7 @@ namespace PostInstallationUpdate
             XPathDocument docNavigationPath = null;
             XPathNavigator docNavigator = null;
             XPathNavigator CurrentNode = null;
-            string tempVar = null;
+            string MediaProcessorQPath = null;
 
             try
             {
@@ -2930,16 +2930,16 @@ namespace PostInstallationUpdate
                         CurrentNode = docNavigator.SelectSingleNode("MEDIAPROCESSORS/MEDIAPROCESSOR[@SOLUTIONNAME='DAM']/APPLICATION[@TYPE='" + MediaProcessor + "']");
                         if (CurrentNode != null)
                         {
-                            tempVar = CurrentNode.SelectSingleNode("MEDIAPROCESSORQPATH").Value;
-                            if (tempVar.Contains("FormatName:DIRECT=TCP:"))
+                            MediaProcessorQPath = CurrentNode.SelectSingleNode("MEDIAPROCESSORQPATH").Value;
+                            if (MediaProcessorQPath.Contains("FormatName:DIRECT=TCP:"))
                             {
                                 MediaProcessorOnSameNetwork.Add(MediaProcessor, "TRUE");
                             }
-                            else if (tempVar.Contains("FormatName:DIRECT=OS:"))
+                            else if (MediaProcessorQPath.Contains("FormatName:DIRECT=OS:"))
                             {
                                 MediaProcessorOnSameNetwork.Add(MediaProcessor, "TRUE");
                             }
-                            else if (tempVar.Contains("FormatName:DIRECT=HTTP:"))
+                            else if (MediaProcessorQPath.Contains("FormatName:DIRECT=HTTP:"))
                             {
                                 MediaProcessorOnSameNetwork.Add(MediaProcessor, "FALSE");
                             }
