@@ -373,15 +373,15 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             FileStream fs = null;
                             StreamWriter sw = null;
                             string write = null;
-                            FileStream fs1 = null;
-                            StreamWriter sw1 = null;
-                            string write1 = null;
+                            FileStream fsOperationXML = null;
+                            StreamWriter swOperationXML = null;
+                            string writeOperationXML = null;
 
                             fs = new FileStream(strSourceFile, FileMode.Create);
                             sw = new StreamWriter(fs);
 
-                            fs1 = new FileStream(strOperationXMLFile, FileMode.Create);
-                            sw1 = new StreamWriter(fs1);
+                            fsOperationXML = new FileStream(strOperationXMLFile, FileMode.Create);
+                            swOperationXML = new StreamWriter(fsOperationXML);
 
                             string strConfiguration = null;
                             if (xpFieldsIter.Current.SelectSingleNode("Configuration") != null)
@@ -392,16 +392,16 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             // Example: ObjectTypeName "CUSTOMER" gives
                             // <SEARCHOUTPUTXML><CUSTOMERCOLLECTION/></SEARCHOUTPUTXML>.
                             write = "<SEARCHOUTPUTXML><" + ObjectTypeName + "COLLECTION/></SEARCHOUTPUTXML>";
-                            write1 = "<OPERATION></OPERATION>";
+                            writeOperationXML = "<OPERATION></OPERATION>";
                             
 
                             sw.Write(write);
                             sw.Close();
                             fs.Close();
 
-                            sw1.Write(write1);
-                            sw1.Close();
-                            fs1.Close();
+                            swOperationXML.Write(writeOperationXML);
+                            swOperationXML.Close();
+                            fsOperationXML.Close();
                         }
                     }
                 }

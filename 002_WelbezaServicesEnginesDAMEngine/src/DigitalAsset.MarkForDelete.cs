@@ -36,7 +36,6 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlDocument deleteDigitalAssetRelationXmlDoc = null;
             XmlNode filterValueNode = null;
             XmlNode markedforDeleteNode = null;
-            XmlNode markedroundNode = null;
             XmlNode markedAsDeletedNode = null;
             StringBuilder digitalAssetIDListSB = null;            
             XPathDocument DigitalAssetIDListXPathDoc = null;

@@ -32,7 +32,6 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNodeList XMLNodeList_SectionDigitalAsset = null;
             XmlDocument XMLDoc_InputEntity = null;
             XmlNode XmlNode_Entity = null;
-            XmlNode XmlNode_Parent = null;
             XmlNode XmlNode_MarkedAsDeleted = null;
             StringBuilder SBXml_InputAssetIds = null;
 

@@ -246,7 +246,6 @@ namespace Welbeza.Services.Engines.DAMEngine
             DigitalAsset DigitalAssetObj = null;
             XmlDocument Doc = null;
             TMEngine objTMEngineLib = null;
-            XmlDocument ckhl_interim = null;
             Collection CollectionObj = null;
             string sourceCollectionID = null;
             string sourcesectionpath = null;
@@ -268,7 +267,6 @@ namespace Welbeza.Services.Engines.DAMEngine
                 strdict_AdditionalInfo = new StringDictionary();
                 CollectionObj = new Collection(UserID, Language, TenantName);
                 DigitalAssetObj = new DigitalAsset(UserID, Language, TenantName);
-                ckhl_interim = new XmlDocument();
                 objTMEngineLib = new TMEngine(UserID, Language, TenantName);
                 objCatalogerLib = new Cataloger(UserID, Language, TenantName);
                 sbQuery = new StringBuilder(1000);

@@ -75,7 +75,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             int IntVal = 0;
             string NTFSFileName = "";
             string SectionPath = Section_Path;
-            bool IsJobNameLessThan500;
+            bool IsJobNameWithinLimit;
             StringBuilder sbFolderHierarchy;
             try
             {
@@ -113,8 +113,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     InstallationDir = ALSolutionCommon.GetInstallationDir();
 
                     JobNamePath.AppendFormat("{0}\\{1}\\{2}\\{3}", ALSolutionCommon.GetTempPath(SessionID), UserID, TempJobFolderName, JobName);
-                    IsJobNameLessThan500 = GetJobNameifLengthyFileName(OriginalFileName, JobName, JobNamePath, DateTimeVal, OriginalFileWithExt);
-                    if (!IsJobNameLessThan500)
+                    IsJobNameWithinLimit = GetJobNameifLengthyFileName(OriginalFileName, JobName, JobNamePath, DateTimeVal, OriginalFileWithExt);
+                    if (!IsJobNameWithinLimit)
                     {
                         ErrorXML = "<ERRORCOLLECTION>\r\n                                        <ERROR>\r\n                                            <ERRORCODE>CheckIn_LongFilePath</ERRORCODE>\r\n                                        </ERROR>\r\n                                    </ERRORCOLLECTION>";
                         return ErrorXML;
@@ -1449,7 +1449,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
         private bool GetJobNameifLengthyFileName(string m_ItemName, StringBuilder JobName, StringBuilder JobNamePath, string str_Dttime, string OriginalFileName)
         {
             int Subitemcount = 0;
-            bool IsJobNameLessThan500 = true;
+            bool IsJobNameWithinLimit = true;
             string strTempPath;
             InfrastructureFacadeClass ObjInfra; ;
             string ServerName = null;
@@ -1476,10 +1476,10 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 strTempPath = String.Format(@"{0}\{1}\{2}\{3}\Originals\", ALSolutionCommon.GetTempPath(SessionID), UserID, TempJobFolderName, JobName);
                 if ((strTempPath.Length + OriginalFileName.Length) >= MAX_ALLOWED_CHAR_FOR_CATALOGJOB_FILE)
                 {
-                    IsJobNameLessThan500 = false;
+                    IsJobNameWithinLimit = false;
                 }
             }
-            if (IsJobNameLessThan500)
+            if (IsJobNameWithinLimit)
             {
                 ObjInfra = new InfrastructureFacadeClass(SessionID, UserID, TenantName, CurrentLanguage);
                 ErrorXML = ObjInfra.GetTenantSetting("CATALOGER/MOUNTPOINT", ref ServerName);
@@ -1500,12 +1500,12 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                         strTempPath = String.Format(@"{0}\{1}\{2}\Originals\", strMountPoint, UserName, JobName);
                         if ((strTempPath.Length + OriginalFileName.Length) >= MAX_ALLOWED_CHAR_FOR_CATALOGJOB_FILE)
                         {
-                            IsJobNameLessThan500 = false;
+                            IsJobNameWithinLimit = false;
                         }
                     }
                 }
             }
-            return IsJobNameLessThan500;
+            return IsJobNameWithinLimit;
         }
 
         #region "Structures"
