@@ -64,8 +64,7 @@ namespace Welbeza
         public void AddFilter(string FieldName, string Operator, string Value, bool IsCaseSensitive, string Path)
         {
             string[] arr_Path = Path.Split('.');
-            string str_Filter = FilterXml(FieldName, Operator, Value, IsCaseSensitive, null);
-            NodeAt(Path, true).Filters.Append(str_Filter);
+            NodeAt(Path, true).Filters.Append(FilterXml(FieldName, Operator, Value, IsCaseSensitive, null));
             if (arr_Path.Length == 2)
             {
                 obj_Root.Filters.Append(FilterXml(FieldName, Operator, Value, IsCaseSensitive, arr_Path[1]));
@@ -191,8 +190,7 @@ namespace Welbeza
         /// <summary>Runs the search; null and the &lt;TARGETCOLLECTION&gt; result, or error XML.</summary>
         public string DoSearch(ref string SearchResultXml)
         {
-            OMInterface obj_OMInterface = new OMInterface(ulng_UserID, str_Language, str_TenantName);
-            return obj_OMInterface.GetHierarchialData(SearchXml, ref SearchResultXml);
+            return new OMInterface(ulng_UserID, str_Language, str_TenantName).GetHierarchialData(SearchXml, ref SearchResultXml);
         }
         #endregion
     }

@@ -18,8 +18,6 @@ namespace MigrationCommonWS
     public static class MigrationCommon
     {
         #region Constants
-        /// <summary>The product's registry key under HKEY_LOCAL_MACHINE.</summary>
-        private const string REGISTRY_KEY = ALCommon.REGISTRY_KEY;
         /// <summary>Registry value holding the shared base path of a load balanced install; absent means the install root.</summary>
         private const string BASE_PATH_VALUE = "BasePath";
         /// <summary>The migration configuration, relative to the install root.</summary>
@@ -55,7 +53,7 @@ namespace MigrationCommonWS
             ReadWelbezaRegistry(str_ValueName, ref str_Value);
             if (string.IsNullOrEmpty(str_Value))
             {
-                throw new InvalidOperationException("The registry value HKLM\\" + REGISTRY_KEY + "\\" + str_ValueName + " is not set.");
+                throw new InvalidOperationException("The registry value HKLM\\" + ALCommon.REGISTRY_KEY + "\\" + str_ValueName + " is not set.");
             }
             return str_Value;
         }
@@ -139,7 +137,7 @@ namespace MigrationCommonWS
         {
             try
             {
-                string str_Read = ALCommon.ReadRegistryValue(REGISTRY_KEY, str_ValueName);
+                string str_Read = ALCommon.ReadRegistryValue(ALCommon.REGISTRY_KEY, str_ValueName);
                 if (str_Read != null)
                 {
                     str_Value = str_Read;
@@ -154,7 +152,7 @@ namespace MigrationCommonWS
         /// <summary>Writes a string value under HKLM\SOFTWARE\WELBEZA; a null value is written empty.</summary>
         public static void CreateRegistryKey(string str_ValueName, string str_Value)
         {
-            using (RegistryKey obj_Key = Registry.LocalMachine.CreateSubKey(REGISTRY_KEY))
+            using (RegistryKey obj_Key = Registry.LocalMachine.CreateSubKey(ALCommon.REGISTRY_KEY))
             {
                 obj_Key.SetValue(str_ValueName, str_Value ?? "");
             }
@@ -164,7 +162,7 @@ namespace MigrationCommonWS
         public static Hashtable GetComponentsInstalled()
         {
             Hashtable ht_Components = new Hashtable();
-            using (RegistryKey obj_Key = Registry.LocalMachine.OpenSubKey(REGISTRY_KEY))
+            using (RegistryKey obj_Key = Registry.LocalMachine.OpenSubKey(ALCommon.REGISTRY_KEY))
             {
                 if (obj_Key != null)
                 {

@@ -24,8 +24,7 @@ namespace Welbeza
                     byte[] arr_Bytes = new byte[obj_File.Length];
                     obj_File.Read(arr_Bytes, 0, arr_Bytes.Length);
                     string str_Last = Encoding.ASCII.GetString(arr_Bytes).Trim();
-                    ulong ulng_Last = str_Last.Length == 0 ? FIRST_ID - 1 : Convert.ToUInt64(str_Last);
-                    ID = ulng_Last + 1;
+                    ID = (str_Last.Length == 0 ? FIRST_ID - 1 : Convert.ToUInt64(str_Last)) + 1;
                     byte[] arr_New = Encoding.ASCII.GetBytes(ID.ToString());
                     obj_File.SetLength(0);
                     obj_File.Write(arr_New, 0, arr_New.Length);

@@ -126,32 +126,32 @@ namespace Welbeza.Stubs.SqlServer
         {
             byte[][] arr_Options = { new byte[] { 11, 0, 0, 0, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0, 0, 0, 0 }, new byte[] { 0 } };
             int int_Offset = arr_Options.Length * 5 + 1;
-            BinaryWriter obj_W = new BinaryWriter(obj_Reply);
+            BinaryWriter obj_Writer = new BinaryWriter(obj_Reply);
             for (int i = 0; i < arr_Options.Length; i++)
             {
-                obj_W.Write((byte)i);
-                obj_W.Write((byte)(int_Offset >> 8)); obj_W.Write((byte)int_Offset);
-                obj_W.Write((byte)0); obj_W.Write((byte)arr_Options[i].Length);
+                obj_Writer.Write((byte)i);
+                obj_Writer.Write((byte)(int_Offset >> 8)); obj_Writer.Write((byte)int_Offset);
+                obj_Writer.Write((byte)0); obj_Writer.Write((byte)arr_Options[i].Length);
                 int_Offset += arr_Options[i].Length;
             }
-            obj_W.Write((byte)0xFF);
-            foreach (byte[] arr_Option in arr_Options) obj_W.Write(arr_Option);
+            obj_Writer.Write((byte)0xFF);
+            foreach (byte[] arr_Option in arr_Options) obj_Writer.Write(arr_Option);
         }
 
         /// <summary>LOGIN7 reply: collation and packet size changes, LOGINACK for TDS 7.4, DONE.</summary>
         private static void WriteLoginAck(MemoryStream obj_Reply)
         {
-            BinaryWriter obj_W = new BinaryWriter(obj_Reply);
-            obj_W.Write(TOK_ENVCHANGE); obj_W.Write((ushort)(3 + arr_Collation.Length));
-            obj_W.Write((byte)7); obj_W.Write((byte)arr_Collation.Length); obj_W.Write(arr_Collation); obj_W.Write((byte)0);
+            BinaryWriter obj_Writer = new BinaryWriter(obj_Reply);
+            obj_Writer.Write(TOK_ENVCHANGE); obj_Writer.Write((ushort)(3 + arr_Collation.Length));
+            obj_Writer.Write((byte)7); obj_Writer.Write((byte)arr_Collation.Length); obj_Writer.Write(arr_Collation); obj_Writer.Write((byte)0);
             byte[] arr_Size = Encoding.Unicode.GetBytes(PACKET_SIZE.ToString());
-            obj_W.Write(TOK_ENVCHANGE); obj_W.Write((ushort)(3 + 2 * arr_Size.Length));
-            obj_W.Write((byte)4); WriteBVarChar(obj_W, PACKET_SIZE.ToString()); WriteBVarChar(obj_W, PACKET_SIZE.ToString());
+            obj_Writer.Write(TOK_ENVCHANGE); obj_Writer.Write((ushort)(3 + 2 * arr_Size.Length));
+            obj_Writer.Write((byte)4); WriteBVarChar(obj_Writer, PACKET_SIZE.ToString()); WriteBVarChar(obj_Writer, PACKET_SIZE.ToString());
             byte[] arr_Name = Encoding.Unicode.GetBytes("SQLite");
-            obj_W.Write(TOK_LOGINACK); obj_W.Write((ushort)(1 + 4 + 1 + arr_Name.Length + 4));
-            obj_W.Write((byte)1); obj_W.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-            WriteBVarChar(obj_W, "SQLite"); obj_W.Write(new byte[] { 11, 0, 0, 0 });
-            WriteDone(obj_W, TOK_DONE, 0, 0);
+            obj_Writer.Write(TOK_LOGINACK); obj_Writer.Write((ushort)(1 + 4 + 1 + arr_Name.Length + 4));
+            obj_Writer.Write((byte)1); obj_Writer.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
+            WriteBVarChar(obj_Writer, "SQLite"); obj_Writer.Write(new byte[] { 11, 0, 0, 0 });
+            WriteDone(obj_Writer, TOK_DONE, 0, 0);
         }
         #endregion
 
@@ -167,17 +167,17 @@ namespace Welbeza.Stubs.SqlServer
         /// <summary>An sp_executesql RPC: statement, parameter declarations, then the parameter values.</summary>
         private static void RunRpc(byte[] arr_Message, MemoryStream obj_Reply)
         {
-            BinaryReader obj_R = new BinaryReader(new MemoryStream(arr_Message), Encoding.Unicode);
-            obj_R.BaseStream.Position = obj_R.ReadInt32();
-            ushort int_NameLength = obj_R.ReadUInt16();
-            if (int_NameLength == 0xFFFF) obj_R.ReadUInt16(); else obj_R.ReadBytes(2 * int_NameLength);
-            obj_R.ReadUInt16();
+            BinaryReader obj_MessageReader = new BinaryReader(new MemoryStream(arr_Message), Encoding.Unicode);
+            obj_MessageReader.BaseStream.Position = obj_MessageReader.ReadInt32();
+            ushort int_NameLength = obj_MessageReader.ReadUInt16();
+            if (int_NameLength == 0xFFFF) obj_MessageReader.ReadUInt16(); else obj_MessageReader.ReadBytes(2 * int_NameLength);
+            obj_MessageReader.ReadUInt16();
             List<KeyValuePair<string, object>> lst_Params = new List<KeyValuePair<string, object>>();
-            while (obj_R.BaseStream.Position < obj_R.BaseStream.Length)
+            while (obj_MessageReader.BaseStream.Position < obj_MessageReader.BaseStream.Length)
             {
-                string str_Name = Encoding.Unicode.GetString(obj_R.ReadBytes(2 * obj_R.ReadByte()));
-                obj_R.ReadByte();
-                lst_Params.Add(new KeyValuePair<string, object>(str_Name, ReadValue(obj_R)));
+                string str_Name = Encoding.Unicode.GetString(obj_MessageReader.ReadBytes(2 * obj_MessageReader.ReadByte()));
+                obj_MessageReader.ReadByte();
+                lst_Params.Add(new KeyValuePair<string, object>(str_Name, ReadValue(obj_MessageReader)));
             }
             string str_Sql = (string)lst_Params[0].Value;
             lst_Params.RemoveRange(0, Math.Min(2, lst_Params.Count));
@@ -185,44 +185,44 @@ namespace Welbeza.Stubs.SqlServer
         }
 
         /// <summary>Reads a TYPE_INFO and its value, for the types SqlClient sends here.</summary>
-        private static object ReadValue(BinaryReader obj_R)
+        private static object ReadValue(BinaryReader obj_MessageReader)
         {
-            byte byt_Type = obj_R.ReadByte();
+            byte byt_Type = obj_MessageReader.ReadByte();
             switch (byt_Type)
             {
                 case 0x26: // INTN
                 case 0x68: // BITN
                 {
-                    obj_R.ReadByte();
-                    int int_Len = obj_R.ReadByte();
+                    obj_MessageReader.ReadByte();
+                    int int_Len = obj_MessageReader.ReadByte();
                     if (int_Len == 0) return DBNull.Value;
                     byte[] arr_Value = new byte[8];
-                    Array.Copy(obj_R.ReadBytes(int_Len), arr_Value, int_Len);
+                    Array.Copy(obj_MessageReader.ReadBytes(int_Len), arr_Value, int_Len);
                     long lng_Value = BitConverter.ToInt64(arr_Value, 0);
                     if (int_Len < 8 && (arr_Value[int_Len - 1] & 0x80) != 0 && byt_Type == 0x26) lng_Value -= 1L << (8 * int_Len);
                     return lng_Value;
                 }
                 case 0x6D: // FLTN
                 {
-                    obj_R.ReadByte();
-                    int int_Len = obj_R.ReadByte();
+                    obj_MessageReader.ReadByte();
+                    int int_Len = obj_MessageReader.ReadByte();
                     if (int_Len == 0) return DBNull.Value;
-                    return int_Len == 4 ? (double)obj_R.ReadSingle() : obj_R.ReadDouble();
+                    return int_Len == 4 ? obj_MessageReader.ReadSingle() : obj_MessageReader.ReadDouble();
                 }
                 case 0xE7: // NVARCHAR
                 {
-                    ushort int_Max = obj_R.ReadUInt16();
-                    obj_R.ReadBytes(5);
-                    if (int_Max == 0xFFFF) return ReadPlp(obj_R);
-                    ushort int_Len = obj_R.ReadUInt16();
-                    return int_Len == 0xFFFF ? (object)DBNull.Value : Encoding.Unicode.GetString(obj_R.ReadBytes(int_Len));
+                    ushort int_Max = obj_MessageReader.ReadUInt16();
+                    obj_MessageReader.ReadBytes(5);
+                    if (int_Max == 0xFFFF) return ReadPlp(obj_MessageReader);
+                    ushort int_Len = obj_MessageReader.ReadUInt16();
+                    return int_Len == 0xFFFF ? (object)DBNull.Value : Encoding.Unicode.GetString(obj_MessageReader.ReadBytes(int_Len));
                 }
                 case 0x63: // NTEXT
                 {
-                    obj_R.ReadInt32();
-                    obj_R.ReadBytes(5);
-                    int int_Len = obj_R.ReadInt32();
-                    return int_Len < 0 ? (object)DBNull.Value : Encoding.Unicode.GetString(obj_R.ReadBytes(int_Len));
+                    obj_MessageReader.ReadInt32();
+                    obj_MessageReader.ReadBytes(5);
+                    int int_Len = obj_MessageReader.ReadInt32();
+                    return int_Len < 0 ? (object)DBNull.Value : Encoding.Unicode.GetString(obj_MessageReader.ReadBytes(int_Len));
                 }
                 default:
                     throw new NotSupportedException("TDS parameter type 0x" + byt_Type.ToString("X2") + " is not handled by this stand-in.");
@@ -230,19 +230,19 @@ namespace Welbeza.Stubs.SqlServer
         }
 
         /// <summary>A partially length-prefixed value (nvarchar(max)).</summary>
-        private static object ReadPlp(BinaryReader obj_R)
+        private static object ReadPlp(BinaryReader obj_MessageReader)
         {
-            if (obj_R.ReadUInt64() == ulong.MaxValue) return DBNull.Value;
+            if (obj_MessageReader.ReadUInt64() == ulong.MaxValue) return DBNull.Value;
             MemoryStream obj_Value = new MemoryStream();
             int int_Chunk;
-            while ((int_Chunk = obj_R.ReadInt32()) > 0) obj_Value.Write(obj_R.ReadBytes(int_Chunk), 0, int_Chunk);
+            while ((int_Chunk = obj_MessageReader.ReadInt32()) > 0) obj_Value.Write(obj_MessageReader.ReadBytes(int_Chunk), 0, int_Chunk);
             return Encoding.Unicode.GetString(obj_Value.ToArray());
         }
         #endregion
 
         #region Execution
         /// <summary>Runs the statements on SQLite and writes their result sets, or an ERROR token.</summary>
-        private static void Execute(string str_Sql, List<KeyValuePair<string, object>> lst_Params, BinaryWriter obj_W, bool bln_Rpc)
+        private static void Execute(string str_Sql, List<KeyValuePair<string, object>> lst_Params, BinaryWriter obj_Writer, bool bln_Rpc)
         {
             byte byt_Done = bln_Rpc ? TOK_DONEINPROC : TOK_DONE;
             lock (obj_Lock)
@@ -259,103 +259,103 @@ namespace Welbeza.Stubs.SqlServer
                         {
                             do
                             {
-                                if (obj_Reader.FieldCount > 0) WriteResultSet(obj_Reader, obj_W, byt_Done);
+                                if (obj_Reader.FieldCount > 0) WriteResultSet(obj_Reader, obj_Writer, byt_Done);
                             } while (obj_Reader.NextResult());
                             int int_Affected = obj_Reader.RecordsAffected;
                             if (bln_Rpc)
                             {
-                                WriteDone(obj_W, TOK_DONEINPROC, (ushort)(DONE_MORE | (int_Affected >= 0 ? DONE_COUNT : 0)), Math.Max(int_Affected, 0));
-                                obj_W.Write(TOK_RETURNSTATUS); obj_W.Write(0);
-                                WriteDone(obj_W, TOK_DONEPROC, 0, 0);
+                                WriteDone(obj_Writer, TOK_DONEINPROC, (ushort)(DONE_MORE | (int_Affected >= 0 ? DONE_COUNT : 0)), Math.Max(int_Affected, 0));
+                                obj_Writer.Write(TOK_RETURNSTATUS); obj_Writer.Write(0);
+                                WriteDone(obj_Writer, TOK_DONEPROC, 0, 0);
                             }
                             else
                             {
-                                WriteDone(obj_W, TOK_DONE, (ushort)(int_Affected >= 0 ? DONE_COUNT : 0), Math.Max(int_Affected, 0));
+                                WriteDone(obj_Writer, TOK_DONE, (ushort)(int_Affected >= 0 ? DONE_COUNT : 0), Math.Max(int_Affected, 0));
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    obj_W.BaseStream.SetLength(0);
-                    WriteError(obj_W, ex.Message);
-                    WriteDone(obj_W, bln_Rpc ? TOK_DONEPROC : TOK_DONE, DONE_ERROR, 0);
+                    obj_Writer.BaseStream.SetLength(0);
+                    WriteError(obj_Writer, ex.Message);
+                    WriteDone(obj_Writer, bln_Rpc ? TOK_DONEPROC : TOK_DONE, DONE_ERROR, 0);
                 }
             }
         }
 
         /// <summary>COLMETADATA, one ROW per row, and a counted DONE. Integers go as bigint, reals as float, the rest as nvarchar.</summary>
-        private static void WriteResultSet(SqliteDataReader obj_Reader, BinaryWriter obj_W, byte byt_Done)
+        private static void WriteResultSet(SqliteDataReader obj_Reader, BinaryWriter obj_Writer, byte byt_Done)
         {
             int int_Count = obj_Reader.FieldCount;
             char[] arr_Kind = new char[int_Count];
-            obj_W.Write(TOK_COLMETADATA); obj_W.Write((ushort)int_Count);
+            obj_Writer.Write(TOK_COLMETADATA); obj_Writer.Write((ushort)int_Count);
             for (int i = 0; i < int_Count; i++)
             {
                 Type obj_Type = obj_Reader.GetFieldType(i);
                 arr_Kind[i] = obj_Type == typeof(long) || obj_Type == typeof(int) || obj_Type == typeof(short) || obj_Type == typeof(byte) || obj_Type == typeof(bool) ? 'I'
                     : obj_Type == typeof(double) || obj_Type == typeof(float) || obj_Type == typeof(decimal) ? 'F' : 'S';
-                obj_W.Write(0); obj_W.Write((ushort)0x0009);
-                if (arr_Kind[i] == 'I') { obj_W.Write((byte)0x26); obj_W.Write((byte)8); }
-                else if (arr_Kind[i] == 'F') { obj_W.Write((byte)0x6D); obj_W.Write((byte)8); }
-                else { obj_W.Write((byte)0xE7); obj_W.Write((ushort)8000); obj_W.Write(arr_Collation); }
-                WriteBVarChar(obj_W, obj_Reader.GetName(i));
+                obj_Writer.Write(0); obj_Writer.Write((ushort)0x0009);
+                if (arr_Kind[i] == 'I') { obj_Writer.Write((byte)0x26); obj_Writer.Write((byte)8); }
+                else if (arr_Kind[i] == 'F') { obj_Writer.Write((byte)0x6D); obj_Writer.Write((byte)8); }
+                else { obj_Writer.Write((byte)0xE7); obj_Writer.Write((ushort)8000); obj_Writer.Write(arr_Collation); }
+                WriteBVarChar(obj_Writer, obj_Reader.GetName(i));
             }
             long lng_Rows = 0;
             while (obj_Reader.Read())
             {
-                obj_W.Write(TOK_ROW);
+                obj_Writer.Write(TOK_ROW);
                 for (int i = 0; i < int_Count; i++)
                 {
                     object obj_Value = obj_Reader.GetValue(i);
                     bool bln_Null = obj_Value == null || obj_Value is DBNull;
                     if (arr_Kind[i] == 'I')
                     {
-                        obj_W.Write((byte)(bln_Null ? 0 : 8));
-                        if (!bln_Null) obj_W.Write(Convert.ToInt64(obj_Value));
+                        obj_Writer.Write((byte)(bln_Null ? 0 : 8));
+                        if (!bln_Null) obj_Writer.Write(Convert.ToInt64(obj_Value));
                     }
                     else if (arr_Kind[i] == 'F')
                     {
-                        obj_W.Write((byte)(bln_Null ? 0 : 8));
-                        if (!bln_Null) obj_W.Write(Convert.ToDouble(obj_Value));
+                        obj_Writer.Write((byte)(bln_Null ? 0 : 8));
+                        if (!bln_Null) obj_Writer.Write(Convert.ToDouble(obj_Value));
                     }
                     else if (bln_Null)
                     {
-                        obj_W.Write((ushort)0xFFFF);
+                        obj_Writer.Write((ushort)0xFFFF);
                     }
                     else
                     {
                         byte[] arr_Text = Encoding.Unicode.GetBytes(Convert.ToString(obj_Value));
-                        obj_W.Write((ushort)arr_Text.Length); obj_W.Write(arr_Text);
+                        obj_Writer.Write((ushort)arr_Text.Length); obj_Writer.Write(arr_Text);
                     }
                 }
                 lng_Rows++;
             }
-            WriteDone(obj_W, byt_Done, DONE_MORE | DONE_COUNT, lng_Rows, 0xC1);
+            WriteDone(obj_Writer, byt_Done, DONE_MORE | DONE_COUNT, lng_Rows, 0xC1);
         }
         #endregion
 
         #region Tokens
         /// <summary>A DONE, DONEINPROC or DONEPROC token; a counted one after a result set names SELECT (0xC1).</summary>
-        private static void WriteDone(BinaryWriter obj_W, byte byt_Token, ushort int_Status, long lng_Rows, ushort int_Command = 0)
+        private static void WriteDone(BinaryWriter obj_Writer, byte byt_Token, ushort int_Status, long lng_Rows, ushort int_Command = 0)
         {
-            obj_W.Write(byt_Token); obj_W.Write(int_Status); obj_W.Write(int_Command); obj_W.Write(lng_Rows);
+            obj_Writer.Write(byt_Token); obj_Writer.Write(int_Status); obj_Writer.Write(int_Command); obj_Writer.Write(lng_Rows);
         }
 
-        private static void WriteError(BinaryWriter obj_W, string str_Message)
+        private static void WriteError(BinaryWriter obj_Writer, string str_Message)
         {
             byte[] arr_Text = Encoding.Unicode.GetBytes(str_Message);
             byte[] arr_Server = Encoding.Unicode.GetBytes("SQLite");
-            obj_W.Write(TOK_ERROR);
-            obj_W.Write((ushort)(4 + 1 + 1 + 2 + arr_Text.Length + 1 + arr_Server.Length + 1 + 4));
-            obj_W.Write(50000); obj_W.Write((byte)1); obj_W.Write((byte)16);
-            obj_W.Write((ushort)str_Message.Length); obj_W.Write(arr_Text);
-            WriteBVarChar(obj_W, "SQLite"); obj_W.Write((byte)0); obj_W.Write(1);
+            obj_Writer.Write(TOK_ERROR);
+            obj_Writer.Write((ushort)(4 + 1 + 1 + 2 + arr_Text.Length + 1 + arr_Server.Length + 1 + 4));
+            obj_Writer.Write(50000); obj_Writer.Write((byte)1); obj_Writer.Write((byte)16);
+            obj_Writer.Write((ushort)str_Message.Length); obj_Writer.Write(arr_Text);
+            WriteBVarChar(obj_Writer, "SQLite"); obj_Writer.Write((byte)0); obj_Writer.Write(1);
         }
 
-        private static void WriteBVarChar(BinaryWriter obj_W, string str_Value)
+        private static void WriteBVarChar(BinaryWriter obj_Writer, string str_Value)
         {
-            obj_W.Write((byte)str_Value.Length); obj_W.Write(Encoding.Unicode.GetBytes(str_Value));
+            obj_Writer.Write((byte)str_Value.Length); obj_Writer.Write(Encoding.Unicode.GetBytes(str_Value));
         }
         #endregion
     }

@@ -68,8 +68,7 @@ namespace Welbeza
             Type obj_Type = Type.GetType(SECTION_ENGINE, true);
             object obj_Section = Activator.CreateInstance(obj_Type, ulng_UserID, str_Language, str_Tenant);
             MethodInfo obj_Method = obj_Type.GetMethod(OMInterface.Text(xn_Input, "JOBTYPE").ToUpper() == "MOVE" ? "Move" : "Copy", new Type[] { typeof(string).MakeByRefType() });
-            object[] arr_Args = new object[] { xn_Job.OuterXml };
-            obj_Method.Invoke(obj_Section, arr_Args);
+            obj_Method.Invoke(obj_Section, new object[] { xn_Job.OuterXml });
             return null;
         }
 
