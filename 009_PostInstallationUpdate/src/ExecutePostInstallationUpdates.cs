@@ -1915,6 +1915,7 @@ namespace PostInstallationUpdate
             {
                 sWebServiceVirtualIP = MigrationCommonWS.MigrationCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/WebServices");
             }
+            sAspNetStateServiceIP = sWebServiceVirtualIP;
 
             sSolutionVirtualIP = MigrationCommonWS.MigrationCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/SolutionVirtualIP");
             sCommunicationProtocol = MigrationCommonWS.MigrationCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/CommunicationProtocol");
@@ -1948,9 +1949,8 @@ namespace PostInstallationUpdate
                         ConfigFileText = ConfigFileText.Replace("$SHAREDRIVEROOT$", sShareRootSolutions);
                         ConfigFileText = ConfigFileText.Replace("$AL$MEDIASERVERIP$AL$", sMediaServer);
 
-                        // sAspNetStateServiceIP is never assigned, so on a load-balanced setup the
-                        // token is replaced with null, which Replace treats as empty. A non-shared
-                        // setup uses 127.0.0.1.
+                        // With a shared root, ASP.NET state is served from the web-service
+                        // machine; a non-shared setup uses 127.0.0.1.
                         if (!string.IsNullOrEmpty(sShareRootSolutions))
                         {
                             ConfigFileText = ConfigFileText.Replace("$ASPNETSTATESERVICEIP$", sAspNetStateServiceIP);

@@ -160,6 +160,17 @@ namespace Welbeza.Tests.PostInstall
             Assert.Contains("$AL$DEFAULTPATH$AL$", Read("ALServices/Web.Config"));
         }
 
+        [Fact]
+        public void Update_OnSolutionsMachineWithSharedDrive_PointsSessionStateAtTheWebServices()
+        {
+            string str_Migration = str_Install + "MigrationBinaries/MigrationConfiguration.xml";
+            File.WriteAllText(str_Migration, File.ReadAllText(str_Migration).Replace("</DeploymentDetails>", "<SharedDriveRoot_Solutions>" + Path.Combine(str_Root, "share") + "/</SharedDriveRoot_Solutions></DeploymentDetails>"));
+
+            Assert.Equal(0, Run(Registry("6", "0_R13", "7", "SolutionsInstalled")));
+
+            Assert.Contains("tcpip=127.0.0.12:42424", Read("ClientTemplate/Web.Config"));
+        }
+
         #region Helpers
         /// <summary>The registry of a machine with the given version and the named flags set to "1", the other components "0".</summary>
         private Dictionary<string, string> Registry(string str_Major, string str_Minor, string str_Update, params string[] arr_Set)
