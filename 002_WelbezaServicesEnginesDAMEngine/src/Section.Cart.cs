@@ -229,31 +229,15 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 //Create the filter for the section search
 
-                if (string.IsNullOrEmpty(SectionPath))
-                {
-                    // With no source path, the search reads the target section itself by its ID.
-                    // SectionID is a ulong, so it can be placed in the XML without escaping.
-                    RelationPath = @"  <FILTER>
-                                        <FILTERID>1</FILTERID>
-                                        <EXPRESSION>SECTIONID</EXPRESSION>
-                                        <OPERATOR>EQUALTO</OPERATOR>
-                                        <EXPRESSIONVALUE>" + SectionID + @"</EXPRESSIONVALUE>
-                                        <ISCASESENSITIVE>False</ISCASESENSITIVE>
-                                    </FILTER>";
-                }
-                else
-                {
-                    // With a source path, every section whose PATH starts with that path plus a
-                    // separator is matched. The path is XML-escaped because it is user text
-                    // embedded in markup.
-                    RelationPath = @"  <FILTER>
-                                        <FILTERID>1</FILTERID>
-                                        <EXPRESSION>PATH</EXPRESSION>
-                                        <OPERATOR>STARTSWITH</OPERATOR>
-                                        <EXPRESSIONVALUE>" + System.Security.SecurityElement.Escape(SectionPath) + @"\</EXPRESSIONVALUE>
-                                        <ISCASESENSITIVE>False</ISCASESENSITIVE>
-                                    </FILTER>";
-                }
+                // The search reads the target section itself by its ID, whatever the source path.
+                // SectionID is a ulong, so it can be placed in the XML without escaping.
+                RelationPath = @"  <FILTER>
+                                    <FILTERID>1</FILTERID>
+                                    <EXPRESSION>SECTIONID</EXPRESSION>
+                                    <OPERATOR>EQUALTO</OPERATOR>
+                                    <EXPRESSIONVALUE>" + SectionID + @"</EXPRESSIONVALUE>
+                                    <ISCASESENSITIVE>False</ISCASESENSITIVE>
+                                </FILTER>";
 
                 // The search returns SECTIONID and PATH together with the security policy ID and
                 // owner USERID of each section, which the permission check below needs.
@@ -306,14 +290,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // Check the permission on Target Section
 
                 TargetSecInfoXmlDoc = new XmlDocument();
-                // Only the first SECTION is used. When a path filter matches several sections, the
-                // first match in the output becomes the effective target.
+                // The filter is on SECTIONID, so at most one SECTION comes back.
                 TargetSecInfoXmlDoc.LoadXml(OutputXML);
                 XmlNode TargetSecNode = TargetSecInfoXmlDoc.SelectSingleNode("SECTIONCOLLECTION/SECTION");
                 if (TargetSecNode != null)
                 {
-                    // SectionID is overwritten with the ID read back from the search. In the path
-                    // case this replaces the caller's target with the first matched section.
+                    // SectionID is set again to the ID read back from the search, the same target.
                     SectionID = UInt64.Parse(TargetSecInfoXmlDoc.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTIONID").InnerText);
 
                     XmlNode TargetSecNodeSecPolicy = TargetSecNode.SelectSingleNode("SECTION_SECURITYPOLICY/SECURITYPOLICY/SECURITYPOLICYID");
@@ -338,8 +320,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                         if (TargetSecNodeSecPolicy != null)
                         {
-                            // The target must grant DW_CREATE_PERMISSION to its owner under its
-                            // policy details before anything is copied into it.
+                            // The caller must hold DW_CREATE_PERMISSION on the target under its
+                            // policy details (the owner ID tells whether the owner's right
+                            // applies) before anything is copied into it.
                             if (!this.IsAccessAllowed(TargetSecNodeOwner.InnerText,
                             TempNav.SelectSingleNode("SECURITYPOLICYCOLLECTION/SECURITYPOLICY/POLICYDETAILS").InnerXml, "DW_CREATE_PERMISSION"))
                             {

@@ -233,6 +233,22 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void CopyFromASourcePathChecksTheCreateRightOnTheTarget()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Tree(obj_Install);
+                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
+                string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
+                string str_Out = obj_Install.RunAs("104", InfraInstall.DAM, "Section", "Copy", str_Shared, "My Files\\Design",
+                    "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Logos + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>");
+                Assert.Contains("DAMENGINE_SECTION_ACCESSDENIED", InfraInstall.Value(str_Out, "RETURN"));
+                Assert.Null(Find(obj_Install, "My Files\\Shared\\Logos"));
+            }
+        }
+
+        [Fact]
         public void MoveFromCartIntoAnotherVaultRecreatesTheFoldersThereAndDropsTheSource()
         {
             using (InfraInstall obj_Install = new InfraInstall())
