@@ -730,10 +730,27 @@ namespace Welbeza.Services.Engines.DAMEngine
 							strOperationErrorXML = this.ALEngineErrorObj.ErrorCollectionXML;
 							return strOperationErrorXML;
 						}
+
+						// The COPY document is stamped as a catalog job and sent to the media
+						// processor, which runs the copy, as Copy does.
+						ulong CatalogJobID = 0;
+						Welbeza.UniqueID.Read(ref CatalogJobID);
+						XML = CreateCatalogJob(CatalogJobID, RootElement.OuterXml, JobType.COPY, null);
+						if (String.IsNullOrEmpty(XML))
+						{
+							XML = new MediaRequestRouter(base.TenantName, base.UserID.ToString(), base.SessionID.ToString(), base.Language, "DAM").SendRequestToMediaProcessor(
+								"<INPUT><USERID>" + base.UserID + "</USERID><SESSIONID>" + base.SessionID + "</SESSIONID><TENANTNAME>" + base.TenantName + "</TENANTNAME><LANGUAGE>"
+								+ base.Language + "</LANGUAGE><CATALOGJOBID>" + CatalogJobID + "</CATALOGJOBID><JOBTYPE>COPY</JOBTYPE></INPUT>", "COPY_MOVE", "1", null);
+							if (!String.IsNullOrEmpty(XML))
+							{
+								ALEngineErrorObj.AppendError("DAMENGINE_SECTION_STAMPING_MSMQREQUEST_FAILED", base.GetType().ToString(), "PasteFromCart", null, XML);
+								return this.ALEngineErrorObj.ErrorCollectionXML;
+							}
+						}
 					}
 				}
-				// A non-empty result from the cart call is returned as the method's error.
-				// Otherwise the method returns null.
+				// A non-empty result from the cart call or from recording the job is returned as
+				// the method's error. Otherwise the method returns null.
 				if (!String.IsNullOrEmpty(XML))
 				{
 					return XML;

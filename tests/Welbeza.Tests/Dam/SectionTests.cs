@@ -289,5 +289,21 @@ namespace Welbeza.Tests.Dam
                 Assert.Null(Find(obj_Install, "My Files\\Design"));
             }
         }
+
+        [Fact]
+        public void PasteFromCartOfTheCartItselfCopiesItsSections()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Tree(obj_Install);
+                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSectionsOnPath", "My Files\\Archive"), "RETURN"));
+                string str_Archive = Find(obj_Install, "My Files\\Archive").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("CreateEntityInstance", "<CART><USER_CART TYPE=\"RELATION\" PARENTID=\"TRUE\">102</USER_CART>"
+                    + "<CART_SECTIONS TYPE=\"RELATION\">" + str_Logos + "</CART_SECTIONS></CART>"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "PasteFromCart", str_Archive), "RETURN"));
+                Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Logos"));
+            }
+        }
     }
 }
