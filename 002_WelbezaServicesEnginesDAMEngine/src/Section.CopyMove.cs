@@ -35,7 +35,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         /// <returns></returns>
         private string checkTargetSectionAccessRights(ulong TargetSectionID, ref string TargetSectionPath, ref string TargetSectionVaultID)
         {
-            // Looks up the target section and checks that its owner holds create permission under
+            // Looks up the target section and checks that the caller holds create permission under
             // the section's security policy. On success it returns null and fills in the path and
             // vault ID. On any failure it returns error XML, and the outputs may be left unset.
             string strOutput_SectionDetailsXML = null;
@@ -90,8 +90,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // Check for create permission on the section
                     if (xmlNode_SecurityPolicy != null)
                     {
-                        // The permission is checked for the section owner's user ID taken from the
-                        // search result, together with the policy details markup.
+                        // The permission is checked for the caller. The section owner's user ID
+                        // from the search result tells IsAccessAllowed whether the owner's right
+                        // applies to the caller.
                         if (!IsAccessAllowed(xmlNode_UserID.InnerText, xmlNode_SecurityPolicy.SelectSingleNode("POLICYDETAILS").InnerXml, RightsManager.PermissionType.DW_CREATE_PERMISSION.ToString()))
                         {
                             objError.AppendError("DAMENGINE_SECTION_ACCESSDENIED", this.GetType().ToString(), "MoveSection", null, null);
