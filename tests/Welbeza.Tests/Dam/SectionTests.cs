@@ -233,6 +233,22 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void CopyFromASourcePathChecksTheCreateRightOnTheTarget()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Tree(obj_Install);
+                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSection", string.Format(FOLDER, "Shared", "20")), "RETURN"));
+                string str_Shared = Find(obj_Install, "My Files\\Shared").SelectSingleNode("SECTIONID").InnerText;
+                string str_Out = obj_Install.RunAs("104", InfraInstall.DAM, "Section", "Copy", str_Shared, "My Files\\Design",
+                    "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + str_Logos + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>");
+                Assert.Contains("DAMENGINE_SECTION_ACCESSDENIED", InfraInstall.Value(str_Out, "RETURN"));
+                Assert.Null(Find(obj_Install, "My Files\\Shared\\Logos"));
+            }
+        }
+
+        [Fact]
         public void MoveFromCartIntoAnotherVaultRecreatesTheFoldersThereAndDropsTheSource()
         {
             using (InfraInstall obj_Install = new InfraInstall())
@@ -271,6 +287,22 @@ namespace Welbeza.Tests.Dam
                 Assert.Equal(str_Logos, xn_Moved.SelectSingleNode("SECTIONID").InnerText);
                 Assert.Equal(str_Archive, Find(obj_Install, "My Files\\Archive\\Design").SelectSingleNode("SECTION_SUBSECTION/SECTION/SECTIONID").InnerText);
                 Assert.Null(Find(obj_Install, "My Files\\Design"));
+            }
+        }
+
+        [Fact]
+        public void PasteFromCartOfTheCartItselfCopiesItsSections()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                Tree(obj_Install);
+                string str_Logos = Find(obj_Install, "My Files\\Design\\Logos").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "CreateSectionsOnPath", "My Files\\Archive"), "RETURN"));
+                string str_Archive = Find(obj_Install, "My Files\\Archive").SelectSingleNode("SECTIONID").InnerText;
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("CreateEntityInstance", "<CART><USER_CART TYPE=\"RELATION\" PARENTID=\"TRUE\">102</USER_CART>"
+                    + "<CART_SECTIONS TYPE=\"RELATION\">" + str_Logos + "</CART_SECTIONS></CART>"), "RETURN"));
+                Assert.Equal("(null)", InfraInstall.Value(Sec(obj_Install, "PasteFromCart", str_Archive), "RETURN"));
+                Assert.NotNull(Find(obj_Install, "My Files\\Archive\\Logos"));
             }
         }
     }
