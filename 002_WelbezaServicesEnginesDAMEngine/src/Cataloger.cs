@@ -175,6 +175,8 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringCollection TenantCollection = null;
             string UserEmailID = null;
             string UserName = null;
+            string CallerTenantName = this.TenantName;
+            ulong CallerUserID = this.UserID;
             try
             {
                 XmlDocumentObj = new XmlDocument();
@@ -194,9 +196,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 {
                     UserEmailID = null;
                     UserName = null;
-                    // The loop rewrites this.TenantName and, further down, this.UserID, so after
-                    // this method returns the instance belongs to whichever tenant came last, and
-                    // later calls on the same object run as that tenant's administrator.
+                    // The loop rewrites this.TenantName and, further down, this.UserID; the
+                    // caller's values are put back when the method ends.
                     this.TenantName = TenantCollection[tenantcount];
                     // The local UserID receives the impersonated session's user, while this.UserID
                     // is set from the returned user XML; SignOut below takes the local value, so
@@ -315,6 +316,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_CATALOGJOBCREATIONFAILED", this.GetType().ToString(), "GetNewCatalogerJobs", Ex, null);
                 return ALEngineErrorObj.ErrorCollectionXML;
             }
+            finally
+            {
+                this.TenantName = CallerTenantName;
+                this.UserID = CallerUserID;
+            }
         }
 
 
@@ -339,6 +345,8 @@ namespace Welbeza.Services.Engines.DAMEngine
             ulong UserID = 0;
             string UserDataForImpersonateUser = null;
             StringCollection TenantCollection = null;
+            string CallerTenantName = this.TenantName;
+            ulong CallerUserID = this.UserID;
             try
             {
                 FileFormatXML = null;
@@ -405,6 +413,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                 FileFormatXML = null;
                 ALEngineErrorObj.AppendError("DAMENGINE_CATALOGER_FILEFORMATREADFAILED", this.GetType().ToString(), "GetAllFileFormats", Ex, null);
                 return ALEngineErrorObj.ErrorCollectionXML;
+            }
+            finally
+            {
+                this.TenantName = CallerTenantName;
+                this.UserID = CallerUserID;
             }
          
         }

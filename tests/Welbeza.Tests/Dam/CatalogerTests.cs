@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Welbeza.Tests.Dam
 {
-    /// <summary>Part 002's Cataloger jobs for tenant Acme through the engine example.</summary>
+    /// <summary>Part 002's Cataloger jobs for tenant Acme through the engine example, and the engine kept for further calls in this process.</summary>
     public class CatalogerTests
     {
 
@@ -80,6 +80,20 @@ namespace Welbeza.Tests.Dam
                     InfraInstall.Value(Run(obj_Install, "GetAllFileFormats"), "FileFormatXML"));
                 Assert.StartsWith("<TENANTCOLLECTION><ACME><MetadataFacetMapping><Solution Name=\"DAM\">",
                     InfraInstall.Value(Run(obj_Install, "GetTenantwiseXMPFacetConfigXML"), "XMPFacetConfigXML"));
+            }
+        }
+
+        [Fact]
+        public void GetNewCatalogerJobsAndGetAllFileFormatsLeaveTheEngineToItsUser()
+        {
+            using (Facade.FacadeInstall obj_Install = new Facade.FacadeInstall())
+            {
+                Welbeza.Services.Engines.DAMEngine.Cataloger obj_Cataloger = new Welbeza.Services.Engines.DAMEngine.Cataloger(104, "English", "Acme");
+                string str_Xml;
+                Assert.Null(obj_Cataloger.GetNewCatalogerJobs("127.0.0.1", true, out str_Xml));
+                Assert.Equal(104UL, obj_Cataloger.UserID);
+                Assert.Null(obj_Cataloger.GetAllFileFormats(out str_Xml));
+                Assert.Equal(104UL, obj_Cataloger.UserID);
             }
         }
     }
