@@ -491,6 +491,8 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder FileNotificationJobCreationXMLBuilder = null;
             string mountPointstr = null;
             string NetworkLocation = null;
+            string CallerTenantName = TenantName;
+            ulong CallerUserID = UserID;
 
             try
             {
@@ -527,8 +529,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     FileNotificationListBuilder.Length = 0;
                     RelationID = null;
                     NetworkLocation = null;
-                    // The inherited TenantName and UserID fields are overwritten for each tenant
-                    // and keep the last tenant's values after the method returns.
+                    // The inherited TenantName and UserID fields are overwritten for each tenant;
+                    // the caller's values are put back when the method ends.
                     TenantName = TenantsCollObj[j];
 
                     // A ServiceName other than the two cases listed skips the settings check, so
@@ -757,6 +759,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     "GetUnProcessedJobs", ExceptionObj, null);
                 ErrorCollectionXML = ALEngineErrorObj.ErrorCollectionXML;
                 return ErrorCollectionXML;
+            }
+            finally
+            {
+                TenantName = CallerTenantName;
+                UserID = CallerUserID;
             }
         }
 

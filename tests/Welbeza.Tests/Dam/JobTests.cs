@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Welbeza.Tests.Dam
 {
-    /// <summary>Part 002's DAMJob, DAMProcess and FileWatcher jobs for tenant Acme through the engine example.</summary>
+    /// <summary>Part 002's DAMJob, DAMProcess and FileWatcher jobs for tenant Acme through the engine example, and the engine kept for further calls in this process.</summary>
     public class JobTests
     {
 
@@ -156,6 +156,18 @@ namespace Welbeza.Tests.Dam
                 Assert.Matches("<NOTIFICATIONID>7001</NOTIFICATIONID>\\s*<JOBNAME>Orphan</JOBNAME>\\s*<ORIGINALPATH />\\s*<STATUS>Cancelled</STATUS>\\s*<FILENOTIFICATION_JOBERROR TYPE=\"RELATION\">", str_Store);
                 Assert.Matches("<NOTIFICATIONID>7004</NOTIFICATIONID>\\s*<JOBNAME>Orphan2</JOBNAME>\\s*<ORIGINALPATH />\\s*<STATUS>Cancelled</STATUS>", str_Store);
                 Assert.Contains("DAMENGINE_FILEWATCHER_SERVICE_STOPPED_BEFORE_JOB_COULD_BE_PROCESSED", str_Store);
+            }
+        }
+
+        [Fact]
+        public void GetUnProcessedJobsLeavesTheEngineToItsUser()
+        {
+            using (Facade.FacadeInstall obj_Install = new Facade.FacadeInstall())
+            {
+                Welbeza.Services.Engines.DAMEngine.FileWatcher obj_Watcher = new Welbeza.Services.Engines.DAMEngine.FileWatcher(104, "English", "Acme");
+                string str_Jobs;
+                Assert.Null(obj_Watcher.GetUnProcessedJobs("FILEWATCHER", out str_Jobs));
+                Assert.Equal(104UL, obj_Watcher.UserID);
             }
         }
 
