@@ -315,9 +315,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             for (int iCurrentIndex = 0; iCurrentIndex < strFieldValueTemp.Length; iCurrentIndex++)
                             {
                                 xElem_Value = xDoc_FormIpXml.CreateElement("Value");
-                                // Checkbox values are written unencoded, so each piece has to be
-                                // valid XML content on its own.
-                                xElem_Value.InnerXml = strFieldValueTemp[iCurrentIndex].ToString();
+                                // Each piece is encoded before going into InnerXml, as the other
+                                // UI types' values are.
+                                xElem_Value.InnerXml = ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(strFieldValueTemp[iCurrentIndex].ToString());
                                 xElem_ValueList.AppendChild(xElem_Value);
                                 // An item is selected only when its Value text matches a submitted
                                 // piece exactly; unmatched pieces still go into ValueList.
@@ -454,6 +454,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 // parts, for example "USD 100" becomes "USD" + delimiter + "100",
                                 // whatever separator was submitted.
                                 strFieldValue = strFieldValueForeignKey + cStr_MultiselectDelimiter + strFieldValueText;
+                                ALSpecialCharHandling.EncodeSpecialCharacters(ref strFieldValue);
                             }
                         }
 

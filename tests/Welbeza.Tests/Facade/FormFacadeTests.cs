@@ -224,5 +224,23 @@ namespace Welbeza.Tests.Facade
                 Assert.Null(str_Input);
             }
         }
+
+        [Fact]
+        public void GetUpdatedFormXmlKeepsACheckboxValueWithAnAmpersandAsText()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\"><Section Order=\"1\"><Column><Field Name=\"Teams\" UIType=\"CHECKBOX\" /></Column></Section></Form>";
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Teams\" UIType=\"CHECKBOX\"><Item><Value>R&amp;D</Value></Item></Field></FieldList>";
+                Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
+                dic_Params["t"] = new WebServiceParamList { ParameterFormFieldName = "Teams", ParameterValue = "R&D" };
+                string str_OM = null, str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
+                Assert.Equal("R&D", Value(str_Input, "FieldList/Field/ValueList/Value"));
+                Assert.Contains("<Item Selected=\"Yes\">", str_Input);
+            }
+        }
     }
 }
