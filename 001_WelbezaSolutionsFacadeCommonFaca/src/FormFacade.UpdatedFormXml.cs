@@ -36,6 +36,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 // a name.
                 if (strTempPath != null && strTempPath != "" && Name != null && Name != "")
                 {
+                    // A binder file per session, widget (or form) and field, e.g.
+                    // "<temp>OrderForm_Files_BinderXML.xml" for form OrderForm and field Files.
+                    strBinderXML = strTempPath + (string.IsNullOrEmpty(UniqueID) ? FormName : UniqueID) + "_" + Name + "_BinderXML.xml";
                     sbFormInputXML.Append(" BinderXML=\"" + strBinderXML + "\" ");
                     // The binder file is written only in CREATE mode. In other modes only the
                     // BinderXML attribute is added.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using Welbeza.ALWebServiceInterface;
 using Welbeza.CustomControls;
@@ -240,6 +241,25 @@ namespace Welbeza.Tests.Facade
                 obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
                 Assert.Equal("R&D", Value(str_Input, "FieldList/Field/ValueList/Value"));
                 Assert.Contains("<Item Selected=\"Yes\">", str_Input);
+            }
+        }
+
+        [Fact]
+        public void GetFormInputXMLWritesTheBinderFileOfANewFormsUploadField()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>";
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Null(obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
+                XmlDocument obj_Doc = new XmlDocument();
+                obj_Doc.LoadXml(str_Input);
+                string str_Binder = ((XmlElement)obj_Doc.SelectSingleNode("FieldList/Field[@Name='Plans']")).GetAttribute("BinderXML");
+                Assert.StartsWith("<UploadComponent FileCount=\"2\" >", File.ReadAllText(str_Binder));
             }
         }
     }
