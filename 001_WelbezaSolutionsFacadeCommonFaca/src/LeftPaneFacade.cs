@@ -578,6 +578,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             bool ShowSection = true;
             string VisibleFor = null;
             string str_LicenseType = null;
+            string str_PaneName = null;
 
             ALCommon objALCommon = new ALCommon();
 
@@ -615,11 +616,12 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 XPathNavigator xn_PageNode;
                 //Remove the Solution_PageAccessXMLPath and then again append it .
                 Solution_PageAccessXMLPath.Remove(0, Solution_PageAccessXMLPath.Length);
-                // The cache file is keyed by tenant and task pane name, so each pane gets its own
-                // list of pages the user may open. It is used only when no solution name is set,
-                // and it depends on TaskPaneObj already being assigned by GetTaskPaneNode.
+                // The cache file is keyed by tenant and the name of the pane in TaskPaneXML (the
+                // TaskPane or the Search control's), so each pane gets its own list of pages the
+                // user may open. It is used only when no solution name is set.
+                str_PaneName = ((XmlElement)doc.SelectSingleNode("TaskPanes/TaskPane")).GetAttribute("TaskPaneName");
                 Solution_PageAccessXMLPath.AppendFormat("{0}\\{1}_{2}_PageAccess.xml", this.ALTempPath, this.TenantName,
-                                                   TaskPaneObj.TaskPaneName);
+                                                   str_PaneName);
                 bool blnFileExists = File.Exists(Solution_PageAccessXMLPath.ToString());
 
                 // If the cache file exists, it is used in place of a fresh query. Its contents
@@ -696,7 +698,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     {
                         //generate xml for application level check performed from server
                         sb.Remove(sb.Length - 1, 1);
-                        CheckForDefaultPageAccess(sb.ToString(), TaskPaneObj.TaskPaneName);
+                        CheckForDefaultPageAccess(sb.ToString(), str_PaneName);
                         // Load the XML
                         xd_SolnXML = new XPathDocument(Solution_PageAccessXMLPath.ToString());
                         xn_SolnXML = xd_SolnXML.CreateNavigator();

@@ -12,8 +12,8 @@ namespace Welbeza.Tests.Facade
             + "<STATUS>Closed</STATUS><PROJECT_MILESTONE TYPE=\"RELATION\"><MILESTONE><MILESTONEID>10</MILESTONEID><TITLE>Launch</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT>";
         private const string MAIN = "ctl00$Welbeza_MainContentPlaceHolder$";
 
-        /// <summary>The site with the form page, on the install's store, ready once str_Page answers.</summary>
-        private static XspSite Site(FacadeInstall obj_Install, string str_Page)
+        /// <summary>The site with the form page, on the install's store, ready once str_Page answers; its left bar of solution str_Solution.</summary>
+        private static XspSite Site(FacadeInstall obj_Install, string str_Page, string str_Solution = "MOM")
         {
             string str_Repo = TestTree.RepoRoot();
             string str_Site = obj_Install.Root + "/site";
@@ -23,6 +23,7 @@ namespace Welbeza.Tests.Facade
             foreach (string str_File in Directory.GetFiles(Path.Combine(str_Repo, "001_WelbezaSolutionsFacadeCommonFaca/bin/Debug")))
                 File.Copy(str_File, Path.Combine(str_Site, "bin", Path.GetFileName(str_File)), true);
             File.Copy(Path.Combine(str_Repo, "stubs/Xsp/bin/Debug/XspHost.exe"), str_Site + "/bin/XspHost.exe");
+            File.WriteAllText(str_Site + "/Site.master", File.ReadAllText(str_Site + "/Site.master").Replace("\"MOM\")", "\"" + str_Solution + "\")"));
             return new XspSite(str_Site, obj_Install.Install.Registry, str_Page);
         }
 
@@ -97,6 +98,24 @@ namespace Welbeza.Tests.Facade
                     string str_Page = Post(obj_Server, "Form.aspx?Mode=SEARCH", obj_Server.Get("Form.aspx?Mode=SEARCH"), "FindButton", "ProjectName", "Peg", "ProjectStatus", "");
                     Assert.Contains("<a href=\"Form.aspx?ProjectID=7\">Pegasus</a>", str_Page);
                     Assert.DoesNotContain("Orion", str_Page);
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutASolutionTheSearchPanesSectionsAreCheckedAgainstTheirOwnPages()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                obj_Install.AddToStore("<PAGE><PAGEID>1002</PAGEID><PAGENAME>Projects</PAGENAME></PAGE><PAGE><PAGEID>1003</PAGEID><PAGENAME>Find</PAGENAME></PAGE>");
+                string str_Config = obj_Install.InstallDir + "Acme/Configuration/XML/";
+                File.WriteAllText(str_Config + "Acme_TaskPane.xml", File.ReadAllText(str_Config + "MOM/MOM_TaskPane.xml")
+                    .Replace("SectionName=\"Find a project\"", "SectionName=\"Find a project\" CheckForPageAccess=\"TRUE\" PageID=\"1003\""));
+                using (XspSite obj_Server = Site(obj_Install, "Form.aspx", ""))
+                {
+                    string str_Page = obj_Server.Get("Form.aspx");
+                    Assert.Contains(">Project list</a>", str_Page);
+                    Assert.Contains(">Find a project</a>", str_Page);
                 }
             }
         }
