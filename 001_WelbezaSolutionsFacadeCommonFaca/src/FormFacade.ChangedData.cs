@@ -722,9 +722,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             XPathNavigator xPathNav_FormConfigurationNav = null;
             XmlDocument xDoc_FormIpXml = null;
 
-            // The configuration document is loaded only when the configuration type is XMLPATH. An
-            // explicit ConfigurationXML path takes priority over the path built from the subform
-            // name.
+            // With the configuration type XMLPATH, an explicit ConfigurationXML path takes
+            // priority over the path built from the subform name.
             if (ConfigurationXMLType.ToUpper() == "XMLPATH")
             {
                 if (ConfigurationXML == null)
@@ -740,7 +739,14 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 //Load XPath of FormConfig
                 xPathDocument = new XPathDocument(strFormConfigFilePath);
             }
-            // For any other configuration type xPathDocument is still null when this line runs.
+            else
+            {
+                // ConfigurationXML holds the configuration itself. As in GetFormInputXML, the
+                // sub-form's is the Form inside its SUBFORM field, else its own file.
+                xPathNav_FormConfigurationNav = new XPathDocument(new StringReader(ConfigurationXML)).CreateNavigator().SelectSingleNode("//Field[@SubFormName=" + ALXmlUtil.GetXpathValueString(SubFormName) + "]/Form");
+                xPathDocument = xPathNav_FormConfigurationNav != null ? new XPathDocument(new StringReader(xPathNav_FormConfigurationNav.OuterXml))
+                    : new XPathDocument(Welbeza.Solutions.ALSolutionCommon.GetFormConfigurationXMLPath(base.TenantName, base.SolutionName, WidgetName, SubFormName + "_" + "FormConfiguration"));
+            }
             xPathNav_FormConfigurationNav = xPathDocument.CreateNavigator();
 
             xDoc_FormIpXml = new XmlDocument();

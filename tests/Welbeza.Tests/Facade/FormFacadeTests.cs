@@ -262,5 +262,27 @@ namespace Welbeza.Tests.Facade
                 Assert.StartsWith("<UploadComponent FileCount=\"2\" >", File.ReadAllText(str_Binder));
             }
         }
+
+        [Fact]
+        public void GetUpdatedFormXmlFillsASubformOfAnInnerXmlConfigurationFromItsOwnForm()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTNAME=\"PROJECT\"><Section Order=\"1\"><Column><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" "
+                    + "UIType=\"SUBFORM\" SubFormName=\"Milestone\"><Form Name=\"Milestone\" TARGETOBJECTNAME=\"PROJECT\"><FilterField FIELDNAME=\"CODE\" /><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" OBJECTTYPENAME=\"MILESTONE\" UIType=\"EDITBOX\" /></Column></Section></Form></Field></Column></Section></Form>";
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" RELATIONSHIPNAME=\"PROJECT_MILESTONE\" UIType=\"SUBFORM\">"
+                    + "<FieldList FormName=\"Milestone\"><FilterList><Filter Value=\"M2\" /></FilterList><Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" "
+                    + "RELATIONSHIPNAME=\"PROJECT_MILESTONE\" FilterValue=\"M2\" UIType=\"EDITBOX\"><Value>A</Value></Field></FieldList></Field></FieldList>";
+                string str_OM = "<PROJECT><PROJECT_MILESTONE><MILESTONE><CODE>M1</CODE><TITLE>Survey</TITLE></MILESTONE>"
+                    + "<MILESTONE><CODE>M2</CODE><TITLE>Design</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT>";
+                Dictionary<string, WebServiceParamList> dic_Params = null;
+                string str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, true, false, null);
+                Assert.Equal("Design", Value(str_Input, "FieldList/Field/FieldList/Field/Value"));
+            }
+        }
     }
 }
