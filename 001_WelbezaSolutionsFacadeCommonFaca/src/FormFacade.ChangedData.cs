@@ -995,6 +995,12 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         {
                             return;
                         }
+                        // A date with no previous value counts as a change.
+                        if (xpPreviousFieldValNav == null)
+                        {
+                            IsAnyFieldValueChanged = true;
+                            return;
+                        }
                         //Comparing Date Parts Elements
                         if (xpPreviousFieldValNav.SelectSingleNode("DAY") == null || (xpPreviousFieldValNav.SelectSingleNode("DAY") != null && xpPreviousFieldValNav.SelectSingleNode("DAY").Value != strValues[0]))
                         {

@@ -284,5 +284,32 @@ namespace Welbeza.Tests.Facade
                 Assert.Equal("Design", Value(str_Input, "FieldList/Field/FieldList/Field/Value"));
             }
         }
+
+        private const string DUE = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+            + "<Field Name=\"ProjectName\" FIELDNAME=\"NAME\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"EDITBOX\" /></Column></Section><Section Order=\"2\"><Column>"
+            + "<Field Name=\"Due\" FIELDNAME=\"DUEDATE\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"CALENDAR\" FIELDCONTENTTYPE=\"SAMPLEFIELD\" /></Column></Section></Form>";
+
+        private static Form DueForm()
+        {
+            Form obj_Form = new Form();
+            obj_Form.InputXML = "<FieldList FormName=\"Project\"><Field Name=\"ProjectName\" UIType=\"EDITBOX\"><Value>Bridge</Value></Field>"
+                + "<Field Name=\"Due\" UIType=\"CALENDAR\" Day=\"5\" Month=\"11\" Year=\"2024\" /></FieldList>";
+            return obj_Form;
+        }
+
+        [Fact]
+        public void GetOnlyChangedFormDataXMLCountsADateThePreviousDataLacksAsAChange()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = DUE;
+                string str_Data;
+                Assert.Null(obj_Facade.GetOnlyChangedFormDataXML("CREATE", "DATAFIELD", "<PROJECTCOLLECTION><PROJECT><NAME>Bridge</NAME></PROJECT></PROJECTCOLLECTION>",
+                    DueForm(), null, out str_Data));
+                Assert.Contains("<DUEDATE><DAY>5</DAY><MONTH>11</MONTH><YEAR>2024</YEAR>", str_Data);
+            }
+        }
     }
 }
