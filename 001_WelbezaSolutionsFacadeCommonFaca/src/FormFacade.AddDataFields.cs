@@ -1036,6 +1036,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             }
             catch (Exception)
             {
+                // The caller's catch turns this into the returned error text.
+                throw;
             }
         }
 

@@ -1520,8 +1520,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 // attribute on the open tag or a child after the " >".
                 sbFormInputXML.Append("</Field>");
             }
-            catch (Exception objExp)
+            catch (Exception)
             {
+                // The caller's catch turns this into the returned error text.
+                throw;
             }
         }
     }

@@ -43,8 +43,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         /// <summary>
         /// Appends one element per named field from the iterator to sbFormOutputXML, using the
         /// upper-cased field name as the element name. Each field's mode comes from its section's
-        /// conditional-field list. Any exception stops the loop silently, leaving the fields
-        /// written so far in the builder.
+        /// conditional-field list. Any exception stops the loop and is thrown on to the caller.
         /// </summary>
         private void AddFields(System.Xml.XPath.XPathNodeIterator xpFieldIter, ref System.Text.StringBuilder sbFormOutputXML, Welbeza.CustomControls.Form FormCtrl)
         {
@@ -90,8 +89,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                             // The section Order attribute is 1-based, while ListOfSections is
                             // indexed from 0. Order "3", for example, reads ListOfSections[2]. A
-                            // missing or non-numeric Order makes Convert.ToInt32 throw, and the
-                            // catch at the end of the method then ends the whole field loop.
+                            // missing or non-numeric Order makes Convert.ToInt32 throw, which ends
+                            // the whole field loop.
                             strSectionNumber = xpNav1.GetAttribute("Order", "");
                             if (FormCtrl.ListOfSections[Convert.ToInt32(strSectionNumber) - 1] != null)
                             {
@@ -284,6 +283,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             }
             catch (System.Exception)
             {
+                // The caller's catch turns this into the returned error text.
+                throw;
             }
         }
 

@@ -245,25 +245,6 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
-        public void GetFormInputXMLWritesTheBinderFileOfANewFormsUploadField()
-        {
-            using (new FacadeInstall())
-            {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
-                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>";
-                string str_Input;
-                List<ObjectInfo> lst_Objects;
-                Assert.Null(obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
-                XmlDocument obj_Doc = new XmlDocument();
-                obj_Doc.LoadXml(str_Input);
-                string str_Binder = ((XmlElement)obj_Doc.SelectSingleNode("FieldList/Field[@Name='Plans']")).GetAttribute("BinderXML");
-                Assert.StartsWith("<UploadComponent FileCount=\"2\" >", File.ReadAllText(str_Binder));
-            }
-        }
-
-        [Fact]
         public void GetUpdatedFormXmlFillsASubformOfAnInnerXmlConfigurationFromItsOwnForm()
         {
             using (new FacadeInstall())
@@ -282,6 +263,25 @@ namespace Welbeza.Tests.Facade
                 string str_Config = null;
                 obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, true, false, null);
                 Assert.Equal("Design", Value(str_Input, "FieldList/Field/FieldList/Field/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetFormInputXMLWritesTheBinderFileOfANewFormsUploadField()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>";
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Null(obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
+                XmlDocument obj_Doc = new XmlDocument();
+                obj_Doc.LoadXml(str_Input);
+                string str_Binder = ((XmlElement)obj_Doc.SelectSingleNode("FieldList/Field[@Name='Plans']")).GetAttribute("BinderXML");
+                Assert.StartsWith("<UploadComponent FileCount=\"2\" >", File.ReadAllText(str_Binder));
             }
         }
 
@@ -309,6 +309,25 @@ namespace Welbeza.Tests.Facade
                 Assert.Null(obj_Facade.GetOnlyChangedFormDataXML("CREATE", "DATAFIELD", "<PROJECTCOLLECTION><PROJECT><NAME>Bridge</NAME></PROJECT></PROJECTCOLLECTION>",
                     DueForm(), null, out str_Data));
                 Assert.Contains("<DUEDATE><DAY>5</DAY><MONTH>11</MONTH><YEAR>2024</YEAR>", str_Data);
+            }
+        }
+
+        [Fact]
+        public void GetFormDataXMLReportsAFieldItCannotReadInsteadOfLeavingItOut()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = DUE;
+                Form obj_Form = DueForm();
+                // The page gives the state of the first section only, so the date's section 2 has no entry.
+                obj_Form.ListOfSections = new List<Form.SectionInfo> { new Form.SectionInfo { ConditionalFieldInfo = new List<Form.ConditionalField>() } };
+                string str_Data;
+                Assert.NotNull(obj_Facade.GetFormDataXML("CREATE", "DATAFIELD", obj_Form, null, out str_Data));
+                Assert.Null(str_Data);
+                Assert.NotNull(obj_Facade.GetFormDataXML("CREATE", "SAMPLEFIELD", obj_Form, null, out str_Data));
+                Assert.Null(str_Data);
             }
         }
     }
