@@ -315,9 +315,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             for (int iCurrentIndex = 0; iCurrentIndex < strFieldValueTemp.Length; iCurrentIndex++)
                             {
                                 xElem_Value = xDoc_FormIpXml.CreateElement("Value");
-                                // Checkbox values are written unencoded, so each piece has to be
-                                // valid XML content on its own.
-                                xElem_Value.InnerXml = strFieldValueTemp[iCurrentIndex].ToString();
+                                // Each piece is encoded before going into InnerXml, as the other
+                                // UI types' values are.
+                                xElem_Value.InnerXml = ALSpecialCharHandling.EncodeSpecialCharactersWOTrim(strFieldValueTemp[iCurrentIndex].ToString());
                                 xElem_ValueList.AppendChild(xElem_Value);
                                 // An item is selected only when its Value text matches a submitted
                                 // piece exactly; unmatched pieces still go into ValueList.
@@ -454,6 +454,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 // parts, for example "USD 100" becomes "USD" + delimiter + "100",
                                 // whatever separator was submitted.
                                 strFieldValue = strFieldValueForeignKey + cStr_MultiselectDelimiter + strFieldValueText;
+                                ALSpecialCharHandling.EncodeSpecialCharacters(ref strFieldValue);
                             }
                         }
 
@@ -721,9 +722,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             XPathNavigator xPathNav_FormConfigurationNav = null;
             XmlDocument xDoc_FormIpXml = null;
 
-            // The configuration document is loaded only when the configuration type is XMLPATH. An
-            // explicit ConfigurationXML path takes priority over the path built from the subform
-            // name.
+            // With the configuration type XMLPATH, an explicit ConfigurationXML path takes
+            // priority over the path built from the subform name.
             if (ConfigurationXMLType.ToUpper() == "XMLPATH")
             {
                 if (ConfigurationXML == null)
@@ -739,7 +739,14 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 //Load XPath of FormConfig
                 xPathDocument = new XPathDocument(strFormConfigFilePath);
             }
-            // For any other configuration type xPathDocument is still null when this line runs.
+            else
+            {
+                // ConfigurationXML holds the configuration itself. As in GetFormInputXML, the
+                // sub-form's is the Form inside its SUBFORM field, else its own file.
+                xPathNav_FormConfigurationNav = new XPathDocument(new StringReader(ConfigurationXML)).CreateNavigator().SelectSingleNode("//Field[@SubFormName=" + ALXmlUtil.GetXpathValueString(SubFormName) + "]/Form");
+                xPathDocument = xPathNav_FormConfigurationNav != null ? new XPathDocument(new StringReader(xPathNav_FormConfigurationNav.OuterXml))
+                    : new XPathDocument(Welbeza.Solutions.ALSolutionCommon.GetFormConfigurationXMLPath(base.TenantName, base.SolutionName, WidgetName, SubFormName + "_" + "FormConfiguration"));
+            }
             xPathNav_FormConfigurationNav = xPathDocument.CreateNavigator();
 
             xDoc_FormIpXml = new XmlDocument();
@@ -986,6 +993,12 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         xDateTimeValues = strDateTimeValues[2].Split(':');//HH:MM:SS
                         if (strValues == null || (strValues.Length < 3) || (xDateTimeValues == null || xDateTimeValues.Length < 3))
                         {
+                            return;
+                        }
+                        // A date with no previous value counts as a change.
+                        if (xpPreviousFieldValNav == null)
+                        {
+                            IsAnyFieldValueChanged = true;
                             return;
                         }
                         //Comparing Date Parts Elements

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using Welbeza.ALWebServiceInterface;
 using Welbeza.CustomControls;
@@ -222,6 +223,111 @@ namespace Welbeza.Tests.Facade
                 List<ObjectInfo> lst_Objects;
                 Assert.Equal("FormName is not specified", obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
                 Assert.Null(str_Input);
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlKeepsACheckboxValueWithAnAmpersandAsText()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\"><Section Order=\"1\"><Column><Field Name=\"Teams\" UIType=\"CHECKBOX\" /></Column></Section></Form>";
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Teams\" UIType=\"CHECKBOX\"><Item><Value>R&amp;D</Value></Item></Field></FieldList>";
+                Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
+                dic_Params["t"] = new WebServiceParamList { ParameterFormFieldName = "Teams", ParameterValue = "R&D" };
+                string str_OM = null, str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
+                Assert.Equal("R&D", Value(str_Input, "FieldList/Field/ValueList/Value"));
+                Assert.Contains("<Item Selected=\"Yes\">", str_Input);
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlFillsASubformOfAnInnerXmlConfigurationFromItsOwnForm()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTNAME=\"PROJECT\"><Section Order=\"1\"><Column><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" "
+                    + "UIType=\"SUBFORM\" SubFormName=\"Milestone\"><Form Name=\"Milestone\" TARGETOBJECTNAME=\"PROJECT\"><FilterField FIELDNAME=\"CODE\" /><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" OBJECTTYPENAME=\"MILESTONE\" UIType=\"EDITBOX\" /></Column></Section></Form></Field></Column></Section></Form>";
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" RELATIONSHIPNAME=\"PROJECT_MILESTONE\" UIType=\"SUBFORM\">"
+                    + "<FieldList FormName=\"Milestone\"><FilterList><Filter Value=\"M2\" /></FilterList><Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" "
+                    + "RELATIONSHIPNAME=\"PROJECT_MILESTONE\" FilterValue=\"M2\" UIType=\"EDITBOX\"><Value>A</Value></Field></FieldList></Field></FieldList>";
+                string str_OM = "<PROJECT><PROJECT_MILESTONE><MILESTONE><CODE>M1</CODE><TITLE>Survey</TITLE></MILESTONE>"
+                    + "<MILESTONE><CODE>M2</CODE><TITLE>Design</TITLE></MILESTONE></PROJECT_MILESTONE></PROJECT>";
+                Dictionary<string, WebServiceParamList> dic_Params = null;
+                string str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, true, false, null);
+                Assert.Equal("Design", Value(str_Input, "FieldList/Field/FieldList/Field/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetFormInputXMLWritesTheBinderFileOfANewFormsUploadField()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>";
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Null(obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
+                XmlDocument obj_Doc = new XmlDocument();
+                obj_Doc.LoadXml(str_Input);
+                string str_Binder = ((XmlElement)obj_Doc.SelectSingleNode("FieldList/Field[@Name='Plans']")).GetAttribute("BinderXML");
+                Assert.StartsWith("<UploadComponent FileCount=\"2\" >", File.ReadAllText(str_Binder));
+            }
+        }
+
+        private const string DUE = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+            + "<Field Name=\"ProjectName\" FIELDNAME=\"NAME\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"EDITBOX\" /></Column></Section><Section Order=\"2\"><Column>"
+            + "<Field Name=\"Due\" FIELDNAME=\"DUEDATE\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"CALENDAR\" FIELDCONTENTTYPE=\"SAMPLEFIELD\" /></Column></Section></Form>";
+
+        private static Form DueForm()
+        {
+            Form obj_Form = new Form();
+            obj_Form.InputXML = "<FieldList FormName=\"Project\"><Field Name=\"ProjectName\" UIType=\"EDITBOX\"><Value>Bridge</Value></Field>"
+                + "<Field Name=\"Due\" UIType=\"CALENDAR\" Day=\"5\" Month=\"11\" Year=\"2024\" /></FieldList>";
+            return obj_Form;
+        }
+
+        [Fact]
+        public void GetOnlyChangedFormDataXMLCountsADateThePreviousDataLacksAsAChange()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = DUE;
+                string str_Data;
+                Assert.Null(obj_Facade.GetOnlyChangedFormDataXML("CREATE", "DATAFIELD", "<PROJECTCOLLECTION><PROJECT><NAME>Bridge</NAME></PROJECT></PROJECTCOLLECTION>",
+                    DueForm(), null, out str_Data));
+                Assert.Contains("<DUEDATE><DAY>5</DAY><MONTH>11</MONTH><YEAR>2024</YEAR>", str_Data);
+            }
+        }
+
+        [Fact]
+        public void GetFormDataXMLReportsAFieldItCannotReadInsteadOfLeavingItOut()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project();
+                obj_Facade.ConfigurationXMLType = "INNERXML";
+                obj_Facade.ConfigurationXML = DUE;
+                Form obj_Form = DueForm();
+                // The page gives the state of the first section only, so the date's section 2 has no entry.
+                obj_Form.ListOfSections = new List<Form.SectionInfo> { new Form.SectionInfo { ConditionalFieldInfo = new List<Form.ConditionalField>() } };
+                string str_Data;
+                Assert.NotNull(obj_Facade.GetFormDataXML("CREATE", "DATAFIELD", obj_Form, null, out str_Data));
+                Assert.Null(str_Data);
+                Assert.NotNull(obj_Facade.GetFormDataXML("CREATE", "SAMPLEFIELD", obj_Form, null, out str_Data));
+                Assert.Null(str_Data);
             }
         }
     }
