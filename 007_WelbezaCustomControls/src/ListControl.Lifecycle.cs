@@ -283,14 +283,14 @@ namespace Welbeza.CustomControls
         /// <param name="e">An <see cref="T:System.EventArgs"/> object that contains the event data.</param>
         protected override void OnLoad(EventArgs e)
         {
+            if (String.IsNullOrEmpty(this.SessionID) || String.IsNullOrEmpty(this.TenantName))
+            {
+                PopulateSessionVariables();
+            }
             if ((this.Page != null) && !(this.Page.ClientScript.IsClientScriptBlockRegistered("AL_CustomControls_Common")) &&
                 (!String.IsNullOrEmpty(TenantName)))
             {
                 this.Page.ClientScript.RegisterClientScriptInclude("AL_CustomControls_Common", ALSolutionCommon.AppendLastModifiedOn(@"/" + TenantName + @"/Common/JS/CustomControls_Common.js"));
-            }
-            if (String.IsNullOrEmpty(this.SessionID) || String.IsNullOrEmpty(this.TenantName))
-            {
-                PopulateSessionVariables();
             }
             base.OnLoad(e);
 

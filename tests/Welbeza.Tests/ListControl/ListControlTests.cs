@@ -96,6 +96,17 @@ namespace Welbeza.Tests.ListControl
         }
 
         [Fact]
+        public void TenantFromTheSession_StillIncludesTheListScript()
+        {
+            string str_Default = Path.Combine(obj_Site.Root, "site", "Default.aspx"), str_Aspx = File.ReadAllText(str_Default), str_Page;
+            File.WriteAllText(str_Default, str_Aspx.Replace("TenantName=\"Acme\" ", "").Replace("List1.SessionID = Session.SessionID;", "Session[\"TenantName\"] = \"Acme\";")
+                .Replace("(\"~/SampleList.xml\"));", "(\"~/SampleList.xml\"));\n            List1.FindControl(\"List1_ActionBar\");"));
+            try { str_Page = obj_Site.Get(); }
+            finally { File.WriteAllText(str_Default, str_Aspx); }
+            Assert.Contains("src=\"/Acme/Common/JS/CustomControls_Common.js", str_Page);
+        }
+
+        [Fact]
         public void Delete_AsksItsQuestionInTheResourceText()
         {
             string str_Page = obj_Site.Get();
