@@ -1281,13 +1281,13 @@ namespace Welbeza.CustomControls
               int iActualStartOrder = 1;
               // Rows are rendered one group at a time. While the next group break falls before the
               // end of the range, rows up to the break are drawn, then the next group heading. The
-              // last stretch runs to iEndPosition and closes the table.
+              // last stretch runs to iTo and closes the table.
               while (flgAllRowsDisplayed)
               {
 
-                if (iRowsRendered < iEndPosition)
+                if (iRowsRendered < iTo)
                 {
-                  if (iGroupHeadingChange < iEndPosition)
+                  if (iGroupHeadingChange < iTo)
                   {
                     ItemContainer.Controls.Add(new LiteralControl(hiddenInputBuilder.ToString()));
                     hiddenInputBuilder.Remove(0, hiddenInputBuilder.Length);
@@ -1302,8 +1302,8 @@ namespace Welbeza.CustomControls
                   {
                     ItemContainer.Controls.Add(new LiteralControl(hiddenInputBuilder.ToString()));
                     hiddenInputBuilder.Remove(0, hiddenInputBuilder.Length);
-                    GetData(ref aryHeaders, dataIterator.Current, iFrom, iEndPosition, (string)ViewState["DataHeight"], (string)ViewState["SelectionType"], Convert.ToInt32((string)ViewState["GroupLevel"]), ref iTotalColumnCount,ref  iActualStartOrder);
-                    iRowsRendered = iEndPosition;
+                    GetData(ref aryHeaders, dataIterator.Current, iFrom, iTo, (string)ViewState["DataHeight"], (string)ViewState["SelectionType"], Convert.ToInt32((string)ViewState["GroupLevel"]), ref iTotalColumnCount,ref  iActualStartOrder);
+                    iRowsRendered = iTo;
                     if (iRowsRendered != 0)
                     {
                       if (EnableDragDrop || EnableDoubleClickDragDrop)

@@ -95,6 +95,31 @@ namespace Welbeza.Tests.ListControl
             Assert.Equal(new[] { "17" }, Ticked(str_Page));
         }
 
+        /// <summary>The sample list with a change made to it, as the site shows it first; the sample is put back after.</summary>
+        private string GetWith(string str_Old, string str_New)
+        {
+            string str_List = Path.Combine(obj_Site.Root, "site", "SampleList.xml"), str_Sample = File.ReadAllText(str_List);
+            File.WriteAllText(str_List, str_Sample.Replace(str_Old, str_New));
+            try { return obj_Site.Get(); }
+            finally { File.WriteAllText(str_List, str_Sample); }
+        }
+
+        [Fact]
+        public void HiddenRow_IsLeftOutAndThePageIsFilledWithTheNextRow()
+        {
+            string str_Page = GetWith("SelectionValue=\"101\" Order=\"1\"", "SelectionValue=\"101\" Order=\"1\" DisplayStatus=\"No\"");
+            Assert.Contains("1 - 3 of 6", str_Page);
+            Assert.Equal(new[] { "Nuts", "Washers", "Screws" }, Items(str_Page));
+        }
+
+        [Fact]
+        public void AllRowsHidden_ShowsAnEmptyPage()
+        {
+            string str_Page = GetWith("\" Order=\"", "\" DisplayStatus=\"No\" Order=\"");
+            Assert.Contains("0 - 0 of 0", str_Page);
+            Assert.Empty(Items(str_Page));
+        }
+
         [Fact]
         public void TenantFromTheSession_StillIncludesTheListScript()
         {
