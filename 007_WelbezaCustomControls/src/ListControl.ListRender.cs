@@ -754,10 +754,9 @@ namespace Welbeza.CustomControls
                   iTo = Convert.ToInt32((string)ViewState["NumberOfRows"]);
                   iFrom = iTo;
                   // This walks back from the highest Order until that many visible rows are
-                  // collected, so hidden rows between them fall inside the range. The walk only
-                  // moves on when a Row with that Order exists, so it relies on every Order from 1
-                  // to NumberOfRows being present.
-                  for (int i = 0; i < iEmptyRowCount; )
+                  // collected, so hidden rows between them fall inside the range. An Order with no
+                  // Row is stepped over, and the walk stops at Order 1.
+                  for (int i = 0; i < iEmptyRowCount && iFrom >= 1; )
                   {
                     XPathNavigator lastRowNavigator = dataIterator.Current.SelectSingleNode(structurePath + "Row [@Order='" + iFrom + "']");
                     if (lastRowNavigator != null)
@@ -766,8 +765,8 @@ namespace Welbeza.CustomControls
                       {
                         i++;
                       }
-                      iFrom -= 1;
                     }
+                    iFrom -= 1;
                   }
                   // The walk ends one position before the first row of the range, so it is moved
                   // forward one.
@@ -888,8 +887,8 @@ namespace Welbeza.CustomControls
               else if (From == "Previous")
               {
                 // The previous page ends just before the first Order shown before, and the walk
-                // moves back until PageSize visible rows are counted. Like the Last walk, it only
-                // steps back when a Row with that Order exists.
+                // moves back until PageSize visible rows are counted. Like the Last walk, it steps
+                // over an Order with no Row.
                 iTo = (int)ViewState["StartPosition"] - 1;
                 iFrom = iTo;
                 int iSlab = 0;
@@ -902,8 +901,8 @@ namespace Welbeza.CustomControls
                     {
                       iSlab++;
                     }
-                    iFrom--;
                   }
+                  iFrom--;
                 }
                 iFrom++;
 
@@ -919,8 +918,8 @@ namespace Welbeza.CustomControls
                     {
                       if (existsNavigator.GetAttribute("DisplayStatus", "").ToUpper() != "NO")
                         break;
-                      iFirstFilledRow--;
                     }
+                    iFirstFilledRow--;
                   }
                   if (iFirstFilledRow == 0)
                     iFrom = 1;
@@ -952,7 +951,7 @@ namespace Welbeza.CustomControls
 
                 iTo = Convert.ToInt32((string)ViewState["NumberOfRows"]);
                 iFrom = iTo;
-                for (int i = 0; i < iEmptyRowCount; )
+                for (int i = 0; i < iEmptyRowCount && iFrom >= 1; )
                 {
                   XPathNavigator lastRowNavigator = dataIterator.Current.SelectSingleNode(structurePath + "Row [@Order='" + iFrom + "']");
                   if (lastRowNavigator != null)
@@ -961,8 +960,8 @@ namespace Welbeza.CustomControls
                     {
                       i++;
                     }
-                    iFrom -= 1;
                   }
+                  iFrom -= 1;
                 }
                 iFrom += 1;
               }

@@ -121,6 +121,16 @@ namespace Welbeza.Tests.ListControl
         }
 
         [Fact]
+        public void Previous_StepsOverAnOrderWithNoRow()
+        {
+            string str_Page = GetWith("<Row SelectionValue=\"102\" Order=\"2\"><Column Name=\"ITEM\">Nuts</Column><Column Name=\"QUANTITY\">300</Column><Column Name=\"PLACE\">Shelf A</Column></Row>", "");
+            str_Page = obj_Site.Post(str_Page, "List1$List1_List_UpperNext", "0$AL$");
+            str_Page = obj_Site.Post(str_Page, "List1$List1_List_UpperPrevious", "0$AL$");
+            Assert.Equal(new[] { "Bolts", "Washers", "Screws" }, Items(str_Page));
+            Assert.Equal("Previous;", Events(str_Page));
+        }
+
+        [Fact]
         public void TenantFromTheSession_StillIncludesTheListScript()
         {
             string str_Default = Path.Combine(obj_Site.Root, "site", "Default.aspx"), str_Aspx = File.ReadAllText(str_Default), str_Page;
