@@ -95,6 +95,52 @@ namespace Welbeza.Tests.ListControl
             Assert.Equal(new[] { "17" }, Ticked(str_Page));
         }
 
+        /// <summary>The sample list with a change made to it, as the site shows it first; the sample is put back after.</summary>
+        private string GetWith(string str_Old, string str_New)
+        {
+            string str_List = Path.Combine(obj_Site.Root, "site", "SampleList.xml"), str_Sample = File.ReadAllText(str_List);
+            File.WriteAllText(str_List, str_Sample.Replace(str_Old, str_New));
+            try { return obj_Site.Get(); }
+            finally { File.WriteAllText(str_List, str_Sample); }
+        }
+
+        [Fact]
+        public void HiddenRow_IsLeftOutAndThePageIsFilledWithTheNextRow()
+        {
+            string str_Page = GetWith("SelectionValue=\"101\" Order=\"1\"", "SelectionValue=\"101\" Order=\"1\" DisplayStatus=\"No\"");
+            Assert.Contains("1 - 3 of 6", str_Page);
+            Assert.Equal(new[] { "Nuts", "Washers", "Screws" }, Items(str_Page));
+        }
+
+        [Fact]
+        public void AllRowsHidden_ShowsAnEmptyPage()
+        {
+            string str_Page = GetWith("\" Order=\"", "\" DisplayStatus=\"No\" Order=\"");
+            Assert.Contains("0 - 0 of 0", str_Page);
+            Assert.Empty(Items(str_Page));
+        }
+
+        [Fact]
+        public void Previous_StepsOverAnOrderWithNoRow()
+        {
+            string str_Page = GetWith("<Row SelectionValue=\"102\" Order=\"2\"><Column Name=\"ITEM\">Nuts</Column><Column Name=\"QUANTITY\">300</Column><Column Name=\"PLACE\">Shelf A</Column></Row>", "");
+            str_Page = obj_Site.Post(str_Page, "List1$List1_List_UpperNext", "0$AL$");
+            str_Page = obj_Site.Post(str_Page, "List1$List1_List_UpperPrevious", "0$AL$");
+            Assert.Equal(new[] { "Bolts", "Washers", "Screws" }, Items(str_Page));
+            Assert.Equal("Previous;", Events(str_Page));
+        }
+
+        [Fact]
+        public void TenantFromTheSession_StillIncludesTheListScript()
+        {
+            string str_Default = Path.Combine(obj_Site.Root, "site", "Default.aspx"), str_Aspx = File.ReadAllText(str_Default), str_Page;
+            File.WriteAllText(str_Default, str_Aspx.Replace("TenantName=\"Acme\" ", "").Replace("List1.SessionID = Session.SessionID;", "Session[\"TenantName\"] = \"Acme\";")
+                .Replace("(\"~/SampleList.xml\"));", "(\"~/SampleList.xml\"));\n            List1.FindControl(\"List1_ActionBar\");"));
+            try { str_Page = obj_Site.Get(); }
+            finally { File.WriteAllText(str_Default, str_Aspx); }
+            Assert.Contains("src=\"/Acme/Common/JS/CustomControls_Common.js", str_Page);
+        }
+
         [Fact]
         public void Delete_AsksItsQuestionInTheResourceText()
         {
