@@ -152,10 +152,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                     }
 
 
-                    // This runs even when no FILEWATCHER node was created for this tenant. If
-                    // CATALOGER and the network folder were both absent, NewXMLNodeObj may still
-                    // be null here.
-                    if (DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
+                    // The XMP setting is added only to a FILEWATCHER node made above; a tenant with
+                    // neither CATALOGER nor a network folder has none.
+                    if (NewXMLNodeObj != null && DamSettingNode != null && DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED) != null)
                     {
                         ChildXMLNodeObj = TenantXMLDoc.CreateElement(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED);
                         ChildXMLNodeObj.InnerText = DamSettingNode.SelectSingleNode(WelbeZaFileWatcherServiceConstants.XMPSUPPORTREQUIRED).InnerText;

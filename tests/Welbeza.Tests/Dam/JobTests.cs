@@ -131,6 +131,10 @@ namespace Welbeza.Tests.Dam
                     + "<EXTERNALCATALOGERMOUNTPOINT>ExternalWatch</EXTERNALCATALOGERMOUNTPOINT><ENABLEVERSONING>TRUE</ENABLEVERSONING><SUPPORTNETWORKFOLDER>TRUE</SUPPORTNETWORKFOLDER>"
                     + "<NETWORKFOLDERPATH>NetworkDrop</NETWORKFOLDERPATH><XMPSUPPORTREQUIRED>NO</XMPSUPPORTREQUIRED></FILEWATCHER></FILEWATCHERCOLLECTION>",
                     InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetAllFileWatcherMountPoints"), "FileWatcherMountPoints"));
+                string str_Config = obj_Install.InstallDir + "Acme/Configuration/XML/Acme.xml";
+                File.WriteAllText(str_Config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(str_Config), "<SUPPORTNETWORKFOLDER>.*</CATALOGER>", "<XMPSUPPORTREQUIRED>NO</XMPSUPPORTREQUIRED></DAMSETTINGS>",
+                    System.Text.RegularExpressions.RegexOptions.Singleline));
+                Assert.Equal("<FILEWATCHERCOLLECTION />", InfraInstall.Value(Run(obj_Install, "FileWatcher", "GetAllFileWatcherMountPoints"), "FileWatcherMountPoints"));
             }
         }
 
