@@ -218,7 +218,7 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
-        public void CopyFromASourcePathMatchesTheFoldersBelowIt()
+        public void CopyFromASourcePathCopiesIntoTheTarget()
         {
             using (InfraInstall obj_Install = new InfraInstall())
             {

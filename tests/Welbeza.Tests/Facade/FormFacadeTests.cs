@@ -22,6 +22,15 @@ namespace Welbeza.Tests.Facade
             return obj_Facade;
         }
 
+        /// <summary>The Project form with its configuration given inline.</summary>
+        private static FormFacade Project(string str_Configuration)
+        {
+            FormFacade obj_Facade = Project();
+            obj_Facade.ConfigurationXMLType = "INNERXML";
+            obj_Facade.ConfigurationXML = str_Configuration;
+            return obj_Facade;
+        }
+
         private static string InputXml(string str_Mode, string str_Data, out List<ObjectInfo> lst_Objects)
         {
             string str_Input;
@@ -199,10 +208,8 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
-                    + "<Field Name=\"ProjectCode\" FIELDNAME=\"CODE\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"EDITBOX\" DEFAULTVALUE=\"P-0\" /></Column></Section></Form>";
+                FormFacade obj_Facade = Project("<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"ProjectCode\" FIELDNAME=\"CODE\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"EDITBOX\" DEFAULTVALUE=\"P-0\" /></Column></Section></Form>");
                 string str_Input;
                 List<ObjectInfo> lst_Objects;
                 Assert.Null(obj_Facade.GetFormInputXML("EDIT", DATA, out str_Input, out lst_Objects));
@@ -231,9 +238,7 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = "<Form Name=\"Project\"><Section Order=\"1\"><Column><Field Name=\"Teams\" UIType=\"CHECKBOX\" /></Column></Section></Form>";
+                FormFacade obj_Facade = Project("<Form Name=\"Project\"><Section Order=\"1\"><Column><Field Name=\"Teams\" UIType=\"CHECKBOX\" /></Column></Section></Form>");
                 string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Teams\" UIType=\"CHECKBOX\"><Item><Value>R&amp;D</Value></Item></Field></FieldList>";
                 Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
                 dic_Params["t"] = new WebServiceParamList { ParameterFormFieldName = "Teams", ParameterValue = "R&D" };
@@ -249,11 +254,9 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTNAME=\"PROJECT\"><Section Order=\"1\"><Column><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" "
+                FormFacade obj_Facade = Project("<Form Name=\"Project\" TARGETOBJECTNAME=\"PROJECT\"><Section Order=\"1\"><Column><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" "
                     + "UIType=\"SUBFORM\" SubFormName=\"Milestone\"><Form Name=\"Milestone\" TARGETOBJECTNAME=\"PROJECT\"><FilterField FIELDNAME=\"CODE\" /><Section Order=\"1\"><Column>"
-                    + "<Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" OBJECTTYPENAME=\"MILESTONE\" UIType=\"EDITBOX\" /></Column></Section></Form></Field></Column></Section></Form>";
+                    + "<Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" OBJECTTYPENAME=\"MILESTONE\" UIType=\"EDITBOX\" /></Column></Section></Form></Field></Column></Section></Form>");
                 string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Milestones\" FIELDNAME=\"MILESTONE\" RELATIONSHIPNAME=\"PROJECT_MILESTONE\" UIType=\"SUBFORM\">"
                     + "<FieldList FormName=\"Milestone\"><FilterList><Filter Value=\"M2\" /></FilterList><Field Name=\"MilestoneTitle\" FIELDNAME=\"TITLE\" "
                     + "RELATIONSHIPNAME=\"PROJECT_MILESTONE\" FilterValue=\"M2\" UIType=\"EDITBOX\"><Value>A</Value></Field></FieldList></Field></FieldList>";
@@ -271,10 +274,8 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = "<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
-                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>";
+                FormFacade obj_Facade = Project("<Form Name=\"Project\" TARGETOBJECTTYPE=\"ENTITY\" TARGETOBJECTNAME=\"PROJECT\" TARGETOBJECTPRIMARYKEY=\"PROJECTID\"><Section Order=\"1\"><Column>"
+                    + "<Field Name=\"Plans\" FIELDNAME=\"PLANS\" OBJECTTYPE=\"ENTITY\" OBJECTTYPENAME=\"PROJECT\" UIType=\"BINDER\" FileCount=\"2\" /></Column></Section></Form>");
                 string str_Input;
                 List<ObjectInfo> lst_Objects;
                 Assert.Null(obj_Facade.GetFormInputXML("CREATE", null, out str_Input, out lst_Objects));
@@ -302,9 +303,7 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = DUE;
+                FormFacade obj_Facade = Project(DUE);
                 string str_Data;
                 Assert.Null(obj_Facade.GetOnlyChangedFormDataXML("CREATE", "DATAFIELD", "<PROJECTCOLLECTION><PROJECT><NAME>Bridge</NAME></PROJECT></PROJECTCOLLECTION>",
                     DueForm(), null, out str_Data));
@@ -317,9 +316,7 @@ namespace Welbeza.Tests.Facade
         {
             using (new FacadeInstall())
             {
-                FormFacade obj_Facade = Project();
-                obj_Facade.ConfigurationXMLType = "INNERXML";
-                obj_Facade.ConfigurationXML = DUE;
+                FormFacade obj_Facade = Project(DUE);
                 Form obj_Form = DueForm();
                 // The page gives the state of the first section only, so the date's section 2 has no entry.
                 obj_Form.ListOfSections = new List<Form.SectionInfo> { new Form.SectionInfo { ConditionalFieldInfo = new List<Form.ConditionalField>() } };
