@@ -36,8 +36,8 @@ namespace Welbeza.Services.Engines.DAMEngine
         public DAMSearch(ulong UserID, string Language, string TenantName)
             : base(UserID, Language, TenantName)
         {
-            // One error collector is created per instance and shared by every method, rather than
-            // being created per call.
+            // One error collector is created per instance and shared by every method; ExecuteSearch
+            // and GetLinkedAssets start a new one for each call, as they return what it holds.
             ALEngineErrorObj = new ALEngineError();
             ALErrorLocalObj = new Welbeza.ALErrorCommon();
 
@@ -719,6 +719,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             try
             {
+                ALErrorLocalObj = new Welbeza.ALErrorCommon();
                 str_SectionAssetListXml = new StringBuilder();
                 str_SectionCollectionListXml = new StringBuilder();
                 str_AggregateListXML = new StringBuilder();
@@ -956,6 +957,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string CollPath = null;
             try
             {
+                ALErrorLocalObj = new Welbeza.ALErrorCommon();
                 SearchInstance = new WelbezaSearch(UserID, Language, TenantName);
 
                 #region Fetch all search WelbeZas

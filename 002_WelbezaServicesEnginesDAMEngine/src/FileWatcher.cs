@@ -431,9 +431,6 @@ namespace Welbeza.Services.Engines.DAMEngine
                 OperationXML = QMQueueObj.Xml;
                 OMIObj = new OMInterface(UserID, Language, TenantName);
                 ErrorCollectionXML = OMIObj.Execute(ref OperationXML);
-                // Both branches return the shared error collection. On success this can still hold
-                // errors from earlier calls on this instance, so a non-null return does not by
-                // itself mean this delete failed.
                 if (ErrorCollectionXML != null)
                 {
                     ALEngineErrorObj.AppendError(ALErrorPrefixes.DAMENGINE_FILEWATCHER_FILENOTIFICATIONJOBDELETEFAILED,
@@ -441,7 +438,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     return ALEngineErrorObj.ErrorCollectionXML;
                 }
                 else
-                    return ALEngineErrorObj.ErrorCollectionXML;
+                    return null;
 
             }
             catch (Exception ExceptionObj)

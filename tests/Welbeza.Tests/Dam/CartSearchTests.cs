@@ -40,6 +40,19 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void ExecuteSearchAfterAFailedCallReportsItsOwnSuccess()
+        {
+            using (Facade.FacadeInstall obj_Install = new Facade.FacadeInstall())
+            {
+                Welbeza.Services.Engines.DAMEngine.DAMSearch obj_Search = new Welbeza.Services.Engines.DAMEngine.DAMSearch(102, "English", "Acme");
+                string str_Out = "";
+                Assert.NotNull(obj_Search.ExecuteSearch("<", "", ref str_Out));
+                Assert.Null(obj_Search.ExecuteSearch(string.Format(ASSETSEARCH, "", ""), "", ref str_Out));
+                Assert.Contains("<SEARCHOUTPUTXML>", str_Out);
+            }
+        }
+
+        [Fact]
         public void RemovingDuplicatesKeepsAnAssetWhoseIDIsPartOfAnothersID()
         {
             using (CollInstall obj_Dam = new CollInstall())

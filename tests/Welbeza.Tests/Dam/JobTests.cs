@@ -176,6 +176,17 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void DeleteFileNotificationJobsAfterAFailedCallReportsItsOwnSuccess()
+        {
+            using (Facade.FacadeInstall obj_Install = new Facade.FacadeInstall())
+            {
+                Welbeza.Services.Engines.DAMEngine.FileWatcher obj_Watcher = new Welbeza.Services.Engines.DAMEngine.FileWatcher(102, "English", "Acme");
+                Assert.NotNull(obj_Watcher.DeleteFileNotificationJobs("<"));
+                Assert.Null(obj_Watcher.DeleteFileNotificationJobs("<FILENOTIFICATIONCOLLECTION/>"));
+            }
+        }
+
+        [Fact]
         public void FileNotificationsAreUpdatedAssociatedWithAUserAndDeleted()
         {
             using (InfraInstall obj_Install = new InfraInstall())
