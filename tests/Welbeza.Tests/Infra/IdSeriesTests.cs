@@ -37,6 +37,19 @@ namespace Welbeza.Tests.Infra
         }
 
         [Fact]
+        public void SetObjectIDSeriesReadsEachEntryOnItsOwn()
+        {
+            using (InfraInstall obj_Install = new InfraInstall())
+            {
+                string str_Invoice = "<NEXTID><NEXTIDPK>" + CreateSeries(obj_Install) + "</NEXTIDPK><OBJECTIDSERIESNAME>Invoice</OBJECTIDSERIESNAME><PREFIX>INV</PREFIX></NEXTID>";
+                Assert.Equal("(null)", InfraInstall.Value(obj_Install.Iec("SetObjectIDSeries", "<NEXTIDCOLLECTION>" + str_Invoice
+                    + "<NEXTID><OBJECTIDSERIESNAME>Order</OBJECTIDSERIESNAME><PREFIX>ORD</PREFIX><INITIALVALUE>1</INITIALVALUE><INCREAMENTBY>1</INCREAMENTBY><NEXTID>1</NEXTID></NEXTID></NEXTIDCOLLECTION>"), "RETURN"));
+                Assert.Equal("ORD1", InfraInstall.Value(obj_Install.Iec("GetNextIDInSeries", "Order", ""), "ObjectIDSeriesNumber"));
+                Assert.Contains("ERR_NoObjectIDSeriesName", obj_Install.Iec("SetObjectIDSeries", "<NEXTIDCOLLECTION>" + str_Invoice + "<NEXTID><PREFIX>X</PREFIX></NEXTID></NEXTIDCOLLECTION>"));
+            }
+        }
+
+        [Fact]
         public void GetNextIDInSeriesWrapsToZeroPastTheMaximum()
         {
             using (InfraInstall obj_Install = new InfraInstall())
