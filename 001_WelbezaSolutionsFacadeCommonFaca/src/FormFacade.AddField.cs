@@ -1156,17 +1156,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                         sbFormInputXML.Append(" >");
                                     }
                                 }
-                                else
+                                else if (UIType == "CALENDAR")
                                 {
                                     sbFormInputXML.Append(" >");
                                 }
-                            }
-
-                            // Second close point for CALENDAR, which was skipped by the general
-                            // close above.
-                            if (UIType == "CALENDAR")
-                            {
-                                sbFormInputXML.Append(" >");
                             }
 
                             sDefaultValue = xpFieldsIter.Current.GetAttribute("DEFAULTVALUE", "");

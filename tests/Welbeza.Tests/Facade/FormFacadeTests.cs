@@ -299,6 +299,23 @@ namespace Welbeza.Tests.Facade
         }
 
         [Fact]
+        public void GetFormInputXMLClosesAnEditFormsFieldTagsOnce()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project(DUE);
+                string str_Input;
+                List<ObjectInfo> lst_Objects;
+                Assert.Null(obj_Facade.GetFormInputXML("EDIT", null, out str_Input, out lst_Objects));
+                Assert.Equal("", Value(str_Input, "FieldList/Field[@Name='ProjectName']"));
+                Assert.Equal("", Value(str_Input, "FieldList/Field[@Name='Due']"));
+                Assert.Null(obj_Facade.GetFormInputXML("EDIT", DATA.Replace("</PROJECT>", "<DUEDATE><DAY>5</DAY><MONTH>11</MONTH><YEAR>2024</YEAR></DUEDATE></PROJECT>"),
+                    out str_Input, out lst_Objects));
+                Assert.Equal("5 November 2024", Value(str_Input, "FieldList/Field[@Name='Due']"));
+            }
+        }
+
+        [Fact]
         public void GetOnlyChangedFormDataXMLCountsADateThePreviousDataLacksAsAChange()
         {
             using (new FacadeInstall())
