@@ -652,10 +652,11 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 break;
                                             case "THIS_WEEK":
                                                 dow = dtToday.DayOfWeek;
-                                                // DayOfWeek counts Sunday as 0 and Monday as 1, so 1
-                                                // - dow moves to Monday. Example: Wednesday (3)
-                                                // gives -2, e.g. 14 March becomes 12 March.
-                                                iDaysToAdd = 1 - ((int)dow);
+                                                // DayOfWeek counts Sunday as 0 and Monday as 1, so
+                                                // (dow + 6) % 7 days back is Monday, and a Sunday goes
+                                                // back 6. Example: Wednesday (3) gives -2, e.g. 14
+                                                // March becomes 12 March.
+                                                iDaysToAdd = -(((int)dow + 6) % 7);
                                                 dtToday = dtToday.AddDays(iDaysToAdd);
 
                                                 if (sDaysInWeek != null && sDaysInWeek.Length > 0)
@@ -766,7 +767,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 iMonth2 = dtToday.Month;
 
                                                 dow = dtToday.DayOfWeek;
-                                                iDaysToAdd = 1 - ((int)dow);
+                                                iDaysToAdd = -(((int)dow + 6) % 7);
                                                 dtToday = dtToday.AddDays(iDaysToAdd);
 
                                                 sDay1 = dtToday.Day.ToString();
@@ -845,7 +846,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 // week. The end is then that Monday plus the
                                                 // DaysInWeek offset, using the same rules as
                                                 // THIS_WEEK.
-                                                iDaysToAdd = 1 - ((int)dow) - 7;
+                                                iDaysToAdd = -(((int)dow + 6) % 7) - 7;
 
                                                 dtToday = dtToday.AddDays(iDaysToAdd);
 
@@ -958,7 +959,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                                                 dow = dtToday.DayOfWeek;
 
-                                                iDaysToAdd = 1 - ((int)dow) - 7;
+                                                iDaysToAdd = -(((int)dow + 6) % 7) - 7;
                                                 dtToday = dtToday.AddDays(iDaysToAdd);
 
                                                 sDay1 = dtToday.Day.ToString();
