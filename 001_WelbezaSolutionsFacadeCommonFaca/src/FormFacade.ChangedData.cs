@@ -372,7 +372,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             break;
                         }
                         // The calendar value is read as a date part and an optional time part
-                        // separated by a space, for example "12/31/2020 10:05:00".
+                        // separated by a space, for example "12/31/2020 10:05:00". The parts are
+                        // cleared first, so none is kept from an earlier calendar field.
+                        strFieldValueDay = strFieldValueMonth = strFieldValueYear = strFieldValueHour = strFieldValueMin = strSeconds = null;
                         strFieldValueTemp = objWSParamList.ParameterValue.Split(' ');
                         if (strFieldValueTemp.Length > 0)
                         {
@@ -822,6 +824,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         if (!oNav_CurUpdatedDataXML.MoveToAttribute(xNode_ChildAsPerUpdatedDataXML.Name, ""))
                         {
                             oNav_CurUpdatedDataXML.CreateAttribute("", xNode_ChildAsPerUpdatedDataXML.Name, "", xNode_ChildAsPerUpdatedDataXML.Value);
+                        }
+                        else
+                        {
+                            oNav_CurUpdatedDataXML.MoveToParent();
                         }
                     } while (xNode_ChildAsPerUpdatedDataXML.MoveToNextAttribute());
 

@@ -38,11 +38,16 @@ namespace Welbeza.Tests.Facade
             return str_Input;
         }
 
-        private static string Value(string str_Xml, string str_XPath)
+        private static XmlNode Node(string str_Xml, string str_XPath)
         {
             XmlDocument obj_Doc = new XmlDocument();
             obj_Doc.LoadXml(str_Xml);
-            XmlNode xn_Node = obj_Doc.SelectSingleNode(str_XPath);
+            return obj_Doc.SelectSingleNode(str_XPath);
+        }
+
+        private static string Value(string str_Xml, string str_XPath)
+        {
+            XmlNode xn_Node = Node(str_Xml, str_XPath);
             return xn_Node == null ? null : xn_Node.InnerText;
         }
 
@@ -246,6 +251,45 @@ namespace Welbeza.Tests.Facade
                 obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
                 Assert.Equal("R&D", Value(str_Input, "FieldList/Field/ValueList/Value"));
                 Assert.Contains("<Item Selected=\"Yes\">", str_Input);
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlReadsEachCalendarFieldsDateOnItsOwn()
+        {
+            using (new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project("<Form Name=\"Project\"><Section Order=\"1\"><Column><Field Name=\"Start\" UIType=\"CALENDAR\" />"
+                    + "<Field Name=\"Due\" UIType=\"CALENDAR\" /></Column></Section></Form>");
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Start\" UIType=\"CALENDAR\" /><Field Name=\"Due\" UIType=\"CALENDAR\" /></FieldList>";
+                Dictionary<string, WebServiceParamList> dic_Params = new Dictionary<string, WebServiceParamList>();
+                dic_Params["s"] = new WebServiceParamList { ParameterFormFieldName = "Start", ParameterValue = "11/5/2024 10:05:00" };
+                dic_Params["d"] = new WebServiceParamList { ParameterFormFieldName = "Due", ParameterValue = "2024-12-01" };
+                string str_OM = null, str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, false, false, null);
+                Assert.Equal("5", ((XmlElement)Node(str_Input, "FieldList/Field[@Name='Start']")).GetAttribute("Day"));
+                Assert.Equal("", ((XmlElement)Node(str_Input, "FieldList/Field[@Name='Due']")).GetAttribute("Day"));
+                Assert.Equal("", Value(str_Input, "FieldList/Field[@Name='Due']/Value"));
+            }
+        }
+
+        [Fact]
+        public void GetUpdatedFormXmlFromDataMergesEachAttributeOfAListRowIntoItsSeries()
+        {
+            using (FacadeInstall obj_Install = new FacadeInstall())
+            {
+                FormFacade obj_Facade = Project("<Form Name=\"Project\" TARGETOBJECTNAME=\"PROJECT\"><Section Order=\"1\"><Column><Field Name=\"Lines\" FIELDNAME=\"LINE\" "
+                    + "OBJECTTYPENAME=\"LINE\" UIType=\"LISTCONTROL\"><Configuration><DisplayLayout><List TARGETOBJECTPRIMARYKEY=\"LINEID\" /></DisplayLayout></Configuration></Field></Column></Section></Form>");
+                string str_Temp = Welbeza.Solutions.ALSolutionCommon.GetTempPath("1");
+                File.WriteAllText(str_Temp + "Project_Lines_Series.xml",
+                    "<SEARCHOUTPUTXML><LINECOLLECTION><LINE><LINEID>1</LINEID><QTY Unit=\"kg\">2</QTY><PRICE>1</PRICE></LINE></LINECOLLECTION></SEARCHOUTPUTXML>");
+                string str_Input = "<FieldList FormName=\"Project\"><Field Name=\"Lines\" FIELDNAME=\"LINE\" RELATIONSHIPNAME=\"PROJECT_LINE\" UIType=\"LISTCONTROL\" /></FieldList>";
+                string str_OM = "<PROJECT><PROJECT_LINE><LINE><LINEID>1</LINEID><QTY Unit=\"kg\" Note=\"n\">3</QTY><PRICE>4</PRICE></LINE></PROJECT_LINE></PROJECT>";
+                Dictionary<string, WebServiceParamList> dic_Params = null;
+                string str_Config = null;
+                obj_Facade.GetUpdatedFormXml(ref dic_Params, ref str_OM, ref str_Input, ref str_Config, true, false, null);
+                Assert.Equal("<OPERATION><LINE Operation=\"Update\"><LINEID>1</LINEID><QTY Unit=\"kg\" Note=\"n\">3</QTY><PRICE>4</PRICE></LINE></OPERATION>",
+                    File.ReadAllText(str_Temp + "Project_Lines_SeriesOperationXML.xml"));
             }
         }
 
