@@ -255,8 +255,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 				((XmlElement)relshipNameNode).SetAttribute("TYPE", "RELATION");
 				digitalAssetNode.AppendChild(relshipNameNode);
 
-				// Update the path for the filesystem , uncheckindigitalassetObj will take care of it.. but the search is for getding the curr revid
-				// so we need to update the path... for ALL the revisions..
+				// Update the path for the filesystem of the asset's own (facet) files here; the revisions are
+				// read into their own document below, and their files' paths are updated there.
 				foreach(XmlNode file in DigitalAssetXMLDoc.SelectNodes("DIGITALASSETCOLLECTION/DIGITALASSET/*/*/FILESYSTEM/BINDER/FILE"))
 				{
 					// Each file path gets its FILEID appended with a backslash. For example, PATH
@@ -301,6 +301,11 @@ namespace Welbeza.Services.Engines.DAMEngine
 				}
 				xmlDoc_ChildAssetRevisions = new XmlDocument();
 				xmlDoc_ChildAssetRevisions.LoadXml(contentRevisionsXML);
+				foreach(XmlNode file in xmlDoc_ChildAssetRevisions.SelectNodes("CONTENTREVISIONCOLLECTION/CONTENTREVISION/*/*/FILESYSTEM/FILE"))
+				{
+					if(file.SelectSingleNode("FILEID") != null)
+						file.SelectSingleNode("PATH").InnerText += "\\" + file.SelectSingleNode("FILEID").InnerText;
+				}
 
 				// Linked assets are looked up from the untouched search output, so the old asset
 				// ID is what gets matched here. The XML being rebuilt already has relations

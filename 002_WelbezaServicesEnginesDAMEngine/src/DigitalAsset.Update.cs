@@ -83,16 +83,20 @@ namespace Welbeza.Services.Engines.DAMEngine
                 IsUpdated = false;
 
                 // A series can hold many records of the same type. An input node that already
-                // carries its primary key is taken as an existing record, and one without it is a
-                // new record.
+                // carries its primary key is taken as an existing record when a stored record of
+                // the type exists; with none stored, it is a new record that keeps its key. One
+                // without a key is a new record.
                 if( IsSeries )
                 {
                     //If it is a series it can be a new node with out the Primary Key.
 
                     if( InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ) != null )
                     {
-                        ( ( XmlElement ) InputNode ).SetAttribute( "MODIFIED", "TRUE" );
-                        IsUpdated = true;
+                        if( CurrentNode != null )
+                        {
+                            ( ( XmlElement ) InputNode ).SetAttribute( "MODIFIED", "TRUE" );
+                            IsUpdated = true;
+                        }
                     }
                     else
                     {

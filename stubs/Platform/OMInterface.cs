@@ -296,7 +296,7 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// RELATION READTYPEHIERARCHY: &lt;TYPE&gt;&lt;TYPENAME/&gt;&lt;PRIMARYKEY/&gt;&lt;RELATEDFACETTYPECOLLECTION&gt;&lt;TYPE RelationshipName&gt;...
+        /// RELATION READTYPEHIERARCHY: &lt;TYPE&gt;&lt;TYPENAME/&gt;&lt;PRIMARYKEY/&gt;&lt;RELATEDFACETTYPECOLLECTION&gt;&lt;TYPE RelationshipName [IsSeries]&gt;...
         /// &lt;RELATEDENTITYTYPECOLLECTION&gt;&lt;TYPE RelationshipName&gt;&lt;TYPENAME/&gt;&lt;PRIMARYKEY/&gt;...
         /// </summary>
         public string GetTypeData(string OperationQueueXml, ref string OutputXml)
@@ -325,7 +325,8 @@ namespace Welbeza.Framework
             StringBuilder sb_Entities = new StringBuilder();
             foreach (RelationshipType obj_Rel in Relationships.Of(str_Type))
             {
-                if (obj_Rel.IsFacet) sb_Facets.Append(TypeHierarchy(obj_Rel.Contains, " RelationshipName=\"" + obj_Rel.Name + "\""));
+                if (obj_Rel.IsFacet) sb_Facets.Append(TypeHierarchy(obj_Rel.Contains, " RelationshipName=\"" + obj_Rel.Name + "\""
+                    + (obj_Rel.IsSeries.Length > 0 ? " IsSeries=\"" + obj_Rel.IsSeries + "\"" : "")));
                 else sb_Entities.AppendFormat("<TYPE RelationshipName=\"{0}\"><TYPENAME>{1}</TYPENAME><PRIMARYKEY>{2}</PRIMARYKEY></TYPE>",
                     obj_Rel.Name, obj_Rel.Contains, Relationships.PrimaryKey(obj_Rel.Contains));
             }

@@ -15,6 +15,8 @@ namespace Welbeza.Framework
         internal bool IsFacet;
         /// <summary>A relation of a type to itself that forms a tree (Hierarchy="TRUE": a folder's subfolders).</summary>
         internal bool IsHierarchy;
+        /// <summary>The relationship's IsSeries attribute as listed ("True": a facet holding many records), else empty.</summary>
+        internal string IsSeries;
     }
 
     /// <summary>
@@ -94,6 +96,7 @@ namespace Welbeza.Framework
             obj_Rel.Contains = xe_Rel.GetAttribute("Contains");
             obj_Rel.IsFacet = IsFacetType(obj_Rel.Contains);
             obj_Rel.IsHierarchy = xe_Rel.GetAttribute("Hierarchy").ToUpper() == "TRUE";
+            obj_Rel.IsSeries = xe_Rel.GetAttribute("IsSeries");
             return obj_Rel;
         }
     }

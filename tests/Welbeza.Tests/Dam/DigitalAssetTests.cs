@@ -66,6 +66,22 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
+        public void AVersionOverwritingASeriesFacetStoresARecordWhoseKeyIsNotStoredYetAsNew()
+        {
+            using (AssetInstall obj = new AssetInstall())
+            {
+                string str_Model = obj.Install.InstallDir + "Configuration/XML/OMRelationships.xml";
+                File.WriteAllText(str_Model, File.ReadAllText(str_Model).Replace("Name=\"DIGITALASSET_KEYWORDS\"", "Name=\"DIGITALASSET_KEYWORDS\" IsSeries=\"True\"")
+                    .Replace("</OBJECTMODEL>", "<TYPE Name=\"XMPMETADATA\" ObjectType=\"FACET\" /><RELATIONSHIP Name=\"DIGITALASSET_XMPMETADATA\" Container=\"DIGITALASSET\" Contains=\"XMPMETADATA\" /></OBJECTMODEL>"));
+                string str_Tenant = obj.Install.InstallDir + "Acme/Configuration/XML/Acme.xml";
+                File.WriteAllText(str_Tenant, File.ReadAllText(str_Tenant).Replace("</CATALOGER>", "<OVERWRITEFACETSDURINGVERSIONING>TRUE</OVERWRITEFACETSDURINGVERSIONING></CATALOGER>"));
+                string str_ID = obj.Create(obj.AssetXml("a.txt"));
+                Assert.Equal(str_ID, obj.Create(obj.AssetXml("a.txt", "<DIGITALASSET_KEYWORDS><KEYWORD><KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME><FILESYSTEM><FILE><FIELDNAME>ICON</FIELDNAME></FILE></FILESYSTEM></KEYWORD></DIGITALASSET_KEYWORDS>")));
+                Assert.Contains("<KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME>", obj.Asset(str_ID, "DIGITALASSET_KEYWORDS"));
+            }
+        }
+
+        [Fact]
         public void GetDefaultFacetSettingsListsTheConfiguredFacetTypes()
         {
             using (AssetInstall obj = new AssetInstall())
