@@ -62,7 +62,8 @@ namespace Welbeza.Services.Engines.DAMEngine
             StrBldr.AppendFormat( "{0}/{1}/{2}/{3}", XPathRelationShip, RelationshipName, InputTypeName, ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] );
 
             // CurrentNode is the first match only. In the non-series case, every input node of
-            // this type is mapped onto this single stored record.
+            // this type is mapped onto this single stored record; a keyed series node is matched
+            // to the stored record with its key below.
             CurrentNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode( StrBldr.ToString() );
 
             StrBldr.Remove( 0, StrBldr.Length );
@@ -83,15 +84,17 @@ namespace Welbeza.Services.Engines.DAMEngine
                 IsUpdated = false;
 
                 // A series can hold many records of the same type. An input node that already
-                // carries its primary key is taken as an existing record when a stored record of
-                // the type exists; with none stored, it is a new record that keeps its key. One
-                // without a key is a new record.
+                // carries its primary key is taken as an existing record when the stored record
+                // with that key exists; with none stored, it is a new record that keeps its key.
+                // One without a key is a new record.
                 if( IsSeries )
                 {
                     //If it is a series it can be a new node with out the Primary Key.
 
                     if( InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ) != null )
                     {
+                        CurrentNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode( XPathRelationShip + "/" + RelationshipName + "/" + InputTypeName + "/" + ( string ) FacetType_PrimaryKeyColl[ InputTypeName ]
+                            + "[.=" + ALXmlUtil.GetXpathValueString( InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ).InnerText ) + "]" );
                         if( CurrentNode != null )
                         {
                             ( ( XmlElement ) InputNode ).SetAttribute( "MODIFIED", "TRUE" );
@@ -261,10 +264,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                             tmpNode_ObjectID.InnerText = CurrentNode.InnerText;
                     }
 
-                    // The relationship path is extended only after this level's files and binders
-                    // are handled. Related types are then resolved relative to this relationship,
-                    // for example "X/REL/TYPE/REL2/TYPE2" one level down.
-                    XPathRelationShip = XPathRelationShip + "/" + RelationshipName + "/" + InputTypeName;
+                    // Related types are resolved relative to this relationship, for example
+                    // "X/REL/TYPE/REL2/TYPE2" one level down; the path of this level stays as it is
+                    // for the next input node.
 
                     // Recursion into related facet types happens only for input nodes marked as
                     // updated. Newly keyed nodes do not descend, so their children keep whatever
@@ -273,7 +275,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     while( StartIterator.MoveNext() )
                     {
-                        UpdateFacetHierarchy( InputDigitalAssetXMLDoc, CurrentDigitalAssetXMLDoc, StartIterator.Current, XPathRelationShip, FacetType_PrimaryKeyColl );
+                        UpdateFacetHierarchy( InputDigitalAssetXMLDoc, CurrentDigitalAssetXMLDoc, StartIterator.Current, XPathRelationShip + "/" + RelationshipName + "/" + InputTypeName, FacetType_PrimaryKeyColl );
                     }
 
                 }

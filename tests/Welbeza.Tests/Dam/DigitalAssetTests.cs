@@ -66,7 +66,7 @@ namespace Welbeza.Tests.Dam
         }
 
         [Fact]
-        public void AVersionOverwritingASeriesFacetStoresARecordWhoseKeyIsNotStoredYetAsNew()
+        public void AVersionOverwritingASeriesFacetMatchesEachKeyedRecordToItsOwnStoredRecord()
         {
             using (AssetInstall obj = new AssetInstall())
             {
@@ -78,6 +78,11 @@ namespace Welbeza.Tests.Dam
                 string str_ID = obj.Create(obj.AssetXml("a.txt"));
                 Assert.Equal(str_ID, obj.Create(obj.AssetXml("a.txt", "<DIGITALASSET_KEYWORDS><KEYWORD><KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME><FILESYSTEM><FILE><FIELDNAME>ICON</FIELDNAME></FILE></FILESYSTEM></KEYWORD></DIGITALASSET_KEYWORDS>")));
                 Assert.Contains("<KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME>", obj.Asset(str_ID, "DIGITALASSET_KEYWORDS"));
+                // Beside a stored record, a new one keeps its key; each keyed record is then matched to its own stored record.
+                string str_Moon = "<KEYWORD><KEYWORDID>98</KEYWORDID><KEYWORDNAME>moon</KEYWORDNAME><FILESYSTEM><FILE><FIELDNAME>ICON</FIELDNAME><OBJECTID>0</OBJECTID></FILE></FILESYSTEM></KEYWORD>";
+                obj.Create(obj.AssetXml("a.txt", "<DIGITALASSET_KEYWORDS><KEYWORD><KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME></KEYWORD>" + str_Moon + "</DIGITALASSET_KEYWORDS>"));
+                obj.Create(obj.AssetXml("a.txt", "<DIGITALASSET_KEYWORDS><KEYWORD><KEYWORDID>99</KEYWORDID><KEYWORDNAME>sun</KEYWORDNAME></KEYWORD>" + str_Moon.Replace("moon", "star") + "</DIGITALASSET_KEYWORDS>"));
+                Assert.Contains("<KEYWORDID>98</KEYWORDID><KEYWORDNAME>star</KEYWORDNAME><FILESYSTEM><FILE Operation=\"CREATE\"><FIELDNAME>ICON</FIELDNAME><OBJECTID>98</OBJECTID>", obj.Asset(str_ID, "DIGITALASSET_KEYWORDS"));
             }
         }
 
