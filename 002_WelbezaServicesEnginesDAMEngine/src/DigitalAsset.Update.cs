@@ -91,10 +91,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                 {
                     //If it is a series it can be a new node with out the Primary Key.
 
-                    if( InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ) != null )
+                    if( ( PrimaryKeyXMLNode = InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ) ) != null )
                     {
-                        CurrentNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode( XPathRelationShip + "/" + RelationshipName + "/" + InputTypeName + "/" + ( string ) FacetType_PrimaryKeyColl[ InputTypeName ]
-                            + "[.=" + ALXmlUtil.GetXpathValueString( InputNode.SelectSingleNode( ( string ) FacetType_PrimaryKeyColl[ InputTypeName ] ).InnerText ) + "]" );
+                        CurrentNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode( StrBldr + "/" + PrimaryKeyXMLNode.Name + "[.=" + ALXmlUtil.GetXpathValueString( PrimaryKeyXMLNode.InnerText ) + "]" );
                         if( CurrentNode != null )
                         {
                             ( ( XmlElement ) InputNode ).SetAttribute( "MODIFIED", "TRUE" );
@@ -264,9 +263,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                             tmpNode_ObjectID.InnerText = CurrentNode.InnerText;
                     }
 
-                    // Related types are resolved relative to this relationship, for example
-                    // "X/REL/TYPE/REL2/TYPE2" one level down; the path of this level stays as it is
-                    // for the next input node.
+                    // Related types are resolved relative to this relationship (StrBldr, the path
+                    // of this level's records), for example "X/REL/TYPE/REL2/TYPE2" one level down.
 
                     // Recursion into related facet types happens only for input nodes marked as
                     // updated. Newly keyed nodes do not descend, so their children keep whatever
@@ -275,7 +273,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     while( StartIterator.MoveNext() )
                     {
-                        UpdateFacetHierarchy( InputDigitalAssetXMLDoc, CurrentDigitalAssetXMLDoc, StartIterator.Current, XPathRelationShip + "/" + RelationshipName + "/" + InputTypeName, FacetType_PrimaryKeyColl );
+                        UpdateFacetHierarchy( InputDigitalAssetXMLDoc, CurrentDigitalAssetXMLDoc, StartIterator.Current, StrBldr.ToString(), FacetType_PrimaryKeyColl );
                     }
 
                 }
